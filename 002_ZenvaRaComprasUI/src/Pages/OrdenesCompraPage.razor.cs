@@ -1,0 +1,77 @@
+using Microsoft.AspNetCore.Components;
+using MudBlazor;
+using ZenvaRa.Compras.Shared.Entities;
+using ZenvaRa.Compras.Shared.Enums;
+using ZenvaRa.Compras.Shared.Ports;
+
+namespace ZenvaRa.Compras.UI.Pages;
+
+[Route("/compras/ordenes")]
+public partial class OrdenesCompraPage : ComponentBase
+{
+    [Inject] private IComprasRepository ComprasRepository { get; set; } = default!;
+    [Inject] private NavigationManager Navigation { get; set; } = default!;
+    [Inject] private ISnackbar Snackbar { get; set; } = default!;
+
+    private List<OrdenCompra> _ordenes = new();
+    private bool _loading = false;
+
+    protected override async Task OnInitializedAsync()
+    {
+        await CargarOrdenesAsync();
+    }
+
+    private async Task CargarOrdenesAsync()
+    {
+        _loading = true;
+        try
+        {
+            _ordenes = await ComprasRepository.ObtenerOrdenesAsync(1);
+        }
+        catch (Exception ex)
+        {
+            Snackbar.Add($"Error al cargar órdenes: {ex.Message}", Severity.Error);
+        }
+        finally
+        {
+            // Cleared in finally so the table's loading indicator stops even when loading fails;
+            // on failure the previous list stays shown.
+            _loading = false;
+        }
+    }
+
+    private void NuevaOrden()
+    {
+        Snackbar.Add("Puede crear órdenes preliminares desde el flujo de Compras.", Severity.Info);
+    }
+
+    private async Task AprobarOrdenAsync(OrdenCompra orden)
+    {
+        // The row object is changed before saving; the reload that follows replaces the whole list
+        // with what the repository returns.
+        orden.Estado = EstadoOrdenCompra.Aprobada;
+        await ComprasRepository.ActualizarOrdenAsync(orden);
+        Snackbar.Add($"Orden {orden.NumeroOrden} aprobada.", Severity.Success);
+        await CargarOrdenesAsync();
+    }
+
+    private void RecibirYFacturar(OrdenCompra orden)
+    {
+        // The receiving page gets the order through the idOrden query parameter.
+        Navigation.NavigateTo($"/compras/nueva?idOrden={orden.IdOrdenCompra}");
+    }
+
+    private Color GetColorEstado(EstadoOrdenCompra estado)
+    {
+        // Any state not listed here shows in the Error color.
+        return estado switch
+        {
+            EstadoOrdenCompra.Preliminar => Color.Default,
+            EstadoOrdenCompra.Aprobada => Color.Info,
+            EstadoOrdenCompra.EnTransito => Color.Warning,
+            EstadoOrdenCompra.Recibida => Color.Secondary,
+            EstadoOrdenCompra.Facturada => Color.Success,
+            _ => Color.Error
+        };
+    }
+}

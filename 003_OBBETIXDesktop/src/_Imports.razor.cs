@@ -1,0 +1,16 @@
+global using System;
+global using System.Collections.Generic;
+global using System.Linq;
+global using System.Net.Http;
+global using System.Net.Http.Json;
+global using System.Security.Claims;
+global using System.Text.Json;
+global using OBBETIX.Desktop.Components.Pages;
+global using OBBETIX.Desktop.Components;
+global using OBBETIX.Desktop.Components.Layout;
+global using Microsoft.AspNetCore.Components.Forms;
+global using Microsoft.AspNetCore.Components.Routing;
+global using Microsoft.AspNetCore.Components.Web;
+global using ZenvaRa.Shared.Security;
+global using ZenvaRa.Terceros.UI.Components.Modals;
+global using static ZenvaRa.Finanzas.UI.Components.Pages.FinanzasPage;

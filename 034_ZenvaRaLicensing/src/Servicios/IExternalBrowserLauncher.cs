@@ -1,0 +1,6 @@
+namespace ZenvaRa.Licensing.Servicios;
+
+public interface IExternalBrowserLauncher
+{
+    Task<bool> OpenBrowserAsync(string url);
+}
