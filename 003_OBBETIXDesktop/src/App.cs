@@ -1,0 +1,8 @@
+using Microsoft.Maui.Controls;
+
+namespace OBBETIX.Desktop;
+
+// La ventana de MAUI: la pagina con el BlazorWebView la pone el host (stubs/BlazorHost).
+public class App : Application
+{
+}
