@@ -25,7 +25,7 @@ public class SesionCaja
     /// Counted minus expected, stored at close and never recalculated on read.
     /// </summary>
     public decimal Diferencia { get; set; }
-    public EstadoSesionCaja Estado { get; set; } = EstadoSesionCaja.ABIERTA;
+    public EstadoSesionCaja Estado { get; set; } = EstadoSesionCaja.Abierta;
 
     public List<ConteoCaja> Conteos { get; set; } = new();
 }

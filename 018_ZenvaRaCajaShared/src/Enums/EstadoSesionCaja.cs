@@ -5,6 +5,6 @@ namespace ZenvaRa.Caja.Shared.Enums;
 /// </summary>
 public enum EstadoSesionCaja
 {
-    ABIERTA = 1,
-    CERRADA = 2
+    Abierta = 1,
+    Cerrada = 2
 }

@@ -48,7 +48,7 @@ public class CajaService : ICajaService
             IdUsuario = dto.IdUsuario,
             MontoInicial = dto.MontoInicial,
             ComentarioApertura = dto.ComentarioApertura?.Trim(),
-            Estado = EstadoSesionCaja.ABIERTA
+            Estado = EstadoSesionCaja.Abierta
         };
 
         await _repo.CrearSesionAsync(sesion, ct);
@@ -63,7 +63,7 @@ public class CajaService : ICajaService
         var sesion = await _repo.ObtenerSesionAsync(idSesion, ct)
             ?? throw new KeyNotFoundException($"No existe la sesión de caja con Id {idSesion}.");
 
-        if (sesion.Estado != EstadoSesionCaja.ABIERTA)
+        if (sesion.Estado != EstadoSesionCaja.Abierta)
             throw new InvalidOperationException("La sesión de caja ya se encuentra cerrada.");
 
         // A null count list closes the till with a counted total of zero.
@@ -105,7 +105,7 @@ public class CajaService : ICajaService
         // shortfall.
         sesion.Diferencia = montoContado - dto.TotalEsperado;
         sesion.ComentarioCierre = dto.ComentarioCierre?.Trim();
-        sesion.Estado = EstadoSesionCaja.CERRADA;
+        sesion.Estado = EstadoSesionCaja.Cerrada;
 
         // All closing fields are set before this single update, so the stored session never holds
         // half of a close.

@@ -1,6 +1,6 @@
 using ZenvaRa.Ventas.Shared.Enums;
 using ZenvaRa.Ventas.Shared.Entities;
-using ZenvaRa.Impuestos.Shared.DTOs;
+using ZenvaRa.Impuestos.Shared.Dtos;
 
 namespace ZenvaRa.Ventas.Shared.DTOs;
 

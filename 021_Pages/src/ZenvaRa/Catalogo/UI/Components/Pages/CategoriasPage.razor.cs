@@ -218,7 +218,7 @@ public class CategoriasPage : ComponentBase
         try
         {
             // Only active categories are requested from the service.
-            _categorias = await CatalogoService.ObtenerCategoriasAsync(incluirInactivas: false);
+            _categorias = await CatalogoService.ObtenerCategoriasAsync(soloActivas: true);
         }
         catch (Exception ex)
         {

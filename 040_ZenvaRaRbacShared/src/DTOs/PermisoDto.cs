@@ -1,0 +1,20 @@
+namespace ZenvaRa.Rbac.Shared.DTOs;
+
+public class PermisoDto
+{
+    public int IdPermiso { get; set; }
+    public string Codigo { get; set; } = string.Empty;
+    public string Modulo { get; set; } = string.Empty;
+    public string Grupo { get; set; } = string.Empty;
+    public string Descripcion { get; set; } = string.Empty;
+    public bool EsEspecial { get; set; }
+}
+
+public class CrearPermisoDto
+{
+    public string Codigo { get; set; } = string.Empty;
+    public string Modulo { get; set; } = string.Empty;
+    public string Grupo { get; set; } = string.Empty;
+    public string Descripcion { get; set; } = string.Empty;
+    public bool EsEspecial { get; set; } = false;
+}

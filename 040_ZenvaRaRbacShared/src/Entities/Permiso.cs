@@ -1,0 +1,12 @@
+namespace ZenvaRa.Rbac.Shared.Entities;
+
+public class Permiso
+{
+    public int IdPermiso { get; set; }
+    public string Codigo { get; set; } = string.Empty;
+    public string Modulo { get; set; } = string.Empty;
+    public string Grupo { get; set; } = string.Empty;
+    public string Descripcion { get; set; } = string.Empty;
+    public bool EsEspecial { get; set; } = false;
+    public DateTime FechaRegistro { get; set; } = DateTime.UtcNow;
+}
