@@ -96,7 +96,7 @@ public class VentasService : IVentasService
         {
             var hechoVenta = new RegistrarHechoContableDTO
             {
-                ModuloOrigen = ModuloOrigen.VENTAS,
+                ModuloOrigen = ModuloOrigen.VENTA,
                 TipoOperacion = venta.CondicionVenta == CondicionVenta.CONTADO 
                     ? TipoOperacionContable.VENTA_CONTADO 
                     : TipoOperacionContable.VENTA_CREDITO,
@@ -131,8 +131,8 @@ public class VentasService : IVentasService
             {
                 var hechoCosto = new RegistrarHechoContableDTO
                 {
-                    ModuloOrigen = ModuloOrigen.VENTAS,
-                    TipoOperacion = TipoOperacionContable.COSTO_VENTA_INVENTARIO,
+                    ModuloOrigen = ModuloOrigen.VENTA,
+                    TipoOperacion = TipoOperacionContable.COSTO_VENTA_KARDEX,
                     ReferenciaId = venta.IdVenta.ToString(),
                     NumeroDocumento = venta.NumeroComprobante,
                     IdUsuario = (int)venta.IdUsuario,
@@ -254,8 +254,8 @@ public class VentasService : IVentasService
         {
             var hechoAbono = new RegistrarHechoContableDTO
             {
-                ModuloOrigen = ModuloOrigen.TESORERIA,
-                TipoOperacion = TipoOperacionContable.COBRANZA_CXC,
+                ModuloOrigen = ModuloOrigen.COBRO_CREDITO,
+                TipoOperacion = TipoOperacionContable.ABONO_CLIENTE,
                 ReferenciaId = venta.IdVenta.ToString(),
                 NumeroDocumento = venta.NumeroComprobante,
                 IdUsuario = (int)venta.IdUsuario,
@@ -353,8 +353,8 @@ public class VentasService : IVentasService
 
             var hechoNota = new RegistrarHechoContableDTO
             {
-                ModuloOrigen = ModuloOrigen.VENTAS,
-                TipoOperacion = TipoOperacionContable.NOTA_CREDITO_VENTAS,
+                ModuloOrigen = ModuloOrigen.VENTA,
+                TipoOperacion = TipoOperacionContable.DEVOLUCION_VENTA,
                 ReferenciaId = venta.IdVenta.ToString(),
                 NumeroDocumento = devolucion.NumeroNotaCredito,
                 IdUsuario = (int)venta.IdUsuario,
@@ -387,7 +387,7 @@ public class VentasService : IVentasService
 
         if (_finanzasService != null)
         {
-            await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.VENTAS, idVenta.ToString(), ct);
+            await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.VENTA, idVenta.ToString(), ct);
         }
 
         await _repository.ActualizarVentaAsync(venta, ct);
