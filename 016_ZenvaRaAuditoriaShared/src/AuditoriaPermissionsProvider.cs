@@ -11,7 +11,7 @@ public class AuditoriaPermissionsProvider : IModuloPermisosProvider
     /// <summary>
     /// Module metadata used to register it in the central RBAC catalog.
     /// </summary>
-    public AreaModulo Area => AreaModulo.Seguridad;
+    public AreaModulo Area => AreaModulo.Administracion;
     public string CodigoModulo => "AUDITORIA";
     public string NombreModulo => "Auditoría & Seguridad Forense";
     public string IconoModulo => "History";
@@ -31,10 +31,10 @@ public class AuditoriaPermissionsProvider : IModuloPermisosProvider
         // under a display section for the catalog.
         return new List<ModuloPermisoDefinition>
         {
-            new(Bitacora_Ver, CodigoModulo, "Bitácora de Eventos", "Consultar la bitácora inmutable de eventos y accesos", EsCritico: false),
-            new(Bitacora_Exportar, CodigoModulo, "Bitácora de Eventos", "Exportar registros de bitácora y auditoría a formatos externos", EsCritico: true),
-            new(Integridad_Ver, CodigoModulo, "Integridad Forense", "Consultar el estado de verificación criptográfica de registros", EsCritico: false),
-            new(Integridad_Validar, CodigoModulo, "Integridad Forense", "Ejecutar validación forense de cadenas hash SHA-256", EsCritico: true)
+            new(Bitacora_Ver, CodigoModulo, "Bitácora de Eventos", "Consultar la bitácora inmutable de eventos y accesos", EsEspecial: false),
+            new(Bitacora_Exportar, CodigoModulo, "Bitácora de Eventos", "Exportar registros de bitácora y auditoría a formatos externos", EsEspecial: true),
+            new(Integridad_Ver, CodigoModulo, "Integridad Forense", "Consultar el estado de verificación criptográfica de registros", EsEspecial: false),
+            new(Integridad_Validar, CodigoModulo, "Integridad Forense", "Ejecutar validación forense de cadenas hash SHA-256", EsEspecial: true)
         };
     }
 }

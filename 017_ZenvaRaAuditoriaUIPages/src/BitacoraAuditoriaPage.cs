@@ -416,13 +416,13 @@ public class BitacoraAuditoriaPage : ComponentBase
             // rather than a search for spaces. The two selects are already null when cleared and
             // pass straight through.
             var filter = new ConsultaAuditoriaFilter(
-                Modulo: string.IsNullOrWhiteSpace(_filtroModulo) ? null : _filtroModulo,
+                ModuloOrigen: string.IsNullOrWhiteSpace(_filtroModulo) ? null : _filtroModulo,
                 TipoAccion: _filtroAccion,
                 Severidad: _filtroSeveridad,
-                NombreUsuario: string.IsNullOrWhiteSpace(_filtroUsuario) ? null : _filtroUsuario,
+                IdUsuario: string.IsNullOrWhiteSpace(_filtroUsuario) ? null : _filtroUsuario,
                 EntidadAfectada: string.IsNullOrWhiteSpace(_filtroEntidad) ? null : _filtroEntidad,
                 ClavePrimariaEntidad: string.IsNullOrWhiteSpace(_filtroClave) ? null : _filtroClave,
-                PaginaActual: _paginaActual,
+                Pagina: _paginaActual,
                 TamanoPagina: _tamanoPagina
             );
 
@@ -492,16 +492,16 @@ public class BitacoraAuditoriaPage : ComponentBase
     }
 
     /// <summary>
-    /// Creations are green, changes blue and deletions red. Login and logout share warning, and
-    /// failed or denied attempts share dark. Any other value gets Default.
+    /// Creations are green, changes blue and deletions red. Login is warning, and failed logins
+    /// or security breaches are dark. Any other value gets Default.
     /// </summary>
     private Color ObtenerColorAccion(TipoAccionAuditoria accion) => accion switch
     {
-        TipoAccionAuditoria.Creacion => Color.Success,
-        TipoAccionAuditoria.Modificacion => Color.Info,
-        TipoAccionAuditoria.Eliminacion => Color.Error,
-        TipoAccionAuditoria.InicioSesion or TipoAccionAuditoria.CierreSesion => Color.Warning,
-        TipoAccionAuditoria.IntentoFallido or TipoAccionAuditoria.IntentoAccesoDenegado => Color.Dark,
+        TipoAccionAuditoria.Insert => Color.Success,
+        TipoAccionAuditoria.Update => Color.Info,
+        TipoAccionAuditoria.Delete => Color.Error,
+        TipoAccionAuditoria.Login => Color.Warning,
+        TipoAccionAuditoria.LoginFailed or TipoAccionAuditoria.SecurityBreach => Color.Dark,
         _ => Color.Default
     };
 
@@ -511,9 +511,9 @@ public class BitacoraAuditoriaPage : ComponentBase
     /// </summary>
     private Color ObtenerColorSeveridad(NivelSeveridad severidad) => severidad switch
     {
-        NivelSeveridad.Critico => Color.Error,
-        NivelSeveridad.Advertencia => Color.Warning,
-        NivelSeveridad.Informativo => Color.Success,
+        NivelSeveridad.Critical => Color.Error,
+        NivelSeveridad.Warning => Color.Warning,
+        NivelSeveridad.Info => Color.Success,
         _ => Color.Default
     };
 }

@@ -24,10 +24,9 @@ public class ImpuestosPermissionsProvider : IModuloPermisosProvider
     public const string Libros_Exportar      = "Impuestos.Libros.Exportar";
 
     /// <summary>
-    /// The module as a whole is filed under Operativa, while each permission below is filed under
-    /// Funcional.
+    /// The module and each permission below are filed under Administracion.
     /// </summary>
-    public AreaModulo Area => AreaModulo.Operativa;
+    public AreaModulo Area => AreaModulo.Administracion;
 
     public string CodigoModulo => "IMPUESTOS";
 
@@ -46,20 +45,20 @@ public class ImpuestosPermissionsProvider : IModuloPermisosProvider
         // true in the fifth argument.
         return
         [
-            new(Tasas_Ver, CodigoModulo, "Tasas Impositivas", "Ver catálogo de alícuotas e impuestos (IVA, etc.)", false, AreaModulo.Funcional),
-            new(Tasas_Crear, CodigoModulo, "Tasas Impositivas", "Crear nuevas tasas y alícuotas impositivas", false, AreaModulo.Funcional),
-            new(Tasas_Editar, CodigoModulo, "Tasas Impositivas", "Modificar tasas y porcentajes fiscales", false, AreaModulo.Funcional),
-            new(Tasas_Eliminar, CodigoModulo, "Tasas Impositivas", "Eliminar o desactivar tasas impositivas", false, AreaModulo.Funcional),
+            new(Tasas_Ver, CodigoModulo, "Tasas Impositivas", "Ver catálogo de alícuotas e impuestos (IVA, etc.)", false, AreaModulo.Administracion),
+            new(Tasas_Crear, CodigoModulo, "Tasas Impositivas", "Crear nuevas tasas y alícuotas impositivas", false, AreaModulo.Administracion),
+            new(Tasas_Editar, CodigoModulo, "Tasas Impositivas", "Modificar tasas y porcentajes fiscales", false, AreaModulo.Administracion),
+            new(Tasas_Eliminar, CodigoModulo, "Tasas Impositivas", "Eliminar o desactivar tasas impositivas", false, AreaModulo.Administracion),
 
-            new(Regimen_Ver, CodigoModulo, "Régimen Fiscal", "Consultar configuración del régimen tributario", false, AreaModulo.Funcional),
-            new(Regimen_Editar, CodigoModulo, "Régimen Fiscal", "Modificar perfil y parámetros de régimen fiscal", true, AreaModulo.Funcional),
+            new(Regimen_Ver, CodigoModulo, "Régimen Fiscal", "Consultar configuración del régimen tributario", false, AreaModulo.Administracion),
+            new(Regimen_Editar, CodigoModulo, "Régimen Fiscal", "Modificar perfil y parámetros de régimen fiscal", true, AreaModulo.Administracion),
 
-            new(Retenciones_Ver, CodigoModulo, "Retenciones Fiscales", "Consultar comprobantes de retención fiscal (ISLR, IVA)", false, AreaModulo.Funcional),
-            new(Retenciones_Registrar, CodigoModulo, "Retenciones Fiscales", "Emitir y registrar retenciones impositivas", false, AreaModulo.Funcional),
-            new(Retenciones_Anular, CodigoModulo, "Retenciones Fiscales", "Anular comprobantes de retención fiscal emitidos", true, AreaModulo.Funcional),
+            new(Retenciones_Ver, CodigoModulo, "Retenciones Fiscales", "Consultar comprobantes de retención fiscal (ISLR, IVA)", false, AreaModulo.Administracion),
+            new(Retenciones_Registrar, CodigoModulo, "Retenciones Fiscales", "Emitir y registrar retenciones impositivas", false, AreaModulo.Administracion),
+            new(Retenciones_Anular, CodigoModulo, "Retenciones Fiscales", "Anular comprobantes de retención fiscal emitidos", true, AreaModulo.Administracion),
 
-            new(Libros_Ver, CodigoModulo, "Libros Fiscales", "Consultar libro de compras y libro de ventas fiscales", false, AreaModulo.Funcional),
-            new(Libros_Exportar, CodigoModulo, "Libros Fiscales", "Exportar libros tributarios oficiales (Excel/PDF/TXT)", true, AreaModulo.Funcional)
+            new(Libros_Ver, CodigoModulo, "Libros Fiscales", "Consultar libro de compras y libro de ventas fiscales", false, AreaModulo.Administracion),
+            new(Libros_Exportar, CodigoModulo, "Libros Fiscales", "Exportar libros tributarios oficiales (Excel/PDF/TXT)", true, AreaModulo.Administracion)
         ];
     }
 }

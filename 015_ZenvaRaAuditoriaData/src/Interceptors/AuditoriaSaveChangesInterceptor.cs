@@ -101,15 +101,15 @@ public class AuditoriaSaveChangesInterceptor : SaveChangesInterceptor
             // Modified and Deleted.
             var action = entry.State switch
             {
-                EntityState.Added => TipoAccionAuditoria.Create,
+                EntityState.Added => TipoAccionAuditoria.Insert,
                 EntityState.Modified => TipoAccionAuditoria.Update,
                 EntityState.Deleted => TipoAccionAuditoria.Delete,
-                _ => TipoAccionAuditoria.Create
+                _ => TipoAccionAuditoria.Insert
             };
 
             var (previousValues, currentValues) = ExtractPropertyValues(entry);
 
-            // Severity is passed as null and company comes from IdEmpresaOverride. User, machine
+            // Severity is passed as null and company comes from IdEmpresa. User, machine
             // and origin are read from the accessor once per entry, at capture time.
             events.Add(new EventoAuditoriaDto(
                 ModuloOrigen: _moduloOrigen,
@@ -121,12 +121,12 @@ public class AuditoriaSaveChangesInterceptor : SaveChangesInterceptor
                 ValoresNuevosJson: currentValues is null ? null : JsonSerializer.Serialize(currentValues),
                 MotivoJustificacion: null,
                 MetadatosAdicionalesJson: null,
-                IdEmpresaOverride: _contextAccessor.ObtenerIdEmpresaActual(),
+                IdEmpresa: _contextAccessor.ObtenerIdEmpresaActual(),
                 IdUsuario: _contextAccessor.ObtenerIdUsuarioActual(),
                 NombreUsuario: _contextAccessor.ObtenerNombreUsuarioActual(),
                 RolUsuario: _contextAccessor.ObtenerRolUsuarioActual(),
                 MachineHwid: _contextAccessor.ObtenerMachineHwid(),
-                Origen: _contextAccessor.ObtenerOrigenTransaccion()
+                OrigenTransaccion: _contextAccessor.ObtenerOrigenTransaccion()
             ));
         }
 

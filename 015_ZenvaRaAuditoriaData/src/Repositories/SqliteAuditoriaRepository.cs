@@ -168,16 +168,17 @@ public class SqliteAuditoriaRepository : IAuditoriaRepository
         // computed with the same helper used for regular entries.
         var entradaAncla = new BitacoraAuditoria
         {
+            IdLog = (await _context.Bitacora.MaxAsync(x => (long?)x.IdLog, cancellationToken) ?? 0L) + 1,
             IdEmpresa = solicitud.IdEmpresa,
             FechaHoraUtc = DateTime.UtcNow,
             IdUsuario = "SYSTEM_ARCHIVER",
             NombreUsuario = "Proceso de Archivado Histórico",
             RolUsuario = "Archiver",
             MachineHwid = Environment.MachineName,
-            OrigenTransaccion = ZenvaRa.Auditoria.Shared.Enums.OrigenTransaccion.CRON_JOB_ARCHIVADO,
+            OrigenTransaccion = ZenvaRa.Auditoria.Shared.Enums.OrigenTransaccion.JobAutomatico,
             ModuloOrigen = "Auditoria",
-            TipoAccion = ZenvaRa.Auditoria.Shared.Enums.TipoAccionAuditoria.ARCHIVADO_MASIVO_BITACORA,
-            NivelSeveridad = ZenvaRa.Auditoria.Shared.Enums.NivelSeveridad.INFO,
+            TipoAccion = ZenvaRa.Auditoria.Shared.Enums.TipoAccionAuditoria.ArchiveAnchor,
+            NivelSeveridad = ZenvaRa.Auditoria.Shared.Enums.NivelSeveridad.Info,
             EntidadAfectada = "BitacoraAuditoria",
             ClavePrimariaEntidad = $"CUTOFF_{solicitud.FechaCorteUtc:yyyyMMdd}",
             MotivoJustificacion = $"Archivado y purga de {totalArchivar} registros anteriores a {solicitud.FechaCorteUtc:yyyy-MM-dd HH:mm:ss} UTC.",

@@ -1,0 +1,78 @@
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using ZenvaRa.Auditoria.Data;
+using ZenvaRa.Auditoria.Data.Data;
+using ZenvaRa.Auditoria.Shared;
+using ZenvaRa.Auditoria.Shared.DTOs;
+using ZenvaRa.Auditoria.Shared.Enums;
+using ZenvaRa.Auditoria.Shared.Ports;
+
+namespace ZenvaRa.Tests.Auditoria;
+
+public class AuditoriaTests : IDisposable
+{
+    private readonly SqliteConnection _conexion = new("Data Source=:memory:");
+    private readonly ServiceProvider _proveedor;
+
+    public AuditoriaTests()
+    {
+        _conexion.Open();
+        var services = new ServiceCollection();
+        services.AddAuditoriaData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Auditoria")));
+        services.AddAuditoria();
+        _proveedor = services.BuildServiceProvider();
+        using var scope = _proveedor.CreateScope();
+        scope.ServiceProvider.GetRequiredService<AuditoriaDbContext>().Database.Migrate();
+    }
+
+    public void Dispose()
+    {
+        _proveedor.Dispose();
+        _conexion.Dispose();
+    }
+
+    private static EventoAuditoriaDto Evento(string clave) =>
+        new("Ventas", TipoAccionAuditoria.Update, "Factura", clave, ValoresNuevosJson: "{\"Total\":100}");
+
+    [Fact]
+    public async Task Registra_eventos_y_la_cadena_falla_tras_alterar_una_fila()
+    {
+        using var scope = _proveedor.CreateScope();
+        var servicio = scope.ServiceProvider.GetRequiredService<IAuditoriaService>();
+
+        var primero = await servicio.RegistrarEventoAsync(Evento("F-1"));
+        var segundo = await servicio.RegistrarEventoAsync(Evento("F-2"));
+        Assert.Equal(primero.HashActual, segundo.HashPrevio);
+        Assert.Equal(NivelSeveridad.Info, segundo.NivelSeveridad);
+
+        var valida = await servicio.VerificarIntegridadCadenaAsync();
+        Assert.True(valida.EsValida);
+        Assert.Equal(2, valida.TotalRegistrosVerificados);
+
+        var db = scope.ServiceProvider.GetRequiredService<AuditoriaDbContext>();
+        await db.Database.ExecuteSqlRawAsync("UPDATE BitacoraAuditoria SET ClavePrimariaEntidad = 'F-9' WHERE IdLog = 1");
+
+        var alterada = await servicio.VerificarIntegridadCadenaAsync();
+        Assert.False(alterada.EsValida);
+        Assert.Equal(1, alterada.IdPrimerRegistroCorrupto);
+    }
+
+    [Fact]
+    public async Task Archivar_dos_empresas_agrega_un_ancla_con_id_propio_por_empresa()
+    {
+        using var scope = _proveedor.CreateScope();
+        var servicio = scope.ServiceProvider.GetRequiredService<IAuditoriaService>();
+        Guid empresaA = Guid.NewGuid(), empresaB = Guid.NewGuid();
+        await servicio.RegistrarEventoAsync(Evento("F-1") with { IdEmpresa = empresaA });
+        await servicio.RegistrarEventoAsync(Evento("F-2") with { IdEmpresa = empresaB });
+
+        var corte = DateTime.UtcNow.AddMinutes(1);
+        await servicio.ArchivarLogsAntiguosAsync(new SolicitudArchivadoDto(corte, empresaA));
+        var segundo = await servicio.ArchivarLogsAntiguosAsync(new SolicitudArchivadoDto(corte, empresaB));
+
+        Assert.Equal(1, segundo.RegistrosArchivados);
+        var resto = await servicio.ConsultarBitacoraAsync(new ConsultaAuditoriaFilter());
+        Assert.Equal(2, resto.Items.Count(x => x.TipoAccion == TipoAccionAuditoria.ArchiveAnchor));
+    }
+}
