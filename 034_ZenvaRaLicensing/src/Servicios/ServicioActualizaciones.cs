@@ -281,7 +281,7 @@ public class ServicioActualizaciones : IServicioActualizaciones
     // Descarga Velopack
     // ─────────────────────────────────────────────────────────────────────────
 
-    public async Task<(bool exito, string? error)> DescargarActualizacionAsync(
+    public async Task<(bool Success, string? Message)> DescargarActualizacionAsync(
         Action<int>? onProgreso = null,
         CancellationToken ct = default)
     {
@@ -426,7 +426,7 @@ public class ServicioActualizaciones : IServicioActualizaciones
     // Descarga silenciosa (Background)
     // ─────────────────────────────────────────────────────────────────────────
 
-    public async Task<(bool exito, string? error)> DescargarSilenciosamenteAsync(CancellationToken ct = default)
+    public async Task<(bool Success, string? Message)> DescargarSilenciosamenteAsync(CancellationToken ct = default)
     {
         _logger.LogInformation("[Actualizaciones] Iniciando descarga silenciosa en segundo plano (evento Pusher)...");
         return await DescargarActualizacionAsync(null, ct);
@@ -435,7 +435,7 @@ public class ServicioActualizaciones : IServicioActualizaciones
     // ─────────────────────────────────────────────────────────────────────────
     // Downgrade Autorizado (Downgrade)
     // ─────────────────────────────────────────────────────────────────────────
-    public async Task<(bool exito, string? error)> EjecutarDowngradeAsync(
+    public async Task<(bool Success, string? Message)> EjecutarDowngradeAsync(
         string sistemaSlug,
         string? versionAutorizada = null,
         string canal = "Release",
@@ -569,7 +569,7 @@ public class ServicioActualizaciones : IServicioActualizaciones
     // Obtener URL del instalador .exe para descarga directa (Sin Velopack)
     // ─────────────────────────────────────────────────────────────────────────
 
-    public async Task<(bool exito, string? url, string? error)> ObtenerUrlInstaladorAutorizadoAsync(
+    public async Task<(bool Success, string? Url, string? Message)> ObtenerUrlInstaladorAutorizadoAsync(
         string sistemaSlug,
         string? versionAutorizada = null,
         string canal = "Release",

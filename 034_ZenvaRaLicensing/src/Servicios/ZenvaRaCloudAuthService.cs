@@ -104,7 +104,7 @@ public class ZenvaRaCloudAuthService : IZenvaRaCloudAuthService
         }
     }
 
-    public async Task<(bool Success, string? Error)> LoginAsync(string email, string password)
+    public async Task<(bool exito, string mensaje)> LoginAsync(string email, string password)
     {
         if (string.IsNullOrWhiteSpace(email)) return (false, "Por favor ingresa tu correo electrónico.");
         if (string.IsNullOrWhiteSpace(password)) return (false, "Por favor ingresa tu contraseña.");
@@ -145,7 +145,7 @@ public class ZenvaRaCloudAuthService : IZenvaRaCloudAuthService
     /// Google sign-in through a loopback redirect: the system browser ends on a local HttpListener
     /// that reads the token from the query string.
     /// </summary>
-    public async Task<(bool Success, string? Error)> LoginConGoogleLoopbackAsync(string apiUrl)
+    public async Task<(bool exito, string mensaje)> LoginConGoogleLoopbackAsync(string apiUrl)
     {
         // 1. Pedir al OS un puerto TCP libre en la interfaz de loopback
         int puertoLibre;

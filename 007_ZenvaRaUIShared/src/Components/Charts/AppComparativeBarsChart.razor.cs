@@ -205,7 +205,7 @@ public class AppComparativeBarsChart : ComponentBase
             __builder.OpenComponent<MudChart<double>>(33);
             __builder.AddComponentParameter(34, "ChartType", ActiveChartType);
             __builder.AddComponentParameter(35, "ChartSeries", GetEffectiveMudSeries());
-            __builder.AddComponentParameter(36, "XAxisLabels", XAxisLabels);
+            __builder.AddComponentParameter(36, "ChartLabels", XAxisLabels);
             __builder.AddComponentParameter(37, "Width", Width);
             __builder.AddComponentParameter(38, "Height", Height);
             __builder.AddComponentParameter(39, "ChartOptions", (IChartOptions)_chartOptions);

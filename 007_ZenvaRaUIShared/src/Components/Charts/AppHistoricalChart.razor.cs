@@ -195,7 +195,7 @@ public class AppHistoricalChart : ComponentBase
             builder.OpenComponent<MudChart<double>>(35);
             builder.AddComponentParameter(36, "ChartType", ChartType.Line);
             builder.AddComponentParameter(37, "ChartSeries", GetEffectiveMudSeries());
-            builder.AddComponentParameter(38, "XAxisLabels", XAxisLabels);
+            builder.AddComponentParameter(38, "ChartLabels", XAxisLabels);
             builder.AddComponentParameter(39, "Width", Width);
             builder.AddComponentParameter(40, "Height", Height);
             builder.AddComponentParameter(41, "MatchBoundsToSize", MatchBoundsToSize);

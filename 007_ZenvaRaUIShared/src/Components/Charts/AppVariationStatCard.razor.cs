@@ -22,15 +22,14 @@ public partial class AppVariationStatCard
     /// The sparkline is an 80x40 chart, so axes, grid lines, Y labels and markers are all turned
     /// off and only the curved line is drawn.
     /// </summary>
-    private readonly ChartOptions _sparklineOptions = new()
+    private readonly LineChartOptions _sparklineOptions = new()
     {
         ChartPalette = SparklinePalette,
-        LineDisplayType = ChartLineDisplayType.CurvedLine,
+        InterpolationOption = InterpolationOption.NaturalSpline,
         LineStrokeWidth = 2,
         ShowDataMarkers = false,
-        ShowGridLines = false,
-        ShowYAxisLables = false,
-        YAxisLocation = Placement.None,
+        YAxisLines = false,
+        YAxisToStringFunc = _ => string.Empty,
         XAxisLines = false,
     };
 
@@ -134,7 +133,7 @@ public partial class AppVariationStatCard
                 builder.AddComponentParameter(22, "ChartType", ChartType.Line);
                 builder.AddComponentParameter(23, "ChartSeries", GetSparklineSeries());
                 // Passes an empty shared array so no X-axis labels are rendered.
-                builder.AddComponentParameter(24, "XAxisLabels", _emptyLabels);
+                builder.AddComponentParameter(24, "ChartLabels", _emptyLabels);
                 builder.AddComponentParameter(25, "Width", "80px");
                 builder.AddComponentParameter(26, "Height", "40px");
                 builder.AddComponentParameter(27, "ChartOptions", _sparklineOptions);

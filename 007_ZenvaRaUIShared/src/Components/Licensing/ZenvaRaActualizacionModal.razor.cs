@@ -22,7 +22,7 @@ public partial class ZenvaRaActualizacionModal : IDisposable
     protected override void OnInitialized()
     {
         // A package already downloaded earlier opens straight into the restart state at 100%.
-        if (Info?.EstadoDescarga == EstadoDescargaActualizacion.ListoParaReiniciar)
+        if (Info?.EstadoDescarga == EstadoDescargaActualizacion.ListaParaReiniciar)
         {
             _listaParaReiniciar = true;
             _progreso = 100;
@@ -59,14 +59,14 @@ public partial class ZenvaRaActualizacionModal : IDisposable
         // for a retry.
         _descargando = false;
 
-        if (resultado.Exito)
+        if (resultado.Success)
         {
             _listaParaReiniciar = true;
             Snackbar.Add("✓ Paquete descargado con éxito.", Severity.Success);
         }
         else
         {
-            Snackbar.Add($"Error al descargar actualización: {resultado.Mensaje}", Severity.Error);
+            Snackbar.Add($"Error al descargar actualización: {resultado.Message}", Severity.Error);
         }
 
         StateHasChanged();
