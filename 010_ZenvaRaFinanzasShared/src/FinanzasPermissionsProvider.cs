@@ -32,7 +32,7 @@ public class FinanzasPermissionsProvider : IModuloPermisosProvider
     /// The module sits in the administrative area, while every permission below declares the
     /// operative area.
     /// </summary>
-    public AreaModulo Area => AreaModulo.Administrativa;
+    public AreaModulo Area => AreaModulo.Administracion;
     /// <summary>
     /// Every definition below carries this code as its owning module.
     /// </summary>
@@ -51,24 +51,24 @@ public class FinanzasPermissionsProvider : IModuloPermisosProvider
         return new List<ModuloPermisoDefinition>
         {
             // Libro Mayor & Asientos
-            new(LibroMayor_Ver, CodigoModulo, "Libro Diario & Asientos", "Consultar asientos contables y movimientos de partida doble", false, AreaModulo.Operativa),
-            new(LibroMayor_Registrar, CodigoModulo, "Libro Diario & Asientos", "Crear asientos contables manuales y reclasificaciones", false, AreaModulo.Operativa),
-            new(LibroMayor_Anular, CodigoModulo, "Libro Diario & Asientos", "Anular o reversar pólizas y asientos contables", true, AreaModulo.Operativa),
+            new(LibroMayor_Ver, CodigoModulo, "Libro Diario & Asientos", "Consultar asientos contables y movimientos de partida doble", false, AreaModulo.Pos),
+            new(LibroMayor_Registrar, CodigoModulo, "Libro Diario & Asientos", "Crear asientos contables manuales y reclasificaciones", false, AreaModulo.Pos),
+            new(LibroMayor_Anular, CodigoModulo, "Libro Diario & Asientos", "Anular o reversar pólizas y asientos contables", true, AreaModulo.Pos),
 
             // Estados Financieros
-            new(EstadosFinancieros_Ver, CodigoModulo, "Estados Financieros", "Visualizar Balance General y Estado de Resultados", false, AreaModulo.Operativa),
-            new(EstadosFinancieros_Exportar, CodigoModulo, "Estados Financieros", "Exportar reportes contables oficiales a PDF / Excel", false, AreaModulo.Operativa),
+            new(EstadosFinancieros_Ver, CodigoModulo, "Estados Financieros", "Visualizar Balance General y Estado de Resultados", false, AreaModulo.Pos),
+            new(EstadosFinancieros_Exportar, CodigoModulo, "Estados Financieros", "Exportar reportes contables oficiales a PDF / Excel", false, AreaModulo.Pos),
 
             // Plan de Cuentas
-            new(Cuentas_Ver, CodigoModulo, "Plan de Cuentas", "Consultar el catálogo y plan de cuentas contables", false, AreaModulo.Operativa),
-            new(Cuentas_Gestionar, CodigoModulo, "Plan de Cuentas", "Crear, editar y estructurar cuentas en el plan contable", false, AreaModulo.Operativa),
+            new(Cuentas_Ver, CodigoModulo, "Plan de Cuentas", "Consultar el catálogo y plan de cuentas contables", false, AreaModulo.Pos),
+            new(Cuentas_Gestionar, CodigoModulo, "Plan de Cuentas", "Crear, editar y estructurar cuentas en el plan contable", false, AreaModulo.Pos),
 
             // Gastos Administrativos
-            new(GastosAdmin_Ver, CodigoModulo, "Gastos Administrativos", "Ver listado y analítica de gastos empresariales y corporativos", false, AreaModulo.Operativa),
-            new(GastosAdmin_Crear, CodigoModulo, "Gastos Administrativos", "Registrar nuevos gastos administrativos y pagos corporativos", false, AreaModulo.Operativa),
-            new(GastosAdmin_Editar, CodigoModulo, "Gastos Administrativos", "Modificar gastos administrativos registrados", false, AreaModulo.Operativa),
-            new(GastosAdmin_Eliminar, CodigoModulo, "Gastos Administrativos", "Eliminar o anular gastos administrativos (Sensible)", true, AreaModulo.Operativa),
-            new(CategoriasGasto_Gestionar, CodigoModulo, "Gastos Administrativos", "Gestionar catálogo de categorías y clasificadores fijos/variables", false, AreaModulo.Operativa)
+            new(GastosAdmin_Ver, CodigoModulo, "Gastos Administrativos", "Ver listado y analítica de gastos empresariales y corporativos", false, AreaModulo.Pos),
+            new(GastosAdmin_Crear, CodigoModulo, "Gastos Administrativos", "Registrar nuevos gastos administrativos y pagos corporativos", false, AreaModulo.Pos),
+            new(GastosAdmin_Editar, CodigoModulo, "Gastos Administrativos", "Modificar gastos administrativos registrados", false, AreaModulo.Pos),
+            new(GastosAdmin_Eliminar, CodigoModulo, "Gastos Administrativos", "Eliminar o anular gastos administrativos (Sensible)", true, AreaModulo.Pos),
+            new(CategoriasGasto_Gestionar, CodigoModulo, "Gastos Administrativos", "Gestionar catálogo de categorías y clasificadores fijos/variables", false, AreaModulo.Pos)
         };
     }
 }

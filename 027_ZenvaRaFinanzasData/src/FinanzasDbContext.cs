@@ -118,13 +118,13 @@ public class FinanzasDbContext : DbContext
             new Shared.Entities.CuentaFinanciera { Id = 2, Nombre = "Banco", TipoCuenta = Shared.Enums.TipoCuentaFinanciera.Banco, Estado = true },
             new Shared.Entities.CuentaFinanciera { Id = 3, Nombre = "Activo Fijo", TipoCuenta = Shared.Enums.TipoCuentaFinanciera.ActivoFijo, Estado = true },
             new Shared.Entities.CuentaFinanciera { Id = 4, Nombre = "Inventario", TipoCuenta = Shared.Enums.TipoCuentaFinanciera.Inventario, Estado = true },
-            new Shared.Entities.CuentaFinanciera { Id = 5, Nombre = "Cuentas por Cobrar", TipoCuenta = Shared.Enums.TipoCuentaFinanciera.CuentaPorCobrar, Estado = true },
-            new Shared.Entities.CuentaFinanciera { Id = 6, Nombre = "Cuentas por Pagar", TipoCuenta = Shared.Enums.TipoCuentaFinanciera.CuentaPorPagar, Estado = true },
-            new Shared.Entities.CuentaFinanciera { Id = 7, Nombre = "IVA por Pagar", TipoCuenta = Shared.Enums.TipoCuentaFinanciera.ImpuestoPorPagar, Estado = true },
-            new Shared.Entities.CuentaFinanciera { Id = 8, Nombre = "Ingresos", TipoCuenta = Shared.Enums.TipoCuentaFinanciera.Ingreso, Estado = true },
-            new Shared.Entities.CuentaFinanciera { Id = 9, Nombre = "Gastos", TipoCuenta = Shared.Enums.TipoCuentaFinanciera.Gasto, Estado = true },
+            new Shared.Entities.CuentaFinanciera { Id = 5, Nombre = "Cuentas por Cobrar", TipoCuenta = Shared.Enums.TipoCuentaFinanciera.CuentasPorCobrar, Estado = true },
+            new Shared.Entities.CuentaFinanciera { Id = 6, Nombre = "Cuentas por Pagar", TipoCuenta = Shared.Enums.TipoCuentaFinanciera.CuentasPorPagar, Estado = true },
+            new Shared.Entities.CuentaFinanciera { Id = 7, Nombre = "IVA por Pagar", TipoCuenta = Shared.Enums.TipoCuentaFinanciera.ImpuestosPorPagar, Estado = true },
+            new Shared.Entities.CuentaFinanciera { Id = 8, Nombre = "Ingresos", TipoCuenta = Shared.Enums.TipoCuentaFinanciera.Ingresos, Estado = true },
+            new Shared.Entities.CuentaFinanciera { Id = 9, Nombre = "Gastos", TipoCuenta = Shared.Enums.TipoCuentaFinanciera.Gastos, Estado = true },
             new Shared.Entities.CuentaFinanciera { Id = 10, Nombre = "Aportes de Capital", TipoCuenta = Shared.Enums.TipoCuentaFinanciera.Patrimonio, Estado = true },
-            new Shared.Entities.CuentaFinanciera { Id = 11, Nombre = "Costos Directos / Costo de Ventas", TipoCuenta = Shared.Enums.TipoCuentaFinanciera.CostoVenta, Estado = true },
+            new Shared.Entities.CuentaFinanciera { Id = 11, Nombre = "Costos Directos / Costo de Ventas", TipoCuenta = Shared.Enums.TipoCuentaFinanciera.Costos, Estado = true },
             new Shared.Entities.CuentaFinanciera { Id = 12, Nombre = "Resultados Acumulados", TipoCuenta = Shared.Enums.TipoCuentaFinanciera.Patrimonio, Estado = true });
     }
 }

@@ -166,7 +166,7 @@ namespace ZenvaRa.Finanzas.Shared.Services
             // An account whose type the repository does not return counts as not being an asset,
             // so that line cannot make the movement INGRESO or EGRESO.
             bool EsActivo(int id) => tipos.TryGetValue(id, out var t) &&
-                                     (t == TipoCuentaFinanciera.Caja || t == TipoCuentaFinanciera.CuentaBancaria);
+                                     (t == TipoCuentaFinanciera.Caja || t == TipoCuentaFinanciera.Banco);
 
             bool aumentaCaja = detalles.Any(d => d.TipoLinea == TipoLineaContable.DEBE && EsActivo(d.IdCuentaFinanciera));
             bool disminuyeCaja = detalles.Any(d => d.TipoLinea == TipoLineaContable.HABER && EsActivo(d.IdCuentaFinanciera));

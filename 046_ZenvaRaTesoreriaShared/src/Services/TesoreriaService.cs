@@ -187,7 +187,7 @@ public class TesoreriaService : ITesoreriaService
         }
     }
 
-    public async Task<(MovimientoTesoreriaDto Egreso, MovimientoTesoreriaDto Ingreso)> TransferirFondosAsync(TransferenciaFondosDto dto, CancellationToken cancellationToken = default)
+    public async Task<(MovimientoTesoreriaDto Origen, MovimientoTesoreriaDto Destino)> TransferirFondosAsync(TransferenciaFondosDto dto, CancellationToken cancellationToken = default)
     {
         if (dto.IdCuentaOrigen == dto.IdCuentaDestino)
             throw new InvalidOperationException("La cuenta de origen y destino no pueden ser la misma.");
