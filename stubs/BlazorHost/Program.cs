@@ -15,7 +15,7 @@ var (mauiProgram, routes) = programa switch
 
 var crearApp = Type.GetType(mauiProgram, throwOnError: true)!.GetMethod("CreateMauiApp")!;
 var mauiApp = (MauiApp)crearApp.Invoke(null, null)!;
-var serviciosApp = BlazorWebViewServiceCollectionExtensions.ServiciosDeLaApp
+var serviciosApp = Microsoft.AspNetCore.Components.WebView.Maui.BlazorWebViewHost.ServiciosDeLaApp
     ?? throw new InvalidOperationException("La app no llamo a AddMauiBlazorWebView().");
 HostDocument.Routes = Type.GetType(routes, throwOnError: true)!;
 HostDocument.Script = $"_content/{HostDocument.Routes.Assembly.GetName().Name}/js/{programa}.js";

@@ -285,7 +285,7 @@ namespace RENMETIA.Desktop.Components.Modals
 
         protected override async Task OnInitializedAsync()
         {
-            _categorias = await CatalogoService.ObtenerCategoriasAsync(incluirInactivas: true);
+            _categorias = await CatalogoService.ObtenerCategoriasAsync(soloActivas: false);
 
             Divisa monedaBase = await ConversorMoneda.ObtenerMonedaBaseAsync();
             _monedaBaseCodigo = monedaBase.Codigo;
@@ -342,7 +342,7 @@ namespace RENMETIA.Desktop.Components.Modals
                 // The list is reloaded rather than appending nuevaCat, so the select shows the
                 // category as the service stores it. The reload must finish before IdCategoria is
                 // set, otherwise the select would hold a value that has no item.
-                _categorias = await CatalogoService.ObtenerCategoriasAsync(incluirInactivas: true);
+                _categorias = await CatalogoService.ObtenerCategoriasAsync(soloActivas: false);
                 Producto.IdCategoria = nuevaCat.IdCategoria;
                 if (nuevaCat.MargenSugerido.HasValue && Producto.IdProducto == 0)
                 {
@@ -364,7 +364,7 @@ namespace RENMETIA.Desktop.Components.Modals
             // back, so the entity always matches the field.
             Producto.Margen = _margenPorcentual / 100m;
 
-            _pvNormal = CalculadoraService.CalcularPrecioVenta(Producto.PrecioCompra, Producto.Margen, FormulaPrecioEnum.Markup);
+            _pvNormal = CalculadoraService.CalcularPrecioVenta(Producto.PrecioCompra, Producto.Margen, FormulaPrecioEnum.Normal);
             _benNormal = CalculadoraService.CalcularBeneficio(Producto.PrecioCompra, _pvNormal);
 
             // Only the gross-margin formula is guarded. At 100% or more the calculator may fail or
@@ -372,7 +372,7 @@ namespace RENMETIA.Desktop.Components.Modals
             // Markup has no such limit, which is why the field allows up to 1000%.
             try
             {
-                _pvContable = CalculadoraService.CalcularPrecioVenta(Producto.PrecioCompra, Producto.Margen, FormulaPrecioEnum.GrossMargin);
+                _pvContable = CalculadoraService.CalcularPrecioVenta(Producto.PrecioCompra, Producto.Margen, FormulaPrecioEnum.Contabilidad);
                 _benContable = CalculadoraService.CalcularBeneficio(Producto.PrecioCompra, _pvContable);
             }
             catch

@@ -502,8 +502,8 @@ public class CatalogoPage : Microsoft.AspNetCore.Components.ComponentBase
             // Inactive categories are included so the filter can still offer them. Products are
             // loaded active-only, so the table never lists inactive products even though the
             // status column can show "Inactivo".
-            _categorias = await CatalogoService.ObtenerCategoriasAsync(incluirInactivas: true);
-            _todosLosProductos = await CatalogoService.ObtenerProductosAsync(incluirInactivos: false);
+            _categorias = await CatalogoService.ObtenerCategoriasAsync(soloActivas: false);
+            _todosLosProductos = await CatalogoService.ObtenerProductosAsync(soloActivos: true);
             Filtrar();
         }
         catch (Exception ex)

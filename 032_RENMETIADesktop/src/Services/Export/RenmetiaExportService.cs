@@ -9,7 +9,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using RENMETIA.Desktop.Services.Export.Interfaces;
 
 namespace RENMETIA.Desktop.Services.Export;
 
