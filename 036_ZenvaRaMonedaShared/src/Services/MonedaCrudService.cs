@@ -10,10 +10,12 @@ namespace ZenvaRa.Moneda.Shared.Services;
 public class MonedaCrudService : IMonedaCrudService
 {
     private readonly IMonedaRepository _repo;
+    private readonly IEnumerable<IMonedaBaseRefreshListener> _listeners;
 
-    public MonedaCrudService(IMonedaRepository repo)
+    public MonedaCrudService(IMonedaRepository repo, IEnumerable<IMonedaBaseRefreshListener> listeners)
     {
         _repo = repo;
+        _listeners = listeners;
     }
 
     public async Task<List<MonedaDto>> ObtenerAsync(CancellationToken ct = default)
@@ -101,6 +103,9 @@ public class MonedaCrudService : IMonedaCrudService
         moneda.Estado = true;
 
         await _repo.ActualizarAsync(moneda, ct);
+
+        foreach (var listener in _listeners)
+            await listener.RefrescarAsync();
     }
 
     public async Task ActualizarTasaCambioAsync(
