@@ -62,6 +62,8 @@ public class MonedaCrudService : IMonedaCrudService
         }
 
         await _repo.CrearAsync(nueva, ct);
+        if (nueva.EsMonedaBase)
+            await NotificarMonedaBaseAsync();
         return Mapear(nueva);
     }
 
@@ -84,6 +86,8 @@ public class MonedaCrudService : IMonedaCrudService
         moneda.Estado = dto.Estado;
 
         await _repo.ActualizarAsync(moneda, ct);
+        if (moneda.EsMonedaBase)
+            await NotificarMonedaBaseAsync();
         return Mapear(moneda);
     }
 
@@ -103,9 +107,7 @@ public class MonedaCrudService : IMonedaCrudService
         moneda.Estado = true;
 
         await _repo.ActualizarAsync(moneda, ct);
-
-        foreach (var listener in _listeners)
-            await listener.RefrescarAsync();
+        await NotificarMonedaBaseAsync();
     }
 
     public async Task ActualizarTasaCambioAsync(
@@ -183,6 +185,15 @@ public class MonedaCrudService : IMonedaCrudService
         }
 
         return true;
+    }
+
+    /// <summary>
+    /// Lets the host reload its cached base currency (OBBETIX registers its currency state).
+    /// </summary>
+    private async Task NotificarMonedaBaseAsync()
+    {
+        foreach (var listener in _listeners)
+            await listener.RefrescarAsync();
     }
 
     private async Task DesmarcarBaseAsync(CancellationToken ct)

@@ -53,13 +53,14 @@ public class ConversorMonedaTests : IDisposable
 
         await crud.CrearAsync(new CrearMonedaDto { Codigo = "USD", Nombre = "Dólar", EsMonedaBase = true });
         var eur = await crud.CrearAsync(new CrearMonedaDto { Codigo = "EUR", Nombre = "Euro", TasaCambio = 0.9m, OrdenVisual = 2 });
+        var avisosPrevios = _listener.Llamadas;
         await crud.EstablecerMonedaBaseAsync(eur.IdMoneda);
 
         var monedas = await crud.ObtenerAsync();
         var baseActual = Assert.Single(monedas, m => m.EsMonedaBase);
         Assert.Equal("EUR", baseActual.Codigo);
         Assert.Equal(1m, baseActual.TasaCambio);
-        Assert.Equal(1, _listener.Llamadas);
+        Assert.Equal(avisosPrevios + 1, _listener.Llamadas);
         Assert.Equal("EUR", (await scope.ServiceProvider.GetRequiredService<IConversorMoneda>().ObtenerMonedaBaseAsync()).Codigo);
     }
 
