@@ -58,5 +58,6 @@ public enum EstadoDeclaracionFiscal
     Borrador,
     Presentada,
     Pagada,
-    Anulada
+    Anulada,
+    SaldoAFavor
 }

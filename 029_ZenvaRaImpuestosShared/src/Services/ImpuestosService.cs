@@ -306,7 +306,7 @@ public class ImpuestosService : IImpuestosService
                 detallesFinanzas.Add(new DetalleMovimiento
                 {
                     IdCuentaFinanciera = request.IdCuentaPasivoDebitoFiscal,
-                    TipoLinea = TipoLineaContable.Debe, // Salda el Pasivo de IVA por Pagar
+                    TipoLinea = TipoLineaContable.DEBE, // Salda el Pasivo de IVA por Pagar
                     Monto = request.DebitoFiscalTotal,
                     Moneda = "USD",
                     TasaCambio = 1.0m
@@ -319,7 +319,7 @@ public class ImpuestosService : IImpuestosService
                     detallesFinanzas.Add(new DetalleMovimiento
                     {
                         IdCuentaFinanciera = request.IdCuentaActivoCreditoFiscal,
-                        TipoLinea = TipoLineaContable.Haber, // Crédito Fiscal Soportado (Activo disminuye)
+                        TipoLinea = TipoLineaContable.HABER, // Crédito Fiscal Soportado (Activo disminuye)
                         Monto = request.CreditoFiscalTotal,
                         Moneda = "USD",
                         TasaCambio = 1.0m
@@ -331,7 +331,7 @@ public class ImpuestosService : IImpuestosService
                     detallesFinanzas.Add(new DetalleMovimiento
                     {
                         IdCuentaFinanciera = request.IdCuentaActivoRemanenteAnterior,
-                        TipoLinea = TipoLineaContable.Haber, // Remanente de IVA a favor liquidado (Activo disminuye)
+                        TipoLinea = TipoLineaContable.HABER, // Remanente de IVA a favor liquidado (Activo disminuye)
                         Monto = request.RemanenteCreditoPeriodoAnterior,
                         Moneda = "USD",
                         TasaCambio = 1.0m
@@ -343,7 +343,7 @@ public class ImpuestosService : IImpuestosService
                     detallesFinanzas.Add(new DetalleMovimiento
                     {
                         IdCuentaFinanciera = request.IdCuentaActivoRetencionesSoportadas,
-                        TipoLinea = TipoLineaContable.Haber, // Retenciones soportadas sufridas (Activo disminuye)
+                        TipoLinea = TipoLineaContable.HABER, // Retenciones soportadas sufridas (Activo disminuye)
                         Monto = request.RetencionesSoportadasPeriodo,
                         Moneda = "USD",
                         TasaCambio = 1.0m
@@ -354,7 +354,7 @@ public class ImpuestosService : IImpuestosService
                 detallesFinanzas.Add(new DetalleMovimiento
                 {
                     IdCuentaFinanciera = request.IdCuentaPasivoImpuestoPorPagarOBanco,
-                    TipoLinea = TipoLineaContable.Haber, // Aumento del pasivo con el fisco o crédito de banco
+                    TipoLinea = TipoLineaContable.HABER, // Aumento del pasivo con el fisco o crédito de banco
                     Monto = saldoAPagar,
                     Moneda = "USD",
                     TasaCambio = 1.0m
@@ -371,7 +371,7 @@ public class ImpuestosService : IImpuestosService
                     detallesFinanzas.Add(new DetalleMovimiento
                     {
                         IdCuentaFinanciera = request.IdCuentaPasivoDebitoFiscal,
-                        TipoLinea = TipoLineaContable.Debe, // Salda el Pasivo de Débito
+                        TipoLinea = TipoLineaContable.DEBE, // Salda el Pasivo de Débito
                         Monto = request.DebitoFiscalTotal,
                         Moneda = "USD",
                         TasaCambio = 1.0m
@@ -383,7 +383,7 @@ public class ImpuestosService : IImpuestosService
                     detallesFinanzas.Add(new DetalleMovimiento
                     {
                         IdCuentaFinanciera = request.IdCuentaActivoRemanenteSiguiente,
-                        TipoLinea = TipoLineaContable.Debe, // Registra el activo de IVA a favor remanente
+                        TipoLinea = TipoLineaContable.DEBE, // Registra el activo de IVA a favor remanente
                         Monto = saldoAFavorNuevo,
                         Moneda = "USD",
                         TasaCambio = 1.0m
@@ -395,7 +395,7 @@ public class ImpuestosService : IImpuestosService
                     detallesFinanzas.Add(new DetalleMovimiento
                     {
                         IdCuentaFinanciera = request.IdCuentaActivoCreditoFiscal,
-                        TipoLinea = TipoLineaContable.Haber, // Liquidar Crédito Absorbido
+                        TipoLinea = TipoLineaContable.HABER, // Liquidar Crédito Absorbido
                         Monto = request.CreditoFiscalTotal,
                         Moneda = "USD",
                         TasaCambio = 1.0m
@@ -407,7 +407,7 @@ public class ImpuestosService : IImpuestosService
                     detallesFinanzas.Add(new DetalleMovimiento
                     {
                         IdCuentaFinanciera = request.IdCuentaActivoRemanenteAnterior,
-                        TipoLinea = TipoLineaContable.Haber,
+                        TipoLinea = TipoLineaContable.HABER,
                         Monto = request.RemanenteCreditoPeriodoAnterior,
                         Moneda = "USD",
                         TasaCambio = 1.0m
@@ -419,7 +419,7 @@ public class ImpuestosService : IImpuestosService
                     detallesFinanzas.Add(new DetalleMovimiento
                     {
                         IdCuentaFinanciera = request.IdCuentaActivoRetencionesSoportadas,
-                        TipoLinea = TipoLineaContable.Haber,
+                        TipoLinea = TipoLineaContable.HABER,
                         Monto = request.RetencionesSoportadasPeriodo,
                         Moneda = "USD",
                         TasaCambio = 1.0m
@@ -435,8 +435,8 @@ public class ImpuestosService : IImpuestosService
                 {
                     Fecha = DateTime.UtcNow,
                     Descripcion = $"Liquidación Declaración {request.TipoImpuesto} Período {periodoNormalizado:yyyy-MM}",
-                    TipoMovimiento = TipoMovimientoFinanciero.Egreso,
-                    ModuloOrigen = ModuloOrigen.FiscalidadVenezolana,
+                    TipoMovimiento = TipoMovimientoFinanciero.EGRESO,
+                    ModuloOrigen = ModuloOrigen.IMPUESTO,
                     ReferenciaId = (periodoNormalizado.Year * 100) + periodoNormalizado.Month,
                     IdUsuario = (int)request.IdUsuario,
                     Detalles = detallesFinanzas
@@ -488,8 +488,8 @@ public class ImpuestosService : IImpuestosService
             {
                 Fecha = DateTime.UtcNow,
                 Descripcion = $"Entero {request.TipoRetencion} al Fisco Período {request.PeriodoFecha:yyyy-MM} (Ref: {request.ReferenciaBancaria})",
-                TipoMovimiento = TipoMovimientoFinanciero.Ingreso,
-                ModuloOrigen = ModuloOrigen.FiscalidadVenezolana,
+                TipoMovimiento = TipoMovimientoFinanciero.INGRESO,
+                ModuloOrigen = ModuloOrigen.IMPUESTO,
                 ReferenciaId = (request.PeriodoFecha.Year * 100) + request.PeriodoFecha.Month,
                 IdUsuario = (int)request.IdUsuario,
                 Detalles = new List<DetalleMovimiento>
@@ -500,7 +500,7 @@ public class ImpuestosService : IImpuestosService
                         // the withholding liability is debited and the treasury account is
                         // credited.
                         IdCuentaFinanciera = request.IdCuentaPasivoRetenciones,
-                        TipoLinea = TipoLineaContable.Debe, // Salda el Pasivo acumulado en SEDAT
+                        TipoLinea = TipoLineaContable.DEBE, // Salda el Pasivo acumulado en SEDAT
                         Monto = acumulado,
                         Moneda = "USD",
                         TasaCambio = 1.0m
@@ -508,7 +508,7 @@ public class ImpuestosService : IImpuestosService
                     new()
                     {
                         IdCuentaFinanciera = request.IdCuentaBancariaTesoreria,
-                        TipoLinea = TipoLineaContable.Haber, // Crédito a Banco de salida
+                        TipoLinea = TipoLineaContable.HABER, // Crédito a Banco de salida
                         Monto = acumulado,
                         Moneda = "USD",
                         TasaCambio = 1.0m
@@ -539,17 +539,17 @@ public class ImpuestosService : IImpuestosService
         // Both ledgers normalize the date to the first of the month. Their totals are plain sums
         // over the period's rows, so an empty period yields zeros and no rows.
         var periodoNormalizado = new DateTime(periodoFecha.Year, periodoFecha.Month, 1);
-        var registros = await _repository.GetLibroFiscalAsync(idEmpresa, periodoNormalizado, esVentas: true);
+        var registros = await _repository.GetLibroFiscalAsync(idEmpresa, periodoNormalizado, esLibroVentas: true);
 
         return new Dtos.LibroFiscalDto(
             IdEmpresa: idEmpresa,
-            Periodo: periodoNormalizado,
-            EsVentas: true,
-            TotalVentasGravadas: registros.Sum(r => r.TotalDocumento),
-            TotalVentasExentas: registros.Sum(r => r.MontoExento),
+            PeriodoFecha: periodoNormalizado,
+            EsLibroVentas: true,
+            TotalVentasOCompras: registros.Sum(r => r.TotalDocumento),
+            TotalExento: registros.Sum(r => r.MontoExento),
             TotalBaseImponible: registros.Sum(r => r.BaseImponible),
-            TotalImpuesto: registros.Sum(r => r.MontoIva),
-            TotalRetencionesDelPeriodo: registros.Sum(r => r.IvaRetenido),
+            TotalIva: registros.Sum(r => r.MontoIva),
+            TotalIvaRetenido: registros.Sum(r => r.IvaRetenido),
             Renglones: registros.Select(MapToRenglonDto).ToList()
         );
     }
@@ -557,17 +557,17 @@ public class ImpuestosService : IImpuestosService
     public async Task<Dtos.LibroFiscalDto> GenerarLibroComprasAsync(Guid idEmpresa, DateTime periodoFecha)
     {
         var periodoNormalizado = new DateTime(periodoFecha.Year, periodoFecha.Month, 1);
-        var registros = await _repository.GetLibroFiscalAsync(idEmpresa, periodoNormalizado, esVentas: false);
+        var registros = await _repository.GetLibroFiscalAsync(idEmpresa, periodoNormalizado, esLibroVentas: false);
 
         return new Dtos.LibroFiscalDto(
             IdEmpresa: idEmpresa,
-            Periodo: periodoNormalizado,
-            EsVentas: false,
-            TotalVentasGravadas: registros.Sum(r => r.TotalDocumento),
-            TotalVentasExentas: registros.Sum(r => r.MontoExento),
+            PeriodoFecha: periodoNormalizado,
+            EsLibroVentas: false,
+            TotalVentasOCompras: registros.Sum(r => r.TotalDocumento),
+            TotalExento: registros.Sum(r => r.MontoExento),
             TotalBaseImponible: registros.Sum(r => r.BaseImponible),
-            TotalImpuesto: registros.Sum(r => r.MontoIva),
-            TotalRetencionesDelPeriodo: registros.Sum(r => r.IvaRetenido),
+            TotalIva: registros.Sum(r => r.MontoIva),
+            TotalIvaRetenido: registros.Sum(r => r.IvaRetenido),
             Renglones: registros.Select(MapToRenglonDto).ToList()
         );
     }

@@ -19,7 +19,7 @@ public partial class ModalEnterarRetenciones : ComponentBase
     /// The period defaults to the first day of the current month.
     /// </summary>
     private DateTime? _periodoFecha = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
-    private TipoRetencionFiscal _tipoRetencion = TipoRetencionFiscal.RetencionesIva;
+    private TipoRetencionFiscal _tipoRetencion = TipoRetencionFiscal.IVA;
     private int _idPasivoRetenciones = 201;
     private int _idCuentaBanco = 101;
     private string _referencia = $"PAGO-FISCO-{DateTime.Today:yyyyMMdd}";
@@ -42,11 +42,11 @@ public partial class ModalEnterarRetenciones : ComponentBase
             var request = new EnterarRetencionesAcumuladasRequest(
                 IdEmpresa: IdEmpresa,
                 PeriodoFecha: _periodoFecha ?? DateTime.UtcNow,
-                Tipo: _tipoRetencion,
-                IdPasivoRetenciones: _idPasivoRetenciones,
-                IdCuentaBanco: _idCuentaBanco,
-                Referencia: _referencia,
-                IdTenant: 1L
+                TipoRetencion: _tipoRetencion,
+                IdCuentaPasivoRetenciones: _idPasivoRetenciones,
+                IdCuentaBancariaTesoreria: _idCuentaBanco,
+                ReferenciaBancaria: _referencia,
+                IdUsuario: 1L
             );
 
             // The entry id returned here is what the caller receives through DialogResult.Ok, and

@@ -92,7 +92,7 @@ public class ModalLiquidarPeriodo : ComponentBase
                     RenderOpcionImpuesto(select, 0, TipoImpuestoDeclaracion.IVA, "IVA (Débito vs Crédito)");
                     RenderOpcionImpuesto(select, 1, TipoImpuestoDeclaracion.ISLR, "ISLR / Rentas");
                     RenderOpcionImpuesto(select, 2, TipoImpuestoDeclaracion.RetencionesIVA, "Retenciones IVA");
-                    RenderOpcionImpuesto(select, 3, TipoImpuestoDeclaracion.IAE, "IAE Municipal");
+                    RenderOpcionImpuesto(select, 3, TipoImpuestoDeclaracion.IAE_Municipal, "IAE Municipal");
                 }));
                 item.CloseComponent();
             });
@@ -313,7 +313,7 @@ public class ModalLiquidarPeriodo : ComponentBase
                 _idActivoRetSoportadas,
                 _idPasivoPagarOBanco,
                 _idActivoRemanenteSig,
-                CreadoPor: 1L);
+                IdUsuario: 1L);
 
             // The dialog closes only after the service returns. The settlement result is handed
             // back to the caller as the dialog's result data.

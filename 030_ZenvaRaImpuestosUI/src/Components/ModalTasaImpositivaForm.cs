@@ -146,12 +146,12 @@ public class ModalTasaImpositivaForm : ComponentBase
                             select.CloseComponent();
 
                             select.OpenComponent<MudSelectItem<TipoTasaImpositiva>>(57);
-                            select.AddAttribute(58, "Value", TipoTasaImpositiva.RetencionISLR);
+                            select.AddAttribute(58, "Value", TipoTasaImpositiva.ISLR_Retencion);
                             select.AddAttribute(59, "ChildContent", (RenderFragment)(option => option.AddContent(60, "Retención ISLR")));
                             select.CloseComponent();
 
                             select.OpenComponent<MudSelectItem<TipoTasaImpositiva>>(61);
-                            select.AddAttribute(62, "Value", TipoTasaImpositiva.IAEMunicipal);
+                            select.AddAttribute(62, "Value", TipoTasaImpositiva.IAE_Municipal);
                             select.AddAttribute(63, "ChildContent", (RenderFragment)(option => option.AddContent(64, "IAE Municipal")));
                             select.CloseComponent();
 

@@ -22,7 +22,7 @@ public partial class ConfiguracionFiscalPage
     private string _razonSocial = "Mi Empresa Principal, C.A.";
     private string _direccion = "Av. Principal, Edificio Torre Corporativa, Piso 5";
 
-    private TipoContribuyente _tipoContribuyente = TipoContribuyente.ContribuyenteEspecial;
+    private TipoContribuyente _tipoContribuyente = TipoContribuyente.Especial;
     private CalendarioRetenciones _calendario = CalendarioRetenciones.Quincenal;
     private bool _esAgenteRetencion = true;
     private decimal _porcentajeRetencion = 75m;

@@ -197,8 +197,9 @@ public class DeclaracionesPage : ComponentBase
     {
         EstadoDeclaracionFiscal.Borrador => Chip("Borrador", Color.Default),
         EstadoDeclaracionFiscal.Presentada => Chip("Presentada", Color.Warning),
-        EstadoDeclaracionFiscal.Liquidada => Chip("Liquidada / Pagada", Color.Success),
+        EstadoDeclaracionFiscal.Pagada => Chip("Liquidada / Pagada", Color.Success),
         EstadoDeclaracionFiscal.Anulada => Chip("Anulada", Color.Error),
+        EstadoDeclaracionFiscal.SaldoAFavor => Chip("Saldo a Favor", Color.Info),
         _ => null
     };
 

@@ -451,7 +451,7 @@ public class RetencionesPage : ComponentBase
         _loading = true;
         try
         {
-            _comprobantes = await ImpuestosService.ObtenerComprobantesAsync(_idEmpresa, tipoOperacion: _filtroOperacion);
+            _comprobantes = await ImpuestosService.ObtenerComprobantesAsync(_idEmpresa, operacion: _filtroOperacion);
         }
         catch (Exception ex)
         {
