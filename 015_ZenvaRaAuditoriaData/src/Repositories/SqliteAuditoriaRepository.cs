@@ -165,10 +165,11 @@ public class SqliteAuditoriaRepository : IAuditoriaRepository
         var hashPrevioAncla = ultimoHashDeCorte?.HashActual ?? "GENESIS_ZENVARA_000000000000000000000000000000000000000000000000000000";
 
         // The anchor records the cutoff date and the purged count. Its hash and signature are
-        // computed with the same helper used for regular entries.
+        // computed with the same helper used for regular entries. Its IdLog sits below every
+        // existing one (0 for the first anchor), outside the verified chain, which starts at 1.
         var entradaAncla = new BitacoraAuditoria
         {
-            IdLog = (await _context.Bitacora.MaxAsync(x => (long?)x.IdLog, cancellationToken) ?? 0L) + 1,
+            IdLog = (await _context.Bitacora.MinAsync(x => (long?)x.IdLog, cancellationToken) ?? 1L) - 1,
             IdEmpresa = solicitud.IdEmpresa,
             FechaHoraUtc = DateTime.UtcNow,
             IdUsuario = "SYSTEM_ARCHIVER",

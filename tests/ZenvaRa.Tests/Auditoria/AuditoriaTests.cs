@@ -59,20 +59,23 @@ public class AuditoriaTests : IDisposable
     }
 
     [Fact]
-    public async Task Archivar_dos_empresas_agrega_un_ancla_con_id_propio_por_empresa()
+    public async Task Archivar_dos_veces_deja_anclas_propias_y_la_cadena_restante_integra()
     {
         using var scope = _proveedor.CreateScope();
         var servicio = scope.ServiceProvider.GetRequiredService<IAuditoriaService>();
-        Guid empresaA = Guid.NewGuid(), empresaB = Guid.NewGuid();
-        await servicio.RegistrarEventoAsync(Evento("F-1") with { IdEmpresa = empresaA });
-        await servicio.RegistrarEventoAsync(Evento("F-2") with { IdEmpresa = empresaB });
+        var db = scope.ServiceProvider.GetRequiredService<AuditoriaDbContext>();
+        foreach (var clave in new[] { "F-1", "F-2", "F-3" })
+            await servicio.RegistrarEventoAsync(Evento(clave));
+        var corte = new SolicitudArchivadoDto(new DateTime(2021, 1, 1, 0, 0, 0, DateTimeKind.Utc));
 
-        var corte = DateTime.UtcNow.AddMinutes(1);
-        await servicio.ArchivarLogsAntiguosAsync(new SolicitudArchivadoDto(corte, empresaA));
-        var segundo = await servicio.ArchivarLogsAntiguosAsync(new SolicitudArchivadoDto(corte, empresaB));
+        await db.Database.ExecuteSqlRawAsync("UPDATE BitacoraAuditoria SET FechaHoraUtc = '2020-01-01 00:00:00' WHERE IdLog = 1");
+        var primero = await servicio.ArchivarLogsAntiguosAsync(corte);
+        await db.Database.ExecuteSqlRawAsync("UPDATE BitacoraAuditoria SET FechaHoraUtc = '2020-01-01 00:00:00' WHERE IdLog = 2");
+        var segundo = await servicio.ArchivarLogsAntiguosAsync(corte);
 
-        Assert.Equal(1, segundo.RegistrosArchivados);
+        Assert.Equal((1, 1), (primero.RegistrosArchivados, segundo.RegistrosArchivados));
         var resto = await servicio.ConsultarBitacoraAsync(new ConsultaAuditoriaFilter());
         Assert.Equal(2, resto.Items.Count(x => x.TipoAccion == TipoAccionAuditoria.ArchiveAnchor));
+        Assert.True((await servicio.VerificarIntegridadCadenaAsync()).EsValida);
     }
 }
