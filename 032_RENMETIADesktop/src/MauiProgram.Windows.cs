@@ -108,6 +108,27 @@ public static class MauiProgram
                 // Creates tables only when the database does not exist yet; a schema change to an
                 // existing renmetia.db is not applied here.
                 db.Database.EnsureCreated();
+
+                // Moneda shares renmetia.db: it is migrated after EnsureCreated, which only creates
+                // tables on a database that has none, and seeded with a base currency when empty.
+                var monedaContext = scope.ServiceProvider.GetRequiredService<MonedaDbContext>();
+                monedaContext.Database.Migrate();
+                if (!monedaContext.Monedas.Any())
+                {
+                    monedaContext.Monedas.Add(new ZenvaRa.Moneda.Shared.Entities.Divisa
+                    {
+                        Codigo = "USD",
+                        Nombre = "Dólar estadounidense",
+                        Simbolo = "$",
+                        EsMonedaBase = true,
+                        TasaCambio = 1.0m,
+                        Decimales = 2,
+                        Estado = true,
+                        FechaUltimaActualizacion = DateTime.UtcNow,
+                        OrdenVisual = 1
+                    });
+                    monedaContext.SaveChanges();
+                }
             }
             catch (Exception ex)
             {
