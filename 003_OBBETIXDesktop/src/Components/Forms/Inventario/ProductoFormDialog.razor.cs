@@ -10,7 +10,6 @@ using OBBETIX.Desktop.Services.Storage;
 using OBBETIX.Desktop.Services.Inventario;
 using OBBETIX.StoreLogic.Entities.Seguridad;
 using ZenvaRa.Licensing.Servicios;
-using ZenvaRa.Licensing.Core;
 using ZenvaRa.UI.Shared.Components.Licensing;
 
 namespace OBBETIX.Desktop.Components.Forms.Inventario
