@@ -18,8 +18,6 @@ using ZenvaRa.Caja.Shared.Entities;
 using ZenvaRa.Moneda.Shared.DTOs;
 using ZenvaRa.Tesoreria.Shared.DTOs;
 using ZenvaRa.Terceros.Shared.DTOs;
-using ZenvaRa.UI.Shared.Logic;
-using ZenvaRa.UI.Shared.Services;
 using ZenvaRa.Licensing;
 
 namespace OBBETIX.Desktop.Components.Pages.Ventas;
