@@ -26,7 +26,7 @@ public class TesoreriaPermissionsProvider : IModuloPermisosProvider
     public const string Conciliacion_Ejecutar = "Tesoreria.Conciliacion.Ejecutar";
     public const string Conciliacion_Reversar = "Tesoreria.Conciliacion.Reversar";
 
-    public AreaModulo Area => AreaModulo.FinanzasAdm;
+    public AreaModulo Area => AreaModulo.Administracion;
     public string CodigoModulo => "TESORERIA";
     public string NombreModulo => "Tesorería & Conciliación Bancaria";
     public string IconoModulo => "AccountBalance";
@@ -48,12 +48,12 @@ public class TesoreriaPermissionsProvider : IModuloPermisosProvider
             // Movimientos de Tesorería
             new(Movimientos_Ver, CodigoModulo, "Movimientos de Tesorería", "Ver flujo y transferencias entre cuentas"),
             new(Movimientos_Registrar, CodigoModulo, "Movimientos de Tesorería", "Registrar transferencias y movimientos de fondos"),
-            new(Movimientos_Anular, CodigoModulo, "Movimientos de Tesorería", "Anular movimientos y transferencias de tesorería", EsCritico: true),
+            new(Movimientos_Anular, CodigoModulo, "Movimientos de Tesorería", "Anular movimientos y transferencias de tesorería", EsEspecial: true),
 
             // Conciliación Bancaria
             new(Conciliacion_Ver, CodigoModulo, "Conciliación Bancaria", "Consultar historial de conciliaciones bancarias"),
             new(Conciliacion_Ejecutar, CodigoModulo, "Conciliación Bancaria", "Cargar extractos y ejecutar conciliación de partidas"),
-            new(Conciliacion_Reversar, CodigoModulo, "Conciliación Bancaria", "Reversar o desconciliar períodos bancarios", EsCritico: true)
+            new(Conciliacion_Reversar, CodigoModulo, "Conciliación Bancaria", "Reversar o desconciliar períodos bancarios", EsEspecial: true)
         };
     }
 }

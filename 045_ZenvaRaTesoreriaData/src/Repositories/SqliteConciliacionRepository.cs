@@ -96,14 +96,14 @@ public class SqliteConciliacionRepository : IConciliacionRepository
             // above even though nothing is saved yet.
             extracto.LineasConciliadas = extracto.Lineas.Count(l => l.EstaConciliada);
             // A statement with TotalLineas 0 can never enter this path; with 3 of 3 lines it
-            // becomes Conciliado, with 1 of 3 ParcialmenteConciliado.
+            // becomes ConciliadoTotal, with 1 of 3 ConciliadoParcial.
             if (extracto.LineasConciliadas == extracto.TotalLineas)
             {
-                extracto.Estado = EstadoExtracto.Conciliado;
+                extracto.Estado = EstadoExtracto.ConciliadoTotal;
             }
             else if (extracto.LineasConciliadas > 0)
             {
-                extracto.Estado = EstadoExtracto.ParcialmenteConciliado;
+                extracto.Estado = EstadoExtracto.ConciliadoParcial;
             }
         }
 
@@ -147,16 +147,16 @@ public class SqliteConciliacionRepository : IConciliacionRepository
         if (extracto != null)
         {
             extracto.LineasConciliadas = extracto.Lineas.Count(l => l.EstaConciliada);
-            // Dropping to zero resets the statement to Importado; at 2 of 3 it becomes
-            // ParcialmenteConciliado. If the count still equals TotalLineas the status is left as
+            // Dropping to zero resets the statement to Pendiente; at 2 of 3 it becomes
+            // ConciliadoParcial. If the count still equals TotalLineas the status is left as
             // is.
             if (extracto.LineasConciliadas == 0)
             {
-                extracto.Estado = EstadoExtracto.Importado;
+                extracto.Estado = EstadoExtracto.Pendiente;
             }
             else if (extracto.LineasConciliadas < extracto.TotalLineas)
             {
-                extracto.Estado = EstadoExtracto.ParcialmenteConciliado;
+                extracto.Estado = EstadoExtracto.ConciliadoParcial;
             }
         }
 

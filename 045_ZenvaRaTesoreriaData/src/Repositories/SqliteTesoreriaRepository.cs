@@ -68,17 +68,17 @@ public class SqliteTesoreriaRepository : ITesoreriaRepository
         decimal saldo = 0;
         foreach (var mov in movimientos)
         {
-            // Ingreso and Cheque add, Pago and ISF subtract, and any other type is ignored.
-            // Example: Ingreso 100, Pago 30 and Cheque 10 give 80.
+            // Ingreso and Ajuste add, Egreso and ComisionBancaria subtract, and any other type is ignored.
+            // Example: Ingreso 100, Egreso 30 and Ajuste 10 give 80.
             if (mov.Tipo == TipoMovimientoTesoreria.Ingreso)
             {
                 saldo += mov.Monto;
             }
-            else if (mov.Tipo == TipoMovimientoTesoreria.Pago || mov.Tipo == TipoMovimientoTesoreria.ISF)
+            else if (mov.Tipo == TipoMovimientoTesoreria.Egreso || mov.Tipo == TipoMovimientoTesoreria.ComisionBancaria)
             {
                 saldo -= mov.Monto;
             }
-            else if (mov.Tipo == TipoMovimientoTesoreria.Cheque) // Cheque puede ser ingreso o egreso, pero lo asumimos ingreso por convención temporal
+            else if (mov.Tipo == TipoMovimientoTesoreria.Ajuste) // Ajuste puede ser ingreso o egreso, pero lo asumimos ingreso por convención temporal
             {
                 saldo += mov.Monto;
             }

@@ -113,8 +113,8 @@ public class ConciliacionBancariaService : IConciliacionBancariaService
         var lineasPendientes = await _conciliacionRepo.ObtenerLineasExtractoAsync(idExtracto, true, cancellationToken);
         var movimientos = await _tesoreriaRepo.ObtenerMovimientosAsync(
             idCuenta: extracto.IdCuenta,
-            fechaDesde: extracto.FechaDesde.AddDays(-5), // Tolerancia de 5 días
-            fechaHasta: extracto.FechaHasta.AddDays(5),
+            desde: extracto.FechaDesde.AddDays(-5), // Tolerancia de 5 días
+            hasta: extracto.FechaHasta.AddDays(5),
             true,
             cancellationToken: cancellationToken);
 
@@ -154,11 +154,11 @@ public class ConciliacionBancariaService : IConciliacionBancariaService
 
         // Always reports success. Lines left without a match count as still pending.
         return new ResultadoConciliacionDto(
-            esExitoso: true,
-            totalLineasProcesadas: lineasPendientes.Count,
-            lineasConciliadas: conciliadas,
-            lineasPendientes: lineasPendientes.Count - conciliadas,
-            mensaje: $"Se conciliarion exitosamente {conciliadas} de {lineasPendientes.Count} líneas.");
+            Exitoso: true,
+            TotalLineas: lineasPendientes.Count,
+            LineasConciliadasAutomaticamente: conciliadas,
+            LineasPendientes: lineasPendientes.Count - conciliadas,
+            Mensaje: $"Se conciliarion exitosamente {conciliadas} de {lineasPendientes.Count} líneas.");
     }
 
     /// <summary>

@@ -304,7 +304,7 @@ public class TesoreriaService : ITesoreriaService
             {
                 // The credit carries the full outflow including the fee, balancing the destination
                 // debit plus the fee debit in base value.
-                TipoLinea = TipoLineaContable.Credito,
+                TipoLinea = TipoLineaContable.HABER,
                 IdCuentaFinanciera = origen.IdCuentaFinanciera,
                 IdFormaPago = 1,
                 Monto = totalEgreso,
@@ -314,7 +314,7 @@ public class TesoreriaService : ITesoreriaService
             // Línea 2: Débito/Entrada a cuenta destino (Monto Destino exacto)
             new DetalleMovimiento
             {
-                TipoLinea = TipoLineaContable.Debito,
+                TipoLinea = TipoLineaContable.DEBE,
                 IdCuentaFinanciera = destino.IdCuentaFinanciera,
                 IdFormaPago = 1,
                 Monto = montoDestino,
@@ -332,7 +332,7 @@ public class TesoreriaService : ITesoreriaService
 
             detallesAsiento.Add(new DetalleMovimiento
             {
-                TipoLinea = TipoLineaContable.Debito,
+                TipoLinea = TipoLineaContable.DEBE,
                 IdCuentaFinanciera = idCuentaComision,
                 IdFormaPago = 1,
                 Monto = dto.ComisionBancaria,
@@ -345,8 +345,8 @@ public class TesoreriaService : ITesoreriaService
         {
             IdUsuario = 1,
             Fecha = fechaOperacion,
-            TipoMovimiento = TipoMovimientoFinanciero.Transferencia,
-            ModuloOrigen = ModuloOrigen.TESORERIA,
+            TipoMovimiento = TipoMovimientoFinanciero.NEUTRAL,
+            ModuloOrigen = ModuloOrigen.TRANSFERENCIA_INTERNA,
             ReferenciaId = (int)origen.IdCuenta,
             Descripcion = $"{dto.Concepto} ({origen.Banco} -> {destino.Banco})",
             Detalles = detallesAsiento
@@ -405,7 +405,7 @@ public class TesoreriaService : ITesoreriaService
         {
             // The reversal is keyed by module and account id, matching the ReferenciaId set on
             // transfers, not by the movement's own Finanzas id.
-            await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.TESORERIA, (int)mov.IdCuenta, cancellationToken);
+            await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.TRANSFERENCIA_INTERNA, (int)mov.IdCuenta, cancellationToken);
         }
 
         return await _repository.AnularMovimientoAsync(idMovimiento, cancellationToken);

@@ -24,12 +24,12 @@ public class ModalCrearCuentaBancaria : ComponentBase
     /// </summary>
     private static readonly (TipoCuentaBancaria Valor, string Texto)[] TiposCuenta =
     {
-        (TipoCuentaBancaria.CuentaCorriente, "Cuenta Corriente"),
-        (TipoCuentaBancaria.CuentaAhorro, "Cuenta de Ahorros"),
+        (TipoCuentaBancaria.Corriente, "Cuenta Corriente"),
+        (TipoCuentaBancaria.Ahorros, "Cuenta de Ahorros"),
         (TipoCuentaBancaria.BilleteraDigital, "Billetera Digital / Fintech"),
         (TipoCuentaBancaria.PasarelaPago, "Pasarela de Pago"),
         (TipoCuentaBancaria.PuntoDeVenta, "Punto de Venta (POS)"),
-        (TipoCuentaBancaria.CajaGeneral, "Caja General / Efectivo Empresa (Bóveda)")
+        (TipoCuentaBancaria.FondoFijo, "Caja General / Efectivo Empresa (Bóveda)")
     };
 
     [CascadingParameter]
@@ -47,7 +47,7 @@ public class ModalCrearCuentaBancaria : ComponentBase
     private List<MonedaDto> _monedasDisponibles = new();
     
     private string _banco = "";
-    private TipoCuentaBancaria _tipoCuenta = TipoCuentaBancaria.CuentaCorriente;
+    private TipoCuentaBancaria _tipoCuenta = TipoCuentaBancaria.Corriente;
     private string _numeroCuenta = "";
     private string _titular = "";
     private string _monedaCodigo = "USD";
@@ -326,7 +326,7 @@ public class ModalCrearCuentaBancaria : ComponentBase
                     Titular: _titular.Trim(),
                     PermiteSobregiro: _permiteSobregiro,
                     LimiteSobregiro: _limiteSobregiro,
-                    Activa: true,
+                    Activo: true,
                     MonedaCodigo: _monedaCodigo.Trim().ToUpperInvariant());
                 
                 MudDialog.Close(DialogResult.Ok(dto));
@@ -334,7 +334,7 @@ public class ModalCrearCuentaBancaria : ComponentBase
             else
             {
                 var dto = new CrearCuentaBancariaDto(
-                    IdCuenta: null,
+                    IdEmpresa: null,
                     Banco: _banco.Trim(),
                     TipoCuenta: _tipoCuenta,
                     NumeroCuenta: _numeroCuenta.Trim(),

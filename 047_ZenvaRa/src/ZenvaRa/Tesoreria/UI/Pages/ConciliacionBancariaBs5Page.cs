@@ -25,7 +25,7 @@ public partial class ConciliacionBancariaBs5Page : ComponentBase
 
     protected override async Task OnInitializedAsync()
     {
-        var cuentasResult = await TesoreriaService.ObtenerCuentasAsync(activa: true);
+        var cuentasResult = await TesoreriaService.ObtenerCuentasAsync(soloActivas: true);
         _cuentas = cuentasResult.ToList();
 
         if (_cuentas.Any())

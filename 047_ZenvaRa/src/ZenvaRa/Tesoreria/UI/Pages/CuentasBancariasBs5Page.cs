@@ -99,7 +99,7 @@ namespace ZenvaRa.Tesoreria.UI.Pages
             builder.OpenElement(9, "div");
             builder.AddAttribute(10, "class", "d-flex flex-wrap align-items-center gap-2");
             builder.AddMarkupContent(11, """<a href="/tesoreria/conciliacion-bs5" class="btn btn-outline-secondary btn-sm d-flex align-items-center gap-1 shadow-sm"><i class="bi bi-file-earmark-check"></i> <span>Conciliación BS5</span></a>""");
-            builder.AddMarkupContent(12, """<a href="/tesoreria/cuentas" class="btn btn-outline-dark btn-sm d-flex align-items-center gap-1 shadow-sm" title="Ir a versión MudBlazor original"><i class="bi bi-arrow-left-right"></i> <span>Ver MudBlazor</span></a>""");
+            builder.AddMarkupContent(12, """<a href="/tesoreria/cuentas-bs5" class="btn btn-outline-dark btn-sm d-flex align-items-center gap-1 shadow-sm" title="Ir a versión MudBlazor original"><i class="bi bi-arrow-left-right"></i> <span>Ver MudBlazor</span></a>""");
             builder.OpenElement(13, "button");
             builder.AddAttribute(14, "class", "btn btn-outline-primary btn-sm d-flex align-items-center gap-1 shadow-sm");
             builder.AddAttribute(15, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AbrirModalTransferencia));
@@ -755,11 +755,11 @@ namespace ZenvaRa.Tesoreria.UI.Pages
                 builder.AddAttribute(388, "onchange", EventCallback.Factory.CreateBinder(this, (TipoCuentaBancaria valor) => _formTipoCuenta = valor, _formTipoCuenta));
                 builder.SetUpdatesAttributeName("value");
                 builder.OpenElement(389, "option");
-                builder.AddAttribute(390, "value", TipoCuentaBancaria.CorrienteNacional);
+                builder.AddAttribute(390, "value", TipoCuentaBancaria.Corriente);
                 builder.AddContent(391, "Cuenta Corriente");
                 builder.CloseElement();
                 builder.OpenElement(392, "option");
-                builder.AddAttribute(393, "value", TipoCuentaBancaria.Ahorro);
+                builder.AddAttribute(393, "value", TipoCuentaBancaria.Ahorros);
                 builder.AddContent(394, "Cuenta de Ahorros");
                 builder.CloseElement();
                 builder.OpenElement(395, "option");
@@ -771,11 +771,11 @@ namespace ZenvaRa.Tesoreria.UI.Pages
                 builder.AddContent(400, "Pasarela de Pago");
                 builder.CloseElement();
                 builder.OpenElement(401, "option");
-                builder.AddAttribute(402, "value", TipoCuentaBancaria.PuntoVenta);
+                builder.AddAttribute(402, "value", TipoCuentaBancaria.PuntoDeVenta);
                 builder.AddContent(403, "Punto de Venta (POS)");
                 builder.CloseElement();
                 builder.OpenElement(404, "option");
-                builder.AddAttribute(405, "value", TipoCuentaBancaria.EfectivoCaja);
+                builder.AddAttribute(405, "value", TipoCuentaBancaria.FondoFijo);
                 builder.AddContent(406, "Caja General / Bóveda");
                 builder.CloseElement();
                 builder.CloseElement();
@@ -1432,7 +1432,7 @@ namespace ZenvaRa.Tesoreria.UI.Pages
             _esEdicion = false;
             _cuentaEditandoId = 0;
             _formBanco = "";
-            _formTipoCuenta = TipoCuentaBancaria.CorrienteNacional;
+            _formTipoCuenta = TipoCuentaBancaria.Corriente;
             _formNumeroCuenta = "";
             _formTitular = "";
             // New accounts default to the base currency of the loaded catalog, or to "USD" if none
@@ -1484,7 +1484,7 @@ namespace ZenvaRa.Tesoreria.UI.Pages
                         Titular: _formTitular.Trim(),
                         PermiteSobregiro: _formPermiteSobregiro,
                         LimiteSobregiro: _formLimiteSobregiro,
-                        Activa: true,
+                        Activo: true,
                         MonedaCodigo: _formMonedaCodigo.Trim().ToUpperInvariant()
                     );
                     await TesoreriaService.ActualizarCuentaAsync(_cuentaEditandoId, dto);
@@ -1697,11 +1697,10 @@ namespace ZenvaRa.Tesoreria.UI.Pages
                     IdCuentaDestino: _transfIdDestino,
                     Monto: _transfMonto,
                     ComisionBancaria: _transfComision,
-                    IdTipoMovimiento: null,
-                    ReferenciaBancaria: _transfReferencia,
+                    Referencia: _transfReferencia,
                     Concepto: _transfConcepto,
-                    FechaOperacion: null,
-                    TasaCambio: tasaEjecutar,
+                    Fecha: null,
+                    TasaCambioManual: tasaEjecutar,
                     MontoDestino: montoDestEjecutar
                 );
                 await TesoreriaService.TransferirFondosAsync(dto);
@@ -1752,12 +1751,12 @@ namespace ZenvaRa.Tesoreria.UI.Pages
         {
             return tipo switch
             {
-                TipoCuentaBancaria.CorrienteNacional => "bi-bank",
-                TipoCuentaBancaria.Ahorro => "bi-piggy-bank",
+                TipoCuentaBancaria.Corriente => "bi-bank",
+                TipoCuentaBancaria.Ahorros => "bi-piggy-bank",
                 TipoCuentaBancaria.BilleteraDigital => "bi-wallet2",
                 TipoCuentaBancaria.PasarelaPago => "bi-credit-card-2-front",
-                TipoCuentaBancaria.PuntoVenta => "bi-calculator",
-                TipoCuentaBancaria.EfectivoCaja => "bi-cash-coin",
+                TipoCuentaBancaria.PuntoDeVenta => "bi-calculator",
+                TipoCuentaBancaria.FondoFijo => "bi-cash-coin",
                 _ => "bi-currency-dollar"
             };
         }

@@ -1,0 +1,96 @@
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using ZenvaRa.Finanzas.Data;
+using ZenvaRa.Finanzas.Shared;
+using ZenvaRa.Finanzas.Shared.Enums;
+using ZenvaRa.Moneda.Shared;
+using ZenvaRa.Moneda.Shared.Ports;
+using ZenvaRa.Tesoreria.Data;
+using ZenvaRa.Tesoreria.Data.Data;
+using ZenvaRa.Tesoreria.Shared;
+using ZenvaRa.Tesoreria.Shared.DTOs;
+using ZenvaRa.Tesoreria.Shared.Entities;
+using ZenvaRa.Tesoreria.Shared.Enums;
+using ZenvaRa.Tesoreria.Shared.Ports;
+using ZenvaRa.Tests.Finanzas;
+
+namespace ZenvaRa.Tests.Tesoreria;
+
+public class TesoreriaTests : IAsyncLifetime
+{
+    private readonly SqliteConnection _conexion = new("Data Source=:memory:");
+    private ServiceProvider _proveedor = null!;
+
+    public async Task InitializeAsync()
+    {
+        await _conexion.OpenAsync();
+        var services = new ServiceCollection();
+        services.AddFinanzasData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Finanzas")));
+        services.AddFinanzas();
+        services.AddMoneda();
+        services.AddScoped<IMonedaRepository, MonedaBaseFija>();
+        services.AddTesoreriaData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Tesoreria")));
+        services.AddTesoreria();
+        _proveedor = services.BuildServiceProvider();
+        using var scope = _proveedor.CreateScope();
+        await scope.ServiceProvider.GetRequiredService<FinanzasDbContext>().Database.MigrateAsync();
+        var db = scope.ServiceProvider.GetRequiredService<TesoreriaDbContext>();
+        await db.Database.MigrateAsync();
+        Assert.False(db.Database.HasPendingModelChanges());
+    }
+
+    public async Task DisposeAsync()
+    {
+        await _proveedor.DisposeAsync();
+        await _conexion.DisposeAsync();
+    }
+
+    private static async Task<(long Caja, long Banco)> CrearCuentasConSaldoAsync(IServiceProvider sp, decimal saldoCaja)
+    {
+        var servicio = sp.GetRequiredService<ITesoreriaService>();
+        var caja = await servicio.CrearCuentaAsync(new CrearCuentaBancariaDto(null, "Caja General", TipoCuentaBancaria.FondoFijo, "EF-1", "Empresa", "USD", false, 0m, 1));
+        var banco = await servicio.CrearCuentaAsync(new CrearCuentaBancariaDto(null, "Banco Uno", TipoCuentaBancaria.Corriente, "0102-1", "Empresa", "USD", false, 0m, 2));
+        await sp.GetRequiredService<ITesoreriaRepository>().RegistrarMovimientoAsync(new MovimientoTesoreria
+        {
+            IdCuenta = caja.IdCuenta, Tipo = TipoMovimientoTesoreria.Ingreso, Monto = saldoCaja, MontoBase = saldoCaja, Concepto = "Apertura"
+        });
+        return (caja.IdCuenta, banco.IdCuenta);
+    }
+
+    [Fact]
+    public async Task Transferir_mueve_el_dinero_entre_cuentas_y_asienta_la_comision()
+    {
+        using var scope = _proveedor.CreateScope();
+        var sp = scope.ServiceProvider;
+        var (caja, banco) = await CrearCuentasConSaldoAsync(sp, 500m);
+        var servicio = sp.GetRequiredService<ITesoreriaService>();
+
+        var (origen, destino) = await servicio.TransferirFondosAsync(new TransferenciaFondosDto(caja, banco, 200m, ComisionBancaria: 5m));
+
+        Assert.Equal(TipoMovimientoTesoreria.Egreso, origen.Tipo);
+        Assert.Equal(295m, await servicio.ObtenerSaldoCalculadoAsync(caja));
+        Assert.Equal(200m, await servicio.ObtenerSaldoCalculadoAsync(banco));
+
+        var asiento = await sp.GetRequiredService<FinanzasDbContext>().MovimientosFinancieros
+            .Include(m => m.Detalles).SingleAsync(m => m.IdMovimiento == destino.IdMovimientoFinanzasRef);
+        Assert.Equal(ModuloOrigen.TRANSFERENCIA_INTERNA, asiento.ModuloOrigen);
+        Assert.Equal(205m, asiento.Detalles.Single(d => d.TipoLinea == TipoLineaContable.HABER && d.IdCuentaFinanciera == 1).Monto);
+        Assert.Equal(200m, asiento.Detalles.Single(d => d.TipoLinea == TipoLineaContable.DEBE && d.IdCuentaFinanciera == 2).Monto);
+        Assert.Equal(5m, asiento.Detalles.Single(d => d.TipoLinea == TipoLineaContable.DEBE && d.IdCuentaFinanciera == 9).Monto);
+    }
+
+    [Fact]
+    public async Task Transferir_sin_fondos_suficientes_se_rechaza_sin_registrar_nada()
+    {
+        using var scope = _proveedor.CreateScope();
+        var sp = scope.ServiceProvider;
+        var (caja, banco) = await CrearCuentasConSaldoAsync(sp, 100m);
+        var servicio = sp.GetRequiredService<ITesoreriaService>();
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => servicio.TransferirFondosAsync(new TransferenciaFondosDto(caja, banco, 98m, ComisionBancaria: 5m)));
+
+        Assert.Equal(100m, await servicio.ObtenerSaldoCalculadoAsync(caja));
+        Assert.False(await sp.GetRequiredService<FinanzasDbContext>().MovimientosFinancieros.AnyAsync());
+    }
+}
