@@ -25,7 +25,7 @@ public class ActivosFijosPermissionsProvider : IModuloPermisosProvider
     /// </summary>
     public const string Depreciaciones_Reversar = "ActivosFijos.Depreciaciones.Reversar";
 
-    public AreaModulo Area => AreaModulo.Negocio;
+    public AreaModulo Area => AreaModulo.Administracion;
     /// <summary>
     /// Every definition below carries this code, so changing it moves all seven rights to another
     /// module.
@@ -36,7 +36,7 @@ public class ActivosFijosPermissionsProvider : IModuloPermisosProvider
 
     /// <summary>
     /// Builds a new list on each call; the third argument groups rights, and only Baja and Reversar
-    /// pass isRestricted true.
+    /// pass EsEspecial true.
     /// </summary>
     public IReadOnlyList<ModuloPermisoDefinition> ObtenerPermisos()
     {
@@ -46,12 +46,12 @@ public class ActivosFijosPermissionsProvider : IModuloPermisosProvider
             new(Activos_Ver, CodigoModulo, "Bienes & Activos", "Consultar el inventario de bienes de uso y activos fijos", false),
             new(Activos_Crear, CodigoModulo, "Bienes & Activos", "Registrar altas e incorporar nuevos activos fijos", false),
             new(Activos_Editar, CodigoModulo, "Bienes & Activos", "Modificar datos y ubicación de activos fijos", false),
-            new(Activos_Baja, CodigoModulo, "Bienes & Activos", "Dar de baja o registrar venta/descarte de activos fijos", isRestricted: true),
+            new(Activos_Baja, CodigoModulo, "Bienes & Activos", "Dar de baja o registrar venta/descarte de activos fijos", EsEspecial: true),
             
             // Depreciaciones
             new(Depreciaciones_Ver, CodigoModulo, "Depreciaciones", "Ver historial y cronogramas de depreciación acumulada", false),
             new(Depreciaciones_Calcular, CodigoModulo, "Depreciaciones", "Ejecutar corrida mensual de depreciación en lote", false),
-            new(Depreciaciones_Reversar, CodigoModulo, "Depreciaciones", "Reversar corridas de depreciación previamente procesadas", isRestricted: true)
+            new(Depreciaciones_Reversar, CodigoModulo, "Depreciaciones", "Reversar corridas de depreciación previamente procesadas", EsEspecial: true)
         };
     }
 }

@@ -82,8 +82,8 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
 
             // 2. Integración con Finanzas: Asiento Contable automático
             var tipoMovimiento = request.CondicionCompra == CondicionCompra.Contado 
-                ? TipoMovimientoFinanciero.Compra 
-                : TipoMovimientoFinanciero.Egreso;
+                ? TipoMovimientoFinanciero.EGRESO 
+                : TipoMovimientoFinanciero.EGRESO;
 
             // The purchase entry balances by building the same amount on both sides: debit to the
             // category's asset account, credit to the payment source account.
@@ -92,7 +92,7 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
                 // Carga al Activo Fijo (Debe)
                 new DetalleMovimiento
                 {
-                    TipoLinea = TipoLineaContable.Debe,
+                    TipoLinea = TipoLineaContable.DEBE,
                     IdCuentaFinanciera = categoria.IdCuentaFinancieraActivo,
                     IdFormaPago = 1,
                     Monto = request.CostoAdquisicion,
@@ -102,7 +102,7 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
                 // Salida de Caja / Cuentas por Pagar (Haber)
                 new DetalleMovimiento
                 {
-                    TipoLinea = TipoLineaContable.Haber,
+                    TipoLinea = TipoLineaContable.HABER,
                     IdCuentaFinanciera = request.IdCuentaOrigenPago,
                     IdFormaPago = 1,
                     Monto = request.CostoAdquisicion,
@@ -116,7 +116,7 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
                 IdUsuario = 1,
                 Fecha = request.FechaAdquisicion,
                 TipoMovimiento = tipoMovimiento,
-                ModuloOrigen = ModuloOrigen.ActivosFijos,
+                ModuloOrigen = ModuloOrigen.ACTIVO_FIJO,
                 ReferenciaId = 0,
                 Descripcion = $"Adquisición de Activo Fijo: {request.Descripcion} (Placa: {request.CodigoPlacaSerial})",
                 Detalles = lineasContables
@@ -222,12 +222,12 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
                 var categoria = activo.Categoria;
                 lineas.Add(new LineaDepreciacionLoteDto(
                     IdActivo: activo.IdActivo,
-                    PlacaSeca: activo.CodigoPlacaSerial,
-                    DescripcionActivo: activo.Descripcion,
-                    NombreCategoria: categoria?.Nombre ?? "General",
-                    CostoOriginalAdquisicion: activo.CostoAdquisicion,
+                    CodigoPlacaSerial: activo.CodigoPlacaSerial,
+                    Descripcion: activo.Descripcion,
+                    Categoria: categoria?.Nombre ?? "General",
+                    CostoAdquisicion: activo.CostoAdquisicion,
                     DepreciacionPrevia: depreciacionPrevia,
-                    ValorEnLibrosAntesDeCierre: valorEnLibrosBase,
+                    ValorEnLibrosPrevio: valorEnLibrosBase,
                     CuotaDepreciacionMes: cuotaFinalMes,
                     NuevoValorEnLibros: nuevoValorEnLibros,
                     IdCuentaGasto: categoria?.IdCuentaFinancieraDeprecGasto ?? FinanzasCuentasGastoDef,
@@ -273,7 +273,7 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
                 var montoDebeGrupo = grupo.Sum(x => x.CuotaDepreciacionMes);
                 detallesContables.Add(new DetalleMovimiento 
                 { 
-                    TipoLinea = TipoLineaContable.Debe, 
+                    TipoLinea = TipoLineaContable.DEBE, 
                     IdCuentaFinanciera = grupo.Key.IdCuentaGasto,
                     IdFormaPago = 1,
                     Monto = montoDebeGrupo,
@@ -282,7 +282,7 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
                 });
                 detallesContables.Add(new DetalleMovimiento 
                 { 
-                    TipoLinea = TipoLineaContable.Haber, 
+                    TipoLinea = TipoLineaContable.HABER, 
                     IdCuentaFinanciera = grupo.Key.IdCuentaDeprecAcum,
                     IdFormaPago = 1,
                     Monto = montoDebeGrupo,
@@ -296,8 +296,8 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
             {
                 IdUsuario = 1,
                 Fecha = previsualizacion.PeriodoFecha,
-                TipoMovimiento = TipoMovimientoFinanciero.Egreso,
-                ModuloOrigen = ModuloOrigen.ActivosFijos,
+                TipoMovimiento = TipoMovimientoFinanciero.EGRESO,
+                ModuloOrigen = ModuloOrigen.ACTIVO_FIJO,
                 ReferenciaId = 0,
                 Descripcion = $"Cierre Depreciación Período {previsualizacion.PeriodoFecha:yyyy-MM} ({previsualizacion.TotalActivosADepreciar} activos)",
                 Detalles = detallesContables
@@ -380,7 +380,7 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
             {
                 lineas.Add(new DetalleMovimiento
                 {
-                    TipoLinea = TipoLineaContable.Debe,
+                    TipoLinea = TipoLineaContable.DEBE,
                     IdCuentaFinanciera = categoria.IdCuentaFinancieraDeprecAcum,
                     IdFormaPago = 1,
                     Monto = depreciacionPrevia,
@@ -394,7 +394,7 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
             {
                 lineas.Add(new DetalleMovimiento
                 {
-                    TipoLinea = TipoLineaContable.Debe,
+                    TipoLinea = TipoLineaContable.DEBE,
                     IdCuentaFinanciera = categoria.IdCuentaFinancieraPerdidaBaja,
                     IdFormaPago = 1,
                     Monto = valorLibroActual,
@@ -409,7 +409,7 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
             // 1000.
             lineas.Add(new DetalleMovimiento
             {
-                TipoLinea = TipoLineaContable.Haber,
+                TipoLinea = TipoLineaContable.HABER,
                 IdCuentaFinanciera = categoria.IdCuentaFinancieraActivo,
                 IdFormaPago = 1,
                 Monto = activo.CostoAdquisicion,
@@ -423,8 +423,8 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
             {
                 IdUsuario = 1,
                 Fecha = request.FechaBaja,
-                TipoMovimiento = TipoMovimientoFinanciero.Egreso,
-                ModuloOrigen = ModuloOrigen.ActivosFijos,
+                TipoMovimiento = TipoMovimientoFinanciero.EGRESO,
+                ModuloOrigen = ModuloOrigen.ACTIVO_FIJO,
                 ReferenciaId = (int)activo.IdActivo,
                 Descripcion = $"Baja por {request.Motivo}: {activo.Descripcion} (Placa: {activo.CodigoPlacaSerial}). {request.Justificacion}",
                 Detalles = lineas
@@ -466,7 +466,7 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
                 // Debe: Caja o Banco
                 new DetalleMovimiento
                 {
-                    TipoLinea = TipoLineaContable.Debe,
+                    TipoLinea = TipoLineaContable.DEBE,
                     IdCuentaFinanciera = request.IdCuentaBancariaCobro,
                     IdFormaPago = 1,
                     Monto = request.PrecioVenta,
@@ -480,7 +480,7 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
             {
                 lineas.Add(new DetalleMovimiento
                 {
-                    TipoLinea = TipoLineaContable.Debe,
+                    TipoLinea = TipoLineaContable.DEBE,
                     IdCuentaFinanciera = categoria.IdCuentaFinancieraDeprecAcum,
                     IdFormaPago = 1,
                     Monto = depreciacionPrevia,
@@ -492,7 +492,7 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
             // Haber: Activo Fijo (Costo Total)
             lineas.Add(new DetalleMovimiento
             {
-                TipoLinea = TipoLineaContable.Haber,
+                TipoLinea = TipoLineaContable.HABER,
                 IdCuentaFinanciera = categoria.IdCuentaFinancieraActivo,
                 IdFormaPago = 1,
                 Monto = activo.CostoAdquisicion,
@@ -507,7 +507,7 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
                 // credits 1000 to the asset account and 100 as gain.
                 lineas.Add(new DetalleMovimiento
                 {
-                    TipoLinea = TipoLineaContable.Haber,
+                    TipoLinea = TipoLineaContable.HABER,
                     IdCuentaFinanciera = categoria.IdCuentaFinancieraGananciaVenta,
                     IdFormaPago = 1,
                     Monto = diferencia,
@@ -521,7 +521,7 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
                 // accumulated + 100 loss = 1000, matching the 1000 credit to the asset account.
                 lineas.Add(new DetalleMovimiento
                 {
-                    TipoLinea = TipoLineaContable.Debe,
+                    TipoLinea = TipoLineaContable.DEBE,
                     IdCuentaFinanciera = categoria.IdCuentaFinancieraPerdidaVenta,
                     IdFormaPago = 1,
                     Monto = Math.Abs(diferencia),
@@ -534,8 +534,8 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
             {
                 IdUsuario = 1,
                 Fecha = request.FechaVenta,
-                TipoMovimiento = TipoMovimientoFinanciero.Ingreso,
-                ModuloOrigen = ModuloOrigen.ActivosFijos,
+                TipoMovimiento = TipoMovimientoFinanciero.INGRESO,
+                ModuloOrigen = ModuloOrigen.ACTIVO_FIJO,
                 ReferenciaId = (int)activo.IdActivo,
                 Descripcion = $"Venta de Activo Fijo: {activo.Descripcion} (Factura: {request.NumeroFacturaComprobante})",
                 Detalles = lineas
@@ -588,12 +588,12 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
             var valorNetoLibros = Math.Max(0m, totalCosto - depreciacionAcumulada);
 
             return new ResumenActivosFijosDto(
-                TotalActivosHistoricos: activos.Count,
-                TotalCostoHistoricoAdquisicion: totalCosto,
-                TotalDepreciacionAcumulada: depreciacionAcumulada,
-                TotalValorNetoEnLibros: valorNetoLibros,
-                GastoPromedioDepreciacionMensual: gastoMensualEstimado,
-                ActivosTotalmenteDepreciados: totalDepreciados
+                TotalActivosCount: activos.Count,
+                ValorTotalAdquisicion: totalCosto,
+                DepreciacionTotalAcumulada: depreciacionAcumulada,
+                ValorTotalEnLibros: valorNetoLibros,
+                DepreciacionProyectadaMes: gastoMensualEstimado,
+                ActivosTotalmenteDepreciadosCount: totalDepreciados
             );
         }
 
@@ -661,10 +661,10 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
                 FechaAdquisicion: a.FechaAdquisicion,
                 CostoAdquisicion: a.CostoAdquisicion,
                 ValorResidualEstimado: a.ValorResidualEstimado,
-                DepreciacionAcumuladaActual: depreciacionAcumulada,
-                ValorEnLibrosActual: valorEnLibrosActual,
+                DepreciacionAcumulada: depreciacionAcumulada,
+                ValorNetoEnLibros: valorEnLibrosActual,
                 MesesVidaUtilTotal: a.MesesVidaUtilTotal,
-                TotalMesesDepreciados: totalAplicaciones,
+                MesesDepreciados: totalAplicaciones,
                 MonedaCodigo: a.MonedaCodigo,
                 CondicionCompra: a.CondicionCompra,
                 IdCuentaOrigenPago: a.IdCuentaOrigenPago,

@@ -30,7 +30,7 @@ namespace ZenvaRa.ActivosFijos.UI.Components
         /// Preselected reason, so the select never holds an unset value and Submit has no reason
         /// check.
         /// </summary>
-        private MotivoBajaActivo _motivo = MotivoBajaActivo.ObsolescenciaTecnologica;
+        private MotivoBajaActivo _motivo = MotivoBajaActivo.Obsolescencia;
         /// <summary>
         /// Starts empty so the confirm button begins disabled until a justification is typed.
         /// </summary>
@@ -186,8 +186,8 @@ namespace ZenvaRa.ActivosFijos.UI.Components
                         EventCallback.Factory.Create<MotivoBajaActivo>(this, valor => _motivo = valor));
                     celda.AddComponentParameter(22, "ChildContent", (RenderFragment)(opciones =>
                     {
-                        AgregarOpcion(opciones, 23, MotivoBajaActivo.ObsolescenciaTecnologica, "Obsolescencia Tecnológica");
-                        AgregarOpcion(opciones, 24, MotivoBajaActivo.DanoIrreparable, "Daño Irreparable / Destrucción");
+                        AgregarOpcion(opciones, 23, MotivoBajaActivo.Obsolescencia, "Obsolescencia Tecnológica");
+                        AgregarOpcion(opciones, 24, MotivoBajaActivo.DanioIrreparable, "Daño Irreparable / Destrucción");
                         AgregarOpcion(opciones, 25, MotivoBajaActivo.Siniestro, "Siniestro / Accidente");
                         AgregarOpcion(opciones, 26, MotivoBajaActivo.Hurto, "Hurto / Robo");
                         AgregarOpcion(opciones, 27, MotivoBajaActivo.Otro, "Otro");
