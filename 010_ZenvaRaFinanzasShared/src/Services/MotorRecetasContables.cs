@@ -111,6 +111,11 @@ namespace ZenvaRa.Finanzas.Shared.Services
                     throw new NotSupportedException($"La operación contable '{hecho.TipoOperacion}' no tiene una receta registrada.");
             }
 
+            // Lines a recipe builds without a payment method take method 1, as DesgloseCobroDTO
+            // does; 0 names no FormaPago and the foreign key refuses it.
+            foreach (var linea in mov.Detalles.Where(d => d.IdFormaPago == 0))
+                linea.IdFormaPago = 1;
+
             // The entry is only built and returned. Nothing in this method saves it.
             return mov;
         }

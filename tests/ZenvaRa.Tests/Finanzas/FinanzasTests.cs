@@ -78,4 +78,23 @@ public class FinanzasTests : IAsyncLifetime
         var db = scope.ServiceProvider.GetRequiredService<FinanzasDbContext>();
         Assert.All(await db.MovimientosFinancieros.AsNoTracking().ToListAsync(), m => Assert.False(m.Estado));
     }
+
+    [Fact]
+    public async Task Hecho_de_venta_contado_genera_asiento_cuadrado_con_impuesto()
+    {
+        using var scope = _proveedor.CreateScope();
+        var servicio = scope.ServiceProvider.GetRequiredService<IMovimientoFinancieroService>();
+
+        var id = await servicio.RegistrarHechoAsync(new RegistrarHechoContableDTO
+        {
+            ReferenciaId = "15", ModuloOrigen = ModuloOrigen.VENTA, TipoOperacion = TipoOperacionContable.VENTA_CONTADO,
+            IdUsuario = 1, MontoBaseImponible = 100m, MontoImpuesto = 16m, MontoTotal = 116m
+        });
+
+        var db = scope.ServiceProvider.GetRequiredService<FinanzasDbContext>();
+        var asiento = await db.MovimientosFinancieros.Include(m => m.Detalles).SingleAsync(m => m.IdMovimiento == id);
+        Assert.Equal(116m, asiento.MontoTotal);
+        Assert.Equal(116m, asiento.Detalles.Single(d => d.TipoLinea == TipoLineaContable.DEBE && d.IdCuentaFinanciera == 1).Monto);
+        Assert.Equal(16m, asiento.Detalles.Single(d => d.IdCuentaFinanciera == 7).Monto);
+    }
 }
