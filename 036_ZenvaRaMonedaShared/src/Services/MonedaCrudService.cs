@@ -10,10 +10,12 @@ namespace ZenvaRa.Moneda.Shared.Services;
 public class MonedaCrudService : IMonedaCrudService
 {
     private readonly IMonedaRepository _repo;
+    private readonly IEnumerable<IMonedaBaseRefreshListener> _listeners;
 
-    public MonedaCrudService(IMonedaRepository repo)
+    public MonedaCrudService(IMonedaRepository repo, IEnumerable<IMonedaBaseRefreshListener> listeners)
     {
         _repo = repo;
+        _listeners = listeners;
     }
 
     public async Task<List<MonedaDto>> ObtenerAsync(CancellationToken ct = default)
@@ -60,6 +62,8 @@ public class MonedaCrudService : IMonedaCrudService
         }
 
         await _repo.CrearAsync(nueva, ct);
+        if (nueva.EsMonedaBase)
+            await NotificarMonedaBaseAsync();
         return Mapear(nueva);
     }
 
@@ -82,6 +86,8 @@ public class MonedaCrudService : IMonedaCrudService
         moneda.Estado = dto.Estado;
 
         await _repo.ActualizarAsync(moneda, ct);
+        if (moneda.EsMonedaBase)
+            await NotificarMonedaBaseAsync();
         return Mapear(moneda);
     }
 
@@ -101,6 +107,7 @@ public class MonedaCrudService : IMonedaCrudService
         moneda.Estado = true;
 
         await _repo.ActualizarAsync(moneda, ct);
+        await NotificarMonedaBaseAsync();
     }
 
     public async Task ActualizarTasaCambioAsync(
@@ -178,6 +185,15 @@ public class MonedaCrudService : IMonedaCrudService
         }
 
         return true;
+    }
+
+    /// <summary>
+    /// Lets the host reload its cached base currency (OBBETIX registers its currency state).
+    /// </summary>
+    private async Task NotificarMonedaBaseAsync()
+    {
+        foreach (var listener in _listeners)
+            await listener.RefrescarAsync();
     }
 
     private async Task DesmarcarBaseAsync(CancellationToken ct)
