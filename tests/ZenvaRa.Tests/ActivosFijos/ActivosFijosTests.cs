@@ -10,8 +10,6 @@ using ZenvaRa.ActivosFijos.Shared.Ports;
 using ZenvaRa.Finanzas.Data;
 using ZenvaRa.Finanzas.Shared;
 using ZenvaRa.Finanzas.Shared.Enums;
-using ZenvaRa.Moneda.Shared;
-using ZenvaRa.Moneda.Shared.Ports;
 using ZenvaRa.Tests.Finanzas;
 
 namespace ZenvaRa.Tests.ActivosFijos;
@@ -27,12 +25,12 @@ public class ActivosFijosTests : IAsyncLifetime
         var services = new ServiceCollection();
         services.AddFinanzasData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Finanzas")));
         services.AddFinanzas();
-        services.AddMoneda();
-        services.AddScoped<IMonedaRepository, MonedaBaseFija>();
+        MonedaBaseUsd.Registrar(services, _conexion);
         services.AddActivosFijosData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_ActivosFijos")));
         services.AddActivosFijos();
         _proveedor = services.BuildServiceProvider();
         using var scope = _proveedor.CreateScope();
+        await MonedaBaseUsd.PrepararAsync(scope.ServiceProvider);
         await scope.ServiceProvider.GetRequiredService<FinanzasDbContext>().Database.MigrateAsync();
         var db = scope.ServiceProvider.GetRequiredService<ActivosFijosDbContext>();
         await db.Database.MigrateAsync();

@@ -7,8 +7,6 @@ using ZenvaRa.Finanzas.Shared.DTOs;
 using ZenvaRa.Finanzas.Shared.Entities;
 using ZenvaRa.Finanzas.Shared.Enums;
 using ZenvaRa.Finanzas.Shared.Services;
-using ZenvaRa.Moneda.Shared;
-using ZenvaRa.Moneda.Shared.Ports;
 
 namespace ZenvaRa.Tests.Finanzas;
 
@@ -23,10 +21,10 @@ public class FinanzasTests : IAsyncLifetime
         var services = new ServiceCollection();
         services.AddFinanzasData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Finanzas")));
         services.AddFinanzas();
-        services.AddMoneda();
-        services.AddScoped<IMonedaRepository, MonedaBaseFija>();
+        MonedaBaseUsd.Registrar(services, _conexion);
         _proveedor = services.BuildServiceProvider();
         using var scope = _proveedor.CreateScope();
+        await MonedaBaseUsd.PrepararAsync(scope.ServiceProvider);
         var db = scope.ServiceProvider.GetRequiredService<FinanzasDbContext>();
         await db.Database.MigrateAsync();
         Assert.False(db.Database.HasPendingModelChanges());
