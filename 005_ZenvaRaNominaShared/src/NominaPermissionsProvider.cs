@@ -30,7 +30,7 @@ public class NominaPermissionsProvider : IModuloPermisosProvider
     public const string SeguridadSocial_Ver = "Nomina.SeguridadSocial.Ver";
     public const string SeguridadSocial_Generar = "Nomina.SeguridadSocial.Generar";
 
-    public AreaModulo Area => AreaModulo.Nomina;
+    public AreaModulo Area => AreaModulo.Administracion;
     public string CodigoModulo => "NOMINA";
     public string NombreModulo => "Nómina & Recursos Humanos";
     public string IconoModulo => "Badge";
@@ -38,7 +38,7 @@ public class NominaPermissionsProvider : IModuloPermisosProvider
     /// <summary>
     /// Returns a new list on every call. The boolean argument is true only for deactivating
     /// employees, mass payslip runs and severance calculation. Every entry is filed under the
-    /// Administracion area, whereas the module itself reports the Nomina area.
+    /// Administracion area, the same area the module itself reports.
     /// </summary>
     public IReadOnlyList<ModuloPermisoDefinition> ObtenerPermisos()
     {

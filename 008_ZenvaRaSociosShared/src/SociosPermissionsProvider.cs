@@ -20,7 +20,7 @@ public class SociosPermissionsProvider : IModuloPermisosProvider
     public const string Dividendos_Decretar    = "Socios.Dividendos.Decretar";
     public const string Dividendos_Pagar       = "Socios.Dividendos.Pagar";
 
-    public AreaModulo Area         => AreaModulo.Modulo;
+    public AreaModulo Area         => AreaModulo.Administracion;
     public string CodigoModulo     => "SOCIOS";
     public string NombreModulo     => "Socios & Accionistas";
     public string IconoModulo      => "People";
@@ -33,7 +33,7 @@ public class SociosPermissionsProvider : IModuloPermisosProvider
             new(Directorio_Ver, CodigoModulo, "Directorio de Socios", "Consultar nómina y participación de accionistas/socios"),
             new(Directorio_Crear, CodigoModulo, "Directorio de Socios", "Registrar nuevos socios o accionistas"),
             new(Directorio_Editar, CodigoModulo, "Directorio de Socios", "Editar información de contacto y participación social"),
-            new(Directorio_Desactivar, CodigoModulo, "Directorio de Socios", "Dar de baja o suspender socios en el registro", esCritico: true),
+            new(Directorio_Desactivar, CodigoModulo, "Directorio de Socios", "Dar de baja o suspender socios en el registro", EsEspecial: true),
 
             // Aportes y Capital
             new(Capital_Ver, CodigoModulo, "Aportes & Capital", "Ver historial de aportes de capital social y cuotas"),
@@ -41,7 +41,7 @@ public class SociosPermissionsProvider : IModuloPermisosProvider
 
             // Dividendos
             new(Dividendos_Ver, CodigoModulo, "Dividendos", "Consultar decretos y pagos de dividendos/utilidades"),
-            new(Dividendos_Decretar, CodigoModulo, "Dividendos", "Decretar distribución de utilidades o dividendos", esCritico: true),
+            new(Dividendos_Decretar, CodigoModulo, "Dividendos", "Decretar distribución de utilidades o dividendos", EsEspecial: true),
             new(Dividendos_Pagar, CodigoModulo, "Dividendos", "Ejecutar y asentar pagos de dividendos a socios")
         };
     }

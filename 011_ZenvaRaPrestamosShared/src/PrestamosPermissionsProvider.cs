@@ -22,10 +22,10 @@ public class PrestamosPermissionsProvider : IModuloPermisosProvider
     public const string Cuotas_CobrarPagar = "Prestamos.Cuotas.CobrarPagar";
 
     /// <summary>
-    /// The module is filed under Finanzas, yet every permission below declares
-    /// AreaModulo.Operacion, so the permission area need not match the module area.
+    /// The module is filed under Administracion, yet every permission below declares
+    /// AreaModulo.Pos, so the permission area need not match the module area.
     /// </summary>
-    public AreaModulo Area => AreaModulo.Finanzas;
+    public AreaModulo Area => AreaModulo.Administracion;
     /// <summary>
     /// CodigoModulo is repeated in every permission definition, so changing it regroups all six
     /// permissions under a different module.
@@ -35,17 +35,17 @@ public class PrestamosPermissionsProvider : IModuloPermisosProvider
     public string IconoModulo => "Handshake";
 
     /// <summary>
-    /// A new list is built on each call; Anular and Eliminar are flagged Critico because they void
+    /// A new list is built on each call; Anular and Eliminar are flagged EsEspecial because they void
     /// loans or reverse accounting entries.
     /// </summary>
     public IReadOnlyList<ModuloPermisoDefinition> ObtenerPermisos() => new List<ModuloPermisoDefinition>
     {
-        new(Creditos_Ver, CodigoModulo, "Créditos & Pagarés", "Consultar cartera de préstamos otorgados y recibidos", AreaModulo: AreaModulo.Operacion),
-        new(Creditos_Crear, CodigoModulo, "Créditos & Pagarés", "Originación y desembolso de nuevos préstamos", AreaModulo: AreaModulo.Operacion),
-        new(Creditos_Anular, CodigoModulo, "Créditos & Pagarés", "Anular préstamos en curso", Critico: true, AreaModulo: AreaModulo.Operacion),
-        new(Creditos_Eliminar, CodigoModulo, "Créditos & Pagarés", "Eliminar préstamos y revertir asientos contables", Critico: true, AreaModulo: AreaModulo.Operacion),
+        new(Creditos_Ver, CodigoModulo, "Créditos & Pagarés", "Consultar cartera de préstamos otorgados y recibidos", Area: AreaModulo.Pos),
+        new(Creditos_Crear, CodigoModulo, "Créditos & Pagarés", "Originación y desembolso de nuevos préstamos", Area: AreaModulo.Pos),
+        new(Creditos_Anular, CodigoModulo, "Créditos & Pagarés", "Anular préstamos en curso", EsEspecial: true, Area: AreaModulo.Pos),
+        new(Creditos_Eliminar, CodigoModulo, "Créditos & Pagarés", "Eliminar préstamos y revertir asientos contables", EsEspecial: true, Area: AreaModulo.Pos),
         
-        new(Cuotas_Ver, CodigoModulo, "Cuotas & Cobranzas", "Ver tablas de amortización y cronogramas de pago", AreaModulo: AreaModulo.Operacion),
-        new(Cuotas_CobrarPagar, CodigoModulo, "Cuotas & Cobranzas", "Registrar cobros de cuotas de clientes o pagos a acreedores", AreaModulo: AreaModulo.Operacion)
+        new(Cuotas_Ver, CodigoModulo, "Cuotas & Cobranzas", "Ver tablas de amortización y cronogramas de pago", Area: AreaModulo.Pos),
+        new(Cuotas_CobrarPagar, CodigoModulo, "Cuotas & Cobranzas", "Registrar cobros de cuotas de clientes o pagos a acreedores", Area: AreaModulo.Pos)
     };
 }

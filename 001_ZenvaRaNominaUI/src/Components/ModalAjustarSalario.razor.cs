@@ -196,7 +196,7 @@ public class ModalAjustarSalario : ComponentBase
                 _salarioNuevo,
                 _fechaVigencia ?? DateTime.UtcNow,
                 _motivo,
-                IdUsuarioRegistradorDemo: 1L
+                IdUsuarioRegistro: 1L
             );
 
             var resultado = await NominaService.ModificarSalarioBaseAsync(request);

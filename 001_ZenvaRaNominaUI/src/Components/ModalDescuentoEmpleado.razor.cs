@@ -67,7 +67,7 @@ public partial class ModalDescuentoEmpleado : ComponentBase
             var request = new RegistrarNovedadRequest(
                 IdEmpleado,
                 IdPeriodo,
-                TipoNovedadNomina.Deduccion,
+                TipoNovedadNomina.DescuentoGeneral,
                 1m,
                 _monto,
                 notas

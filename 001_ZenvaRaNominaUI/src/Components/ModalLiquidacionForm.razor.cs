@@ -260,10 +260,10 @@ public class ModalLiquidacionForm : ComponentBase
             // midnight.
             var request = new CalcularLiquidacionRequest(
                 IdEmpleado: _idEmpleado,
-                FechaEgreso: _fechaEgreso ?? DateTime.UtcNow,
+                FechaEgresoUtc: _fechaEgreso ?? DateTime.UtcNow,
                 MotivoSalida: _motivoSalida,
-                VacacionesNoGozadas: _vacacionesNoGozadas,
-                DeduccionesPendientes: _deduccionesPendientes,
+                TotalVacacionesNoGozadas: _vacacionesNoGozadas,
+                TotalDeduccionesPendientes: _deduccionesPendientes,
                 Observaciones: _observaciones
             );
 

@@ -24,7 +24,7 @@ public partial class ModalNovedadForm : ComponentBase
 
     private long _idEmpleado = 0;
     private long? _idPeriodo = null;
-    private TipoNovedadNomina _tipoNovedad = TipoNovedadNomina.HorasExtrasDiurnas;
+    private TipoNovedadNomina _tipoNovedad = TipoNovedadNomina.HorasExtraDiurnas;
     private decimal _horasODias = 5m;
     /// <summary>
     /// The amount field is read-only, so this starting value is what gets sent unless other code

@@ -49,7 +49,7 @@ public class ModalPagarPeriodo : ComponentBase
 
         try
         {
-            var cuentas = await TesoreriaService.ObtenerCuentasAsync(activas: true);
+            var cuentas = await TesoreriaService.ObtenerCuentasAsync(soloActivas: true);
             _cuentas = cuentas.ToList();
             if (_cuentas.Count > 0)
             {

@@ -68,8 +68,8 @@ namespace ZenvaRa.Nomina.UI.Pages
             {
                 var request = new PagarLiquidacionRequest(
                     IdLiquidacion: liq.IdLiquidacion,
-                    IdCuentaPago: 101,
-                    IdColaborador: 204
+                    IdCuentaBancariaTesoreria: 101,
+                    IdCuentaPasivoProvisiones: 204
                 );
 
                 var res = await LiquidacionesService.PagarLiquidacionAsync(request);

@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
 using ZenvaRa.Finanzas.Shared.Enums;
-using ZenvaRa.Moneda.Shared.Enums;
 using ZenvaRa.Moneda.Shared.Ports;
 using ZenvaRa.Nomina.Shared.Dtos;
 using ZenvaRa.Nomina.Shared.Enums;
@@ -113,7 +112,7 @@ public partial class NominaHubPage : ComponentBase
         {
             // The flag is fixed at false, so the list holds only what the service returns for that
             // case.
-            _empleados = await NominaService.ObtenerEmpleadosAsync(incluirInactivos: false);
+            _empleados = await NominaService.ObtenerEmpleadosAsync(soloActivos: false);
         }
         catch (Exception ex)
         {
@@ -299,11 +298,11 @@ public partial class NominaHubPage : ComponentBase
     /// </summary>
     private Color ObtenerColorEstadoPeriodo(EstadoPeriodoNomina estado) => estado switch
     {
-        EstadoPeriodoNomina.Abierto => Color.Info,
-        EstadoPeriodoNomina.EnCalculo => Color.Primary,
-        EstadoPeriodoNomina.Aprobado => Color.Warning,
+        EstadoPeriodoNomina.Borrador => Color.Info,
+        EstadoPeriodoNomina.Calculado => Color.Primary,
+        EstadoPeriodoNomina.Cerrado => Color.Warning,
         EstadoPeriodoNomina.Pagado => Color.Success,
-        EstadoPeriodoNomina.Cerrado => Color.Error,
+        EstadoPeriodoNomina.Anulado => Color.Error,
         _ => Color.Default
     };
 }

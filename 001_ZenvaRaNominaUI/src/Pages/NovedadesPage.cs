@@ -190,7 +190,8 @@ public class NovedadesPage : ComponentBase
                     // grey chip.
                     switch (context.TipoNovedad)
                     {
-                        case TipoNovedadNomina.HoraExtra:
+                        case TipoNovedadNomina.HorasExtraDiurnas:
+                        case TipoNovedadNomina.HorasExtraNocturnas:
                         case TipoNovedadNomina.Comision:
                             __builder5.OpenComponent<MudChip<string>>(87);
                             __builder5.AddComponentParameter(88, "Size", MudBlazor.Size.Small);
@@ -204,7 +205,6 @@ public class NovedadesPage : ComponentBase
                             break;
 
                         case TipoNovedadNomina.Bono:
-                        case TipoNovedadNomina.Auxilio:
                             __builder5.OpenComponent<MudChip<string>>(93);
                             __builder5.AddComponentParameter(94, "Size", MudBlazor.Size.Small);
                             __builder5.AddComponentParameter(95, "Color", MudBlazor.Color.Success);
@@ -216,7 +216,7 @@ public class NovedadesPage : ComponentBase
                             __builder5.CloseComponent();
                             break;
 
-                        case TipoNovedadNomina.Inasistencia:
+                        case TipoNovedadNomina.InasistenciaInjustificada:
                             __builder5.OpenComponent<MudChip<string>>(99);
                             __builder5.AddComponentParameter(100, "Size", MudBlazor.Size.Small);
                             __builder5.AddComponentParameter(101, "Color", MudBlazor.Color.Error);
@@ -228,10 +228,10 @@ public class NovedadesPage : ComponentBase
                             __builder5.CloseComponent();
                             break;
 
-                        // Prestamo and the Incapacidad/Vacaciones group both use Warning. They are
+                        // Prestamo and the Incapacidad group both use Warning. They are
                         // told apart only by Outlined versus Filled, so keep the variants distinct
                         // if either changes.
-                        case TipoNovedadNomina.Prestamo:
+                        case TipoNovedadNomina.PrestamoEmpleado:
                             __builder5.OpenComponent<MudChip<string>>(105);
                             __builder5.AddComponentParameter(106, "Size", MudBlazor.Size.Small);
                             __builder5.AddComponentParameter(107, "Color", MudBlazor.Color.Warning);
@@ -245,8 +245,7 @@ public class NovedadesPage : ComponentBase
                             __builder5.CloseComponent();
                             break;
 
-                        case TipoNovedadNomina.Incapacidad:
-                        case TipoNovedadNomina.Vacaciones:
+                        case TipoNovedadNomina.IncapacidadMedica:
                             __builder5.OpenComponent<MudChip<string>>(111);
                             __builder5.AddComponentParameter(112, "Size", MudBlazor.Size.Small);
                             __builder5.AddComponentParameter(113, "Color", MudBlazor.Color.Warning);

@@ -628,7 +628,8 @@ public class RecibosPage : ComponentBase
 
     private void VolverAPeriodos()
     {
-        // Navigates to a fixed path regardless of which period is selected.
-        NavigationManager.NavigateTo("/nomina/periodos");
+        // Navigates to a fixed path regardless of which period is selected; the payroll hub's
+        // monthly tab is where periods are opened and paid.
+        NavigationManager.NavigateTo("/nomina");
     }
 }

@@ -331,8 +331,8 @@ public class SeguridadSocialPage : ComponentBase
             var request = new CausarProvisionesMensualesRequest(
                 Anio: _anio,
                 Mes: _mes,
-                CuentaGastoId: 503,
-                CuentaPasivoId: 204
+                IdCuentaGastoProvisiones: 503,
+                IdCuentaPasivoProvisiones: 204
             );
 
             // The returned id decides the outcome. A positive value is the ledger entry number,

@@ -262,14 +262,14 @@ public class PrestamosDashboardPage : ComponentBase
 
         AgregarCelda(builder, 6, "Estado", null, celda =>
         {
-            // Only Activo and Liquidado get their own chips. Every other state value falls through
+            // Only Activo and Cancelado (shown as Liquidado) get their own chips. Every other state value falls through
             // to the "En Mora" chip. Each branch uses a distinct sequence number so that switching
             // state replaces the chip rather than patching it.
             if (prestamo.Estado == EstadoPrestamo.Activo)
             {
                 AgregarChip(celda, 0, Color.Primary, "Activo");
             }
-            else if (prestamo.Estado == EstadoPrestamo.Liquidado)
+            else if (prestamo.Estado == EstadoPrestamo.Cancelado)
             {
                 AgregarChip(celda, 1, Color.Success, "Liquidado");
             }

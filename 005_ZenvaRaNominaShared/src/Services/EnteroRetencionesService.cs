@@ -97,8 +97,8 @@ public class EnteroRetencionesService : IEnteroRetencionesService
             {
                 Fecha = DateTime.UtcNow,
                 Descripcion = $"Entero Seguridad Social y Retenciones Fisco {request.Anio}-{request.Mes:D2} (Ref: {request.ReferenciaBancariaFisco})",
-                TipoMovimiento = TipoMovimientoFinanciero.PagoProveedor,
-                ModuloOrigen = ModuloOrigen.Nomina,
+                TipoMovimiento = TipoMovimientoFinanciero.EGRESO,
+                ModuloOrigen = ModuloOrigen.NOMINA,
                 ReferenciaId = request.Anio * 100 + request.Mes,
                 IdUsuario = 1,
                 Detalles =
@@ -108,7 +108,7 @@ public class EnteroRetencionesService : IEnteroRetencionesService
                         // Amounts are taken as base-currency values, so every line uses an
                         // exchange rate of 1.
                         IdCuentaFinanciera = request.IdCuentaPasivoRetenciones,
-                        TipoLinea = TipoLineaContable.Debito, // Baja o salda el pasivo de retenciones
+                        TipoLinea = TipoLineaContable.DEBE, // Baja o salda el pasivo de retenciones
                         Monto = liquidacionMes.TotalRetencionesEmpleados,
                         Moneda = codigoBase,
                         TasaCambio = 1m
@@ -116,7 +116,7 @@ public class EnteroRetencionesService : IEnteroRetencionesService
                     new DetalleMovimiento
                     {
                         IdCuentaFinanciera = request.IdCuentaPasivoAportes,
-                        TipoLinea = TipoLineaContable.Debito, // Salda el pasivo de aportes / gasto seguridad social
+                        TipoLinea = TipoLineaContable.DEBE, // Salda el pasivo de aportes / gasto seguridad social
                         Monto = liquidacionMes.TotalAportesPatronales,
                         Moneda = codigoBase,
                         TasaCambio = 1m
@@ -124,7 +124,7 @@ public class EnteroRetencionesService : IEnteroRetencionesService
                     new DetalleMovimiento
                     {
                         IdCuentaFinanciera = request.IdCuentaBancariaTesoreria,
-                        TipoLinea = TipoLineaContable.Credito, // Salida de efectivo bancario
+                        TipoLinea = TipoLineaContable.HABER, // Salida de efectivo bancario
                         Monto = liquidacionMes.TotalEnterar,
                         Moneda = codigoBase,
                         TasaCambio = 1m

@@ -135,8 +135,8 @@ public class LiquidacionesService : ILiquidacionesService
             {
                 Fecha = DateTime.UtcNow,
                 Descripcion = $"Pago Liquidación Finiquito {emp.NombreCompleto} ({liq.MotivoSalida})",
-                TipoMovimiento = TipoMovimientoFinanciero.PagoProveedor,
-                ModuloOrigen = ModuloOrigen.Nomina,
+                TipoMovimiento = TipoMovimientoFinanciero.EGRESO,
+                ModuloOrigen = ModuloOrigen.NOMINA,
                 ReferenciaId = (int)liq.IdLiquidacion,
                 IdUsuario = 1,
                 Detalles =
@@ -146,7 +146,7 @@ public class LiquidacionesService : ILiquidacionesService
                         // The same net amount is debited to the provisions liability and credited
                         // to the bank account, so the entry balances.
                         IdCuentaFinanciera = request.IdCuentaPasivoProvisiones,
-                        TipoLinea = TipoLineaContable.Debito,
+                        TipoLinea = TipoLineaContable.DEBE,
                         Monto = liq.NetoLiquidacion,
                         Moneda = codigoBase,
                         TasaCambio = 1m
@@ -154,7 +154,7 @@ public class LiquidacionesService : ILiquidacionesService
                     new DetalleMovimiento
                     {
                         IdCuentaFinanciera = request.IdCuentaBancariaTesoreria,
-                        TipoLinea = TipoLineaContable.Credito,
+                        TipoLinea = TipoLineaContable.HABER,
                         Monto = liq.NetoLiquidacion,
                         Moneda = codigoBase,
                         TasaCambio = 1m
@@ -213,8 +213,8 @@ public class LiquidacionesService : ILiquidacionesService
             {
                 Fecha = new DateTime(request.Anio, request.Mes, 1).AddMonths(1).AddDays(-1), // Último día del mes
                 Descripcion = $"Causación Provisión Beneficios Laborales {request.Anio}-{request.Mes:D2}",
-                TipoMovimiento = TipoMovimientoFinanciero.Movimiento,
-                ModuloOrigen = ModuloOrigen.Nomina,
+                TipoMovimiento = TipoMovimientoFinanciero.NEUTRAL,
+                ModuloOrigen = ModuloOrigen.NOMINA,
                 ReferenciaId = request.Anio * 100 + request.Mes,
                 IdUsuario = 1,
                 Detalles =
@@ -222,7 +222,7 @@ public class LiquidacionesService : ILiquidacionesService
                     new DetalleMovimiento
                     {
                         IdCuentaFinanciera = request.IdCuentaGastoProvisiones,
-                        TipoLinea = TipoLineaContable.Debito,
+                        TipoLinea = TipoLineaContable.DEBE,
                         Monto = provisionMensual,
                         Moneda = codigoBase,
                         TasaCambio = 1m
@@ -230,7 +230,7 @@ public class LiquidacionesService : ILiquidacionesService
                     new DetalleMovimiento
                     {
                         IdCuentaFinanciera = request.IdCuentaPasivoProvisiones,
-                        TipoLinea = TipoLineaContable.Credito,
+                        TipoLinea = TipoLineaContable.HABER,
                         Monto = provisionMensual,
                         Moneda = codigoBase,
                         TasaCambio = 1m

@@ -400,7 +400,7 @@ public class NominaService : INominaService
 
                 // Only these four types add to earnings. The three deduction types below add
                 // detail lines only, and any other novelty type is ignored.
-                if (nov.TipoNovedad is TipoNovedadNomina.HorasExtrasDiurnas or TipoNovedadNomina.HorasExtrasNocturnas or TipoNovedadNomina.BonoProductividad or TipoNovedadNomina.Comision)
+                if (nov.TipoNovedad is TipoNovedadNomina.HorasExtraDiurnas or TipoNovedadNomina.HorasExtraNocturnas or TipoNovedadNomina.Bono or TipoNovedadNomina.Comision)
                 {
                     recibo.Detalles.Add(new DetalleReciboNomina
                     {
@@ -524,24 +524,24 @@ public class NominaService : INominaService
             {
                 Fecha = fechaDevengoCausacion.ToUniversalTime(),
                 Descripcion = $"Devengo Nómina Período {periodo.CodigoPeriodo}",
-                TipoMovimiento = TipoMovimientoFinanciero.Gasto,
-                ModuloOrigen = ModuloOrigen.Nomina,
+                TipoMovimiento = TipoMovimientoFinanciero.EGRESO,
+                ModuloOrigen = ModuloOrigen.NOMINA,
                 ReferenciaId = (int)periodo.IdPeriodo,
                 MontoTotal = periodo.SnapshotTotalBruto + periodo.SnapshotTotalAportesPatronales,
                 IdUsuario = 1,
                 Detalles = new List<DetalleMovimiento>
                 {
                     // Débito: Gasto Sueldos y Salarios
-                    new() { IdCuentaFinanciera = request.IdCuentaGastoSueldos, TipoLinea = TipoLineaContable.Debito, Monto = periodo.SnapshotTotalBruto, Moneda = codigoBase, TasaCambio = 1.0m },
+                    new() { IdCuentaFinanciera = request.IdCuentaGastoSueldos, TipoLinea = TipoLineaContable.DEBE, Monto = periodo.SnapshotTotalBruto, Moneda = codigoBase, TasaCambio = 1.0m },
                     // Débito: Gasto Aportes Patronales (Costo)
-                    new() { IdCuentaFinanciera = request.IdCuentaGastoAportes, TipoLinea = TipoLineaContable.Debito, Monto = periodo.SnapshotTotalAportesPatronales, Moneda = codigoBase, TasaCambio = 1.0m },
+                    new() { IdCuentaFinanciera = request.IdCuentaGastoAportes, TipoLinea = TipoLineaContable.DEBE, Monto = periodo.SnapshotTotalAportesPatronales, Moneda = codigoBase, TasaCambio = 1.0m },
                     
                     // Crédito: Pasivo Retenciones Laborales por Pagar
-                    new() { IdCuentaFinanciera = request.IdCuentaPasivoRetenciones, TipoLinea = TipoLineaContable.Credito, Monto = periodo.SnapshotTotalDeducciones, Moneda = codigoBase, TasaCambio = 1.0m },
+                    new() { IdCuentaFinanciera = request.IdCuentaPasivoRetenciones, TipoLinea = TipoLineaContable.HABER, Monto = periodo.SnapshotTotalDeducciones, Moneda = codigoBase, TasaCambio = 1.0m },
                     // Crédito: Pasivo Aportes Patronales por Pagar
-                    new() { IdCuentaFinanciera = request.IdCuentaPasivoAportes, TipoLinea = TipoLineaContable.Credito, Monto = periodo.SnapshotTotalAportesPatronales, Moneda = codigoBase, TasaCambio = 1.0m },
+                    new() { IdCuentaFinanciera = request.IdCuentaPasivoAportes, TipoLinea = TipoLineaContable.HABER, Monto = periodo.SnapshotTotalAportesPatronales, Moneda = codigoBase, TasaCambio = 1.0m },
                     // Crédito: Pasivo Sueldos por Pagar Neto
-                    new() { IdCuentaFinanciera = request.IdCuentaPasivoSueldos, TipoLinea = TipoLineaContable.Credito, Monto = periodo.SnapshotTotalNetoPagar, Moneda = codigoBase, TasaCambio = 1.0m }
+                    new() { IdCuentaFinanciera = request.IdCuentaPasivoSueldos, TipoLinea = TipoLineaContable.HABER, Monto = periodo.SnapshotTotalNetoPagar, Moneda = codigoBase, TasaCambio = 1.0m }
                 }
             };
 
@@ -576,7 +576,7 @@ public class NominaService : INominaService
             var dispersionNomina = new MovimientoTesoreria
             {
                 IdCuenta = request.IdCuentaBancariaTesoreria,
-                Tipo = TipoMovimientoTesoreria.Salida,
+                Tipo = TipoMovimientoTesoreria.Egreso,
                 Monto = periodo.SnapshotTotalNetoPagar,
                 Moneda = codigoBaseLocal,
                 TasaCambio = 1.0m,
@@ -599,17 +599,17 @@ public class NominaService : INominaService
             {
                 Fecha = DateTime.UtcNow,
                 Descripcion = $"Dispersión Pago de Nómina Período {periodo.CodigoPeriodo}",
-                TipoMovimiento = TipoMovimientoFinanciero.Pago,
-                ModuloOrigen = ModuloOrigen.Nomina,
+                TipoMovimiento = TipoMovimientoFinanciero.EGRESO,
+                ModuloOrigen = ModuloOrigen.NOMINA,
                 ReferenciaId = (int)periodo.IdPeriodo,
                 MontoTotal = periodo.SnapshotTotalNetoPagar,
                 IdUsuario = 1,
                 Detalles = new List<DetalleMovimiento>
                 {
                     // Débito: Disminuye el Pasivo de Sueldos por Pagar (Cumplimiento de obligación laboral)
-                    new() { IdCuentaFinanciera = request.IdCuentaPasivoSueldos, TipoLinea = TipoLineaContable.Debito, Monto = periodo.SnapshotTotalNetoPagar, Moneda = codigoBaseLocal, TasaCambio = 1.0m },
+                    new() { IdCuentaFinanciera = request.IdCuentaPasivoSueldos, TipoLinea = TipoLineaContable.DEBE, Monto = periodo.SnapshotTotalNetoPagar, Moneda = codigoBaseLocal, TasaCambio = 1.0m },
                     // Crédito: Disminuye el Banco o Caja Chica
-                    new() { IdCuentaFinanciera = (int)request.IdCuentaBancariaTesoreria, TipoLinea = TipoLineaContable.Credito, Monto = periodo.SnapshotTotalNetoPagar, Moneda = codigoBaseLocal, TasaCambio = 1.0m }
+                    new() { IdCuentaFinanciera = (int)request.IdCuentaBancariaTesoreria, TipoLinea = TipoLineaContable.HABER, Monto = periodo.SnapshotTotalNetoPagar, Moneda = codigoBaseLocal, TasaCambio = 1.0m }
                 }
             };
 
@@ -647,7 +647,7 @@ public class NominaService : INominaService
         {
             // Accrual entries are found by module and the (int) period id used as ReferenciaId
             // when they were posted.
-            await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.Nomina, (int)periodo.IdPeriodo);
+            await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.NOMINA, (int)periodo.IdPeriodo);
             periodo.IdMovimientoFinanzasDevengo = null;
         }
 
@@ -797,7 +797,7 @@ public class NominaService : INominaService
                     var dispersionBancaria = new MovimientoTesoreria
                     {
                         IdCuenta = pago.IdCuentaBancaria,
-                        Tipo = TipoMovimientoTesoreria.Salida,
+                        Tipo = TipoMovimientoTesoreria.Egreso,
                         Monto = pago.Monto,
                         Moneda = !string.IsNullOrWhiteSpace(pago.MonedaCodigo) ? pago.MonedaCodigo : codigoBase,
                         TasaCambio = pago.TasaCambio > 0 ? pago.TasaCambio : 1.0m,
@@ -817,7 +817,7 @@ public class NominaService : INominaService
                 var dispersionBancaria = new MovimientoTesoreria
                 {
                     IdCuenta = request.IdCuentaBancariaTesoreria,
-                    Tipo = TipoMovimientoTesoreria.Salida,
+                    Tipo = TipoMovimientoTesoreria.Egreso,
                     Monto = montoEfectivo,
                     Moneda = codigoBase,
                     TasaCambio = 1.0m,
@@ -846,7 +846,7 @@ public class NominaService : INominaService
             {
                 IdCuentaFinanciera = idCuentaActivoPago,
                 IdFormaPago = primerFP,
-                TipoLinea = TipoLineaContable.Debito,
+                TipoLinea = TipoLineaContable.DEBE,
                 Monto = montoEfectivo,
                 Moneda = codigoBase,
                 TasaCambio = 1.0m
@@ -865,7 +865,7 @@ public class NominaService : INominaService
                     {
                         IdCuentaFinanciera = idCuentaGL,
                         IdFormaPago = idFP,
-                        TipoLinea = TipoLineaContable.Credito,
+                        TipoLinea = TipoLineaContable.HABER,
                         Monto = pago.MontoBase > 0 ? pago.MontoBase : pago.Monto,
                         Moneda = codigoBase,
                         TasaCambio = 1.0m
@@ -878,7 +878,7 @@ public class NominaService : INominaService
                 {
                     IdCuentaFinanciera = 2,
                     IdFormaPago = primerFP,
-                    TipoLinea = TipoLineaContable.Credito,
+                    TipoLinea = TipoLineaContable.HABER,
                     Monto = montoEfectivo,
                     Moneda = codigoBase,
                     TasaCambio = 1.0m
@@ -889,9 +889,9 @@ public class NominaService : INominaService
             {
                 Fecha = fechaOperacion,
                 Descripcion = $"Pago Sueldo {(recibo.MontoPagado + montoEfectivo >= recibo.NetoCobrar ? "Total" : "Parcial")} a {emp?.NombreCompleto ?? $"Empleado #{recibo.IdEmpleado}"} ({periodo?.CodigoPeriodo})",
-                TipoMovimiento = TipoMovimientoFinanciero.Pago,
+                TipoMovimiento = TipoMovimientoFinanciero.EGRESO,
                 GrupoContable = "PASIVO",
-                ModuloOrigen = ModuloOrigen.Nomina,
+                ModuloOrigen = ModuloOrigen.NOMINA,
                 ReferenciaId = (int)recibo.IdRecibo,
                 MontoTotal = montoEfectivo,
                 IdUsuario = 1,
@@ -1054,9 +1054,9 @@ public class NominaService : INominaService
         {
             Fecha = fechaDevengoCausacion.ToUniversalTime(),
             Descripcion = $"Devengo Nómina Período {periodo.CodigoPeriodo}",
-            TipoMovimiento = TipoMovimientoFinanciero.Gasto,
+            TipoMovimiento = TipoMovimientoFinanciero.EGRESO,
             GrupoContable = "GASTO",
-            ModuloOrigen = ModuloOrigen.Nomina,
+            ModuloOrigen = ModuloOrigen.NOMINA,
             ReferenciaId = (int)periodo.IdPeriodo,
             MontoTotal = totalBruto + totalAportes,
             IdUsuario = 1,
@@ -1066,33 +1066,33 @@ public class NominaService : INominaService
         // Zero amounts get no line, so the entry only includes lines that carry value.
         if (totalBruto > 0)
         {
-            asiento.Detalles.Add(new DetalleMovimiento { IdCuentaFinanciera = idCuentaGastoSueldos, IdFormaPago = 1, TipoLinea = TipoLineaContable.Debito, Monto = totalBruto, Moneda = codigoBase, TasaCambio = 1.0m });
+            asiento.Detalles.Add(new DetalleMovimiento { IdCuentaFinanciera = idCuentaGastoSueldos, IdFormaPago = 1, TipoLinea = TipoLineaContable.DEBE, Monto = totalBruto, Moneda = codigoBase, TasaCambio = 1.0m });
         }
 
         if (totalAportes > 0)
         {
-            asiento.Detalles.Add(new DetalleMovimiento { IdCuentaFinanciera = idCuentaGastoSueldos, IdFormaPago = 1, TipoLinea = TipoLineaContable.Debito, Monto = totalAportes, Moneda = codigoBase, TasaCambio = 1.0m });
+            asiento.Detalles.Add(new DetalleMovimiento { IdCuentaFinanciera = idCuentaGastoSueldos, IdFormaPago = 1, TipoLinea = TipoLineaContable.DEBE, Monto = totalAportes, Moneda = codigoBase, TasaCambio = 1.0m });
         }
 
         if (totalDeduc > 0)
         {
-            asiento.Detalles.Add(new DetalleMovimiento { IdCuentaFinanciera = idCuentaPasivoSueldos, IdFormaPago = 1, TipoLinea = TipoLineaContable.Credito, Monto = totalDeduc, Moneda = codigoBase, TasaCambio = 1.0m });
+            asiento.Detalles.Add(new DetalleMovimiento { IdCuentaFinanciera = idCuentaPasivoSueldos, IdFormaPago = 1, TipoLinea = TipoLineaContable.HABER, Monto = totalDeduc, Moneda = codigoBase, TasaCambio = 1.0m });
         }
 
         if (totalAportes > 0)
         {
-            asiento.Detalles.Add(new DetalleMovimiento { IdCuentaFinanciera = idCuentaPasivoSueldos, IdFormaPago = 1, TipoLinea = TipoLineaContable.Credito, Monto = totalAportes, Moneda = codigoBase, TasaCambio = 1.0m });
+            asiento.Detalles.Add(new DetalleMovimiento { IdCuentaFinanciera = idCuentaPasivoSueldos, IdFormaPago = 1, TipoLinea = TipoLineaContable.HABER, Monto = totalAportes, Moneda = codigoBase, TasaCambio = 1.0m });
         }
 
         if (totalNeto > 0)
         {
-            asiento.Detalles.Add(new DetalleMovimiento { IdCuentaFinanciera = idCuentaPasivoSueldos, IdFormaPago = 1, TipoLinea = TipoLineaContable.Credito, Monto = totalNeto, Moneda = codigoBase, TasaCambio = 1.0m });
+            asiento.Detalles.Add(new DetalleMovimiento { IdCuentaFinanciera = idCuentaPasivoSueldos, IdFormaPago = 1, TipoLinea = TipoLineaContable.HABER, Monto = totalNeto, Moneda = codigoBase, TasaCambio = 1.0m });
         }
 
         // Debits are bruto + aportes and credits are deducciones + aportes + neto, so the entry
         // balances when bruto = deducciones + neto.
-        var debitos = asiento.Detalles.Where(d => d.TipoLinea == TipoLineaContable.Debito).Sum(d => d.Monto);
-        var creditos = asiento.Detalles.Where(d => d.TipoLinea == TipoLineaContable.Credito).Sum(d => d.Monto);
+        var debitos = asiento.Detalles.Where(d => d.TipoLinea == TipoLineaContable.DEBE).Sum(d => d.Monto);
+        var creditos = asiento.Detalles.Where(d => d.TipoLinea == TipoLineaContable.HABER).Sum(d => d.Monto);
 
         // Example: bruto 1000, deducciones 150 and neto 850 give 1000 on each side, so the entry
         // is posted. A gap above 0.01 posts nothing and leaves the id empty, so a later call tries

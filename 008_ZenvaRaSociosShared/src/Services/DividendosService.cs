@@ -71,15 +71,15 @@ public class DividendosService : IDividendosService
         {
             IdUsuario = 1,
             Fecha = fechaOperacion,
-            TipoMovimiento = TipoMovimientoFinanciero.Ajuste,
-            ModuloOrigen = ModuloOrigen.Socios,
+            TipoMovimiento = TipoMovimientoFinanciero.NEUTRAL,
+            ModuloOrigen = ModuloOrigen.APORTE_CAPITAL,
             ReferenciaId = 0,
             Descripcion = $"Decreto de Dividendos - Período: {dto.PeriodoFiscal} (Acta: {dto.NumeroActaAsamblea})",
             Detalles = new List<DetalleMovimiento>
             {
                 new()
                 {
-                    TipoLinea = TipoLineaContable.Debito,
+                    TipoLinea = TipoLineaContable.DEBE,
                     IdCuentaFinanciera = idCuentaUtilidades,
                     IdFormaPago = idFormaPagoEnSistema,
                     Monto = dto.MontoTotalDecretado,
@@ -88,7 +88,7 @@ public class DividendosService : IDividendosService
                 },
                 new()
                 {
-                    TipoLinea = TipoLineaContable.Credito,
+                    TipoLinea = TipoLineaContable.HABER,
                     IdCuentaFinanciera = idCuentaPasivo,
                     IdFormaPago = idFormaPagoEnSistema,
                     Monto = dto.MontoTotalDecretado,
@@ -182,7 +182,7 @@ public class DividendosService : IDividendosService
             {
                 // The payable is debited for the full gross. The credits to the source account
                 // (net) and to withholding add back up to gross.
-                TipoLinea = TipoLineaContable.Debito,
+                TipoLinea = TipoLineaContable.DEBE,
                 IdCuentaFinanciera = idCuentaPasivo,
                 IdFormaPago = idFormaPagoEnSistema,
                 Monto = montoBruto,
@@ -191,7 +191,7 @@ public class DividendosService : IDividendosService
             },
             new()
             {
-                TipoLinea = TipoLineaContable.Credito,
+                TipoLinea = TipoLineaContable.HABER,
                 IdCuentaFinanciera = request.IdCuentaFinancieraOrigen,
                 IdFormaPago = idFormaPagoEnSistema,
                 Monto = netoPagado,
@@ -206,7 +206,7 @@ public class DividendosService : IDividendosService
         {
             detalles.Add(new DetalleMovimiento
             {
-                TipoLinea = TipoLineaContable.Credito,
+                TipoLinea = TipoLineaContable.HABER,
                 IdCuentaFinanciera = idCuentaRetenciones,
                 IdFormaPago = idFormaPagoEnSistema,
                 Monto = montoRetenido,
@@ -220,8 +220,8 @@ public class DividendosService : IDividendosService
         {
             IdUsuario = 1,
             Fecha = fechaOperacion,
-            TipoMovimiento = TipoMovimientoFinanciero.Egreso,
-            ModuloOrigen = ModuloOrigen.Socios,
+            TipoMovimiento = TipoMovimientoFinanciero.EGRESO,
+            ModuloOrigen = ModuloOrigen.APORTE_CAPITAL,
             ReferenciaId = (int)socio.IdSocio,
             Descripcion = $"Pago Dividendos - Socio: {socio.NombreCompleto} (Decreto: {decreto.NumeroActaAsamblea})",
             Detalles = detalles

@@ -225,7 +225,7 @@ public class SociosService : ISociosService
             Socios: socios,
             TotalAccionesAsignadas: totalAsignadas,
             TotalAccionesDisponibles: totalDisponibles,
-            PorcentajeParticipacionAsignado: porcentajeAsignado
+            PorcentajeTotalAsignado: porcentajeAsignado
         );
     }
 
@@ -309,11 +309,11 @@ public class SociosService : ISociosService
         }
 
         // 2. Registro del Movimiento Contable
-        var moduloOrigen = dto.TipoAporte == TipoAporteCapital.EspecieActivoFijo ? ModuloOrigen.ActivoFijo : ModuloOrigen.CapitalSocial;
+        var moduloOrigen = dto.TipoAporte == TipoAporteCapital.EspecieActivoFijo ? ModuloOrigen.APORTE_ESPECIE : ModuloOrigen.APORTE_CAPITAL;
         var grupoContable = "PATRIMONIO"; 
         // In-kind fixed-asset contributions are posted as an adjustment from the fixed-asset
         // module. All other types are posted as income from the capital module.
-        var tipoMovimiento = dto.TipoAporte == TipoAporteCapital.EspecieActivoFijo ? TipoMovimientoFinanciero.Ajuste : TipoMovimientoFinanciero.Ingreso;
+        var tipoMovimiento = dto.TipoAporte == TipoAporteCapital.EspecieActivoFijo ? TipoMovimientoFinanciero.NEUTRAL : TipoMovimientoFinanciero.INGRESO;
 
         // Obtener la forma de pago dinámicamente para evitar violaciones de llaves foráneas
         int idFormaPagoValida = 2; // Fallback por defecto
@@ -370,7 +370,7 @@ public class SociosService : ISociosService
                     // The debit keeps the amount in the contribution currency with its rate. The
                     // credit below carries the converted base amount at rate 1, so both sides
                     // express the same value in the base currency.
-                    TipoLinea = TipoLineaContable.Debe,
+                    TipoLinea = TipoLineaContable.DEBE,
                     IdCuentaFinanciera = dto.IdCuentaFinancieraDestino,
                     IdFormaPago = idFormaPagoValida,
                     Monto = dto.Monto,
@@ -380,7 +380,7 @@ public class SociosService : ISociosService
                 // Línea HABER (Capital en Base / Patrimonio)
                 new ZenvaRa.Finanzas.Shared.Entities.DetalleMovimiento
                 {
-                    TipoLinea = TipoLineaContable.Haber,
+                    TipoLinea = TipoLineaContable.HABER,
                     IdCuentaFinanciera = cuentaCapitalCredito,
                     IdFormaPago = idFormaPagoValida,
                     Monto = montoBase,
@@ -439,7 +439,7 @@ public class SociosService : ISociosService
                     var cuentaBancaria = cuentasTesoreria.FirstOrDefault(c =>
                         !string.IsNullOrWhiteSpace(dto.DescripcionBienEspecie) &&
                         (dto.DescripcionBienEspecie.Contains(c.NumeroCuenta) || dto.DescripcionBienEspecie.Contains(c.Banco))) ??
-                        cuentasTesoreria.FirstOrDefault(c => c.TipoCuenta != TipoCuentaBancaria.Efectivo) ??
+                        cuentasTesoreria.FirstOrDefault(c => c.TipoCuenta != TipoCuentaBancaria.FondoFijo) ??
                         cuentasTesoreria.FirstOrDefault();
                     cuentaBancariaId = cuentaBancaria?.IdCuenta;
                 }
@@ -450,7 +450,7 @@ public class SociosService : ISociosService
                     {
                         IdCuenta = cuentaBancariaId.Value,
                         FechaOperacion = fecha,
-                        Tipo = ZenvaRa.Tesoreria.Shared.Enums.TipoMovimientoTesoreria.Deposito,
+                        Tipo = ZenvaRa.Tesoreria.Shared.Enums.TipoMovimientoTesoreria.Ingreso,
                         Monto = dto.Monto,
                         Moneda = moneda,
                         TasaCambio = tasaCambio,
@@ -475,7 +475,7 @@ public class SociosService : ISociosService
                 // Efectivo or Caja. If none exists, a central cash account is created in the
                 // contribution currency, so a cash contribution gets a deposit whenever the
                 // repository returns the new account.
-                var cajaEfectivo = cuentasTesoreria.FirstOrDefault(c => c.TipoCuenta == TipoCuentaBancaria.Efectivo) ??
+                var cajaEfectivo = cuentasTesoreria.FirstOrDefault(c => c.TipoCuenta == TipoCuentaBancaria.FondoFijo) ??
                                    cuentasTesoreria.FirstOrDefault(c => c.Banco.Contains("Efectivo", StringComparison.OrdinalIgnoreCase) || c.Banco.Contains("Caja", StringComparison.OrdinalIgnoreCase));
 
                 if (cajaEfectivo == null)
@@ -484,7 +484,7 @@ public class SociosService : ISociosService
                     {
                         IdEmpresa = socio.IdEmpresa,
                         Banco = "Caja General / Efectivo Empresa",
-                        TipoCuenta = TipoCuentaBancaria.Efectivo,
+                        TipoCuenta = TipoCuentaBancaria.FondoFijo,
                         NumeroCuenta = "EFECTIVO-CENTRAL",
                         Titular = "Efectivo Empresa (Custodia Central)",
                         MonedaCodigo = moneda,
@@ -510,7 +510,7 @@ public class SociosService : ISociosService
                     {
                         IdCuenta = cajaEfectivo.IdCuenta,
                         FechaOperacion = fecha,
-                        Tipo = ZenvaRa.Tesoreria.Shared.Enums.TipoMovimientoTesoreria.Deposito,
+                        Tipo = ZenvaRa.Tesoreria.Shared.Enums.TipoMovimientoTesoreria.Ingreso,
                         Monto = dto.Monto,
                         Moneda = moneda,
                         TasaCambio = tasaCambio,
@@ -648,9 +648,9 @@ public class SociosService : ISociosService
             montoBase = _conversorMoneda.ConvertirConTasa(dto.Monto, tasaCambio);
         }
 
-        var moduloOrigen = dto.TipoAporte == TipoAporteCapital.EspecieActivoFijo ? ModuloOrigen.ActivoFijo : ModuloOrigen.CapitalSocial;
+        var moduloOrigen = dto.TipoAporte == TipoAporteCapital.EspecieActivoFijo ? ModuloOrigen.APORTE_ESPECIE : ModuloOrigen.APORTE_CAPITAL;
         var grupoContable = "PATRIMONIO";
-        var tipoMovimiento = dto.TipoAporte == TipoAporteCapital.EspecieActivoFijo ? TipoMovimientoFinanciero.Ajuste : TipoMovimientoFinanciero.Ingreso;
+        var tipoMovimiento = dto.TipoAporte == TipoAporteCapital.EspecieActivoFijo ? TipoMovimientoFinanciero.NEUTRAL : TipoMovimientoFinanciero.INGRESO;
 
         int idFormaPagoValida = 2;
         if (_formaPagoService != null)
@@ -700,7 +700,7 @@ public class SociosService : ISociosService
                 {
                     // The debit and credit lines follow the same currency rule as at registration:
                     // the original amount with its rate, against the base amount at rate 1.
-                    TipoLinea = TipoLineaContable.Debe,
+                    TipoLinea = TipoLineaContable.DEBE,
                     IdCuentaFinanciera = dto.IdCuentaFinancieraDestino,
                     IdFormaPago = idFormaPagoValida,
                     Monto = dto.Monto,
@@ -709,7 +709,7 @@ public class SociosService : ISociosService
                 },
                 new ZenvaRa.Finanzas.Shared.Entities.DetalleMovimiento
                 {
-                    TipoLinea = TipoLineaContable.Haber,
+                    TipoLinea = TipoLineaContable.HABER,
                     IdCuentaFinanciera = cuentaCapitalCredito,
                     IdFormaPago = idFormaPagoValida,
                     Monto = montoBase,
@@ -758,7 +758,7 @@ public class SociosService : ISociosService
                     var cuentaBancaria = cuentasTesoreria.FirstOrDefault(c =>
                         !string.IsNullOrWhiteSpace(dto.DescripcionBienEspecie) &&
                         (dto.DescripcionBienEspecie.Contains(c.NumeroCuenta) || dto.DescripcionBienEspecie.Contains(c.Banco))) ??
-                        cuentasTesoreria.FirstOrDefault(c => c.TipoCuenta != TipoCuentaBancaria.Efectivo) ??
+                        cuentasTesoreria.FirstOrDefault(c => c.TipoCuenta != TipoCuentaBancaria.FondoFijo) ??
                         cuentasTesoreria.FirstOrDefault();
                     cuentaBancariaId = cuentaBancaria?.IdCuenta;
                 }
@@ -769,7 +769,7 @@ public class SociosService : ISociosService
                     {
                         IdCuenta = cuentaBancariaId.Value,
                         FechaOperacion = fecha,
-                        Tipo = ZenvaRa.Tesoreria.Shared.Enums.TipoMovimientoTesoreria.Deposito,
+                        Tipo = ZenvaRa.Tesoreria.Shared.Enums.TipoMovimientoTesoreria.Ingreso,
                         Monto = dto.Monto,
                         Moneda = moneda,
                         TasaCambio = tasaCambio,
@@ -790,7 +790,7 @@ public class SociosService : ISociosService
             else if (dto.TipoAporte == TipoAporteCapital.Efectivo)
             {
                 var cuentasTesoreria = await _tesoreriaRepository.ObtenerCuentasAsync(socio.IdEmpresa, false, cancellationToken);
-                ZenvaRa.Tesoreria.Shared.Entities.CuentaBancaria? cajaEfectivo = cuentasTesoreria.FirstOrDefault(c => c.TipoCuenta == TipoCuentaBancaria.Efectivo) ??
+                ZenvaRa.Tesoreria.Shared.Entities.CuentaBancaria? cajaEfectivo = cuentasTesoreria.FirstOrDefault(c => c.TipoCuenta == TipoCuentaBancaria.FondoFijo) ??
                                                                                   cuentasTesoreria.FirstOrDefault(c => c.Banco.Contains("Efectivo", StringComparison.OrdinalIgnoreCase) || c.Banco.Contains("Caja", StringComparison.OrdinalIgnoreCase));
 
                 if (cajaEfectivo == null)
@@ -799,7 +799,7 @@ public class SociosService : ISociosService
                     {
                         IdEmpresa = socio.IdEmpresa,
                         Banco = "Caja General / Efectivo Empresa",
-                        TipoCuenta = TipoCuentaBancaria.Efectivo,
+                        TipoCuenta = TipoCuentaBancaria.FondoFijo,
                         NumeroCuenta = "EFECTIVO-CENTRAL",
                         Titular = "Efectivo Empresa (Custodia Central)",
                         MonedaCodigo = moneda,
@@ -824,7 +824,7 @@ public class SociosService : ISociosService
                     {
                         IdCuenta = cajaEfectivo.IdCuenta,
                         FechaOperacion = fecha,
-                        Tipo = ZenvaRa.Tesoreria.Shared.Enums.TipoMovimientoTesoreria.Deposito,
+                        Tipo = ZenvaRa.Tesoreria.Shared.Enums.TipoMovimientoTesoreria.Ingreso,
                         Monto = dto.Monto,
                         Moneda = moneda,
                         TasaCambio = tasaCambio,
@@ -879,7 +879,7 @@ public class SociosService : ISociosService
             Telefono: s.Telefono,
             Direccion: s.Direccion,
             Activo: s.Activo,
-            FechaCreacion: s.FechaCreacionUtc
+            FechaCreacionUtc: s.FechaCreacionUtc
         );
     }
 

@@ -77,7 +77,7 @@ public class AmortizacionCalculator : IAmortizacionCalculator
                 MontoCapital: capitalCuota,
                 MontoInteres: interesCuota,
                 CuotaTotal: cuotaTotal,
-                SaldoCapitalRestante: capitalRestanteVivo
+                SaldoInsolutoRestante: capitalRestanteVivo
             ));
 
             fechaActual = AvanzarFecha(fechaActual, request.Periodicidad);
@@ -89,7 +89,7 @@ public class AmortizacionCalculator : IAmortizacionCalculator
         {
             totalInteresesTabla += item.MontoInteres;
             // This sums CuotaTotal, so the "capital" total is actually capital plus interest,
-            // which is what TotalMontoAPagar reports.
+            // which is what TotalAPagar reports.
             totalCapitalPactado += item.CuotaTotal;
         }
 
@@ -99,9 +99,9 @@ public class AmortizacionCalculator : IAmortizacionCalculator
 
         return new TablaAmortizacionSimuladaDto(
             MontoPrincipal: request.MontoPrincipal,
-            TotalInteresesCalculados: totalInteresesTabla,
-            TotalMontoAPagar: totalCapitalPactado,
-            TasaPeriodicaSimulada: tasaPeriodica,
+            TotalIntereses: totalInteresesTabla,
+            TotalAPagar: totalCapitalPactado,
+            TasaPeriodica: tasaPeriodica,
             Cuotas: cronograma
         );
     }

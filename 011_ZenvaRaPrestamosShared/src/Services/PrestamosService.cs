@@ -95,7 +95,7 @@ public class PrestamosService : IPrestamosService
             // Débito a Caja/Banco (Ingreso real de fondos en Multimoneda y con Forma de Pago)
             new()
             {
-                TipoLinea = TipoLineaContable.Debito,
+                TipoLinea = TipoLineaContable.DEBE,
                 IdCuentaFinanciera = idBanco,
                 IdFormaPago = idFormaPagoDesembolso,
                 Monto = request.MontoPrincipal,
@@ -105,7 +105,7 @@ public class PrestamosService : IPrestamosService
             // Crédito a Préstamos y Créditos por Pagar (Deuda incluyendo su Forma de Pago/Origen)
             new()
             {
-                TipoLinea = TipoLineaContable.Credito,
+                TipoLinea = TipoLineaContable.HABER,
                 IdCuentaFinanciera = idPrincipal, // 6 (Préstamos y Créditos por Pagar)
                 IdFormaPago = idFormaPagoDesembolso,
                 Monto = request.MontoPrincipal,
@@ -166,9 +166,9 @@ public class PrestamosService : IPrestamosService
         {
             IdUsuario = 1, // System
             Fecha = request.FechaDesembolsoUtc,
-            TipoMovimiento = TipoMovimientoFinanciero.Ingreso,
+            TipoMovimiento = TipoMovimientoFinanciero.INGRESO,
             GrupoContable = "PASIVO",
-            ModuloOrigen = ModuloOrigen.PrestamoPasivo,
+            ModuloOrigen = ModuloOrigen.PRESTAMO,
             ReferenciaId = (int)guardado.IdPrestamo,
             Descripcion = conceptoDesembolso,
             MontoTotal = request.MontoPrincipal,
@@ -323,7 +323,7 @@ public class PrestamosService : IPrestamosService
         {
             detallesAsiento.Add(new()
             {
-                TipoLinea = TipoLineaContable.Debito,
+                TipoLinea = TipoLineaContable.DEBE,
                 IdCuentaFinanciera = idPrincipal,
                 IdFormaPago = idFormaPago,
                 Monto = capitalAplicado,
@@ -335,7 +335,7 @@ public class PrestamosService : IPrestamosService
         {
             detallesAsiento.Add(new()
             {
-                TipoLinea = TipoLineaContable.Debito,
+                TipoLinea = TipoLineaContable.DEBE,
                 IdCuentaFinanciera = idIntereses,
                 IdFormaPago = idFormaPago,
                 Monto = interesAplicado,
@@ -347,7 +347,7 @@ public class PrestamosService : IPrestamosService
         {
             detallesAsiento.Add(new()
             {
-                TipoLinea = TipoLineaContable.Debito,
+                TipoLinea = TipoLineaContable.DEBE,
                 IdCuentaFinanciera = idMora,
                 IdFormaPago = idFormaPago,
                 Monto = moraAplicada,
@@ -359,7 +359,7 @@ public class PrestamosService : IPrestamosService
         // Crédito de salida de caja / salida bancaria
         detallesAsiento.Add(new()
         {
-            TipoLinea = TipoLineaContable.Credito,
+            TipoLinea = TipoLineaContable.HABER,
             IdCuentaFinanciera = idCuentaBancariaFinanzas,
             IdFormaPago = idFormaPago,
             Monto = request.MontoPago,
@@ -374,9 +374,9 @@ public class PrestamosService : IPrestamosService
         {
             IdUsuario = 1,
             Fecha = request.FechaPago ?? DateTime.UtcNow,
-            TipoMovimiento = TipoMovimientoFinanciero.Egreso,
+            TipoMovimiento = TipoMovimientoFinanciero.EGRESO,
             GrupoContable = "PASIVO",
-            ModuloOrigen = ModuloOrigen.PrestamoPasivoPago,
+            ModuloOrigen = ModuloOrigen.AMORTIZACION_PRESTAMO,
             ReferenciaId = (int)cuota.IdCuota,
             Descripcion = conceptoPago,
             MontoTotal = request.MontoPago,
@@ -584,8 +584,8 @@ public class PrestamosService : IPrestamosService
             {
                 // The disbursement entry is voided by origin and loan id. The second call targets
                 // origin reference 0 of the same module.
-                await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.PrestamoPasivo, (int)prestamo.IdPrestamo, cancellationToken);
-                await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.PrestamoPasivo, 0, cancellationToken);
+                await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.PRESTAMO, (int)prestamo.IdPrestamo, cancellationToken);
+                await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.PRESTAMO, 0, cancellationToken);
             }
             catch { }
         }
@@ -608,7 +608,7 @@ public class PrestamosService : IPrestamosService
             {
                 try
                 {
-                    await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.PrestamoPasivoPago, (int)pago.IdCuota, cancellationToken);
+                    await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.AMORTIZACION_PRESTAMO, (int)pago.IdCuota, cancellationToken);
                 }
                 catch { }
             }
@@ -617,10 +617,10 @@ public class PrestamosService : IPrestamosService
         // Anular asiento de desembolso
         try
         {
-            await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.PrestamoPasivo, (int)prestamo.IdPrestamo, cancellationToken);
+            await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.PRESTAMO, (int)prestamo.IdPrestamo, cancellationToken);
             if (prestamo.IdMovimientoFinanzasDesembolso.HasValue)
             {
-                await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.PrestamoPasivo, 0, cancellationToken);
+                await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.PRESTAMO, 0, cancellationToken);
             }
         }
         catch { }
@@ -650,7 +650,7 @@ public class PrestamosService : IPrestamosService
                 // This voids by instalment id, which matches how payment entries are registered.
                 // It therefore reaches every entry of that instalment, not only this payment's
                 // entry.
-                await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.PrestamoPasivoPago, (int)cuota.IdCuota, cancellationToken);
+                await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.AMORTIZACION_PRESTAMO, (int)cuota.IdCuota, cancellationToken);
             }
             catch { }
         }

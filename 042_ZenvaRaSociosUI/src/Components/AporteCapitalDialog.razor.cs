@@ -36,7 +36,7 @@ public partial class AporteCapitalDialog : ComponentBase
     private List<CuentaBancariaDto> _cuentasBancarias = new();
 
     private long? _idSocio;
-    private TipoAporteCapital _tipoAporte = TipoAporteCapital.Dinero;
+    private TipoAporteCapital _tipoAporte = TipoAporteCapital.Banco;
     private decimal _monto = 0;
     private string _moneda = "USD";
     private int _idCuentaDestino = 2;
@@ -47,7 +47,7 @@ public partial class AporteCapitalDialog : ComponentBase
     private MudForm _form = default!;
     private bool _isValid;
 
-    private bool _monedaBloqueada => _tipoAporte == TipoAporteCapital.Dinero && _idCuentaBancariaSeleccionada.HasValue;
+    private bool _monedaBloqueada => _tipoAporte == TipoAporteCapital.Banco && _idCuentaBancariaSeleccionada.HasValue;
 
     protected override async Task OnInitializedAsync()
     {
@@ -123,16 +123,16 @@ public partial class AporteCapitalDialog : ComponentBase
                 // Preselección inteligente inicial
                 if (AporteEditar is null && _cuentasBancarias.Any())
                 {
-                    if (_tipoAporte == TipoAporteCapital.Dinero)
+                    if (_tipoAporte == TipoAporteCapital.Banco)
                     {
-                        var primerBanco = _cuentasBancarias.Where(c => c.TipoCuenta != Tesoreria.Shared.Enums.TipoCuentaBancaria.Caja).ToList();
+                        var primerBanco = _cuentasBancarias.Where(c => c.TipoCuenta != Tesoreria.Shared.Enums.TipoCuentaBancaria.FondoFijo).ToList();
                         // Goes through OnCuentaBancariaChanged so destination, currency and
                         // description are derived together with the selection.
                         if (primerBanco.Any()) OnCuentaBancariaChanged(primerBanco.First().IdCuenta);
                     }
                     else if (_tipoAporte == TipoAporteCapital.Efectivo)
                     {
-                        var cuentaCaja = _cuentasBancarias.FirstOrDefault(c => c.TipoCuenta == Tesoreria.Shared.Enums.TipoCuentaBancaria.Caja || c.Banco.Contains("Efectivo", StringComparison.OrdinalIgnoreCase) || c.Banco.Contains("Caja", StringComparison.OrdinalIgnoreCase));
+                        var cuentaCaja = _cuentasBancarias.FirstOrDefault(c => c.TipoCuenta == Tesoreria.Shared.Enums.TipoCuentaBancaria.FondoFijo || c.Banco.Contains("Efectivo", StringComparison.OrdinalIgnoreCase) || c.Banco.Contains("Caja", StringComparison.OrdinalIgnoreCase));
                         if (cuentaCaja != null) _idCuentaBancariaSeleccionada = cuentaCaja.IdCuenta;
                     }
                 }
@@ -150,16 +150,16 @@ public partial class AporteCapitalDialog : ComponentBase
             _descripcionBien = null;
 
             // Pre-asignar cuenta de Caja Universal Efectivo si existe
-            var cuentaCaja = _cuentasBancarias.FirstOrDefault(c => c.TipoCuenta == Tesoreria.Shared.Enums.TipoCuentaBancaria.Caja || c.Banco.Contains("Efectivo", StringComparison.OrdinalIgnoreCase) || c.Banco.Contains("Caja", StringComparison.OrdinalIgnoreCase));
+            var cuentaCaja = _cuentasBancarias.FirstOrDefault(c => c.TipoCuenta == Tesoreria.Shared.Enums.TipoCuentaBancaria.FondoFijo || c.Banco.Contains("Efectivo", StringComparison.OrdinalIgnoreCase) || c.Banco.Contains("Caja", StringComparison.OrdinalIgnoreCase));
             if (cuentaCaja != null)
             {
                 _idCuentaBancariaSeleccionada = cuentaCaja.IdCuenta;
                 if (!string.IsNullOrWhiteSpace(cuentaCaja.MonedaCodigo)) _moneda = cuentaCaja.MonedaCodigo;
             }
         }
-        else if (nuevoTipo == TipoAporteCapital.Dinero)
+        else if (nuevoTipo == TipoAporteCapital.Banco)
         {
-            var bancosDisponibles = _cuentasBancarias.Where(c => c.TipoCuenta != Tesoreria.Shared.Enums.TipoCuentaBancaria.Caja).ToList();
+            var bancosDisponibles = _cuentasBancarias.Where(c => c.TipoCuenta != Tesoreria.Shared.Enums.TipoCuentaBancaria.FondoFijo).ToList();
             // Keeps a still-valid bank selection when switching back to Dinero, so toggling the
             // type does not jump to the first bank.
             if (_idCuentaBancariaSeleccionada.HasValue && bancosDisponibles.Any(c => c.IdCuenta == _idCuentaBancariaSeleccionada.Value))
@@ -181,7 +181,7 @@ public partial class AporteCapitalDialog : ComponentBase
                 _idCuentaDestino = 2; // Banco Remoto por defecto
             }
         }
-        else if (nuevoTipo == TipoAporteCapital.Especie)
+        else if (nuevoTipo == TipoAporteCapital.EspecieActivoFijo)
         {
             _idCuentaDestino = 3; // Activos Fijos
             // Especie clears the bank link and resets the description to empty so the required
@@ -226,13 +226,13 @@ public partial class AporteCapitalDialog : ComponentBase
         if (_isValid && _idSocio.HasValue && _idSocio.Value > 0)
         {
             long? idCuentaBancariaDestino = null;
-            if (_tipoAporte == TipoAporteCapital.Dinero)
+            if (_tipoAporte == TipoAporteCapital.Banco)
             {
                 idCuentaBancariaDestino = _idCuentaBancariaSeleccionada;
             }
             else if (_tipoAporte == TipoAporteCapital.Efectivo)
             {
-                var cuentaCaja = _cuentasBancarias.FirstOrDefault(c => c.TipoCuenta == Tesoreria.Shared.Enums.TipoCuentaBancaria.Caja || c.Banco.Contains("Efectivo", StringComparison.OrdinalIgnoreCase) || c.Banco.Contains("Caja", StringComparison.OrdinalIgnoreCase));
+                var cuentaCaja = _cuentasBancarias.FirstOrDefault(c => c.TipoCuenta == Tesoreria.Shared.Enums.TipoCuentaBancaria.FondoFijo || c.Banco.Contains("Efectivo", StringComparison.OrdinalIgnoreCase) || c.Banco.Contains("Caja", StringComparison.OrdinalIgnoreCase));
                 // Efectivo destination prefers the account already selected (set on type change or
                 // initial preselection); the cash-account lookup only fills in when nothing was
                 // selected.
@@ -247,10 +247,8 @@ public partial class AporteCapitalDialog : ComponentBase
                 IdCuentaFinancieraDestino: _idCuentaDestino,
                 NumeroActaAsamblea: string.IsNullOrWhiteSpace(_numeroActa) ? "S/R" : _numeroActa.Trim(),
                 DescripcionBienEspecie: _descripcionBien,
-                TasaCambioDolar: _tipoAporte == TipoAporteCapital.Especie ? _monto : null,
-                IdOperacionBase: null,
-                FechaAporte: null,
-                MontoDescubiertoEntregar: null,
+                ValorTasacionBien: _tipoAporte == TipoAporteCapital.EspecieActivoFijo ? _monto : null,
+                Fecha: null,
                 IdCuentaBancariaDestino: idCuentaBancariaDestino
             );
 

@@ -144,16 +144,16 @@ public class DecretoDividendoDialog : ComponentBase
         if (!_isValid || _montoTotal <= 0)
             return;
 
-        // The id, effective date and exchange rate are left null; this dialog only captures the
+        // The company id, effective date and exchange rate are left null; this dialog only captures the
         // minutes number, period, amount and currency.
         var dto = new CrearDecretoDividendoDto(
-            DecretoDividendoId: null,
-            NumeroActa: _numeroActa,
+            IdEmpresa: null,
+            NumeroActaAsamblea: _numeroActa,
             PeriodoFiscal: _periodoFiscal,
-            MontoTotal: _montoTotal,
-            Moneda: _moneda,
-            FechaEfectividad: null,
-            TasaCambio: null);
+            MontoTotalDecretado: _montoTotal,
+            MonedaCodigo: _moneda,
+            Fecha: null,
+            TasaCambioManual: null);
 
         // The caller receives the DTO through DialogResult.Ok; Cancel closes without data, so
         // callers must check for cancellation before reading the result.
