@@ -1,0 +1,93 @@
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using ZenvaRa.Nomina.Data;
+using ZenvaRa.Nomina.Shared;
+using ZenvaRa.Nomina.Shared.Dtos;
+using ZenvaRa.Nomina.Shared.Enums;
+using ZenvaRa.Nomina.Shared.Ports;
+
+namespace ZenvaRa.Tests.Nomina;
+
+public class NominaServiceTests : IAsyncLifetime
+{
+    private readonly SqliteConnection _conexion = new("Data Source=:memory:");
+    private ServiceProvider _proveedor = null!;
+
+    public async Task InitializeAsync()
+    {
+        await _conexion.OpenAsync();
+        var services = new ServiceCollection();
+        services.AddNominaData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Nomina")));
+        services.AddNomina();
+        _proveedor = services.BuildServiceProvider();
+        using var scope = _proveedor.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<NominaDbContext>();
+        await db.Database.MigrateAsync();
+        Assert.False(db.Database.HasPendingModelChanges());
+    }
+
+    public async Task DisposeAsync()
+    {
+        await _proveedor.DisposeAsync();
+        await _conexion.DisposeAsync();
+    }
+
+    private static async Task<EmpleadoDto> Empleado(INominaService servicio, string documento, decimal salario) =>
+        await servicio.CrearEmpleadoAsync(new RegistrarEmpleadoRequest(documento, "Ana Pérez " + documento, "Cajera", "Tienda",
+            new DateTime(2025, 1, 6), null, null, TipoContrato.Indefinido, FrecuenciaPago.Mensual, salario, "USD", null));
+
+    private static CrearPeriodoRequest Periodo(FrecuenciaPago frecuencia) =>
+        new("2026-03", new DateTime(2026, 3, 1), new DateTime(2026, 3, 31), frecuencia);
+
+    [Fact]
+    public async Task Liquida_el_periodo_del_empleado_con_sus_novedades()
+    {
+        using var scope = _proveedor.CreateScope();
+        var servicio = scope.ServiceProvider.GetRequiredService<INominaService>();
+        var empleado = await Empleado(servicio, "V-100", 1000m);
+        await servicio.RegistrarNovedadAsync(new RegistrarNovedadRequest(empleado.IdEmpleado, null, TipoNovedadNomina.HorasExtraDiurnas, 10m, 150m, "Inventario"));
+        await servicio.RegistrarNovedadAsync(new RegistrarNovedadRequest(empleado.IdEmpleado, null, TipoNovedadNomina.DescuentoGeneral, 1m, 50m, "Faltante de caja"));
+
+        var periodo = await servicio.GenerarPeriodoNominaAsync(Periodo(FrecuenciaPago.Mensual));
+
+        Assert.Equal(EstadoPeriodoNomina.Calculado, periodo.Estado);
+        Assert.Equal(1100m, periodo.SnapshotTotalNetoPagar);
+        var recibo = Assert.Single(await servicio.ObtenerRecibosPorPeriodoAsync(periodo.IdPeriodo));
+        Assert.Equal(empleado.IdEmpleado, recibo.IdEmpleado);
+        Assert.Equal(1150m, recibo.TotalAsignaciones);
+        Assert.Equal(50m, recibo.TotalDeducciones);
+        Assert.Equal(1100m, recibo.NetoCobrar);
+        Assert.Equal(3, recibo.Detalles.Count);
+    }
+
+    [Fact]
+    public async Task Periodo_quincenal_paga_medio_sueldo_y_las_deducciones_no_superan_lo_devengado()
+    {
+        using var scope = _proveedor.CreateScope();
+        var servicio = scope.ServiceProvider.GetRequiredService<INominaService>();
+        var empleado = await Empleado(servicio, "V-200", 900m);
+        await servicio.RegistrarNovedadAsync(new RegistrarNovedadRequest(empleado.IdEmpleado, null, TipoNovedadNomina.PrestamoEmpleado, 0m, 700m, "Cuota"));
+
+        var periodo = await servicio.GenerarPeriodoNominaAsync(Periodo(FrecuenciaPago.Quincenal));
+
+        var recibo = Assert.Single(await servicio.ObtenerRecibosPorPeriodoAsync(periodo.IdPeriodo));
+        Assert.Equal(450m, recibo.TotalAsignaciones);
+        Assert.Equal(450m, recibo.TotalDeducciones);
+        Assert.Equal(0m, recibo.NetoCobrar);
+    }
+
+    [Fact]
+    public async Task Un_periodo_cerrado_no_se_recalcula()
+    {
+        using var scope = _proveedor.CreateScope();
+        var servicio = scope.ServiceProvider.GetRequiredService<INominaService>();
+        await Empleado(servicio, "V-300", 800m);
+        var periodo = await servicio.GenerarPeriodoNominaAsync(Periodo(FrecuenciaPago.Mensual));
+
+        var cerrado = await servicio.CerrarPeriodoNominaAsync(new CierrePeriodoRequest(periodo.IdPeriodo));
+
+        Assert.Equal(EstadoPeriodoNomina.Cerrado, cerrado.Estado);
+        await Assert.ThrowsAsync<InvalidOperationException>(() => servicio.RecalcularPeriodoAsync(periodo.IdPeriodo));
+    }
+}

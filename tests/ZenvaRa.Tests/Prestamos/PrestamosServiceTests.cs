@@ -1,0 +1,103 @@
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using ZenvaRa.Finanzas.Data;
+using ZenvaRa.Finanzas.Shared;
+using ZenvaRa.Finanzas.Shared.Enums;
+using ZenvaRa.Moneda.Shared;
+using ZenvaRa.Moneda.Shared.Ports;
+using ZenvaRa.Prestamos.Data;
+using ZenvaRa.Prestamos.Data.Data;
+using ZenvaRa.Prestamos.Shared;
+using ZenvaRa.Prestamos.Shared.DTOs;
+using ZenvaRa.Prestamos.Shared.Enums;
+using ZenvaRa.Prestamos.Shared.Ports;
+using ZenvaRa.Tests.Finanzas;
+
+namespace ZenvaRa.Tests.Prestamos;
+
+public class PrestamosServiceTests : IAsyncLifetime
+{
+    private readonly SqliteConnection _conexion = new("Data Source=:memory:");
+    private ServiceProvider _proveedor = null!;
+
+    public async Task InitializeAsync()
+    {
+        await _conexion.OpenAsync();
+        var services = new ServiceCollection();
+        services.AddFinanzasData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Finanzas")));
+        services.AddFinanzas();
+        services.AddMoneda();
+        services.AddScoped<IMonedaRepository, MonedaBaseFija>();
+        services.AddPrestamosData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Prestamos")));
+        services.AddPrestamos();
+        _proveedor = services.BuildServiceProvider();
+        using var scope = _proveedor.CreateScope();
+        await scope.ServiceProvider.GetRequiredService<FinanzasDbContext>().Database.MigrateAsync();
+        var db = scope.ServiceProvider.GetRequiredService<PrestamosDbContext>();
+        await db.Database.MigrateAsync();
+        Assert.False(db.Database.HasPendingModelChanges());
+    }
+
+    public async Task DisposeAsync()
+    {
+        await _proveedor.DisposeAsync();
+        await _conexion.DisposeAsync();
+    }
+
+    private static Task<PrestamoDto> Prestamo(IPrestamosService servicio) =>
+        servicio.CrearPrestamoAsync(new CrearPrestamoRequest(null, null, "Banco Uno", 1000m, "USD", 12m, PeriodicidadCuota.Mensual, 3,
+            new DateTime(2026, 1, 2), new DateTime(2026, 2, 2)));
+
+    [Fact]
+    public async Task Crea_el_cronograma_y_registra_una_cuota_pagada()
+    {
+        using var scope = _proveedor.CreateScope();
+        var servicio = scope.ServiceProvider.GetRequiredService<IPrestamosService>();
+        var prestamo = await Prestamo(servicio);
+        Assert.Equal(3, prestamo.Cuotas.Count);
+        Assert.True(prestamo.IdMovimientoFinanzasDesembolso > 0);
+        var primera = prestamo.Cuotas.OrderBy(c => c.NumeroCuota).First();
+
+        var pago = await servicio.RegistrarPagoCuotaAsync(new RegistrarPagoCuotaRequest(primera.IdCuota, primera.CuotaTotalProgramada, "USD", 2, "TRF-1"));
+
+        Assert.Equal(40m, pago.MontoInteresAplicado);
+        Assert.Equal(333.33m, pago.MontoCapitalAplicado);
+        var releido = await servicio.ObtenerPrestamoPorIdAsync(prestamo.IdPrestamo);
+        Assert.True(releido!.Cuotas.Single(c => c.IdCuota == primera.IdCuota).EstaPagada);
+        Assert.Equal(EstadoPrestamo.Activo, releido.Estado);
+        var db = scope.ServiceProvider.GetRequiredService<FinanzasDbContext>();
+        var asiento = await db.MovimientosFinancieros.Include(m => m.Detalles).SingleAsync(m => m.ModuloOrigen == ModuloOrigen.AMORTIZACION_PRESTAMO);
+        Assert.Equal(373.33m, asiento.MontoTotal);
+    }
+
+    [Fact]
+    public async Task Un_abono_parcial_cubre_mora_luego_interes_y_deja_la_cuota_abierta()
+    {
+        using var scope = _proveedor.CreateScope();
+        var servicio = scope.ServiceProvider.GetRequiredService<IPrestamosService>();
+        var prestamo = await Prestamo(servicio);
+        var primera = prestamo.Cuotas.OrderBy(c => c.NumeroCuota).First();
+
+        var pago = await servicio.RegistrarPagoCuotaAsync(new RegistrarPagoCuotaRequest(primera.IdCuota, 50m, "USD", 2, "EF-1", MontoMoraManual: 20m));
+
+        Assert.Equal(20m, pago.MontoMoraAplicado);
+        Assert.Equal(30m, pago.MontoInteresAplicado);
+        Assert.Equal(0m, pago.MontoCapitalAplicado);
+        var releido = await servicio.ObtenerPrestamoPorIdAsync(prestamo.IdPrestamo);
+        Assert.False(releido!.Cuotas.Single(c => c.IdCuota == primera.IdCuota).EstaPagada);
+    }
+
+    [Fact]
+    public async Task Pagar_todas_las_cuotas_cancela_el_prestamo()
+    {
+        using var scope = _proveedor.CreateScope();
+        var servicio = scope.ServiceProvider.GetRequiredService<IPrestamosService>();
+        var prestamo = await Prestamo(servicio);
+
+        foreach (var cuota in prestamo.Cuotas.OrderBy(c => c.NumeroCuota))
+            await servicio.RegistrarPagoCuotaAsync(new RegistrarPagoCuotaRequest(cuota.IdCuota, cuota.CuotaTotalProgramada, "USD", 2, $"TRF-{cuota.NumeroCuota}"));
+
+        Assert.Equal(EstadoPrestamo.Cancelado, (await servicio.ObtenerPrestamoPorIdAsync(prestamo.IdPrestamo))!.Estado);
+    }
+}
