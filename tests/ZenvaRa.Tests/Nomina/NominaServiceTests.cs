@@ -1,11 +1,17 @@
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using ZenvaRa.Finanzas.Data;
+using ZenvaRa.Finanzas.Shared;
+using ZenvaRa.Finanzas.Shared.Enums;
+using ZenvaRa.Moneda.Shared;
+using ZenvaRa.Moneda.Shared.Ports;
 using ZenvaRa.Nomina.Data;
 using ZenvaRa.Nomina.Shared;
 using ZenvaRa.Nomina.Shared.Dtos;
 using ZenvaRa.Nomina.Shared.Enums;
 using ZenvaRa.Nomina.Shared.Ports;
+using ZenvaRa.Tests.Finanzas;
 
 namespace ZenvaRa.Tests.Nomina;
 
@@ -18,10 +24,15 @@ public class NominaServiceTests : IAsyncLifetime
     {
         await _conexion.OpenAsync();
         var services = new ServiceCollection();
+        services.AddFinanzasData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Finanzas")));
+        services.AddFinanzas();
+        services.AddMoneda();
+        services.AddScoped<IMonedaRepository, MonedaBaseFija>();
         services.AddNominaData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Nomina")));
         services.AddNomina();
         _proveedor = services.BuildServiceProvider();
         using var scope = _proveedor.CreateScope();
+        await scope.ServiceProvider.GetRequiredService<FinanzasDbContext>().Database.MigrateAsync();
         var db = scope.ServiceProvider.GetRequiredService<NominaDbContext>();
         await db.Database.MigrateAsync();
         Assert.False(db.Database.HasPendingModelChanges());
@@ -41,7 +52,7 @@ public class NominaServiceTests : IAsyncLifetime
         new("2026-03", new DateTime(2026, 3, 1), new DateTime(2026, 3, 31), frecuencia);
 
     [Fact]
-    public async Task Liquida_el_periodo_del_empleado_con_sus_novedades()
+    public async Task Liquida_el_mes_del_empleado_con_sus_novedades_y_paga_su_recibo()
     {
         using var scope = _proveedor.CreateScope();
         var servicio = scope.ServiceProvider.GetRequiredService<INominaService>();
@@ -49,16 +60,23 @@ public class NominaServiceTests : IAsyncLifetime
         await servicio.RegistrarNovedadAsync(new RegistrarNovedadRequest(empleado.IdEmpleado, null, TipoNovedadNomina.HorasExtraDiurnas, 10m, 150m, "Inventario"));
         await servicio.RegistrarNovedadAsync(new RegistrarNovedadRequest(empleado.IdEmpleado, null, TipoNovedadNomina.DescuentoGeneral, 1m, 50m, "Faltante de caja"));
 
-        var periodo = await servicio.GenerarPeriodoNominaAsync(Periodo(FrecuenciaPago.Mensual));
+        var periodo = await servicio.AbrirNominaMesAsync(2026, 3);
 
         Assert.Equal(EstadoPeriodoNomina.Calculado, periodo.Estado);
         Assert.Equal(1100m, periodo.SnapshotTotalNetoPagar);
+        Assert.True(periodo.IdMovimientoFinanzasDevengo > 0);
         var recibo = Assert.Single(await servicio.ObtenerRecibosPorPeriodoAsync(periodo.IdPeriodo));
         Assert.Equal(empleado.IdEmpleado, recibo.IdEmpleado);
         Assert.Equal(1150m, recibo.TotalAsignaciones);
         Assert.Equal(50m, recibo.TotalDeducciones);
         Assert.Equal(1100m, recibo.NetoCobrar);
-        Assert.Equal(3, recibo.Detalles.Count);
+
+        var pagado = await servicio.PagarReciboEmpleadoAsync(new PagarReciboEmpleadoRequest(recibo.IdRecibo, 1100m, 0));
+
+        Assert.Equal(EstadoPagoRecibo.Pagado, pagado.EstadoPago);
+        Assert.Equal(EstadoPeriodoNomina.Pagado, (await servicio.ObtenerPeriodoPorIdAsync(periodo.IdPeriodo))!.Estado);
+        var db = scope.ServiceProvider.GetRequiredService<FinanzasDbContext>();
+        Assert.Equal(2, await db.MovimientosFinancieros.CountAsync(m => m.ModuloOrigen == ModuloOrigen.NOMINA));
     }
 
     [Fact]
@@ -83,7 +101,7 @@ public class NominaServiceTests : IAsyncLifetime
         using var scope = _proveedor.CreateScope();
         var servicio = scope.ServiceProvider.GetRequiredService<INominaService>();
         await Empleado(servicio, "V-300", 800m);
-        var periodo = await servicio.GenerarPeriodoNominaAsync(Periodo(FrecuenciaPago.Mensual));
+        var periodo = await servicio.AbrirNominaMesAsync(2026, 4);
 
         var cerrado = await servicio.CerrarPeriodoNominaAsync(new CierrePeriodoRequest(periodo.IdPeriodo));
 
