@@ -151,7 +151,7 @@ namespace ZenvaRa.Compras.Data.Migrations
                     // to be done in code; this index only speeds that lookup up.
                     b.HasIndex("IdEmpresa", "IdProveedor", "NumeroFacturaProveedor");
 
-                    b.ToTable("Compras");
+                    b.ToTable("FacturasCompra");
                 });
 
             modelBuilder.Entity("ZenvaRa.Compras.Shared.Entities.CostoAdicionalCompra", b =>
@@ -247,7 +247,7 @@ namespace ZenvaRa.Compras.Data.Migrations
 
                     b.HasIndex("IdCompra");
 
-                    b.ToTable("DetallesCompra");
+                    b.ToTable("DetallesFacturaCompra");
                 });
 
             modelBuilder.Entity("ZenvaRa.Compras.Shared.Entities.DetalleDevolucionCompra", b =>

@@ -13,16 +13,301 @@ namespace ZenvaRa.Compras.Data.Migrations
     public partial class InitialCreate : Migration
     {
         /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.CreateTable(
+                name: "FacturasCompra",
+                columns: table => new
+                {
+                    IdCompra = table.Column<long>(type: "INTEGER", nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    EmpresaTransporte = table.Column<string>(type: "TEXT", nullable: true),
+                    EstadoOrden = table.Column<int>(type: "INTEGER", nullable: false),
+                    FechaDespacho = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    FechaEmision = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    FechaEstimadaLlegada = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    FechaRecepcion = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    FechaVencimiento = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    GranTotalLanded = table.Column<decimal>(type: "TEXT", nullable: false),
+                    IdActivoFijoGenerado = table.Column<long>(type: "INTEGER", nullable: true),
+                    IdEmpresa = table.Column<long>(type: "INTEGER", nullable: false),
+                    IdMovimientoFinanzas = table.Column<long>(type: "INTEGER", nullable: true),
+                    IdOrdenCompraRef = table.Column<long>(type: "INTEGER", nullable: true),
+                    IdPaisOrigenAduanero = table.Column<string>(type: "TEXT", nullable: true),
+                    IdProveedor = table.Column<long>(type: "INTEGER", nullable: false),
+                    IdUsuario = table.Column<long>(type: "INTEGER", nullable: false),
+                    MetodoProrrateo = table.Column<int>(type: "INTEGER", nullable: false),
+                    MonedaCodigo = table.Column<string>(type: "TEXT", nullable: false),
+                    MontoExento = table.Column<decimal>(type: "TEXT", nullable: false),
+                    MontoImpuesto = table.Column<decimal>(type: "TEXT", nullable: false),
+                    MontoTotalFactura = table.Column<decimal>(type: "TEXT", nullable: false),
+                    NumeroCompra = table.Column<string>(type: "TEXT", nullable: false),
+                    NumeroControlFiscal = table.Column<string>(type: "TEXT", nullable: true),
+                    NumeroFacturaProveedor = table.Column<string>(type: "TEXT", nullable: false),
+                    NumeroGuiaTracking = table.Column<string>(type: "TEXT", nullable: true),
+                    SubtotalBaseImponible = table.Column<decimal>(type: "TEXT", nullable: false),
+                    TasaCambio = table.Column<decimal>(type: "TEXT", nullable: false),
+                    TipoCompra = table.Column<int>(type: "INTEGER", nullable: false),
+                    TipoDocumento = table.Column<string>(type: "TEXT", nullable: false),
+                    TotalCostosAdicionales = table.Column<decimal>(type: "TEXT", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_FacturasCompra", x => x.IdCompra);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "OrdenesCompra",
+                columns: table => new
+                {
+                    IdOrdenCompra = table.Column<long>(type: "INTEGER", nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    EmpresaTransporte = table.Column<string>(type: "TEXT", nullable: true),
+                    Estado = table.Column<int>(type: "INTEGER", nullable: false),
+                    FechaEmision = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    FechaEstimadaEntrega = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    IdCompraGenerada = table.Column<long>(type: "INTEGER", nullable: true),
+                    IdEmpresa = table.Column<long>(type: "INTEGER", nullable: false),
+                    IdPaisOrigenAduanero = table.Column<string>(type: "TEXT", nullable: true),
+                    IdProveedor = table.Column<long>(type: "INTEGER", nullable: false),
+                    IdUsuario = table.Column<long>(type: "INTEGER", nullable: false),
+                    MonedaCodigo = table.Column<string>(type: "TEXT", nullable: false),
+                    MontoImpuesto = table.Column<decimal>(type: "TEXT", nullable: false),
+                    NumeroGuiaTracking = table.Column<string>(type: "TEXT", nullable: true),
+                    NumeroOrden = table.Column<string>(type: "TEXT", nullable: false),
+                    Observaciones = table.Column<string>(type: "TEXT", nullable: true),
+                    Subtotal = table.Column<decimal>(type: "TEXT", nullable: false),
+                    TasaCambio = table.Column<decimal>(type: "TEXT", nullable: false),
+                    TipoCompra = table.Column<int>(type: "INTEGER", nullable: false),
+                    TotalEstimado = table.Column<decimal>(type: "TEXT", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_OrdenesCompra", x => x.IdOrdenCompra);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "CostosAdicionalesCompra",
+                columns: table => new
+                {
+                    IdCosto = table.Column<long>(type: "INTEGER", nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    CategoriaCosto = table.Column<string>(type: "TEXT", nullable: false),
+                    Concepto = table.Column<string>(type: "TEXT", nullable: false),
+                    IdCompra = table.Column<long>(type: "INTEGER", nullable: false),
+                    IdMovimientoFinanzasRef = table.Column<long>(type: "INTEGER", nullable: true),
+                    MetodoProrrateo = table.Column<int>(type: "INTEGER", nullable: false),
+                    Monto = table.Column<decimal>(type: "TEXT", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_CostosAdicionalesCompra", x => x.IdCosto);
+                    table.ForeignKey(
+                        name: "FK_CostosAdicionalesCompra_FacturasCompra_IdCompra",
+                        column: x => x.IdCompra,
+                        principalTable: "FacturasCompra",
+                        principalColumn: "IdCompra",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "DetallesFacturaCompra",
+                columns: table => new
+                {
+                    IdDetalleCompra = table.Column<long>(type: "INTEGER", nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    Alto = table.Column<decimal>(type: "TEXT", nullable: false),
+                    Ancho = table.Column<decimal>(type: "TEXT", nullable: false),
+                    Cantidad = table.Column<int>(type: "INTEGER", nullable: false),
+                    CantidadPresentacion = table.Column<int>(type: "INTEGER", nullable: false),
+                    Cbm = table.Column<decimal>(type: "TEXT", nullable: false),
+                    CostoProrrateado = table.Column<decimal>(type: "TEXT", nullable: false),
+                    CostoUnitarioFactura = table.Column<decimal>(type: "TEXT", nullable: false),
+                    CostoUnitarioRealLanded = table.Column<decimal>(type: "TEXT", nullable: false),
+                    DescripcionItem = table.Column<string>(type: "TEXT", nullable: false),
+                    IdCompra = table.Column<long>(type: "INTEGER", nullable: false),
+                    IdPresentacion = table.Column<int>(type: "INTEGER", nullable: true),
+                    IdProducto = table.Column<int>(type: "INTEGER", nullable: true),
+                    Largo = table.Column<decimal>(type: "TEXT", nullable: false),
+                    PesoKg = table.Column<decimal>(type: "TEXT", nullable: false),
+                    Subtotal = table.Column<decimal>(type: "TEXT", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_DetallesFacturaCompra", x => x.IdDetalleCompra);
+                    table.ForeignKey(
+                        name: "FK_DetallesFacturaCompra_FacturasCompra_IdCompra",
+                        column: x => x.IdCompra,
+                        principalTable: "FacturasCompra",
+                        principalColumn: "IdCompra",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "DevolucionesCompra",
+                columns: table => new
+                {
+                    IdDevolucion = table.Column<long>(type: "INTEGER", nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    FechaDevolucion = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    IdCompra = table.Column<long>(type: "INTEGER", nullable: false),
+                    IdEmpresa = table.Column<long>(type: "INTEGER", nullable: false),
+                    IdMovimientoFinanzas = table.Column<long>(type: "INTEGER", nullable: true),
+                    MontoTotalReversado = table.Column<decimal>(type: "TEXT", nullable: false),
+                    Motivo = table.Column<string>(type: "TEXT", nullable: false),
+                    NumeroNotaCreditoProveedor = table.Column<string>(type: "TEXT", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_DevolucionesCompra", x => x.IdDevolucion);
+                    table.ForeignKey(
+                        name: "FK_DevolucionesCompra_FacturasCompra_IdCompra",
+                        column: x => x.IdCompra,
+                        principalTable: "FacturasCompra",
+                        principalColumn: "IdCompra",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "DetallesOrdenCompra",
+                columns: table => new
+                {
+                    IdDetalleOrden = table.Column<long>(type: "INTEGER", nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    CantidadPedida = table.Column<int>(type: "INTEGER", nullable: false),
+                    CantidadRecibida = table.Column<int>(type: "INTEGER", nullable: false),
+                    CostoUnitarioPactado = table.Column<decimal>(type: "TEXT", nullable: false),
+                    DescripcionItem = table.Column<string>(type: "TEXT", nullable: false),
+                    IdOrdenCompra = table.Column<long>(type: "INTEGER", nullable: false),
+                    IdPresentacion = table.Column<int>(type: "INTEGER", nullable: true),
+                    IdProducto = table.Column<int>(type: "INTEGER", nullable: true),
+                    Subtotal = table.Column<decimal>(type: "TEXT", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_DetallesOrdenCompra", x => x.IdDetalleOrden);
+                    table.ForeignKey(
+                        name: "FK_DetallesOrdenCompra_OrdenesCompra_IdOrdenCompra",
+                        column: x => x.IdOrdenCompra,
+                        principalTable: "OrdenesCompra",
+                        principalColumn: "IdOrdenCompra",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "PagosCompra",
+                columns: table => new
+                {
+                    IdPagoCompra = table.Column<long>(type: "INTEGER", nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    FechaPago = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    FormaPago = table.Column<string>(type: "TEXT", nullable: false),
+                    IdCompra = table.Column<long>(type: "INTEGER", nullable: false),
+                    IdComprobanteRetencionRef = table.Column<long>(type: "INTEGER", nullable: true),
+                    IdCuentaFinanciera = table.Column<long>(type: "INTEGER", nullable: false),
+                    IdMovimientoFinanzasRef = table.Column<long>(type: "INTEGER", nullable: false),
+                    Moneda = table.Column<string>(type: "TEXT", nullable: false),
+                    Monto = table.Column<decimal>(type: "TEXT", nullable: false),
+                    MontoBase = table.Column<decimal>(type: "TEXT", nullable: false),
+                    MontoRetencionFiscal = table.Column<decimal>(type: "TEXT", nullable: false),
+                    ReferenciaOperacion = table.Column<string>(type: "TEXT", nullable: true),
+                    TasaCambio = table.Column<decimal>(type: "TEXT", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_PagosCompra", x => x.IdPagoCompra);
+                    table.ForeignKey(
+                        name: "FK_PagosCompra_FacturasCompra_IdCompra",
+                        column: x => x.IdCompra,
+                        principalTable: "FacturasCompra",
+                        principalColumn: "IdCompra",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "DetallesDevolucionCompra",
+                columns: table => new
+                {
+                    IdDetalleDevolucion = table.Column<long>(type: "INTEGER", nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    CantidadDevuelta = table.Column<int>(type: "INTEGER", nullable: false),
+                    CostoUnitarioReversado = table.Column<decimal>(type: "TEXT", nullable: false),
+                    DescripcionItem = table.Column<string>(type: "TEXT", nullable: false),
+                    IdDevolucion = table.Column<long>(type: "INTEGER", nullable: false),
+                    IdPresentacion = table.Column<int>(type: "INTEGER", nullable: true),
+                    IdProducto = table.Column<int>(type: "INTEGER", nullable: true),
+                    Subtotal = table.Column<decimal>(type: "TEXT", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_DetallesDevolucionCompra", x => x.IdDetalleDevolucion);
+                    table.ForeignKey(
+                        name: "FK_DetallesDevolucionCompra_DevolucionesCompra_IdDevolucion",
+                        column: x => x.IdDevolucion,
+                        principalTable: "DevolucionesCompra",
+                        principalColumn: "IdDevolucion",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_CostosAdicionalesCompra_IdCompra",
+                table: "CostosAdicionalesCompra",
+                column: "IdCompra");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_DetallesDevolucionCompra_IdDevolucion",
+                table: "DetallesDevolucionCompra",
+                column: "IdDevolucion");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_DetallesFacturaCompra_IdCompra",
+                table: "DetallesFacturaCompra",
+                column: "IdCompra");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_DetallesOrdenCompra_IdOrdenCompra",
+                table: "DetallesOrdenCompra",
+                column: "IdOrdenCompra");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_DevolucionesCompra_IdCompra",
+                table: "DevolucionesCompra",
+                column: "IdCompra");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_FacturasCompra_IdEmpresa_IdProveedor_NumeroFacturaProveedor",
+                table: "FacturasCompra",
+                columns: new[] { "IdEmpresa", "IdProveedor", "NumeroFacturaProveedor" });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_FacturasCompra_IdEmpresa_NumeroCompra",
+                table: "FacturasCompra",
+                columns: new[] { "IdEmpresa", "NumeroCompra" },
+                unique: true);
+
+            migrationBuilder.CreateIndex(
+                name: "IX_OrdenesCompra_IdEmpresa_NumeroOrden",
+                table: "OrdenesCompra",
+                columns: new[] { "IdEmpresa", "NumeroOrden" },
+                unique: true);
+
+            migrationBuilder.CreateIndex(
+                name: "IX_PagosCompra_IdCompra",
+                table: "PagosCompra",
+                column: "IdCompra");
+        }
+
+        /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
             // Children go before their parents so no foreign key is left pointing at a dropped
-            // table: CostosAdicionalesCompra, DetallesCompra and PagosCompra reference Compras,
+            // table: CostosAdicionalesCompra, DetallesFacturaCompra and PagosCompra reference FacturasCompra,
             // and DetallesDevolucionCompra references DevolucionesCompra.
             migrationBuilder.DropTable(
                 name: "CostosAdicionalesCompra");
 
             migrationBuilder.DropTable(
-                name: "DetallesCompra");
+                name: "DetallesFacturaCompra");
 
             migrationBuilder.DropTable(
                 name: "DetallesDevolucionCompra");
@@ -34,19 +319,19 @@ namespace ZenvaRa.Compras.Data.Migrations
                 name: "PagosCompra");
 
             // DevolucionesCompra can only go once DetallesDevolucionCompra is gone, and it must go
-            // before Compras because it references that table through IdCompra.
+            // before FacturasCompra because it references that table through IdCompra.
             migrationBuilder.DropTable(
                 name: "DevolucionesCompra");
 
             // OrdenesCompra is only referenced by DetallesOrdenCompra, dropped above; no table in
-            // this model has a foreign key from Compras to OrdenesCompra.
+            // this model has a foreign key from FacturasCompra to OrdenesCompra.
             migrationBuilder.DropTable(
                 name: "OrdenesCompra");
 
-            // Compras is dropped last because four tables hold required foreign keys to it; moving
+            // FacturasCompra is dropped last because four tables hold required foreign keys to it; moving
             // this call earlier fails on any provider that enforces those constraints.
             migrationBuilder.DropTable(
-                name: "Compras");
+                name: "FacturasCompra");
         }
 
         /// <inheritdoc />
@@ -176,7 +461,7 @@ namespace ZenvaRa.Compras.Data.Migrations
                     // those three columns.
                     b.HasIndex("IdEmpresa", "IdProveedor", "NumeroFacturaProveedor");
 
-                    b.ToTable("Compras");
+                    b.ToTable("FacturasCompra");
                 });
 
             modelBuilder.Entity("ZenvaRa.Compras.Shared.Entities.CostoAdicionalCompra", b =>
@@ -277,7 +562,7 @@ namespace ZenvaRa.Compras.Data.Migrations
 
                     b.HasIndex("IdCompra");
 
-                    b.ToTable("DetallesCompra");
+                    b.ToTable("DetallesFacturaCompra");
                 });
 
             modelBuilder.Entity("ZenvaRa.Compras.Shared.Entities.DetalleDevolucionCompra", b =>

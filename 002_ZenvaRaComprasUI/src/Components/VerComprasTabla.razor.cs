@@ -131,10 +131,10 @@ namespace ZenvaRa.Compras.UI.Components
 
         private static Color GetColorTipo(TipoCompra tipo) => tipo switch
         {
-            TipoCompra.COMPRA_BIENES => Color.Primary,
-            TipoCompra.SERVICIOS => Color.Info,
-            TipoCompra.MIXTA => Color.Secondary,
-            TipoCompra.IMPORTACION => Color.Tertiary,
+            TipoCompra.MERCANCIA => Color.Primary,
+            TipoCompra.SERVICIO => Color.Info,
+            TipoCompra.MATERIA_PRIMA => Color.Secondary,
+            TipoCompra.ACTIVO_FIJO => Color.Tertiary,
             _ => Color.Default
         };
 

@@ -49,7 +49,7 @@ public partial class OrdenesCompraPage : ComponentBase
     {
         // The row object is changed before saving; the reload that follows replaces the whole list
         // with what the repository returns.
-        orden.Estado = EstadoOrdenCompra.Aprobada;
+        orden.Estado = EstadoOrdenCompra.APROBADA;
         await ComprasRepository.ActualizarOrdenAsync(orden);
         Snackbar.Add($"Orden {orden.NumeroOrden} aprobada.", Severity.Success);
         await CargarOrdenesAsync();
@@ -66,11 +66,11 @@ public partial class OrdenesCompraPage : ComponentBase
         // Any state not listed here shows in the Error color.
         return estado switch
         {
-            EstadoOrdenCompra.Preliminar => Color.Default,
-            EstadoOrdenCompra.Aprobada => Color.Info,
-            EstadoOrdenCompra.EnTransito => Color.Warning,
-            EstadoOrdenCompra.Recibida => Color.Secondary,
-            EstadoOrdenCompra.Facturada => Color.Success,
+            EstadoOrdenCompra.BORRADOR => Color.Default,
+            EstadoOrdenCompra.APROBADA => Color.Info,
+            EstadoOrdenCompra.EN_TRANSITO => Color.Warning,
+            EstadoOrdenCompra.RECIBIDA_PARCIAL => Color.Secondary,
+            EstadoOrdenCompra.COMPLETADA => Color.Success,
             _ => Color.Error
         };
     }

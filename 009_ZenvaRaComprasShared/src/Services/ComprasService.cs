@@ -153,7 +153,7 @@ public class ComprasService : IComprasService
             // Any purchase type not listed falls back to merchandise purchase accounting.
             var tipoOpFinanzas = compra.TipoCompra switch
             {
-                TipoCompra.SERVICIO => TipoOperacionContable.COMPRA_SERVICIOS,
+                TipoCompra.SERVICIO => TipoOperacionContable.COMPRA_SERVICIO,
                 TipoCompra.ACTIVO_FIJO => TipoOperacionContable.COMPRA_ACTIVO_FIJO,
                 TipoCompra.MATERIA_PRIMA => TipoOperacionContable.COMPRA_MATERIA_PRIMA,
                 _ => TipoOperacionContable.COMPRA_MERCANCIA
@@ -163,7 +163,7 @@ public class ComprasService : IComprasService
             // their own finance reference per cost line.
             var hechoDTO = new RegistrarHechoContableDTO
             {
-                ModuloOrigen = ModuloOrigen.COMPRAS,
+                ModuloOrigen = ModuloOrigen.COMPRA,
                 TipoOperacion = tipoOpFinanzas,
                 ReferenciaId = compra.IdCompra.ToString(),
                 NumeroDocumento = compra.NumeroFacturaProveedor,
@@ -288,7 +288,7 @@ public class ComprasService : IComprasService
             // The withholding travels in MontoImpuesto of the entry.
             var hechoPagoDTO = new RegistrarHechoContableDTO
             {
-                ModuloOrigen = ModuloOrigen.PAGOS,
+                ModuloOrigen = ModuloOrigen.PAGO_CREDITO,
                 TipoOperacion = TipoOperacionContable.PAGO_PROVEEDOR,
                 ReferenciaId = compra.IdCompra.ToString(),
                 NumeroDocumento = dto.ReferenciaOperacion ?? compra.NumeroFacturaProveedor,
@@ -383,8 +383,8 @@ public class ComprasService : IComprasService
 
             var hechoNotaCreditoDTO = new RegistrarHechoContableDTO
             {
-                ModuloOrigen = ModuloOrigen.COMPRAS,
-                TipoOperacion = TipoOperacionContable.NOTA_CREDITO_PROVEEDOR,
+                ModuloOrigen = ModuloOrigen.COMPRA,
+                TipoOperacion = TipoOperacionContable.DEVOLUCION_COMPRA,
                 ReferenciaId = compra.IdCompra.ToString(),
                 NumeroDocumento = devolucion.NumeroNotaCreditoProveedor,
                 IdUsuario = (int)compra.IdUsuario,
@@ -420,8 +420,8 @@ public class ComprasService : IComprasService
         if (_finanzasService is not null)
         {
             // Reverses entries by origin module and purchase id; payment entries were filed under
-            // the PAGOS module with the same reference.
-            await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.COMPRAS, idCompra.ToString(), ct);
+            // the PAGO_CREDITO module with the same reference.
+            await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.COMPRA, idCompra.ToString(), ct);
         }
 
         await _repository.ActualizarCompraAsync(compra, ct);
