@@ -3,6 +3,7 @@ using MudBlazor;
 using ZenvaRa.Compras.Shared.Entities;
 using ZenvaRa.Compras.Shared.Enums;
 using ZenvaRa.Compras.Shared.Ports;
+using ZenvaRa.Compras.UI.Components;
 
 namespace ZenvaRa.Compras.UI.Pages;
 
@@ -12,6 +13,7 @@ public partial class OrdenesCompraPage : ComponentBase
     [Inject] private IComprasRepository ComprasRepository { get; set; } = default!;
     [Inject] private NavigationManager Navigation { get; set; } = default!;
     [Inject] private ISnackbar Snackbar { get; set; } = default!;
+    [Inject] private IDialogService DialogService { get; set; } = default!;
 
     private List<OrdenCompra> _ordenes = new();
     private bool _loading = false;
@@ -40,9 +42,16 @@ public partial class OrdenesCompraPage : ComponentBase
         }
     }
 
-    private void NuevaOrden()
+    private async Task NuevaOrden()
     {
-        Snackbar.Add("Puede crear órdenes preliminares desde el flujo de Compras.", Severity.Info);
+        var dialog = await DialogService.ShowAsync<ModalNuevaOrdenCompra>("Nueva Orden de Compra",
+            new DialogOptions { MaxWidth = MaxWidth.Medium, FullWidth = true });
+        var resultado = await dialog.Result;
+        if (resultado is { Canceled: false })
+        {
+            Snackbar.Add("Orden de compra creada.", Severity.Success);
+            await CargarOrdenesAsync();
+        }
     }
 
     private async Task AprobarOrdenAsync(OrdenCompra orden)
