@@ -53,25 +53,25 @@ public class CajaServiceTests
         await caja.CerrarAsync(sesion.IdSesion, new CerrarCajaDto());
         await Assert.ThrowsAsync<InvalidOperationException>(() => caja.CerrarAsync(sesion.IdSesion, new CerrarCajaDto()));
     }
+}
 
-    /// <summary>Port kept in memory; the only implementation (OBBETIX StoreCajaRepository) needs the OBBETIX store.</summary>
-    private sealed class FakeCajaRepository : ICajaRepository
+/// <summary>Port kept in memory; the only implementation (OBBETIX StoreCajaRepository) needs the OBBETIX store.</summary>
+internal sealed class FakeCajaRepository : ICajaRepository
+{
+    private readonly List<SesionCaja> _sesiones = new();
+
+    public Task<SesionCaja?> ObtenerSesionAsync(int idSesion, CancellationToken ct = default) =>
+        Task.FromResult(_sesiones.FirstOrDefault(s => s.IdSesion == idSesion));
+    public Task<SesionCaja?> ObtenerSesionActivaAsync(int? idUsuario = null, CancellationToken ct = default) =>
+        Task.FromResult(_sesiones.FirstOrDefault(s => s.Estado == EstadoSesionCaja.Abierta && (idUsuario == null || s.IdUsuario == idUsuario)));
+    public Task<List<SesionCaja>> ObtenerSesionesAsync(FiltroCajaDto filtro, CancellationToken ct = default) =>
+        Task.FromResult(_sesiones.Where(s => filtro.Estado == null || s.Estado == filtro.Estado).ToList());
+    public Task<SesionCaja> CrearSesionAsync(SesionCaja sesion, CancellationToken ct = default)
     {
-        private readonly List<SesionCaja> _sesiones = new();
-
-        public Task<SesionCaja?> ObtenerSesionAsync(int idSesion, CancellationToken ct = default) =>
-            Task.FromResult(_sesiones.FirstOrDefault(s => s.IdSesion == idSesion));
-        public Task<SesionCaja?> ObtenerSesionActivaAsync(int? idUsuario = null, CancellationToken ct = default) =>
-            Task.FromResult(_sesiones.FirstOrDefault(s => s.Estado == EstadoSesionCaja.Abierta && (idUsuario == null || s.IdUsuario == idUsuario)));
-        public Task<List<SesionCaja>> ObtenerSesionesAsync(FiltroCajaDto filtro, CancellationToken ct = default) =>
-            Task.FromResult(_sesiones.Where(s => filtro.Estado == null || s.Estado == filtro.Estado).ToList());
-        public Task<SesionCaja> CrearSesionAsync(SesionCaja sesion, CancellationToken ct = default)
-        {
-            sesion.IdSesion = _sesiones.Count + 1;
-            _sesiones.Add(sesion);
-            return Task.FromResult(sesion);
-        }
-        public Task ActualizarSesionAsync(SesionCaja sesion, CancellationToken ct = default) => Task.CompletedTask;
-        public Task GuardarCambiosAsync(CancellationToken ct = default) => Task.CompletedTask;
+        sesion.IdSesion = _sesiones.Count + 1;
+        _sesiones.Add(sesion);
+        return Task.FromResult(sesion);
     }
+    public Task ActualizarSesionAsync(SesionCaja sesion, CancellationToken ct = default) => Task.CompletedTask;
+    public Task GuardarCambiosAsync(CancellationToken ct = default) => Task.CompletedTask;
 }
