@@ -54,27 +54,27 @@ public class CatalogoServiceTests
             new CrearProductoDto { Codigo = "a", Nombre = "B", IdCategoria = categoria.IdCategoria, Presentaciones = unidad }));
         await Assert.ThrowsAsync<InvalidOperationException>(() => catalogo.EliminarCategoriaAsync(categoria.IdCategoria));
     }
+}
 
-    /// <summary>Port kept in memory; the only implementation (OBBETIX StoreCatalogoRepository) needs the OBBETIX store.</summary>
-    private sealed class FakeCatalogoRepository : ICatalogoRepository
-    {
-        private readonly List<Categoria> _categorias = new();
-        private readonly List<Producto> _productos = new();
+/// <summary>Port kept in memory; the only implementation (OBBETIX StoreCatalogoRepository) needs the OBBETIX store.</summary>
+internal sealed class FakeCatalogoRepository : ICatalogoRepository
+{
+    private readonly List<Categoria> _categorias = new();
+    private readonly List<Producto> _productos = new();
 
-        public Task<List<Categoria>> ObtenerCategoriasAsync(bool soloActivas, CancellationToken ct = default) =>
-            Task.FromResult(_categorias.Where(c => !soloActivas || c.Estado).ToList());
-        public Task<Categoria?> ObtenerCategoriaPorIdAsync(int id, CancellationToken ct = default) => Task.FromResult(_categorias.FirstOrDefault(c => c.IdCategoria == id));
-        public Task<Categoria?> ObtenerCategoriaPorNombreAsync(string nombre, CancellationToken ct = default) => Task.FromResult(_categorias.FirstOrDefault(c => c.Nombre == nombre));
-        public Task<Categoria> CrearCategoriaAsync(Categoria categoria, CancellationToken ct = default) { categoria.IdCategoria = _categorias.Count + 1; _categorias.Add(categoria); return Task.FromResult(categoria); }
-        public Task ActualizarCategoriaAsync(Categoria categoria, CancellationToken ct = default) => Task.CompletedTask;
-        public Task EliminarCategoriaAsync(int id, CancellationToken ct = default) { _categorias.RemoveAll(c => c.IdCategoria == id); return Task.CompletedTask; }
-        public Task<bool> ExistenProductosEnCategoriaAsync(int idCategoria, CancellationToken ct = default) => Task.FromResult(_productos.Any(p => p.IdCategoria == idCategoria));
-        public Task<List<Producto>> ObtenerProductosAsync(CatalogoFiltroDto filtro, CancellationToken ct = default) => Task.FromResult(_productos.ToList());
-        public Task<Producto?> ObtenerProductoPorIdAsync(int id, CancellationToken ct = default) => Task.FromResult(_productos.FirstOrDefault(p => p.IdProducto == id));
-        public Task<Producto?> ObtenerProductoPorCodigoAsync(string codigo, CancellationToken ct = default) => Task.FromResult(_productos.FirstOrDefault(p => p.Codigo == codigo));
-        public Task<Producto> CrearProductoAsync(Producto producto, CancellationToken ct = default) { producto.IdProducto = _productos.Count + 1; _productos.Add(producto); return Task.FromResult(producto); }
-        public Task ActualizarProductoAsync(Producto producto, CancellationToken ct = default) => Task.CompletedTask;
-        public Task EliminarProductoAsync(int id, CancellationToken ct = default) { _productos.RemoveAll(p => p.IdProducto == id); return Task.CompletedTask; }
-        public Task GuardarCambiosAsync(CancellationToken ct = default) => Task.CompletedTask;
-    }
+    public Task<List<Categoria>> ObtenerCategoriasAsync(bool soloActivas, CancellationToken ct = default) =>
+        Task.FromResult(_categorias.Where(c => !soloActivas || c.Estado).ToList());
+    public Task<Categoria?> ObtenerCategoriaPorIdAsync(int id, CancellationToken ct = default) => Task.FromResult(_categorias.FirstOrDefault(c => c.IdCategoria == id));
+    public Task<Categoria?> ObtenerCategoriaPorNombreAsync(string nombre, CancellationToken ct = default) => Task.FromResult(_categorias.FirstOrDefault(c => c.Nombre == nombre));
+    public Task<Categoria> CrearCategoriaAsync(Categoria categoria, CancellationToken ct = default) { categoria.IdCategoria = _categorias.Count + 1; _categorias.Add(categoria); return Task.FromResult(categoria); }
+    public Task ActualizarCategoriaAsync(Categoria categoria, CancellationToken ct = default) => Task.CompletedTask;
+    public Task EliminarCategoriaAsync(int id, CancellationToken ct = default) { _categorias.RemoveAll(c => c.IdCategoria == id); return Task.CompletedTask; }
+    public Task<bool> ExistenProductosEnCategoriaAsync(int idCategoria, CancellationToken ct = default) => Task.FromResult(_productos.Any(p => p.IdCategoria == idCategoria));
+    public Task<List<Producto>> ObtenerProductosAsync(CatalogoFiltroDto filtro, CancellationToken ct = default) => Task.FromResult(_productos.ToList());
+    public Task<Producto?> ObtenerProductoPorIdAsync(int id, CancellationToken ct = default) => Task.FromResult(_productos.FirstOrDefault(p => p.IdProducto == id));
+    public Task<Producto?> ObtenerProductoPorCodigoAsync(string codigo, CancellationToken ct = default) => Task.FromResult(_productos.FirstOrDefault(p => p.Codigo == codigo));
+    public Task<Producto> CrearProductoAsync(Producto producto, CancellationToken ct = default) { producto.IdProducto = _productos.Count + 1; _productos.Add(producto); return Task.FromResult(producto); }
+    public Task ActualizarProductoAsync(Producto producto, CancellationToken ct = default) => Task.CompletedTask;
+    public Task EliminarProductoAsync(int id, CancellationToken ct = default) { _productos.RemoveAll(p => p.IdProducto == id); return Task.CompletedTask; }
+    public Task GuardarCambiosAsync(CancellationToken ct = default) => Task.CompletedTask;
 }

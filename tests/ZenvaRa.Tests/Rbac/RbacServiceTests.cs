@@ -73,61 +73,61 @@ public class RbacServiceTests
         public string IconoModulo => string.Empty;
         public IReadOnlyList<ModuloPermisoDefinition> ObtenerPermisos() => Permisos;
     }
+}
 
-    /// <summary>Port kept in memory; the only implementation (OBBETIX StoreRbacRepository) needs the OBBETIX store.</summary>
-    private sealed class FakeRbacRepository : IRbacRepository
+/// <summary>Port kept in memory; the only implementation (OBBETIX StoreRbacRepository) needs the OBBETIX store.</summary>
+internal sealed class FakeRbacRepository : IRbacRepository
+{
+    private readonly List<Rol> _roles = new();
+    private readonly List<Permiso> _permisos = new();
+    private readonly List<Usuario> _usuarios = new();
+    private readonly List<RolPermiso> _rolesPermisos = new();
+    private readonly List<UsuarioPermiso> _overrides = new();
+
+    public Task<List<Rol>> ObtenerRolesAsync(bool soloActivos, CancellationToken ct = default) => Task.FromResult(_roles.ToList());
+    public Task<Rol?> ObtenerRolPorIdAsync(int id, CancellationToken ct = default) => Task.FromResult(_roles.FirstOrDefault(r => r.IdRol == id));
+    public Task<Rol?> ObtenerRolPorNombreAsync(string nombre, CancellationToken ct = default) => Task.FromResult(_roles.FirstOrDefault(r => r.Nombre == nombre));
+    public Task<Rol> CrearRolAsync(Rol rol, CancellationToken ct = default) { rol.IdRol = _roles.Count + 1; _roles.Add(rol); return Task.FromResult(rol); }
+    public Task ActualizarRolAsync(Rol rol, CancellationToken ct = default) => Task.CompletedTask;
+    public Task EliminarRolAsync(int id, CancellationToken ct = default) { _roles.RemoveAll(r => r.IdRol == id); return Task.CompletedTask; }
+    public Task<bool> ExistenUsuariosEnRolAsync(int idRol, CancellationToken ct = default) => Task.FromResult(_usuarios.Any(u => u.IdRol == idRol));
+    public Task<List<Permiso>> ObtenerPermisosAsync(CancellationToken ct = default) => Task.FromResult(_permisos.ToList());
+    public Task<Permiso?> ObtenerPermisoPorCodigoAsync(string codigo, CancellationToken ct = default) => Task.FromResult(_permisos.FirstOrDefault(p => p.Codigo == codigo));
+    public Task<Permiso?> ObtenerPermisoPorIdAsync(int id, CancellationToken ct = default) => Task.FromResult(_permisos.FirstOrDefault(p => p.IdPermiso == id));
+    public Task<Permiso> CrearPermisoAsync(Permiso permiso, CancellationToken ct = default) { permiso.IdPermiso = _permisos.Count + 1; _permisos.Add(permiso); return Task.FromResult(permiso); }
+    public Task<List<Usuario>> ObtenerUsuariosAsync(bool soloActivos, CancellationToken ct = default) =>
+        Task.FromResult(_usuarios.Where(u => !soloActivos || u.Estado).Select(u => { u.Rol = _roles.FirstOrDefault(r => r.IdRol == u.IdRol); return u; }).ToList());
+    public Task<Usuario?> ObtenerUsuarioPorIdAsync(int id, CancellationToken ct = default) => Task.FromResult(_usuarios.FirstOrDefault(u => u.IdUsuario == id));
+    public Task<Usuario?> ObtenerUsuarioPorDocumentoAsync(string documento, CancellationToken ct = default) => Task.FromResult(_usuarios.FirstOrDefault(u => u.Documento == documento));
+    public Task<Usuario> CrearUsuarioAsync(Usuario usuario, CancellationToken ct = default) { usuario.IdUsuario = _usuarios.Count + 1; _usuarios.Add(usuario); return Task.FromResult(usuario); }
+    public Task ActualizarUsuarioAsync(Usuario usuario, CancellationToken ct = default) => Task.CompletedTask;
+    public Task EliminarUsuarioAsync(int id, CancellationToken ct = default) { _usuarios.RemoveAll(u => u.IdUsuario == id); return Task.CompletedTask; }
+    public Task GuardarCambiosAsync(CancellationToken ct = default) => Task.CompletedTask;
+
+    public Task ReemplazarPermisosDeRolAsync(int idRol, IEnumerable<int> idsPermiso, CancellationToken ct = default)
     {
-        private readonly List<Rol> _roles = new();
-        private readonly List<Permiso> _permisos = new();
-        private readonly List<Usuario> _usuarios = new();
-        private readonly List<RolPermiso> _rolesPermisos = new();
-        private readonly List<UsuarioPermiso> _overrides = new();
+        _rolesPermisos.RemoveAll(rp => rp.IdRol == idRol);
+        _rolesPermisos.AddRange(idsPermiso.Select(id => new RolPermiso { IdRol = idRol, IdPermiso = id }));
+        return Task.CompletedTask;
+    }
 
-        public Task<List<Rol>> ObtenerRolesAsync(bool soloActivos, CancellationToken ct = default) => Task.FromResult(_roles.ToList());
-        public Task<Rol?> ObtenerRolPorIdAsync(int id, CancellationToken ct = default) => Task.FromResult(_roles.FirstOrDefault(r => r.IdRol == id));
-        public Task<Rol?> ObtenerRolPorNombreAsync(string nombre, CancellationToken ct = default) => Task.FromResult(_roles.FirstOrDefault(r => r.Nombre == nombre));
-        public Task<Rol> CrearRolAsync(Rol rol, CancellationToken ct = default) { rol.IdRol = _roles.Count + 1; _roles.Add(rol); return Task.FromResult(rol); }
-        public Task ActualizarRolAsync(Rol rol, CancellationToken ct = default) => Task.CompletedTask;
-        public Task EliminarRolAsync(int id, CancellationToken ct = default) { _roles.RemoveAll(r => r.IdRol == id); return Task.CompletedTask; }
-        public Task<bool> ExistenUsuariosEnRolAsync(int idRol, CancellationToken ct = default) => Task.FromResult(_usuarios.Any(u => u.IdRol == idRol));
-        public Task<List<Permiso>> ObtenerPermisosAsync(CancellationToken ct = default) => Task.FromResult(_permisos.ToList());
-        public Task<Permiso?> ObtenerPermisoPorCodigoAsync(string codigo, CancellationToken ct = default) => Task.FromResult(_permisos.FirstOrDefault(p => p.Codigo == codigo));
-        public Task<Permiso?> ObtenerPermisoPorIdAsync(int id, CancellationToken ct = default) => Task.FromResult(_permisos.FirstOrDefault(p => p.IdPermiso == id));
-        public Task<Permiso> CrearPermisoAsync(Permiso permiso, CancellationToken ct = default) { permiso.IdPermiso = _permisos.Count + 1; _permisos.Add(permiso); return Task.FromResult(permiso); }
-        public Task<List<Usuario>> ObtenerUsuariosAsync(bool soloActivos, CancellationToken ct = default) =>
-            Task.FromResult(_usuarios.Where(u => !soloActivos || u.Estado).Select(u => { u.Rol = _roles.FirstOrDefault(r => r.IdRol == u.IdRol); return u; }).ToList());
-        public Task<Usuario?> ObtenerUsuarioPorIdAsync(int id, CancellationToken ct = default) => Task.FromResult(_usuarios.FirstOrDefault(u => u.IdUsuario == id));
-        public Task<Usuario?> ObtenerUsuarioPorDocumentoAsync(string documento, CancellationToken ct = default) => Task.FromResult(_usuarios.FirstOrDefault(u => u.Documento == documento));
-        public Task<Usuario> CrearUsuarioAsync(Usuario usuario, CancellationToken ct = default) { usuario.IdUsuario = _usuarios.Count + 1; _usuarios.Add(usuario); return Task.FromResult(usuario); }
-        public Task ActualizarUsuarioAsync(Usuario usuario, CancellationToken ct = default) => Task.CompletedTask;
-        public Task EliminarUsuarioAsync(int id, CancellationToken ct = default) { _usuarios.RemoveAll(u => u.IdUsuario == id); return Task.CompletedTask; }
-        public Task GuardarCambiosAsync(CancellationToken ct = default) => Task.CompletedTask;
+    public Task EstablecerOverrideAsync(UsuarioPermiso overridePermiso, CancellationToken ct = default)
+    {
+        _overrides.RemoveAll(o => o.IdUsuario == overridePermiso.IdUsuario && o.IdPermiso == overridePermiso.IdPermiso);
+        _overrides.Add(overridePermiso);
+        return Task.CompletedTask;
+    }
 
-        public Task ReemplazarPermisosDeRolAsync(int idRol, IEnumerable<int> idsPermiso, CancellationToken ct = default)
-        {
-            _rolesPermisos.RemoveAll(rp => rp.IdRol == idRol);
-            _rolesPermisos.AddRange(idsPermiso.Select(id => new RolPermiso { IdRol = idRol, IdPermiso = id }));
-            return Task.CompletedTask;
-        }
-
-        public Task EstablecerOverrideAsync(UsuarioPermiso overridePermiso, CancellationToken ct = default)
-        {
-            _overrides.RemoveAll(o => o.IdUsuario == overridePermiso.IdUsuario && o.IdPermiso == overridePermiso.IdPermiso);
-            _overrides.Add(overridePermiso);
-            return Task.CompletedTask;
-        }
-
-        public Task<Usuario?> ObtenerUsuarioConAccesoAsync(int id, CancellationToken ct = default)
-        {
-            var u = _usuarios.FirstOrDefault(x => x.IdUsuario == id);
-            if (u is null) return Task.FromResult<Usuario?>(null);
-            u.Rol = _roles.FirstOrDefault(r => r.IdRol == u.IdRol);
-            if (u.Rol is not null)
-                u.Rol.Permisos = _rolesPermisos.Where(rp => rp.IdRol == u.IdRol)
-                    .Select(rp => new RolPermiso { IdRol = rp.IdRol, IdPermiso = rp.IdPermiso, Permiso = _permisos.First(p => p.IdPermiso == rp.IdPermiso) }).ToList();
-            u.PermisosPersonalizados = _overrides.Where(o => o.IdUsuario == id)
-                .Select(o => new UsuarioPermiso { IdUsuario = id, IdPermiso = o.IdPermiso, Otorgado = o.Otorgado, Permiso = _permisos.First(p => p.IdPermiso == o.IdPermiso) }).ToList();
-            return Task.FromResult<Usuario?>(u);
-        }
+    public Task<Usuario?> ObtenerUsuarioConAccesoAsync(int id, CancellationToken ct = default)
+    {
+        var u = _usuarios.FirstOrDefault(x => x.IdUsuario == id);
+        if (u is null) return Task.FromResult<Usuario?>(null);
+        u.Rol = _roles.FirstOrDefault(r => r.IdRol == u.IdRol);
+        if (u.Rol is not null)
+            u.Rol.Permisos = _rolesPermisos.Where(rp => rp.IdRol == u.IdRol)
+                .Select(rp => new RolPermiso { IdRol = rp.IdRol, IdPermiso = rp.IdPermiso, Permiso = _permisos.First(p => p.IdPermiso == rp.IdPermiso) }).ToList();
+        u.PermisosPersonalizados = _overrides.Where(o => o.IdUsuario == id)
+            .Select(o => new UsuarioPermiso { IdUsuario = id, IdPermiso = o.IdPermiso, Otorgado = o.Otorgado, Permiso = _permisos.First(p => p.IdPermiso == o.IdPermiso) }).ToList();
+        return Task.FromResult<Usuario?>(u);
     }
 }
