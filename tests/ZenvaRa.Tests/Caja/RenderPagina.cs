@@ -10,13 +10,14 @@ namespace ZenvaRa.Tests.Caja;
 /// <summary>Renders a page to HTML with MudBlazor's services, as the host's first render does (no JS runs).</summary>
 internal static class RenderPagina
 {
-    public static async Task<string> RenderAsync<TPagina>(IServiceCollection services) where TPagina : IComponent
+    public static async Task<string> RenderAsync<TPagina>(IServiceCollection services, Func<IServiceProvider, Task>? preparar = null) where TPagina : IComponent
     {
         services.AddLogging();
         services.AddMudServices();
         services.AddSingleton<IJSRuntime, SinJs>();
         services.AddSingleton<NavigationManager, Navegacion>();
         await using var provider = services.BuildServiceProvider();
+        if (preparar is not null) await preparar(provider);
         await using var renderer = new HtmlRenderer(provider, NullLoggerFactory.Instance);
         return await renderer.Dispatcher.InvokeAsync(async () => (await renderer.RenderComponentAsync<TPagina>()).ToHtmlString());
     }

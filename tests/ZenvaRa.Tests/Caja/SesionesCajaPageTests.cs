@@ -1,12 +1,14 @@
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using ZenvaRa.Caja.Shared;
 using ZenvaRa.Caja.Shared.DTOs;
 using ZenvaRa.Caja.Shared.Ports;
 using ZenvaRa.Caja.Shared.Services;
 using ZenvaRa.Caja.UI.Components.Pages;
+using ZenvaRa.Moneda.Data;
 using ZenvaRa.Moneda.Shared;
-using ZenvaRa.Moneda.Shared.Ports;
-using ZenvaRa.Tests.Finanzas;
+using ZenvaRa.Moneda.Shared.Entities;
 
 namespace ZenvaRa.Tests.Caja;
 
@@ -15,15 +17,25 @@ public class SesionesCajaPageTests
     [Fact]
     public async Task Pagina_muestra_el_turno_abierto_con_el_arqueo_de_la_moneda_base()
     {
+        await using var conexion = new SqliteConnection("Data Source=:memory:");
+        await conexion.OpenAsync();
         var repo = new FakeCajaRepository();
         var services = new ServiceCollection();
         services.AddCaja();
+        services.AddMonedaData(o => o.UseSqlite(conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Moneda")));
         services.AddMoneda();
-        services.AddSingleton<IMonedaRepository, MonedaBaseFija>();
         services.AddSingleton<ICajaRepository>(repo);
         await new CajaService(repo).AbrirAsync(new AbrirCajaDto { IdUsuario = 1, MontoInicial = 25m });
 
-        var html = await RenderPagina.RenderAsync<SesionesCajaPage>(services);
+        var html = await RenderPagina.RenderAsync<SesionesCajaPage>(services, async sp =>
+        {
+            // The base currency OBBETIX seeds at start.
+            using var scope = sp.CreateScope();
+            var db = scope.ServiceProvider.GetRequiredService<MonedaDbContext>();
+            await db.Database.MigrateAsync();
+            db.Monedas.Add(new Divisa { Codigo = "USD", Nombre = "Dólar", EsMonedaBase = true, TasaCambio = 1m });
+            await db.SaveChangesAsync();
+        });
 
         Assert.Contains("Turno #000001", html);
         Assert.Contains("Cerrar caja", html);
