@@ -1,3 +1,11 @@
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
+using ZenvaRa.Finanzas.Data;
+using ZenvaRa.Finanzas.Shared;
+using ZenvaRa.Finanzas.Shared.Entities;
+using ZenvaRa.Moneda.Data;
+using ZenvaRa.Moneda.Shared;
+using ZenvaRa.Moneda.Shared.Entities;
 using Microsoft.Extensions.DependencyInjection;
 using ZenvaRa.Ventas.Shared;
 using ZenvaRa.Ventas.Shared.DTOs;
@@ -78,4 +86,56 @@ internal sealed class FakeVentasRepository : IVentasRepository
     public Task<List<VerVentasDetalleProductoDTO>> ObtenerDetalleProductosAsync(long idVenta, CancellationToken ct = default) => throw new NotSupportedException();
     public Task<List<VerVentasDetalleCobroDTO>> ObtenerCobrosVentaAsync(long idVenta, CancellationToken ct = default) => throw new NotSupportedException();
     public Task<List<VerVentasDetalleDevolucionDTO>> ObtenerDevolucionesVentaAsync(long idVenta, CancellationToken ct = default) => throw new NotSupportedException();
+}
+
+public class VentasFinanzasTests : IAsyncLifetime
+{
+    private readonly SqliteConnection _conexion = new("Data Source=:memory:");
+    private readonly FakeVentasRepository _repo = new();
+    private ServiceProvider _proveedor = null!;
+
+    public async Task InitializeAsync()
+    {
+        await _conexion.OpenAsync();
+        var services = new ServiceCollection();
+        services.AddFinanzasData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Finanzas")));
+        services.AddFinanzas();
+        services.AddMonedaData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Moneda")));
+        services.AddMoneda();
+        services.AddVentas();
+        services.AddSingleton<IVentasRepository>(_repo);
+        _proveedor = services.BuildServiceProvider();
+        using var scope = _proveedor.CreateScope();
+        var monedas = scope.ServiceProvider.GetRequiredService<MonedaDbContext>();
+        await monedas.Database.MigrateAsync();
+        monedas.Monedas.Add(new Divisa { Codigo = "USD", Nombre = "Dólar", EsMonedaBase = true, TasaCambio = 1m });
+        await monedas.SaveChangesAsync();
+        await scope.ServiceProvider.GetRequiredService<FinanzasDbContext>().Database.MigrateAsync();
+    }
+
+    public async Task DisposeAsync()
+    {
+        await _proveedor.DisposeAsync();
+        await _conexion.DisposeAsync();
+    }
+
+    [Fact]
+    public async Task Venta_a_credito_asienta_venta_y_costo_y_al_anularse_los_anula()
+    {
+        using var scope = _proveedor.CreateScope();
+        var ventas = scope.ServiceProvider.GetRequiredService<IVentasService>();
+        var id = await ventas.EmitirVentaAsync(new EmitirVentaDTO
+        {
+            CondicionVenta = CondicionVenta.CREDITO,
+            Lineas = new() { new() { Descripcion = "A", CantidadPresentacion = 2, PrecioUnitario = 10m, CostoUnitarioEstimado = 4m } }
+        });
+        var venta = _repo.Ventas.Single();
+        Assert.NotNull(venta.IdMovimientoFinanzas);
+        Assert.NotNull(venta.IdMovimientoCostoVentas);
+
+        await ventas.AnularVentaAsync(id, "error");
+        var movimientos = await scope.ServiceProvider.GetRequiredService<FinanzasDbContext>().Set<MovimientoFinanciero>().AsNoTracking().ToListAsync();
+        Assert.Equal(2, movimientos.Count);
+        Assert.All(movimientos, m => Assert.False(m.Estado));
+    }
 }
