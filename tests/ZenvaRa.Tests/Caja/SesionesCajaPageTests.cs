@@ -4,8 +4,6 @@ using ZenvaRa.Caja.Shared.DTOs;
 using ZenvaRa.Caja.Shared.Ports;
 using ZenvaRa.Caja.Shared.Services;
 using ZenvaRa.Caja.UI.Components.Pages;
-using ZenvaRa.Moneda.Shared;
-using ZenvaRa.Moneda.Shared.Ports;
 using ZenvaRa.Tests.Finanzas;
 
 namespace ZenvaRa.Tests.Caja;
@@ -18,9 +16,13 @@ public class SesionesCajaPageTests
         var repo = new FakeCajaRepository();
         var services = new ServiceCollection();
         services.AddCaja();
-        services.AddMoneda();
-        services.AddSingleton<IMonedaRepository, MonedaBaseFija>();
+        using var conexion = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=:memory:");
+        conexion.Open();
+        MonedaBaseUsd.Registrar(services, conexion);
         services.AddSingleton<ICajaRepository>(repo);
+        using (var sp = services.BuildServiceProvider())
+        using (var scope = sp.CreateScope())
+            await MonedaBaseUsd.PrepararAsync(scope.ServiceProvider);
         await new CajaService(repo).AbrirAsync(new AbrirCajaDto { IdUsuario = 1, MontoInicial = 25m });
 
         var html = await RenderPagina.RenderAsync<SesionesCajaPage>(services);

@@ -26,12 +26,12 @@ public class NominaServiceTests : IAsyncLifetime
         var services = new ServiceCollection();
         services.AddFinanzasData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Finanzas")));
         services.AddFinanzas();
-        services.AddMoneda();
-        services.AddScoped<IMonedaRepository, MonedaBaseFija>();
+        MonedaBaseUsd.Registrar(services, _conexion);
         services.AddNominaData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Nomina")));
         services.AddNomina();
         _proveedor = services.BuildServiceProvider();
         using var scope = _proveedor.CreateScope();
+        await MonedaBaseUsd.PrepararAsync(scope.ServiceProvider);
         await scope.ServiceProvider.GetRequiredService<FinanzasDbContext>().Database.MigrateAsync();
         var db = scope.ServiceProvider.GetRequiredService<NominaDbContext>();
         await db.Database.MigrateAsync();

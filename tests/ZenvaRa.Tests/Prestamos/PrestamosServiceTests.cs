@@ -27,12 +27,12 @@ public class PrestamosServiceTests : IAsyncLifetime
         var services = new ServiceCollection();
         services.AddFinanzasData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Finanzas")));
         services.AddFinanzas();
-        services.AddMoneda();
-        services.AddScoped<IMonedaRepository, MonedaBaseFija>();
+        MonedaBaseUsd.Registrar(services, _conexion);
         services.AddPrestamosData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Prestamos")));
         services.AddPrestamos();
         _proveedor = services.BuildServiceProvider();
         using var scope = _proveedor.CreateScope();
+        await MonedaBaseUsd.PrepararAsync(scope.ServiceProvider);
         await scope.ServiceProvider.GetRequiredService<FinanzasDbContext>().Database.MigrateAsync();
         var db = scope.ServiceProvider.GetRequiredService<PrestamosDbContext>();
         await db.Database.MigrateAsync();
