@@ -10,7 +10,7 @@ using OBBETIX.StoreLogic.Data;
 namespace OBBETIX.StoreLogic.Migrations
 {
     [DbContext(typeof(StoreDbContext))]
-    [Migration("20260928181312_InitialCreate")]
+    [Migration("20260713010112_InitialCreate")]
     public partial class InitialCreate : Migration
     {
     }

@@ -9,8 +9,8 @@ namespace OBBETIX.StoreLogic.Entities.Finanzas;
 public enum TipoGasto
 {
     /// <summary>Caja chica diario.</summary>
-    POS = 1,
+    CajaChicaOperativo = 1,
 
     /// <summary>Administrativo/Servicio.</summary>
-    Administracion = 2,
+    AdministrativoOCompras = 2,
 }

@@ -6,7 +6,6 @@ using Microsoft.EntityFrameworkCore;
 using OBBETIX.StoreLogic.DTOs.Abastecimiento;
 using OBBETIX.StoreLogic.Data;
 using OBBETIX.StoreLogic.Entities.Abastecimiento;
-using OBBETIX.StoreLogic.Entities.Compras;
 using OBBETIX.StoreLogic.Entities.Comercial;
 using OBBETIX.StoreLogic.Entities.Finanzas;
 using OBBETIX.StoreLogic.Services.Finanzas;

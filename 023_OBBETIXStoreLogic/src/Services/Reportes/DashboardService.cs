@@ -15,7 +15,6 @@ using OBBETIX.StoreLogic.DTOs.Reportes.Dashboard;
 using OBBETIX.StoreLogic.Entities.Comercial;
 using OBBETIX.StoreLogic.Entities.Abastecimiento;
 using OBBETIX.StoreLogic.Entities.Inventario;
-using OBBETIX.StoreLogic.Entities.Finanzas;
 using OBBETIX.StoreLogic.Services.Finanzas;
 
 namespace OBBETIX.StoreLogic.Services.Reportes
