@@ -558,7 +558,7 @@ public class CompraService : ICompraService
             {
                 // Only the first active movement for the expense is checked. If its cash session
                 // is closed, deletion is refused before anything is voided.
-                var movimiento = (await _finanzas.ObtenerPorOrigenesAsync(ModuloOrigenFinanzas.Gasto, gasto.IdGasto, cancellationToken))
+                var movimiento = (await _finanzas.ObtenerPorOrigenesAsync(ModuloOrigenFinanzas.GASTO, gasto.IdGasto, cancellationToken))
                     .FirstOrDefault(m => m.Estado);
                 if (movimiento != null)
                 {
@@ -1162,7 +1162,7 @@ public class CompraService : ICompraService
         var sesionPorGasto = new Dictionary<int, (int? IdSesion, string? EstadoSesion)>();
         foreach (var idGasto in idGastos)
         {
-            var movimiento = (await _finanzas.ObtenerPorOrigenesAsync(ModuloOrigenFinanzas.Gasto, idGasto, cancellationToken))
+            var movimiento = (await _finanzas.ObtenerPorOrigenesAsync(ModuloOrigenFinanzas.GASTO, idGasto, cancellationToken))
                 .FirstOrDefault(m => m.Estado);
             int? idSesionGasto = movimiento?.IdSesion;
             string? estadoSesionGasto = null;
@@ -1221,12 +1221,12 @@ public class CompraService : ICompraService
         string simboloBase = monedaBase.Codigo;
         var resultado = new List<VerComprasDetallePagoDTO>();
 
-        var movimientos = await _finanzas.ObtenerPorOrigenesAsync(ModuloOrigenFinanzas.Compra, idCompra, cancellationToken);
+        var movimientos = await _finanzas.ObtenerPorOrigenesAsync(ModuloOrigenFinanzas.COMPRA, idCompra, cancellationToken);
         foreach (var m in movimientos)
         {
-            bool esEgreso = m.TipoMovimiento == TipoMovimientoFinanciero.Egreso;
+            bool esEgreso = m.TipoMovimiento == TipoMovimientoFinanciero.EGRESO;
             // Only lines on one side are listed: Debe for expense movements, Haber otherwise.
-            var lado = esEgreso ? TipoLineaContable.Debe : TipoLineaContable.Haber;
+            var lado = esEgreso ? TipoLineaContable.DEBE : TipoLineaContable.HABER;
             foreach (var det in m.Detalles.Where(
                 d => d.Estado && d.TipoLinea == lado))
             {
@@ -1308,7 +1308,7 @@ public class CompraService : ICompraService
             }
 
             // 2. Anular movimiento financiero vinculado
-            await _finanzas.AnularPorOrigenAsync(ModuloOrigenFinanzas.Compra, idCompra, cancellationToken);
+            await _finanzas.AnularPorOrigenAsync(ModuloOrigenFinanzas.COMPRA, idCompra, cancellationToken);
 
             // 3. Actualizar compra
             compra.EstadoPago = "ANULADA";

@@ -293,17 +293,17 @@ public class VentaService : IVentaService
 
         // All finance movements whose origin is this sale are fetched, including receipts and
         // refunds.
-        var movimientos = await _finanzas.ObtenerPorOrigenesAsync(ModuloOrigen.Venta, idVenta, cancellationToken);
+        var movimientos = await _finanzas.ObtenerPorOrigenesAsync(ModuloOrigen.VENTA, idVenta, cancellationToken);
 
         var finalDetallesLineasCobro = new List<VerVentasDetalleCobroDTO>();
 
         foreach (var m in movimientos)
         {
             // Regla persistida: Ingreso (recibo) es DEBE con Monto; Egreso (reembolso) es HABER con Monto.
-            bool esCobroOReembolso = m.TipoMovimiento == TipoMovimientoFinanciero.Ingreso;
+            bool esCobroOReembolso = m.TipoMovimiento == TipoMovimientoFinanciero.INGRESO;
             // Only the line on the side holding the money is kept: DEBE for an Ingreso and HABER
             // for anything else, so counterpart lines are not listed as payments.
-            TipoLineaContable ladoEcuacion = esCobroOReembolso ? TipoLineaContable.Debe : TipoLineaContable.Haber;
+            TipoLineaContable ladoEcuacion = esCobroOReembolso ? TipoLineaContable.DEBE : TipoLineaContable.HABER;
 
             // Lines with Estado false are excluded from the payment history.
             var lineasVenta = m.Detalles.Where(d => d.Estado && d.TipoLinea == ladoEcuacion);
@@ -369,7 +369,7 @@ public class VentaService : IVentaService
             }
 
             // 2. Crear reversion financiera contable compartida.
-            await _finanzas.AnularPorOrigenAsync(ModuloOrigen.Venta, idVenta, cancellationToken);
+            await _finanzas.AnularPorOrigenAsync(ModuloOrigen.VENTA, idVenta, cancellationToken);
 
             // 3. Estado final local transaccional
             venta.Estado = "ANULADA";

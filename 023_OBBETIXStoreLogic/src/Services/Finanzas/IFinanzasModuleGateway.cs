@@ -5,10 +5,8 @@ using ZenvaRa.Finanzas.Shared.Entities;
 using ZenvaRa.Finanzas.Shared.Enums;
 using ZenvaRa.Finanzas.Shared.DTOs;
 using ZenvaRa.Finanzas.Shared.Services;
-using ZenvaRa.Tesoreria.Shared.Services;
 using ZenvaRa.Tesoreria.Shared.DTOs;
 using ZenvaRa.Caja.Shared.Services;
-using Moneda = ZenvaRa.Moneda.Shared.Entities.Moneda;
 
 namespace OBBETIX.StoreLogic.Services.Finanzas;
 

@@ -48,13 +48,13 @@ namespace OBBETIX.StoreLogic.Services.Finanzas
         /// <summary>Mapea la referencia textual de origen legacy al enum del módulo canónico.</summary>
         public static ModuloOrigen MapearModulo(string moduloOrigen) => moduloOrigen switch
         {
-            "VENTA"                           => ModuloOrigen.Venta,
-            "COMPRA" or "COTIZACION_COMPRA"   => ModuloOrigen.Compra,
-            "GASTO"                           => ModuloOrigen.Gasto,
-            "APERTURA"                        => ModuloOrigen.Apertura,
-            "CIERRE"                          => ModuloOrigen.Cierre,
-            "ABONO" or "ABONO_CLIENTE"        => ModuloOrigen.CobroCliente,
-            _                                 => ModuloOrigen.Gasto
+            "VENTA"                           => ModuloOrigen.VENTA,
+            "COMPRA" or "COTIZACION_COMPRA"   => ModuloOrigen.COMPRA,
+            "GASTO"                           => ModuloOrigen.GASTO,
+            "APERTURA"                        => ModuloOrigen.APERTURA,
+            "CIERRE"                          => ModuloOrigen.CIERRE,
+            "ABONO" or "ABONO_CLIENTE"        => ModuloOrigen.COBRO_CREDITO,
+            _                                 => ModuloOrigen.GASTO
         };
 
         /// <summary>
@@ -111,8 +111,8 @@ namespace OBBETIX.StoreLogic.Services.Finanzas
                 var cuentaContra = CuentaContrapartida(legacy.ModuloOrigen, esIngresoLocal);
                 // Income debits money and credits the counter account; any other type, including
                 // unknown text, takes the expense direction.
-                var lineaDinero = esIngresoLocal ? TipoLineaContable.Debito : TipoLineaContable.Credito;
-                var lineaContra = esIngresoLocal ? TipoLineaContable.Credito : TipoLineaContable.Debito;
+                var lineaDinero = esIngresoLocal ? TipoLineaContable.DEBE : TipoLineaContable.HABER;
+                var lineaContra = esIngresoLocal ? TipoLineaContable.HABER : TipoLineaContable.DEBE;
 
                 // The null-forgiving operator holds because EsMigrable already rejected movements
                 // whose Detalles is null.
@@ -152,7 +152,7 @@ namespace OBBETIX.StoreLogic.Services.Finanzas
             // la suma de débitos y créditos — eso duplicaría el valor al tener ambos lados completos:
             // débito sobre dinero + crédito sobre ingresos/gastos.
             mov.MontoTotal = mov.Detalles
-                .Where(x => x.TipoLinea == TipoLineaContable.Debito)
+                .Where(x => x.TipoLinea == TipoLineaContable.DEBE)
                 .Sum(x => x.MontoBase);
             // Example: two active lines of 30 and 70 base units give four detail rows and
             // MontoTotal 100, not 200.

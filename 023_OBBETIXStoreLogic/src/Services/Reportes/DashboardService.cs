@@ -249,8 +249,8 @@ namespace OBBETIX.StoreLogic.Services.Reportes
                 {
                     Movimiento = g.Key,
                     LineasDinero = g.Where(d =>
-                        (g.Key.TipoMovimiento == TipoMovimientoFinanciero.Ingreso && d.TipoLinea == TipoLineaContable.Haber) ||
-                        (g.Key.TipoMovimiento == TipoMovimientoFinanciero.Egreso && d.TipoLinea == TipoLineaContable.Debe)
+                        (g.Key.TipoMovimiento == TipoMovimientoFinanciero.INGRESO && d.TipoLinea == TipoLineaContable.HABER) ||
+                        (g.Key.TipoMovimiento == TipoMovimientoFinanciero.EGRESO && d.TipoLinea == TipoLineaContable.DEBE)
                     ).ToList()
                 })
                 .ToList();
@@ -278,7 +278,7 @@ namespace OBBETIX.StoreLogic.Services.Reportes
 
             // Only the kept money lines are classified by payment method, so a movement's
             // offsetting entry is not counted twice.
-            foreach (var grupo in gruposPeriodo.Where(g => g.Movimiento.TipoMovimiento == TipoMovimientoFinanciero.Ingreso))
+            foreach (var grupo in gruposPeriodo.Where(g => g.Movimiento.TipoMovimiento == TipoMovimientoFinanciero.INGRESO))
             {
                 if (grupo.LineasDinero.Any())
                 {
@@ -332,10 +332,10 @@ namespace OBBETIX.StoreLogic.Services.Reportes
             var mapEgresos = new Dictionary<string, decimal>();
             // Expense groups are split by ModuloOrigen so each source goes into exactly one bucket
             // below.
-            var gruposEgreso = gruposPeriodo.Where(g => g.Movimiento.TipoMovimiento == TipoMovimientoFinanciero.Egreso).ToList();
+            var gruposEgreso = gruposPeriodo.Where(g => g.Movimiento.TipoMovimiento == TipoMovimientoFinanciero.EGRESO).ToList();
 
             // Agrupar gastos operativos por categoría de gasto
-            var gruposFinMovs = gruposEgreso.Where(g => g.Movimiento.ModuloOrigen == ModuloOrigen.Finanzas).ToList();
+            var gruposFinMovs = gruposEgreso.Where(g => g.Movimiento.ModuloOrigen == ModuloOrigen.GASTO).ToList();
             // Each active expense is matched to the Finanzas movements by ReferenciaId == IdGasto
             // and uses their MontoTotal. An expense with no movement adds 0.
             foreach (var g in gastosEntidades)
@@ -377,7 +377,7 @@ namespace OBBETIX.StoreLogic.Services.Reportes
             }
 
             // Otros egresos manuales
-            foreach (var grupo in gruposEgreso.Where(x => x.Movimiento.ModuloOrigen != ModuloOrigen.Finanzas && x.Movimiento.ModuloOrigen != ModuloOrigen.Abastecimiento))
+            foreach (var grupo in gruposEgreso.Where(x => x.Movimiento.ModuloOrigen != ModuloOrigen.GASTO && x.Movimiento.ModuloOrigen != ModuloOrigen.COMPRA))
             {
                 // Egresses from other modules are grouped by their free-text description, so every
                 // distinct description becomes its own category.
@@ -420,7 +420,7 @@ namespace OBBETIX.StoreLogic.Services.Reportes
             // The opening balance is all money lines up to one tick before the range starts, with
             // income added and expenses subtracted.
             var movsPreviosRows = await ObtenerLineasDineroAsync(null, inicioNorm.AddTicks(-1));
-            decimal saldoPrevioBase = movsPreviosRows.Sum(d => d.Movimiento.TipoMovimiento == TipoMovimientoFinanciero.Ingreso ? d.MontoBase : -d.MontoBase);
+            decimal saldoPrevioBase = movsPreviosRows.Sum(d => d.Movimiento.TipoMovimiento == TipoMovimientoFinanciero.INGRESO ? d.MontoBase : -d.MontoBase);
             // A negative opening balance is clamped to 0, so the running series never starts below
             // zero.
             decimal runningBalance = saldoPrevioBase > 0 ? saldoPrevioBase : 0;
@@ -443,11 +443,11 @@ namespace OBBETIX.StoreLogic.Services.Reportes
                 // money-line amounts used in the totals above, so the series and the totals can
                 // differ.
                 decimal ing = gruposPeriodo
-                    .Where(g => g.Movimiento.Fecha >= dia && g.Movimiento.Fecha <= finDia && g.Movimiento.TipoMovimiento == TipoMovimientoFinanciero.Ingreso)
+                    .Where(g => g.Movimiento.Fecha >= dia && g.Movimiento.Fecha <= finDia && g.Movimiento.TipoMovimiento == TipoMovimientoFinanciero.INGRESO)
                     .Sum(g => g.Movimiento.MontoTotal);
 
                 decimal egr = gruposPeriodo
-                    .Where(g => g.Movimiento.Fecha >= dia && g.Movimiento.Fecha <= finDia && g.Movimiento.TipoMovimiento == TipoMovimientoFinanciero.Egreso)
+                    .Where(g => g.Movimiento.Fecha >= dia && g.Movimiento.Fecha <= finDia && g.Movimiento.TipoMovimiento == TipoMovimientoFinanciero.EGRESO)
                     .Sum(g => g.Movimiento.MontoTotal);
 
                 // A day with no income movements falls back to its PAGADO sales.
@@ -681,7 +681,7 @@ namespace OBBETIX.StoreLogic.Services.Reportes
             // Grouping by Movimiento gives one entry per movement, so its MontoTotal counts once
             // even with several money lines.
             var movsGastos = lineasRango
-                .Where(d => d.Movimiento.ModuloOrigen == ModuloOrigen.Finanzas)
+                .Where(d => d.Movimiento.ModuloOrigen == ModuloOrigen.GASTO)
                 .GroupBy(d => d.Movimiento)
                 .Select(g => new
                 {
@@ -891,8 +891,8 @@ namespace OBBETIX.StoreLogic.Services.Reportes
             // Keeps only the money side of each movement: the credit line for income and the debit
             // line for expenses.
             return lineas.Where(d =>
-                    (d.Movimiento.TipoMovimiento == TipoMovimientoFinanciero.Ingreso && d.TipoLinea == TipoLineaContable.Haber) ||
-                    (d.Movimiento.TipoMovimiento == TipoMovimientoFinanciero.Egreso && d.TipoLinea == TipoLineaContable.Debe))
+                    (d.Movimiento.TipoMovimiento == TipoMovimientoFinanciero.INGRESO && d.TipoLinea == TipoLineaContable.HABER) ||
+                    (d.Movimiento.TipoMovimiento == TipoMovimientoFinanciero.EGRESO && d.TipoLinea == TipoLineaContable.DEBE))
                 .ToList();
         }
 
@@ -933,7 +933,7 @@ namespace OBBETIX.StoreLogic.Services.Reportes
             // Only Finanzas expenses count. MontoBase is used when it is positive, otherwise the
             // amount is converted with the line's rate.
             decimal gastosDeOperaciones = lineasRango
-                .Where(d => d.Movimiento.TipoMovimiento == TipoMovimientoFinanciero.Egreso && d.Movimiento.ModuloOrigen == ModuloOrigen.Finanzas)
+                .Where(d => d.Movimiento.TipoMovimiento == TipoMovimientoFinanciero.EGRESO && d.Movimiento.ModuloOrigen == ModuloOrigen.GASTO)
                 .Sum(d => d.MontoBase > 0 ? d.MontoBase : _conversor.ConvertirConTasa(d.Monto, d.TasaCambio));
 
             decimal costosAdicionales = await _db.CostosAdicionales
@@ -963,7 +963,7 @@ namespace OBBETIX.StoreLogic.Services.Reportes
             var lineasRango = await ObtenerLineasDineroAsync(inicio, fin);
 
             decimal cobradoReal = lineasRango
-                .Where(d => d.Movimiento.TipoMovimiento == TipoMovimientoFinanciero.Ingreso && d.Movimiento.ModuloOrigen == ModuloOrigen.Caja)
+                .Where(d => d.Movimiento.TipoMovimiento == TipoMovimientoFinanciero.INGRESO && d.Movimiento.ModuloOrigen is ModuloOrigen.VENTA or ModuloOrigen.COBRO_CREDITO)
                 .Sum(d => d.MontoBase > 0 ? d.MontoBase : _conversor.ConvertirConTasa(d.Monto, d.TasaCambio));
 
             // Only when no Caja income is found does the figure fall back to the given sales
