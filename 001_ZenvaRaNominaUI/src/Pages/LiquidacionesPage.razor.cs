@@ -68,8 +68,8 @@ namespace ZenvaRa.Nomina.UI.Pages
             {
                 var request = new PagarLiquidacionRequest(
                     IdLiquidacion: liq.IdLiquidacion,
-                    IdCuentaBancariaTesoreria: 101,
-                    IdCuentaPasivoProvisiones: 204
+                    IdCuentaBancariaTesoreria: 2,
+                    IdCuentaPasivoProvisiones: 6
                 );
 
                 var res = await LiquidacionesService.PagarLiquidacionAsync(request);

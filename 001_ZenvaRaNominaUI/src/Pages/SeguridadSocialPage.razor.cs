@@ -331,8 +331,8 @@ public class SeguridadSocialPage : ComponentBase
             var request = new CausarProvisionesMensualesRequest(
                 Anio: _anio,
                 Mes: _mes,
-                IdCuentaGastoProvisiones: 503,
-                IdCuentaPasivoProvisiones: 204
+                IdCuentaGastoProvisiones: 9,
+                IdCuentaPasivoProvisiones: 6
             );
 
             // The returned id decides the outcome. A positive value is the ledger entry number,

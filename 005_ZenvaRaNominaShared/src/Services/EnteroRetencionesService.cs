@@ -108,6 +108,7 @@ public class EnteroRetencionesService : IEnteroRetencionesService
                         // Amounts are taken as base-currency values, so every line uses an
                         // exchange rate of 1.
                         IdCuentaFinanciera = request.IdCuentaPasivoRetenciones,
+                        IdFormaPago = 1,
                         TipoLinea = TipoLineaContable.DEBE, // Baja o salda el pasivo de retenciones
                         Monto = liquidacionMes.TotalRetencionesEmpleados,
                         Moneda = codigoBase,
@@ -116,6 +117,7 @@ public class EnteroRetencionesService : IEnteroRetencionesService
                     new DetalleMovimiento
                     {
                         IdCuentaFinanciera = request.IdCuentaPasivoAportes,
+                        IdFormaPago = 1,
                         TipoLinea = TipoLineaContable.DEBE, // Salda el pasivo de aportes / gasto seguridad social
                         Monto = liquidacionMes.TotalAportesPatronales,
                         Moneda = codigoBase,
@@ -124,6 +126,7 @@ public class EnteroRetencionesService : IEnteroRetencionesService
                     new DetalleMovimiento
                     {
                         IdCuentaFinanciera = request.IdCuentaBancariaTesoreria,
+                        IdFormaPago = 1,
                         TipoLinea = TipoLineaContable.HABER, // Salida de efectivo bancario
                         Monto = liquidacionMes.TotalEnterar,
                         Moneda = codigoBase,

@@ -146,6 +146,7 @@ public class LiquidacionesService : ILiquidacionesService
                         // The same net amount is debited to the provisions liability and credited
                         // to the bank account, so the entry balances.
                         IdCuentaFinanciera = request.IdCuentaPasivoProvisiones,
+                        IdFormaPago = 1,
                         TipoLinea = TipoLineaContable.DEBE,
                         Monto = liq.NetoLiquidacion,
                         Moneda = codigoBase,
@@ -154,6 +155,7 @@ public class LiquidacionesService : ILiquidacionesService
                     new DetalleMovimiento
                     {
                         IdCuentaFinanciera = request.IdCuentaBancariaTesoreria,
+                        IdFormaPago = 1,
                         TipoLinea = TipoLineaContable.HABER,
                         Monto = liq.NetoLiquidacion,
                         Moneda = codigoBase,
@@ -222,6 +224,7 @@ public class LiquidacionesService : ILiquidacionesService
                     new DetalleMovimiento
                     {
                         IdCuentaFinanciera = request.IdCuentaGastoProvisiones,
+                        IdFormaPago = 1,
                         TipoLinea = TipoLineaContable.DEBE,
                         Monto = provisionMensual,
                         Moneda = codigoBase,
@@ -230,6 +233,7 @@ public class LiquidacionesService : ILiquidacionesService
                     new DetalleMovimiento
                     {
                         IdCuentaFinanciera = request.IdCuentaPasivoProvisiones,
+                        IdFormaPago = 1,
                         TipoLinea = TipoLineaContable.HABER,
                         Monto = provisionMensual,
                         Moneda = codigoBase,

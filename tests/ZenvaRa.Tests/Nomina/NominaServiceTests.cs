@@ -108,4 +108,21 @@ public class NominaServiceTests : IAsyncLifetime
         Assert.Equal(EstadoPeriodoNomina.Cerrado, cerrado.Estado);
         await Assert.ThrowsAsync<InvalidOperationException>(() => servicio.RecalcularPeriodoAsync(periodo.IdPeriodo));
     }
+
+    [Fact]
+    public async Task Causar_provisiones_asienta_el_20_83_por_ciento_de_la_masa_salarial()
+    {
+        using var scope = _proveedor.CreateScope();
+        var servicio = scope.ServiceProvider.GetRequiredService<INominaService>();
+        await Empleado(servicio, "V-400", 1000m);
+        await Empleado(servicio, "V-401", 2000m);
+
+        var idAsiento = await scope.ServiceProvider.GetRequiredService<ILiquidacionesService>()
+            .CausarProvisionesMensualesAsync(new CausarProvisionesMensualesRequest(2026, 3, 9, 6));
+
+        var db = scope.ServiceProvider.GetRequiredService<FinanzasDbContext>();
+        var asiento = await db.MovimientosFinancieros.SingleAsync(m => m.IdMovimiento == idAsiento);
+        Assert.Equal(624.90m, asiento.MontoTotal);
+        Assert.Equal(new DateTime(2026, 3, 31), asiento.Fecha);
+    }
 }
