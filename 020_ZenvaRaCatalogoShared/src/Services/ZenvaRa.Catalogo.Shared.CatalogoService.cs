@@ -34,10 +34,9 @@ public class CatalogoService : ICatalogoService
             Estado = true
         };
 
-        await _repo.CrearCategoriaAsync(categoria, ct);
-        // The DTO is built from the instance passed to the repository, so its Id and dates are
-        // whatever that instance holds after CrearCategoriaAsync; the returned value of that call
-        // is not used.
+        // The DTO is built from the category the repository returns, which carries the stored Id
+        // and dates.
+        categoria = await _repo.CrearCategoriaAsync(categoria, ct);
         return Mapear(categoria);
     }
 

@@ -28,7 +28,7 @@ public class RbacService : IRbacService
             throw new InvalidOperationException($"Ya existe un rol con el nombre '{nombre}'.");
 
         var rol = new Rol { Nombre = nombre, EsAdministrador = dto.EsAdministrador };
-        await _repo.CrearRolAsync(rol, ct);
+        rol = await _repo.CrearRolAsync(rol, ct);
         return Mapear(rol);
     }
 
@@ -96,7 +96,7 @@ public class RbacService : IRbacService
             EsEspecial = dto.EsEspecial
         };
 
-        await _repo.CrearPermisoAsync(permiso, ct);
+        permiso = await _repo.CrearPermisoAsync(permiso, ct);
         return Mapear(permiso);
     }
 

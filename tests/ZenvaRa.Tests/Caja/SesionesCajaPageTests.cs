@@ -1,6 +1,6 @@
-using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using OBBETIX.Desktop.Services.Caja;
 using ZenvaRa.Caja.Shared;
 using ZenvaRa.Caja.Shared.DTOs;
 using ZenvaRa.Caja.Shared.Ports;
@@ -17,20 +17,18 @@ public class SesionesCajaPageTests
     [Fact]
     public async Task Pagina_muestra_el_turno_abierto_con_el_arqueo_de_la_moneda_base()
     {
-        await using var conexion = new SqliteConnection("Data Source=:memory:");
-        await conexion.OpenAsync();
-        var repo = new FakeCajaRepository();
-        var services = new ServiceCollection();
+        await using var store = await StoreEnMemoria.CrearAsync();
+        var services = store.Servicios;
         services.AddCaja();
-        services.AddMonedaData(o => o.UseSqlite(conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Moneda")));
+        services.AddScoped<ICajaRepository, StoreCajaRepository>();
+        services.AddMonedaData(o => o.UseSqlite(store.Conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Moneda")));
         services.AddMoneda();
-        services.AddSingleton<ICajaRepository>(repo);
-        await new CajaService(repo).AbrirAsync(new AbrirCajaDto { IdUsuario = 1, MontoInicial = 25m });
 
         var html = await RenderPagina.RenderAsync<SesionesCajaPage>(services, async sp =>
         {
-            // The base currency OBBETIX seeds at start.
             using var scope = sp.CreateScope();
+            await scope.ServiceProvider.GetRequiredService<ICajaService>().AbrirAsync(new AbrirCajaDto { IdUsuario = 1, MontoInicial = 25m });
+            // The base currency OBBETIX seeds at start.
             var db = scope.ServiceProvider.GetRequiredService<MonedaDbContext>();
             await db.Database.MigrateAsync();
             db.Monedas.Add(new Divisa { Codigo = "USD", Nombre = "Dólar", EsMonedaBase = true, TasaCambio = 1m });

@@ -1,26 +1,45 @@
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using OBBETIX.Desktop.Services.Inventario;
+using OBBETIX.StoreLogic.Data;
+using OBBETIX.StoreLogic.Entities.Inventario;
+using OBBETIX.StoreLogic.Entities.Seguridad;
 using ZenvaRa.Inventario.Shared;
 using ZenvaRa.Inventario.Shared.DTOs;
-using ZenvaRa.Inventario.Shared.Entities;
 using ZenvaRa.Inventario.Shared.Ports;
 using ZenvaRa.Inventario.Shared.Services;
+using ZenvaRa.Tests.Caja;
 
 namespace ZenvaRa.Tests.Inventario;
 
 public class InventarioServiceTests
 {
-    private static IInventarioService CrearServicio()
+    private static IServiceScope CrearAmbito(StoreEnMemoria store)
     {
-        var services = new ServiceCollection();
-        services.AddInventario();
-        services.AddSingleton<IInventarioRepository>(new FakeInventarioRepository());
-        return services.BuildServiceProvider().CreateScope().ServiceProvider.GetRequiredService<IInventarioService>();
+        store.Servicios.AddInventario();
+        store.Servicios.AddScoped<IInventarioRepository, StoreInventarioRepository>();
+        return store.Servicios.BuildServiceProvider().CreateScope();
     }
 
-    [Fact]
-    public async Task Perdida_suma_sus_lineas_redondeadas_y_se_anula_sin_borrarse()
+    // A user and two products with stock, as the OBBETIX store holds them.
+    private static Task<StoreEnMemoria> CrearStoreAsync() => StoreEnMemoria.CrearAsync(async db =>
     {
-        var inventario = CrearServicio();
+        db.Usuarios.Add(new Usuario { Documento = "1", NombreCompleto = "Admin", Contrasena = "x", Rol = new Rol { Descripcion = "Admin" } });
+        var categoria = new Categoria { Descripcion = "General" };
+        db.Productos.AddRange(
+            new Producto { Codigo = "A", NombreProducto = "A", Categoria = categoria, StockActual = 10 },
+            new Producto { Codigo = "B", NombreProducto = "B", Categoria = categoria, StockActual = 10 });
+        await db.SaveChangesAsync();
+    });
+
+    [Fact]
+    public async Task Perdida_suma_sus_lineas_descuenta_stock_y_al_anularse_lo_devuelve()
+    {
+        await using var store = await CrearStoreAsync();
+        using var ambito = CrearAmbito(store);
+        var inventario = ambito.ServiceProvider.GetRequiredService<IInventarioService>();
+        var db = ambito.ServiceProvider.GetRequiredService<StoreDbContext>();
+
         var perdida = await inventario.RegistrarPerdidaAsync(new RegistrarPerdidaDto
         {
             IdUsuario = 1,
@@ -33,31 +52,24 @@ public class InventarioServiceTests
         });
 
         Assert.Equal(("Vencidos", 5, 11.01m), (perdida.Motivo, perdida.TotalArticulosPerdidos, perdida.CostoTotalEstimado));
+        Assert.Equal(new[] { 7, 8 }, await db.Productos.AsNoTracking().OrderBy(p => p.IdProducto).Select(p => p.StockActual).ToArrayAsync());
+
         Assert.False((await inventario.AnularPerdidaAsync(perdida.IdPerdida)).Estado);
-        Assert.NotNull(await inventario.ObtenerPerdidaPorIdAsync(perdida.IdPerdida));
+        Assert.Equal(new[] { 10, 10 }, await db.Productos.AsNoTracking().OrderBy(p => p.IdProducto).Select(p => p.StockActual).ToArrayAsync());
+        Assert.Empty(await inventario.ObtenerPerdidasAsync(new FiltroPerdidasDto()));
     }
 
     [Fact]
     public async Task Perdida_sin_motivo_o_con_cantidad_cero_se_rechaza()
     {
-        var inventario = CrearServicio();
+        await using var store = await CrearStoreAsync();
+        using var ambito = CrearAmbito(store);
+        var inventario = ambito.ServiceProvider.GetRequiredService<IInventarioService>();
         var linea = new DetallePerdidaInputDto { IdProducto = 1, Cantidad = 1 };
 
         await Assert.ThrowsAsync<ArgumentException>(() => inventario.RegistrarPerdidaAsync(
-            new RegistrarPerdidaDto { Motivo = " ", Detalles = new() { linea } }));
+            new RegistrarPerdidaDto { IdUsuario = 1, Motivo = " ", Detalles = new() { linea } }));
         await Assert.ThrowsAsync<ArgumentException>(() => inventario.RegistrarPerdidaAsync(
-            new RegistrarPerdidaDto { Motivo = "Rotura", Detalles = new() { linea, new() { IdProducto = 2, Cantidad = 0 } } }));
-    }
-
-    /// <summary>Port kept in memory; the only implementation (OBBETIX StoreInventarioRepository) needs the OBBETIX store.</summary>
-    private sealed class FakeInventarioRepository : IInventarioRepository
-    {
-        private readonly List<PerdidaProducto> _perdidas = new();
-
-        public Task<List<PerdidaProducto>> ObtenerPerdidasAsync(FiltroPerdidasDto filtro, CancellationToken ct = default) => Task.FromResult(_perdidas.ToList());
-        public Task<PerdidaProducto?> ObtenerPerdidaPorIdAsync(int id, CancellationToken ct = default) => Task.FromResult(_perdidas.FirstOrDefault(p => p.IdPerdida == id));
-        public Task<PerdidaProducto> CrearPerdidaAsync(PerdidaProducto perdida, CancellationToken ct = default) { perdida.IdPerdida = _perdidas.Count + 1; _perdidas.Add(perdida); return Task.FromResult(perdida); }
-        public Task ActualizarPerdidaAsync(PerdidaProducto perdida, CancellationToken ct = default) => Task.CompletedTask;
-        public Task GuardarCambiosAsync(CancellationToken ct = default) => Task.CompletedTask;
+            new RegistrarPerdidaDto { IdUsuario = 1, Motivo = "Rotura", Detalles = new() { linea, new() { IdProducto = 2, Cantidad = 0 } } }));
     }
 }
