@@ -1282,46 +1282,39 @@ public class CompraService : ICompraService
     public async Task AnularCompraAsync(int idCompra, string motivo, CancellationToken cancellationToken = default)
     {
         _licenciaState?.EnsureWritable();
-        using var transaction = await _context.Database.BeginTransactionAsync(cancellationToken);
-        try
+        // The finance reversal writes through its own connection to the same SQLite file, so no
+        // store transaction is open around it (it would hold the write lock); stock and state are
+        // saved in one SaveChanges after it succeeds.
+        var compra = await _context.Compras
+            .Include(c => c.Detalles)
+            .FirstOrDefaultAsync(c => c.IdCompra == idCompra, cancellationToken);
+
+        if (compra == null)
+            throw new InvalidOperationException($"La orden de compra #{idCompra} no existe.");
+
+        // Cancelling here always subtracts stock, whatever the order's state, so an order that
+        // was never received also loses stock.
+        if (compra.EstadoPago == "ANULADA" || compra.EstadoOrden == "ANULADA")
+            throw new InvalidOperationException($"La orden de compra #{idCompra} ya se encuentra anulada.");
+
+        // 1. Restar stock de productos
+        foreach (var det in compra.Detalles)
         {
-            var compra = await _context.Compras
-                .Include(c => c.Detalles)
-                .FirstOrDefaultAsync(c => c.IdCompra == idCompra, cancellationToken);
-
-            if (compra == null)
-                throw new InvalidOperationException($"La orden de compra #{idCompra} no existe.");
-
-            // Cancelling here always subtracts stock, whatever the order's state, so an order that
-            // was never received also loses stock.
-            if (compra.EstadoPago == "ANULADA" || compra.EstadoOrden == "ANULADA")
-                throw new InvalidOperationException($"La orden de compra #{idCompra} ya se encuentra anulada.");
-
-            // 1. Restar stock de productos
-            foreach (var det in compra.Detalles)
+            var prod = await _context.Productos.FirstOrDefaultAsync(p => p.IdProducto == det.IdProducto, cancellationToken);
+            if (prod != null)
             {
-                var prod = await _context.Productos.FirstOrDefaultAsync(p => p.IdProducto == det.IdProducto, cancellationToken);
-                if (prod != null)
-                {
-                    prod.StockActual -= det.Cantidad;
-                }
+                prod.StockActual -= det.Cantidad;
             }
-
-            // 2. Anular movimiento financiero vinculado
-            await _finanzas.AnularPorOrigenAsync(ModuloOrigenFinanzas.COMPRA, idCompra, cancellationToken);
-
-            // 3. Actualizar compra
-            compra.EstadoPago = "ANULADA";
-            compra.EstadoOrden = "ANULADA";
-
-            await _context.SaveChangesAsync(cancellationToken);
-            await transaction.CommitAsync(cancellationToken);
         }
-        catch
-        {
-            await transaction.RollbackAsync(cancellationToken);
-            throw;
-        }
+
+        // 2. Anular movimiento financiero vinculado
+        await _finanzas.AnularPorOrigenAsync(ModuloOrigenFinanzas.COMPRA, idCompra, cancellationToken);
+
+        // 3. Actualizar compra
+        compra.EstadoPago = "ANULADA";
+        compra.EstadoOrden = "ANULADA";
+
+        await _context.SaveChangesAsync(cancellationToken);
     }
 
     /// <summary>

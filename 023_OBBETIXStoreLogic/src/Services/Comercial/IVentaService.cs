@@ -21,7 +21,7 @@ public interface IVentaService
     Task<List<VerVentasDetalleCobroDTO>> ObtenerCobrosVentaAsync(int idVenta, CancellationToken cancellationToken = default);
 
     /// <summary>
-    /// Anula una venta de forma atomica:
+    /// Anula una venta:
     /// 1. Marca el encabezado VENTA como ANULADA.
     /// 2. Reintegra el stock a los productos originales de los detalles.
     /// 3. Registra el movimiento financiero de reversion y actualiza saldos.

@@ -328,63 +328,54 @@ public class VentaService : IVentaService
         return finalDetallesLineasCobro;
     }
 
-    /// <summary>Anula una venta y reintegra stock y finanzas atómicamente.</summary>
+    /// <summary>Anula una venta y reintegra stock y finanzas.</summary>
     public async Task AnularVentaAsync(int idVenta, string motivo, CancellationToken cancellationToken = default)
     {
-        // The stock return, the shared finance reversal and the sale's new state commit together
-        // or not at all; any exception, including the not-found and already-voided checks, rolls
-        // back and is rethrown.
-        using var transaction = await _context.Database.BeginTransactionAsync(cancellationToken);
-        try
+        // The shared finance reversal writes through its own connection to the same SQLite file,
+        // so no store transaction may be open around it: it would hold the file's write lock and
+        // the reversal would fail with "database is locked". Any exception, including the
+        // not-found and already-voided checks, is rethrown with nothing saved here.
+        var venta = await _context.Ventas
+            .Include(v => v.Detalles)
+            .FirstOrDefaultAsync(v => v.IdVenta == idVenta, cancellationToken);
+
+        if (venta == null)
         {
-            var venta = await _context.Ventas
-                .Include(v => v.Detalles)
-                .FirstOrDefaultAsync(v => v.IdVenta == idVenta, cancellationToken);
-
-            if (venta == null)
-            {
-                throw new InvalidOperationException($"La venta #{idVenta} no existe.");
-            }
-
-            // Rejecting an already voided sale keeps stock from being returned twice and keeps the
-            // finance reversal from running again.
-            if (venta.Estado == "ANULADA")
-            {
-                throw new InvalidOperationException($"La venta #{idVenta} ya se encuentra anulada.");
-            }
-
-            // 1. Reintegrar Stock al Almacen Local
-            foreach (var det in venta.Detalles)
-            {
-                // A detail whose product no longer exists returns no stock, but the sale is still
-                // voided.
-                var producto = await _context.Productos.FirstOrDefaultAsync(p => p.IdProducto == det.IdProducto, cancellationToken);
-                if (producto != null)
-                {
-                    // Cantidad holds base units, not presentation units, which is why the detail
-                    // query maps it to CantidadUnidadesBase. Adding it back undoes the sale's
-                    // stock deduction.
-                    producto.StockActual += det.Cantidad;
-                }
-            }
-
-            // 2. Crear reversion financiera contable compartida.
-            await _finanzas.AnularPorOrigenAsync(ModuloOrigen.VENTA, idVenta, cancellationToken);
-
-            // 3. Estado final local transaccional
-            venta.Estado = "ANULADA";
-            venta.EstadoPago = "ANULADA";
-
-            // Stock and state changes are written only after the finance reversal has succeeded,
-            // and inside the same transaction, so a failed reversal leaves nothing persisted.
-            await _context.SaveChangesAsync(cancellationToken);
-            await transaction.CommitAsync(cancellationToken);
+            throw new InvalidOperationException($"La venta #{idVenta} no existe.");
         }
-        catch
+
+        // Rejecting an already voided sale keeps stock from being returned twice and keeps the
+        // finance reversal from running again.
+        if (venta.Estado == "ANULADA")
         {
-            await transaction.RollbackAsync(cancellationToken);
-            throw;
+            throw new InvalidOperationException($"La venta #{idVenta} ya se encuentra anulada.");
         }
+
+        // 1. Reintegrar Stock al Almacen Local
+        foreach (var det in venta.Detalles)
+        {
+            // A detail whose product no longer exists returns no stock, but the sale is still
+            // voided.
+            var producto = await _context.Productos.FirstOrDefaultAsync(p => p.IdProducto == det.IdProducto, cancellationToken);
+            if (producto != null)
+            {
+                // Cantidad holds base units, not presentation units, which is why the detail
+                // query maps it to CantidadUnidadesBase. Adding it back undoes the sale's
+                // stock deduction.
+                producto.StockActual += det.Cantidad;
+            }
+        }
+
+        // 2. Crear reversion financiera contable compartida.
+        await _finanzas.AnularPorOrigenAsync(ModuloOrigen.VENTA, idVenta, cancellationToken);
+
+        // 3. Estado final local
+        venta.Estado = "ANULADA";
+        venta.EstadoPago = "ANULADA";
+
+        // Stock and state changes are written in one SaveChanges only after the finance reversal
+        // has succeeded, so a failed reversal leaves nothing persisted.
+        await _context.SaveChangesAsync(cancellationToken);
     }
 
     /// <summary>Genera el archivo PDF del comprobante de venta en memoria sin dependencias externas.</summary>
