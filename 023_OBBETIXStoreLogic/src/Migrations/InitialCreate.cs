@@ -163,13 +163,13 @@ namespace OBBETIX.StoreLogic.Migrations
                         .Annotation("Sqlite:Autoincrement", true),
                     NombreComercial = table.Column<string>(type: "TEXT", nullable: false),
                     RazonSocial = table.Column<string>(type: "TEXT", nullable: true),
-                    TipoDocumento = table.Column<string>(type: "TEXT", nullable: true),
-                    NumeroDocumento = table.Column<string>(type: "TEXT", nullable: true),
-                    Telefono = table.Column<string>(type: "TEXT", nullable: true),
+                    TipoDocumento = table.Column<string>(type: "TEXT", nullable: false),
+                    NumeroDocumento = table.Column<string>(type: "TEXT", nullable: false),
+                    Telefono = table.Column<string>(type: "TEXT", nullable: false),
                     Email = table.Column<string>(type: "TEXT", nullable: true),
-                    Direccion = table.Column<string>(type: "TEXT", nullable: true),
+                    Direccion = table.Column<string>(type: "TEXT", nullable: false),
                     LogoRuta = table.Column<string>(type: "TEXT", nullable: true),
-                    TipoImpuesto = table.Column<string>(type: "TEXT", nullable: true),
+                    TipoImpuesto = table.Column<string>(type: "TEXT", nullable: false),
                     PorcentajeImpuesto = table.Column<decimal>(type: "TEXT", nullable: false),
                     ImpuestoActivo = table.Column<bool>(type: "INTEGER", nullable: false),
                     FechaActualizacion = table.Column<DateTime>(type: "TEXT", nullable: false)
@@ -228,7 +228,7 @@ namespace OBBETIX.StoreLogic.Migrations
                     IdPais = table.Column<int>(type: "INTEGER", nullable: false)
                         .Annotation("Sqlite:Autoincrement", true),
                     Nombre = table.Column<string>(type: "TEXT", nullable: false),
-                    CodigoISO = table.Column<string>(type: "TEXT", nullable: true)
+                    CodigoISO = table.Column<string>(type: "TEXT", nullable: false)
                 },
                 constraints: table =>
                 {

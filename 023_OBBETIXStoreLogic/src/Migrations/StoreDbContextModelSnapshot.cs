@@ -1235,6 +1235,7 @@ namespace OBBETIX.StoreLogic.Migrations
                         .HasColumnType("INTEGER");
 
                     b.Property<string>("Direccion")
+                        .IsRequired()
                         .HasColumnType("TEXT");
 
                     b.Property<string>("Email")
@@ -1254,6 +1255,7 @@ namespace OBBETIX.StoreLogic.Migrations
                         .HasColumnType("TEXT");
 
                     b.Property<string>("NumeroDocumento")
+                        .IsRequired()
                         .HasColumnType("TEXT");
 
                     b.Property<decimal>("PorcentajeImpuesto")
@@ -1263,12 +1265,15 @@ namespace OBBETIX.StoreLogic.Migrations
                         .HasColumnType("TEXT");
 
                     b.Property<string>("Telefono")
+                        .IsRequired()
                         .HasColumnType("TEXT");
 
                     b.Property<string>("TipoDocumento")
+                        .IsRequired()
                         .HasColumnType("TEXT");
 
                     b.Property<string>("TipoImpuesto")
+                        .IsRequired()
                         .HasColumnType("TEXT");
 
                     b.HasKey("IdEmpresa");
@@ -1283,6 +1288,7 @@ namespace OBBETIX.StoreLogic.Migrations
                         .HasColumnType("INTEGER");
 
                     b.Property<string>("CodigoISO")
+                        .IsRequired()
                         .HasColumnType("TEXT");
 
                     b.Property<string>("Nombre")
