@@ -52,16 +52,21 @@ public class VentaServiceTests : IDisposable
         try { Directory.Delete(_dir, true); } catch { }
     }
 
-    private async Task<int> PrepararVentaCobradaAsync()
+    private async Task InicializarBaseAsync(IServiceProvider sp)
     {
-        using var scope = _sp.CreateScope();
-        var sp = scope.ServiceProvider;
         await sp.GetRequiredService<IStoreDbInitializer>().InitializeAsync(_dbPath);
         await sp.GetRequiredService<FinanzasDbContext>().Database.MigrateAsync();
         var moneda = sp.GetRequiredService<MonedaDbContext>();
         await moneda.Database.MigrateAsync();
         moneda.Monedas.Add(new Divisa { IdMoneda = 1, Codigo = "USD", Nombre = "Dólar", Simbolo = "$", EsMonedaBase = true, TasaCambio = 1m, Decimales = 2, Estado = true });
         await moneda.SaveChangesAsync();
+    }
+
+    private async Task<int> PrepararVentaCobradaAsync()
+    {
+        using var scope = _sp.CreateScope();
+        var sp = scope.ServiceProvider;
+        await InicializarBaseAsync(sp);
 
         var db = sp.GetRequiredService<StoreDbContext>();
         var usuario = new Usuario { Documento = "1", NombreCompleto = "Cajero", Contrasena = "x", Rol = new Rol { Descripcion = "Administrador" } };
@@ -108,5 +113,36 @@ public class VentaServiceTests : IDisposable
             var asientos = await gateway.ObtenerPorOrigenesAsync(ZenvaRa.Finanzas.Shared.Enums.ModuloOrigen.VENTA, idVenta);
             Assert.All(asientos, a => Assert.False(a.Estado));
         }
+    }
+
+    [Fact]
+    public async Task BuscarVentas_CreditosYVencidosConTotalesDelFiltro()
+    {
+        using var scope = _sp.CreateScope();
+        var sp = scope.ServiceProvider;
+        await InicializarBaseAsync(sp);
+        var db = sp.GetRequiredService<StoreDbContext>();
+        var usuario = new Usuario { Documento = "1", NombreCompleto = "Cajero", Contrasena = "x", Rol = new Rol { Descripcion = "Administrador" } };
+        Venta Nueva(string num, decimal total, decimal pagado, string estadoPago, DateTime? vence) => new()
+        {
+            Usuario = usuario, TipoDocumento = "Ticket", NumeroComprobante = num, TotalFinal = total,
+            FechaVenta = DateTime.Today.AddHours(int.Parse(num[3..])),
+            MontoPagado = pagado, MontoPendiente = total - pagado, EstadoPago = estadoPago, FechaVencimiento = vence
+        };
+        db.Ventas.AddRange(
+            Nueva("TK-1", 50, 50, "PAGADO", null),
+            Nueva("TK-2", 80, 30, "PARCIAL", DateTime.Today.AddDays(-2)),
+            Nueva("TK-3", 40, 0, "PENDIENTE", DateTime.Today.AddDays(3)));
+        await db.SaveChangesAsync();
+
+        var ventas = sp.GetRequiredService<IVentaService>();
+        var creditos = await ventas.BuscarVentasAsync(new() { TipoVenta = "CREDITO" });
+        var vencidos = await ventas.BuscarVentasAsync(new() { FiltroVencimiento = "VENCIDOS" });
+
+        Assert.Equal(new[] { "TK-3", "TK-2" }, creditos.Items.Select(v => v.NumeroComprobante));
+        Assert.Equal(90m, creditos.Totales.TotalPendiente);
+        Assert.Equal(1, creditos.Totales.TotalCreditosVencidos);
+        Assert.Equal(new[] { "VENCIDO", "POR_VENCER" }, creditos.Items.OrderBy(v => v.NumeroComprobante).Select(v => v.EstadoVencimiento));
+        Assert.Equal("TK-2", Assert.Single(vencidos.Items).NumeroComprobante);
     }
 }
