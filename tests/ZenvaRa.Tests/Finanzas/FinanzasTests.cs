@@ -7,8 +7,6 @@ using ZenvaRa.Finanzas.Shared.DTOs;
 using ZenvaRa.Finanzas.Shared.Entities;
 using ZenvaRa.Finanzas.Shared.Enums;
 using ZenvaRa.Finanzas.Shared.Services;
-using ZenvaRa.Moneda.Shared;
-using ZenvaRa.Moneda.Shared.Ports;
 
 namespace ZenvaRa.Tests.Finanzas;
 
@@ -23,10 +21,10 @@ public class FinanzasTests : IAsyncLifetime
         var services = new ServiceCollection();
         services.AddFinanzasData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Finanzas")));
         services.AddFinanzas();
-        services.AddMoneda();
-        services.AddScoped<IMonedaRepository, MonedaBaseFija>();
+        MonedaBaseUsd.Registrar(services, _conexion);
         _proveedor = services.BuildServiceProvider();
         using var scope = _proveedor.CreateScope();
+        await MonedaBaseUsd.PrepararAsync(scope.ServiceProvider);
         var db = scope.ServiceProvider.GetRequiredService<FinanzasDbContext>();
         await db.Database.MigrateAsync();
         Assert.False(db.Database.HasPendingModelChanges());
@@ -77,5 +75,24 @@ public class FinanzasTests : IAsyncLifetime
 
         var db = scope.ServiceProvider.GetRequiredService<FinanzasDbContext>();
         Assert.All(await db.MovimientosFinancieros.AsNoTracking().ToListAsync(), m => Assert.False(m.Estado));
+    }
+
+    [Fact]
+    public async Task Hecho_de_venta_contado_genera_asiento_cuadrado_con_impuesto()
+    {
+        using var scope = _proveedor.CreateScope();
+        var servicio = scope.ServiceProvider.GetRequiredService<IMovimientoFinancieroService>();
+
+        var id = await servicio.RegistrarHechoAsync(new RegistrarHechoContableDTO
+        {
+            ReferenciaId = "15", ModuloOrigen = ModuloOrigen.VENTA, TipoOperacion = TipoOperacionContable.VENTA_CONTADO,
+            IdUsuario = 1, MontoBaseImponible = 100m, MontoImpuesto = 16m, MontoTotal = 116m
+        });
+
+        var db = scope.ServiceProvider.GetRequiredService<FinanzasDbContext>();
+        var asiento = await db.MovimientosFinancieros.Include(m => m.Detalles).SingleAsync(m => m.IdMovimiento == id);
+        Assert.Equal(116m, asiento.MontoTotal);
+        Assert.Equal(116m, asiento.Detalles.Single(d => d.TipoLinea == TipoLineaContable.DEBE && d.IdCuentaFinanciera == 1).Monto);
+        Assert.Equal(16m, asiento.Detalles.Single(d => d.IdCuentaFinanciera == 7).Monto);
     }
 }
