@@ -20,7 +20,13 @@ var serviciosApp = Microsoft.AspNetCore.Components.WebView.Maui.BlazorWebViewHos
 HostDocument.Routes = Type.GetType(routes, throwOnError: true)!;
 HostDocument.Script = $"_content/{HostDocument.Routes.Assembly.GetName().Name}/js/{programa}.js";
 
-var web = WebApplication.CreateBuilder(args.Skip(1).ToArray());
+// Development: los archivos de _content/ (MudBlazor, scripts de la app) se sirven desde los proyectos
+// referenciados, como al depurar la app de escritorio.
+var web = WebApplication.CreateBuilder(new WebApplicationOptions
+{
+    Args = args.Skip(1).ToArray(),
+    EnvironmentName = Environments.Development
+});
 web.Services.AddRazorComponents().AddInteractiveServerComponents();
 var propios = web.Services.Select(d => d.ServiceType).ToHashSet();
 

@@ -8,5 +8,6 @@ public enum ModoAccionCotizador
     /// <summary>
     /// Devuelve la cotización para reemplazar las líneas de la venta en curso.
     /// </summary>
-    SincronizarVenta
+    SincronizarVenta,
+    Exportar
 }
