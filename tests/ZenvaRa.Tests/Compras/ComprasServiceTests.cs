@@ -1,6 +1,7 @@
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using OBBETIX.StoreLogic.Data;
 using ZenvaRa.Compras.Data;
 using ZenvaRa.Compras.Shared;
 using ZenvaRa.Compras.Shared.DTOs;
@@ -98,6 +99,17 @@ public class ComprasServiceTests : IAsyncLifetime
         Assert.Equal(EstadoOrdenCompra.COMPLETADA, orden.Estado);
         Assert.Equal(idCompra, orden.IdCompraGenerada);
         Assert.Equal(idOrden, compra.IdOrdenCompraRef);
+    }
+
+    [Fact]
+    public async Task Migra_en_el_mismo_archivo_que_las_tablas_de_compras_de_StoreLogic()
+    {
+        await using var store = new StoreDbContext(new DbContextOptionsBuilder<StoreDbContext>().UseSqlite(_conexion).Options);
+        await store.Database.MigrateAsync();
+
+        Assert.Empty(await store.Database.GetPendingMigrationsAsync());
+        using var scope = _proveedor.CreateScope();
+        Assert.Empty(await scope.ServiceProvider.GetRequiredService<ComprasDbContext>().Database.GetPendingMigrationsAsync());
     }
 
     /// <summary>EF adapter over ComprasDbContext for the test; the host's own adapter is StoreComprasRepository.</summary>
