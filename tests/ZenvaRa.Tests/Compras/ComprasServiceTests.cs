@@ -113,7 +113,7 @@ public class ComprasServiceTests : IAsyncLifetime
     }
 
     /// <summary>EF adapter over ComprasDbContext for the test; the host's own adapter is StoreComprasRepository.</summary>
-    private sealed class ComprasRepositorioEf(ComprasDbContext db) : IComprasRepository
+    internal sealed class ComprasRepositorioEf(ComprasDbContext db) : IComprasRepository
     {
         public async Task<Compra> CrearCompraAsync(Compra compra, CancellationToken ct = default)
         {
