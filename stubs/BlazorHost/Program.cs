@@ -13,6 +13,7 @@ var (mauiProgram, routes) = programa switch
     _ => throw new ArgumentException("Primer argumento: obbetix o renmetia.")
 };
 
+BlazorHost.SelectorArchivos.Instalar();
 var crearApp = Type.GetType(mauiProgram, throwOnError: true)!.GetMethod("CreateMauiApp")!;
 var mauiApp = (MauiApp)crearApp.Invoke(null, null)!;
 var serviciosApp = Microsoft.AspNetCore.Components.WebView.Maui.BlazorWebViewHost.ServiciosDeLaApp
