@@ -13,6 +13,8 @@ public class SesionesCajaPageTests
     [Fact]
     public async Task Pagina_muestra_el_turno_abierto_con_el_arqueo_de_la_moneda_base()
     {
+        // OBBETIX fija en-US al arrancar; otra prueba puede haber cambiado la cultura por defecto del proceso.
+        System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
         var repo = new FakeCajaRepository();
         var services = new ServiceCollection();
         services.AddCaja();

@@ -24,7 +24,11 @@ public class RenmetiaInicioTests
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Carpeta);
         Environment.SetEnvironmentVariable("IMPRESORAS", "Etiquetas");
         Environment.SetEnvironmentVariable("IMPRESORAS_CARPETA", Path.Combine(Carpeta, "impresiones"));
-        return RENMETIA.Desktop.MauiProgram.CreateMauiApp();
+        var app = RENMETIA.Desktop.MauiProgram.CreateMauiApp();
+        // MauiProgram fija es-VE para todo el proceso; las demas pruebas no la esperan.
+        System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null;
+        System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = null;
+        return app;
     });
 
     [Fact]
