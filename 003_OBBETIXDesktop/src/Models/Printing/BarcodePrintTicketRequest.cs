@@ -1,0 +1,12 @@
+namespace OBBETIX.Desktop.Models.Printing;
+
+public class BarcodePrintTicketRequest
+{
+    public string? NombreImpresora { get; set; }
+    public string Titulo { get; set; } = string.Empty;
+    public string Subtitulo { get; set; } = string.Empty;
+    public string Codigo { get; set; } = string.Empty;
+    public decimal? Precio { get; set; }
+    public bool EsCodigoQr { get; set; } = true;
+    public int CantidadCopias { get; set; } = 1;
+}
