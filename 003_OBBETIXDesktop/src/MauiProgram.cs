@@ -12,6 +12,7 @@ using ZenvaRa.Networking;
 using ZenvaRa.Networking.Handlers;
 using ZenvaRa.Networking.Models;
 using OBBETIX.Desktop.Services.Comercial;
+using OBBETIX.Desktop.Services.Compras;
 using OBBETIX.Desktop.Services.Export;
 using OBBETIX.Desktop.Components.Pages.Administrador.Configuraciones.State;
 using OBBETIX.Desktop.Services.Printing;
@@ -56,6 +57,7 @@ using ZenvaRa.Socios.UI;
 using ZenvaRa.Nomina.Data;
 using ZenvaRa.Nomina.Shared;
 using ZenvaRa.Nomina.UI;
+using ZenvaRa.Compras.Data;
 using ZenvaRa.Compras.Shared;
 using ZenvaRa.Compras.UI;
 using ZenvaRa.Ventas.Shared;
@@ -278,6 +280,7 @@ public static class MauiProgram
         builder.Services.AddNominaUI();
 
         // ---- Compras ----
+        builder.Services.AddComprasData(options => options.UseSqlite($"Data Source={dbPath}", x => x.MigrationsHistoryTable("__EFMigrationsHistory_Compras")));
         builder.Services.AddScoped<ZenvaRa.Compras.Shared.Ports.IComprasRepository, StoreComprasRepository>();
         builder.Services.AddCompras();
         builder.Services.AddComprasUI();
@@ -423,6 +426,10 @@ public static class MauiProgram
                 {
                     logger.LogError(exNomina, "Error al aplicar migraciones de Nómina en ObbetixLocal.db");
                 }
+
+                // Aplica migraciones del BC Compras (facturas, órdenes y devoluciones del módulo).
+                var comprasContext = scope.ServiceProvider.GetRequiredService<ZenvaRa.Compras.Data.ComprasDbContext>();
+                comprasContext.Database.MigrateAsync().GetAwaiter().GetResult();
 
                 // Sincroniza los aportes de socios con Tesorería.
                 try

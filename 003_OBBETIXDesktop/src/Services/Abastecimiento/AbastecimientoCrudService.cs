@@ -14,6 +14,7 @@ using ZenvaRa.Caja.Shared.Ports;
 using ZenvaRa.Finanzas.Shared.Entities;
 using ZenvaRa.Finanzas.Shared.Enums;
 using ZenvaRa.Licensing.Servicios;
+using DetalleMovimiento = OBBETIX.StoreLogic.Entities.Finanzas.DetalleMovimiento;
 
 namespace OBBETIX.Desktop.Services.Abastecimiento;
 
@@ -235,7 +236,7 @@ public class AbastecimientoCrudService : IAbastecimientoCrudService
         // stored amount.
         foreach (var idGasto in gastoIds)
         {
-            var movFin = await _finanzas.ObtenerPorOrigenAsync(ModuloOrigen.Gasto, idGasto);
+            var movFin = await _finanzas.ObtenerPorOrigenAsync(ModuloOrigen.GASTO, idGasto);
             // Only an active movement with a positive total can override the stored cost amount.
             if (movFin != null && movFin.Estado && movFin.MontoTotal > 0)
             {
@@ -584,9 +585,9 @@ public class AbastecimientoCrudService : IAbastecimientoCrudService
         if (compra == null) return;
 
         // Only active EGRESO movements count as payments. Cancelled ones drop out of the total.
-        var movimientos = await _finanzas.ObtenerPorOrigenesAsync(ModuloOrigen.Compra, idCompra);
+        var movimientos = await _finanzas.ObtenerPorOrigenesAsync(ModuloOrigen.COMPRA, idCompra);
         var totalPagado = movimientos
-            .Where(m => m.Estado && m.TipoMovimiento == TipoMovimientoFinanciero.Egreso)
+            .Where(m => m.Estado && m.TipoMovimiento == TipoMovimientoFinanciero.EGRESO)
             .Sum(m => m.MontoTotal);
 
         compra.MontoPagado = totalPagado;
@@ -617,7 +618,7 @@ public class AbastecimientoCrudService : IAbastecimientoCrudService
             throw new InvalidOperationException($"No se puede anular una compra de una fecha anterior ({compra.FechaRegistro:dd/MM/yyyy}). Los registros contables de días pasados son inmutables.");
 
         // Verificar si existen pagos activos en movimientos financieros
-        var movimientos = await _finanzas.ObtenerPorOrigenesAsync(ModuloOrigen.Compra, idCompra);
+        var movimientos = await _finanzas.ObtenerPorOrigenesAsync(ModuloOrigen.COMPRA, idCompra);
         // Every active payment must be dated today and must not belong to a closed cash session.
         // Any violation throws before state, stock or movements are touched.
         foreach (var mov in movimientos.Where(m => m.Estado))

@@ -197,7 +197,7 @@ public class ComercialCrudService : IComercialCrudService
         }
 
         // 2. Protección de la Sesión de Caja:
-        var movimientos = await _finanzas.ObtenerPorOrigenesAsync(ZenvaRa.Finanzas.Shared.Enums.ModuloOrigen.Comercial, idVenta);
+        var movimientos = await _finanzas.ObtenerPorOrigenesAsync(ZenvaRa.Finanzas.Shared.Enums.ModuloOrigen.VENTA, idVenta);
         // Only active movements are checked. Inactive ones do not block the annulment.
         var cobrosActivos = movimientos.Where(m => m.Estado).ToList();
 
@@ -213,7 +213,7 @@ public class ComercialCrudService : IComercialCrudService
             if (cobro.IdSesion.HasValue)
             {
                 var sesionPago = await _cajaRepository.ObtenerSesionAsync(cobro.IdSesion.Value);
-                if (sesionPago != null && sesionPago.Estado == ZenvaRa.Caja.Shared.Enums.EstadoSesionCaja.CERRADA)
+                if (sesionPago != null && sesionPago.Estado == ZenvaRa.Caja.Shared.Enums.EstadoSesionCaja.Cerrada)
                 {
                     throw new InvalidOperationException($"No se puede anular la venta porque su pago pertenece al Turno de Caja #{sesionPago.IdSesion:D6}, que ya fue CERRADO y arqueado.");
                 }
@@ -233,7 +233,7 @@ public class ComercialCrudService : IComercialCrudService
         }
 
         // 4. Reverso contable automático:
-        await _finanzas.AnularPorOrigenAsync(ZenvaRa.Finanzas.Shared.Enums.ModuloOrigen.Comercial, idVenta);
+        await _finanzas.AnularPorOrigenAsync(ZenvaRa.Finanzas.Shared.Enums.ModuloOrigen.VENTA, idVenta);
 
         // The annulled state and the restored stock are tracked changes, so they are written
         // together by this single save.
@@ -283,11 +283,11 @@ public class ComercialCrudService : IComercialCrudService
         var venta = await _dbContext.Ventas.FirstOrDefaultAsync(v => v.IdVenta == idVenta);
         if (venta == null) return;
 
-        var cobros = await _finanzas.ObtenerPorOrigenesAsync(ZenvaRa.Finanzas.Shared.Enums.ModuloOrigen.Comercial, idVenta);
+        var cobros = await _finanzas.ObtenerPorOrigenesAsync(ZenvaRa.Finanzas.Shared.Enums.ModuloOrigen.VENTA, idVenta);
         // Only active income movements count. Unlike CrearVentaAsync, an overpayment is not
         // capped: with TotalFinal 100 and payments of 60 and 50, MontoPagado becomes 110 and
         // MontoPendiente 0.
-        decimal totalPagado = cobros.Where(c => c.Estado && c.TipoMovimiento == TipoMovimientoFinanciero.Ingreso)
+        decimal totalPagado = cobros.Where(c => c.Estado && c.TipoMovimiento == TipoMovimientoFinanciero.INGRESO)
                                     .Sum(c => c.MontoTotal);
 
         venta.MontoPagado = totalPagado;

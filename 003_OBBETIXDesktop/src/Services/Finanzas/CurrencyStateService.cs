@@ -84,9 +84,9 @@ public class CurrencyStateService : ICurrencyStateService, ZenvaRa.Moneda.Shared
         // The delegates read the properties on every call, so they always reflect the current
         // _monedaBase.
         Extensions.CurrencyFormatExtensions.Configure(
-            getSymbol: () => SimboloBase,
-            getDecimals: () => DecimalesBase,
-            getCode: () => CodigoBase
+            getSimbolo: () => SimboloBase,
+            getDecimales: () => DecimalesBase,
+            getCodigo: () => CodigoBase
         );
     }
 

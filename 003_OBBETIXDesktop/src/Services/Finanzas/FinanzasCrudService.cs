@@ -8,6 +8,7 @@ using Microsoft.EntityFrameworkCore;
 using ZenvaRa.Finanzas.Shared.DTOs;
 using ZenvaRa.Finanzas.Shared.Enums;
 using ZenvaRa.Finanzas.Shared.Services;
+using IMovimientoFinancieroService = OBBETIX.StoreLogic.Services.Finanzas.IMovimientoFinancieroService;
 
 namespace OBBETIX.Desktop.Services.Finanzas;
 
@@ -149,7 +150,7 @@ public class FinanzasCrudService : IFinanzasCrudService
             // on a different local day than now. For example, a turno opened yesterday and still
             // active at 00:10 today does not keep the movement. If no session is active, IdSesion
             // ends up null.
-            if (sesionDestino == null || sesionDestino.Estado != ZenvaRa.Caja.Shared.Enums.EstadoSesionCaja.Activa || diaApertura != movimiento.Fecha.Date)
+            if (sesionDestino == null || sesionDestino.Estado != ZenvaRa.Caja.Shared.Enums.EstadoSesionCaja.Abierta || diaApertura != movimiento.Fecha.Date)
             {
                 var sesionActual = await cajaRepository.ObtenerSesionActivaAsync();
                 movimiento.IdSesion = sesionActual?.IdSesion;
@@ -204,8 +205,8 @@ public class FinanzasCrudService : IFinanzasCrudService
         // the money side of the entry reaches the legacy Detalles, and counterpart lines are
         // dropped. For example, an income with one Debe cash line and one Haber line projects to a
         // single detalle.
-        var ladoDinero = asiento.TipoMovimiento == TipoMovimientoFinanciero.Ingreso
-            ? TipoLineaContable.Debe : TipoLineaContable.Haber;
+        var ladoDinero = asiento.TipoMovimiento == TipoMovimientoFinanciero.INGRESO
+            ? TipoLineaContable.DEBE : TipoLineaContable.HABER;
 
         var proyectado = new MovimientoFinanciero
         {
@@ -302,7 +303,7 @@ public class FinanzasCrudService : IFinanzasCrudService
 
         var lineasGasto = detallesAdapter
             .Where(d => d.Movimiento is not null
-                && d.Movimiento.ModuloOrigen == ModuloOrigen.Gasto
+                && d.Movimiento.ModuloOrigen == ModuloOrigen.GASTO
                 && idsGasto.Contains(d.Movimiento.ReferenciaId));
 
         var movimientos = lineasGasto
@@ -361,11 +362,11 @@ public class FinanzasCrudService : IFinanzasCrudService
             // When the movement or its session id is missing, the lookup uses key 0.
             sesiones.TryGetValue(movimiento?.IdSesion ?? 0, out var sesion);
 
-            string estadoSesion = sesion == null ? "SIN_TURNO" : (sesion.Estado == ZenvaRa.Caja.Shared.Enums.EstadoSesionCaja.Activa ? "ABIERTA" : "CERRADA");
+            string estadoSesion = sesion == null ? "SIN_TURNO" : (sesion.Estado == ZenvaRa.Caja.Shared.Enums.EstadoSesionCaja.Abierta ? "ABIERTA" : "CERRADA");
             // A gasto with no session counts as current-day. A session that is still active but
             // was opened on an earlier day locks even a gasto registered today, and that case
             // falls through to the generic audit message.
-            bool sesionEnDiaActual = sesion == null || (sesion.Estado == ZenvaRa.Caja.Shared.Enums.EstadoSesionCaja.Activa && sesion.FechaApertura.ToLocalTime().Date == hoy);
+            bool sesionEnDiaActual = sesion == null || (sesion.Estado == ZenvaRa.Caja.Shared.Enums.EstadoSesionCaja.Abierta && sesion.FechaApertura.ToLocalTime().Date == hoy);
             bool puedeModificar = esHoy && sesionEnDiaActual;
 
             string? motivoBloqueo = null;
@@ -479,8 +480,8 @@ public class FinanzasCrudService : IFinanzasCrudService
                 idUsuario: gasto.IdUsuario > 0 ? gasto.IdUsuario : 1,
                 idSesion: idSesion,
                 descripcion: $"Gasto Operativo [{nombreCategoria}]: {gasto.Descripcion}",
-                montoBase: montoBaseTotal,
-                lineas: lineasPago);
+                montoRequerido: montoBaseTotal,
+                lineasPago: lineasPago);
 
             // Routing through RegistrarMovimientoAsync applies the licence check and the session
             // rebinding. A GASTO movement with a null idSesion stays without a session, because
@@ -504,7 +505,7 @@ public class FinanzasCrudService : IFinanzasCrudService
         if (existente.FechaRegistro.Date < DateTime.Today)
             throw new InvalidOperationException($"No se puede editar un gasto de una fecha anterior ({existente.FechaRegistro:dd/MM/yyyy}). Los registros contables de días pasados son inmutables.");
 
-        var movimientos = await finanzas.ObtenerPorOrigenesAsync(ModuloOrigen.Gasto, gasto.IdGasto);
+        var movimientos = await finanzas.ObtenerPorOrigenesAsync(ModuloOrigen.GASTO, gasto.IdGasto);
         var movimientoActivo = movimientos.FirstOrDefault(a => a.Estado);
 
         // The session lock is only checked when the active movement carries a session id.
@@ -571,7 +572,7 @@ public class FinanzasCrudService : IFinanzasCrudService
                 }
             };
 
-            await finanzas.ActualizarPorOrigenAsync(ModuloOrigen.Gasto, gasto.IdGasto, LibroMayorMapper.Mapear(movimiento));
+            await finanzas.ActualizarPorOrigenAsync(ModuloOrigen.GASTO, gasto.IdGasto, LibroMayorMapper.Mapear(movimiento));
         }
 
         await SaveChangesAsync();
@@ -587,7 +588,7 @@ public class FinanzasCrudService : IFinanzasCrudService
         if (gasto.FechaRegistro.Date < DateTime.Today)
             throw new InvalidOperationException($"No se puede eliminar un gasto de una fecha anterior ({gasto.FechaRegistro:dd/MM/yyyy}). Los registros contables de días pasados son inmutables para proteger el histórico financiero.");
 
-        var movimientos = await finanzas.ObtenerPorOrigenesAsync(ModuloOrigen.Gasto, idGasto);
+        var movimientos = await finanzas.ObtenerPorOrigenesAsync(ModuloOrigen.GASTO, idGasto);
         // Only active movements are checked. Any past-dated or closed-session movement throws
         // before the gasto or the ledger is touched.
         foreach (var mov in movimientos.Where(a => a.Estado))
@@ -607,7 +608,7 @@ public class FinanzasCrudService : IFinanzasCrudService
         gasto.Estado = false;
 
         // 2. Anular su movimiento financiero e inyectar contrapartida Reversa en ledger canónico
-        await finanzas.AnularPorOrigenAsync(ModuloOrigen.Gasto, idGasto);
+        await finanzas.AnularPorOrigenAsync(ModuloOrigen.GASTO, idGasto);
 
         await SaveChangesAsync();
         return true;

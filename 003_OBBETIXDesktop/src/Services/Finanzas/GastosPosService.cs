@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using OBBETIX.StoreLogic.Entities.Finanzas;
 using ZenvaRa.Finanzas.Shared.DTOs;
+using OBBETIX.Desktop.Models.Finanzas;
 using ZenvaRa.Caja.Shared.Ports;
 using ZenvaRa.Moneda.Shared.Ports;
 using ZenvaRa.Caja.Shared.Entities;

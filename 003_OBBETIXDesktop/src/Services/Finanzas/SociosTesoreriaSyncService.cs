@@ -62,7 +62,7 @@ namespace OBBETIX.Desktop.Services.Finanzas
                 // These entities are tracked, unlike the accounts. The IdCuentaBancariaDestino set
                 // below is therefore written by sociosDb.SaveChangesAsync.
                 var aportesBanco = await sociosDb.Aportes
-                    .Where(a => a.TipoAporte == ZenvaRa.Socios.Shared.Enums.TipoAporte.Monetario)
+                    .Where(a => a.TipoAporte == ZenvaRa.Socios.Shared.Enums.TipoAporteCapital.Banco)
                     .ToListAsync();
 
                 if (!aportesBanco.Any()) return;

@@ -91,8 +91,8 @@ public static class ImprimirTicket
 
         // Any value other than exactly "80mm", null included, prints at 58mm.
         var paperWidth = posConfig.AnchoPapelTicket == "80mm" 
-            ? ThermalPaperWidth.Chars80mm 
-            : ThermalPaperWidth.Chars58mm;
+            ? ThermalPaperWidth.Mm80 
+            : ThermalPaperWidth.Mm58;
 
         // 1. Ruta principal: ISaleTicketService con SaleTicketRequest
         if (saleTicketService != null)
@@ -101,17 +101,17 @@ public static class ImprimirTicket
             // as CRÉDITO.
             var request = saleTicketService.BuildRequest(
                 venta,
-                ticketPrinterName: posConfig.ImpresoraTicketVenta,
-                paperSizeOverride: paperWidth,
+                printerName: posConfig.ImpresoraTicketVenta,
+                width: paperWidth,
                 nombreNegocio: nombreNegocio,
                 direccion: direccion,
                 telefono: telefono,
                 logoBytes: logoBytes,
-                tipoDocumentoEmpresa: tipoDocEmpresa,
-                numeroDocumentoEmpresa: numDocEmpresa,
+                tipoDocEmpresa: tipoDocEmpresa,
+                numDocEmpresa: numDocEmpresa,
                 telefonoCliente: telefonoCliente,
                 nombreCajero: nombreCajero,
-                condicionPago: venta.EstadoPago == "PAGADO" ? "CONTADO" : "CRÉDITO",
+                tipoVenta: venta.EstadoPago == "PAGADO" ? "CONTADO" : "CRÉDITO",
                 simboloMoneda: simboloMoneda
             );
 

@@ -79,13 +79,13 @@ public class PrinterConfigurationService : IPrinterConfigurationService
     /// <summary>
     /// The nullable tuple is never null here.
     /// </summary>
-    public async Task<(string? ticketPrinter, string? labelPrinter)?> GetPrinterConfigurationAsync()
+    public async Task<(string ticket, string label)?> GetPrinterConfigurationAsync()
     {
         var config = await GetConfiguracionAsync();
         return (config.ImpresoraTicketVenta, config.ImpresoraEtiquetasProductos);
     }
 
-    public async Task<(string? ticketPrinter, string? labelPrinter, bool autoAgregar)?> GetFullConfigurationAsync()
+    public async Task<(string ticket, string label, bool autoAgregar)?> GetFullConfigurationAsync()
     {
         var config = await GetConfiguracionAsync();
         return (config.ImpresoraTicketVenta, config.ImpresoraEtiquetasProductos, config.AutoAgregarAlEscanearVentas);
@@ -137,8 +137,8 @@ public class PrinterConfigurationService : IPrinterConfigurationService
             _saleTicketService.SelectedTicketPrinter = ticketPrinter;
         }
         _saleTicketService.PaperWidth = config.AnchoPapelTicket == "80mm" 
-            ? ThermalPaperWidth.Chars80mm 
-            : ThermalPaperWidth.Chars58mm;
+            ? ThermalPaperWidth.Mm80 
+            : ThermalPaperWidth.Mm58;
 
         if (!string.IsNullOrWhiteSpace(labelPrinter))
         {
@@ -167,8 +167,8 @@ public class PrinterConfigurationService : IPrinterConfigurationService
             _saleTicketService.SelectedTicketPrinter = config.ImpresoraTicketVenta;
         }
         _saleTicketService.PaperWidth = config.AnchoPapelTicket == "80mm" 
-            ? ThermalPaperWidth.Chars80mm 
-            : ThermalPaperWidth.Chars58mm;
+            ? ThermalPaperWidth.Mm80 
+            : ThermalPaperWidth.Mm58;
 
         if (!string.IsNullOrWhiteSpace(config.ImpresoraEtiquetasProductos))
         {

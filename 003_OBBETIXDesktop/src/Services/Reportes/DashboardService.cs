@@ -103,8 +103,8 @@ namespace OBBETIX.Desktop.Services.Reportes
                 {
                     Movimiento = g.Key,
                     LineasDinero = g.ToList().Where(d => 
-                        (g.Key.TipoMovimiento == TipoMovimientoFinanciero.Entrada && d.TipoLinea == TipoLineaContable.Debe) || 
-                        (g.Key.TipoMovimiento == TipoMovimientoFinanciero.Salida && d.TipoLinea == TipoLineaContable.Haber)
+                        (g.Key.TipoMovimiento == TipoMovimientoFinanciero.INGRESO && d.TipoLinea == TipoLineaContable.DEBE) || 
+                        (g.Key.TipoMovimiento == TipoMovimientoFinanciero.EGRESO && d.TipoLinea == TipoLineaContable.HABER)
                     ).ToList()
                 })
                 .ToList();
@@ -114,8 +114,8 @@ namespace OBBETIX.Desktop.Services.Reportes
             var movimientos = gruposMetricas.Select(g => g.Movimiento).ToList();
 
             var movsGastos = movimientos
-                .Where(m => m.TipoMovimiento == TipoMovimientoFinanciero.Salida && 
-                            m.ModuloOrigen == ModuloOrigen.Gastos)
+                .Where(m => m.TipoMovimiento == TipoMovimientoFinanciero.EGRESO && 
+                            m.ModuloOrigen == ModuloOrigen.GASTO)
                 .ToList();
 
             // Para categorías de gastos, también consultamos entidades nativas de la BD si existen
@@ -190,8 +190,8 @@ namespace OBBETIX.Desktop.Services.Reportes
             dto.TotalUnidadesPerdidas = perdidas.Sum(p => p.TotalArticulosPerdidos > 0 ? p.TotalArticulosPerdidos : p.Detalles.Sum(d => d.Cantidad));
 
             // Flujo de Caja (Basado en Caja Finanzas si existe, o compras pagadas + gastos)
-            dto.TotalEntradasCaja = movimientos.Where(m => m.TipoMovimiento == TipoMovimientoFinanciero.Entrada).Sum(m => m.MontoTotal);
-            dto.TotalSalidasCaja = movimientos.Where(m => m.TipoMovimiento == TipoMovimientoFinanciero.Salida).Sum(m => m.MontoTotal);
+            dto.TotalEntradasCaja = movimientos.Where(m => m.TipoMovimiento == TipoMovimientoFinanciero.INGRESO).Sum(m => m.MontoTotal);
+            dto.TotalSalidasCaja = movimientos.Where(m => m.TipoMovimiento == TipoMovimientoFinanciero.EGRESO).Sum(m => m.MontoTotal);
 
             // Si no hay movimientos financieros registrados en Caja Finanzas aún, mapear valores base de operación
             if (dto.TotalEntradasCaja == 0 && dto.TotalVentasContado > 0)
@@ -396,7 +396,7 @@ namespace OBBETIX.Desktop.Services.Reportes
             var movimientosPrevPeriodo = await _finanzas.ObtenerDetallesAsync(new FiltroReporteDto { Hasta = inicio.AddTicks(-1) });
             // The lines are grouped per movement so each MontoTotal counts once. Entries add to
             // the balance; every other movement type subtracts.
-            double balanceAnterior = (double)movimientosPrevPeriodo.GroupBy(d => d.Movimiento).Sum(g => g.Key.TipoMovimiento == TipoMovimientoFinanciero.Entrada ? g.Key.MontoTotal : -g.Key.MontoTotal);
+            double balanceAnterior = (double)movimientosPrevPeriodo.GroupBy(d => d.Movimiento).Sum(g => g.Key.TipoMovimiento == TipoMovimientoFinanciero.INGRESO ? g.Key.MontoTotal : -g.Key.MontoTotal);
             // A negative opening balance starts the series at 0.
             double currentRunningBalance = balanceAnterior > 0 ? balanceAnterior : 0;
 
@@ -430,10 +430,10 @@ namespace OBBETIX.Desktop.Services.Reportes
                     var utilidadNetaDia = ventasDelDia - cmvDelDia - gastosTotalesDelDia;
 
                     double ingresosCajaDia = (double)movimientos
-                        .Where(m => m.Fecha.Date == fechaDia && m.TipoMovimiento == TipoMovimientoFinanciero.Entrada)
+                        .Where(m => m.Fecha.Date == fechaDia && m.TipoMovimiento == TipoMovimientoFinanciero.INGRESO)
                         .Sum(m => m.MontoTotal);
                     double egresosCajaDia = (double)movimientos
-                        .Where(m => m.Fecha.Date == fechaDia && m.TipoMovimiento == TipoMovimientoFinanciero.Salida)
+                        .Where(m => m.Fecha.Date == fechaDia && m.TipoMovimiento == TipoMovimientoFinanciero.EGRESO)
                         .Sum(m => m.MontoTotal);
 
                     // These fallbacks are checked for each point on its own. A point with no
@@ -485,10 +485,10 @@ namespace OBBETIX.Desktop.Services.Reportes
                     var utilidadNetaRango = ventasDelRango - cmvDelRango - gastosTotalesDelRango;
 
                     double ingresosCajaRango = (double)movimientos
-                        .Where(m => m.Fecha.Date >= d && m.Fecha.Date <= rangoFin && m.TipoMovimiento == TipoMovimientoFinanciero.Entrada)
+                        .Where(m => m.Fecha.Date >= d && m.Fecha.Date <= rangoFin && m.TipoMovimiento == TipoMovimientoFinanciero.INGRESO)
                         .Sum(m => m.MontoTotal);
                     double egresosCajaRango = (double)movimientos
-                        .Where(m => m.Fecha.Date >= d && m.Fecha.Date <= rangoFin && m.TipoMovimiento == TipoMovimientoFinanciero.Salida)
+                        .Where(m => m.Fecha.Date >= d && m.Fecha.Date <= rangoFin && m.TipoMovimiento == TipoMovimientoFinanciero.EGRESO)
                         .Sum(m => m.MontoTotal);
 
                     if (ingresosCajaRango == 0 && ventasDelRango > 0) ingresosCajaRango = (double)ventasDelRango;
@@ -514,7 +514,7 @@ namespace OBBETIX.Desktop.Services.Reportes
             // ==============================================================
             var ingresosPorMetodo = new Dictionary<string, decimal>();
             var ingresosLineas = gruposMetricas
-                .Where(g => g.Movimiento.TipoMovimiento == TipoMovimientoFinanciero.Entrada)
+                .Where(g => g.Movimiento.TipoMovimiento == TipoMovimientoFinanciero.INGRESO)
                 .ToList();
 
             foreach (var grupo in ingresosLineas)

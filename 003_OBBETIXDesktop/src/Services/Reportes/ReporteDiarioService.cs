@@ -140,8 +140,8 @@ public class ReporteDiarioService : IReporteDiarioService
 
         // Only income from Ventas or CXC and outgoing payments for Compras get their documents
         // loaded. ReferenciaId is read as the sale or purchase id.
-        var ventaIdsReferenciadas = movimientosParaReporte.Where(m => m.TipoMovimiento == TipoMovimientoFinanciero.Ingreso && (m.ModuloOrigen == ModuloOrigen.Ventas || m.ModuloOrigen == ModuloOrigen.CXC)).Select(m => m.ReferenciaId).Distinct().ToList();
-        var comprasIdsReferenciadas = movimientosParaReporte.Where(m => m.TipoMovimiento == TipoMovimientoFinanciero.Egreso && m.ModuloOrigen == ModuloOrigen.Compras).Select(m => m.ReferenciaId).Distinct().ToList();
+        var ventaIdsReferenciadas = movimientosParaReporte.Where(m => m.TipoMovimiento == TipoMovimientoFinanciero.INGRESO && (m.ModuloOrigen == ModuloOrigen.VENTA || m.ModuloOrigen == ModuloOrigen.COBRO_CREDITO)).Select(m => m.ReferenciaId).Distinct().ToList();
+        var comprasIdsReferenciadas = movimientosParaReporte.Where(m => m.TipoMovimiento == TipoMovimientoFinanciero.EGRESO && m.ModuloOrigen == ModuloOrigen.COMPRA).Select(m => m.ReferenciaId).Distinct().ToList();
 
         var ventasDict = await _dbContext.Ventas.Include(v => v.Cliente).AsNoTracking().Where(v => ventaIdsReferenciadas.Contains(v.IdVenta)).ToDictionaryAsync(v => v.IdVenta);
         var comprasDict = await _dbContext.Compras.Include(c => c.Proveedor).AsNoTracking().Where(c => comprasIdsReferenciadas.Contains(c.IdCompra)).ToDictionaryAsync(c => c.IdCompra);
@@ -153,7 +153,7 @@ public class ReporteDiarioService : IReporteDiarioService
         {
             // Only lines whose TipoLinea matches the movement's direction feed the payment
             // breakdown. The two enums are compared through their int values.
-            var mov = grupo.Key; bool esIngreso = mov.TipoMovimiento == TipoMovimientoFinanciero.Ingreso; var cabecerasFiltradas = grupo.Where(d => (int)d.TipoLinea == (esIngreso ? (int)TipoLineaFinanciera.Ingreso : (int)TipoLineaFinanciera.Egreso)).ToList();
+            var mov = grupo.Key; bool esIngreso = mov.TipoMovimiento == TipoMovimientoFinanciero.INGRESO; var cabecerasFiltradas = grupo.Where(d => (int)d.TipoLinea == (esIngreso ? (int)TipoLineaContable.DEBE : (int)TipoLineaContable.HABER)).ToList();
             // Totals use the movement's MontoTotal for every payment method, not the sum of its
             // lines. They can therefore differ from the per-method breakdown.
             if (esIngreso) ingresosEfectivTotal += mov.MontoTotal; else egresosEfectivoTotal += mov.MontoTotal;
@@ -164,7 +164,7 @@ public class ReporteDiarioService : IReporteDiarioService
 
             if (esIngreso)
             {
-                if (mov.ModuloOrigen is ModuloOrigen.Ventas or ModuloOrigen.CXC)
+                if (mov.ModuloOrigen is ModuloOrigen.VENTA or ModuloOrigen.COBRO_CREDITO)
                 {
                     ventasDict.TryGetValue(mov.ReferenciaId, out var dto);
                     // A sale income is listed as a credit payment when any one of these holds: the
@@ -172,7 +172,7 @@ public class ReporteDiarioService : IReporteDiarioService
                     // "abono" in any letter case, or the sale is not PAGADO. A sale paid in full
                     // today through Ventas is left out. If the sale is not found, only the CXC and
                     // description tests apply.
-                    if ((dto != null && dto.FechaVenta.Date < inicioDia) || mov.ModuloOrigen == ModuloOrigen.CXC || (mov.Descripcion != null && mov.Descripcion.Contains("abono", StringComparison.OrdinalIgnoreCase)) || (dto != null && dto.EstadoPago != "PAGADO"))
+                    if ((dto != null && dto.FechaVenta.Date < inicioDia) || mov.ModuloOrigen == ModuloOrigen.COBRO_CREDITO || (mov.Descripcion != null && mov.Descripcion.Contains("abono", StringComparison.OrdinalIgnoreCase)) || (dto != null && dto.EstadoPago != "PAGADO"))
                     {
                         // The payment method shown is the first matching line's, so a split
                         // payment shows one method. The operation number is the first non-blank
@@ -189,7 +189,7 @@ public class ReporteDiarioService : IReporteDiarioService
                 }
             }
             // Every outgoing payment for Compras is listed, whatever the purchase date.
-            if (!esIngreso && mov.ModuloOrigen == ModuloOrigen.Compras)
+            if (!esIngreso && mov.ModuloOrigen == ModuloOrigen.COMPRA)
             {
                 comprasDict.TryGetValue(mov.ReferenciaId, out var comp); var fin = cabecerasFiltradas.FirstOrDefault()?.FormaPago?.Nombre ?? "Efectivo"; var nop = cabecerasFiltradas.FirstOrDefault(d => !string.IsNullOrWhiteSpace(d.NumeroOperacion))?.NumeroOperacion;
                 reporte.PagosAProveedores.Add(new ReporteDiarioPagoProveedorItem { IdMovimiento = mov.IdMovimiento, FechaHora = mov.Fecha, ProveedorNombre = comp?.Proveedor?.RazonSocial ?? "Proveedor", IdCompra = mov.ReferenciaId, NumeroFacturaCompra = comp?.NumeroDocumento ?? $"COM-{mov.ReferenciaId:D6}", FechaFacturaCompra = comp?.FechaRegistro ?? mov.Fecha, MontoTotalFacturaCompra = comp?.MontoTotalFactura ?? mov.MontoTotal, MontoPagadoHoy = mov.MontoTotal, SaldoRestanteActual = comp?.MontoPendiente ?? 0m, FormaPago = fin, NumeroOperacion = nop, Operador = op?.NombreCompleto ?? "Operador" });
@@ -209,7 +209,7 @@ public class ReporteDiarioService : IReporteDiarioService
         var idsGastos = gastosDb.Select(g => g.IdGasto).ToList(); var diccMovGastos = new Dictionary<int, MovimientoFinanciero>();
 
         // One gateway call is made per expense. Inactive movements are not filtered out here.
-        foreach (var gId in idsGastos) { var mF = await _finanzas.ObtenerPorOrigenAsync(ModuloOrigen.Gastos, gId); if (mF != null) diccMovGastos[gId] = mF; }
+        foreach (var gId in idsGastos) { var mF = await _finanzas.ObtenerPorOrigenAsync(ModuloOrigen.GASTO, gId); if (mF != null) diccMovGastos[gId] = mF; }
 
         decimal totalGastos = 0m;
         foreach (var g in gastosDb)
@@ -232,7 +232,7 @@ public class ReporteDiarioService : IReporteDiarioService
         var diccMovGastosRefs = new Dictionary<int, MovimientoFinanciero>();
 
         // Only active movements are kept, so an inactive one leaves the stored amount in place.
-        foreach (var gId in gastoIdsCostos) { var mF = await _finanzas.ObtenerPorOrigenAsync(ModuloOrigen.Gastos, gId); if (mF != null && mF.Estado) diccMovGastosRefs[gId] = mF; }
+        foreach (var gId in gastoIdsCostos) { var mF = await _finanzas.ObtenerPorOrigenAsync(ModuloOrigen.GASTO, gId); if (mF != null && mF.Estado) diccMovGastosRefs[gId] = mF; }
 
         foreach (var ca in gastosComprasDb)
         {

@@ -82,7 +82,7 @@ namespace OBBETIX.Desktop.Services.Seguridad
             }
 
             // Check if they have any permission in the Sistema area
-            var adminModulePermissions = _catalogRegistry.ObtenerCatalogoCompleto().Where(p => p.Area == AreaModulo.Sistema);
+            var adminModulePermissions = _catalogRegistry.ObtenerCatalogoCompleto().Where(p => p.Area == AreaModulo.Administracion);
             return adminModulePermissions.Any(p => _activeUserPermissions.Contains(p.Codigo));
         }
 

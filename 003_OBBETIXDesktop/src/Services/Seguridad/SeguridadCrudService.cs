@@ -1,7 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using OBBETIX.StoreLogic.Data;
 using OBBETIX.StoreLogic.Entities.Seguridad;
-using OBBETIX.StoreLogic.Services.Seguridad;
 
 namespace OBBETIX.Desktop.Services.Seguridad;
 

@@ -1,5 +1,4 @@
 using OBBETIX.StoreLogic.Data;
-using OBBETIX.StoreLogic.Entities.Seguridad;
 using Microsoft.EntityFrameworkCore;
 using ZenvaRa.Rbac.Shared.Entities;
 using ZenvaRa.Rbac.Shared.Ports;

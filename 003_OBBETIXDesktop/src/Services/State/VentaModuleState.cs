@@ -13,6 +13,12 @@ namespace OBBETIX.Desktop.Services.State
         /// </summary>
         public VentaModuleState() : this(null) { }
 
+        public VentaModuleState(ICurrencyStateService? currencyStateService)
+        {
+            _currencyStateService = currencyStateService;
+            Reset();
+        }
+
 
         // Header state
         public string TipoDocumento { get; set; } = "Factura";

@@ -1,5 +1,6 @@
 using Microsoft.JSInterop;
 using MudBlazor;
+using ZenvaRa.UI.Shared.Themes;
 
 namespace OBBETIX.Desktop.Services.Theme;
 

@@ -1,4 +1,5 @@
 using MudBlazor;
+using ZenvaRa.UI.Shared.Themes;
 using MudBlazor.Utilities;
 using Microsoft.JSInterop;
 using Microsoft.Maui.Storage;

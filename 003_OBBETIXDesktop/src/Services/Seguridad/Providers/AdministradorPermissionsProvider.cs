@@ -4,7 +4,7 @@ namespace OBBETIX.Desktop.Services.Seguridad.Providers
 {
     public class AdministradorPermissionsProvider : IModuloPermisosProvider
     {
-        public AreaModulo Area => AreaModulo.Sistema;
+        public AreaModulo Area => AreaModulo.Administracion;
         public string CodigoModulo => "ADMINISTRADOR";
         public string NombreModulo => "Administración & Sistema";
         public string IconoModulo => "AdminPanelSettings";
@@ -15,35 +15,35 @@ namespace OBBETIX.Desktop.Services.Seguridad.Providers
             {
                 new(
                     Codigo: "Admin.Usuarios.Gestionar",
-                    CodigoModulo: CodigoModulo,
-                    Categoria: "Seguridad & Accesos",
+                    Modulo: CodigoModulo,
+                    Grupo: "Seguridad & Accesos",
                     Descripcion: "Crear, editar y administrar usuarios y operadores",
-                    Sensible: false,
-                    Area: AreaModulo.OBBETIX),
+                    EsEspecial: false,
+                    Area: AreaModulo.Pos),
 
                 new(
                     Codigo: "Admin.Roles.Gestionar",
-                    CodigoModulo: CodigoModulo,
-                    Categoria: "Seguridad & Accesos",
+                    Modulo: CodigoModulo,
+                    Grupo: "Seguridad & Accesos",
                     Descripcion: "Administrar roles y sus plantillas de permisos",
-                    Sensible: false,
-                    Area: AreaModulo.OBBETIX),
+                    EsEspecial: false,
+                    Area: AreaModulo.Pos),
 
                 new(
                     Codigo: "Admin.Configuracion.Ver",
-                    CodigoModulo: CodigoModulo,
-                    Categoria: "Configuración General",
+                    Modulo: CodigoModulo,
+                    Grupo: "Configuración General",
                     Descripcion: "Ver y modificar configuraciones globales del sistema",
-                    Sensible: false,
-                    Area: AreaModulo.OBBETIX),
+                    EsEspecial: false,
+                    Area: AreaModulo.Pos),
 
                 new(
                     Codigo: "Admin.Monedas.Gestionar",
-                    CodigoModulo: CodigoModulo,
-                    Categoria: "Configuración General",
+                    Modulo: CodigoModulo,
+                    Grupo: "Configuración General",
                     Descripcion: "Gestionar monedas y tasas de cambio del día",
-                    Sensible: false,
-                    Area: AreaModulo.OBBETIX)
+                    EsEspecial: false,
+                    Area: AreaModulo.Pos)
             };
         }
     }

@@ -4,7 +4,7 @@ namespace OBBETIX.Desktop.Services.Seguridad.Providers
 {
     public class ComprasPermissionsProvider : IModuloPermisosProvider
     {
-        public AreaModulo Area => AreaModulo.OBBETIX;
+        public AreaModulo Area => AreaModulo.Pos;
         public string CodigoModulo => "COMPRAS";
         public string NombreModulo => "Compras & Proveedores";
         public string IconoModulo => "ShoppingCart";
@@ -15,67 +15,67 @@ namespace OBBETIX.Desktop.Services.Seguridad.Providers
             {
                 new(
                     Codigo: "Compras.Ordenes.Ver",
-                    CodigoModulo: CodigoModulo,
-                    Categoria: "Órdenes de Compra",
+                    Modulo: CodigoModulo,
+                    Grupo: "Órdenes de Compra",
                     Descripcion: "Ver historial y detalle de compras realizadas",
-                    Sensible: false,
-                    Area: AreaModulo.OBBETIX),
+                    EsEspecial: false,
+                    Area: AreaModulo.Pos),
 
                 new(
                     Codigo: "Compras.Ordenes.Crear",
-                    CodigoModulo: CodigoModulo,
-                    Categoria: "Órdenes de Compra",
+                    Modulo: CodigoModulo,
+                    Grupo: "Órdenes de Compra",
                     Descripcion: "Registrar nuevas órdenes de compra y facturas",
-                    Sensible: false,
-                    Area: AreaModulo.OBBETIX),
+                    EsEspecial: false,
+                    Area: AreaModulo.Pos),
 
                 new(
                     Codigo: "Compras.Ordenes.Anular",
-                    CodigoModulo: CodigoModulo,
-                    Categoria: "Órdenes de Compra",
+                    Modulo: CodigoModulo,
+                    Grupo: "Órdenes de Compra",
                     Descripcion: "Anular compras registradas (Sensible)",
-                    Sensible: true,
-                    Area: AreaModulo.OBBETIX),
+                    EsEspecial: true,
+                    Area: AreaModulo.Pos),
 
                 new(
                     Codigo: "Compras.CostosLanded.Gestionar",
-                    CodigoModulo: CodigoModulo,
-                    Categoria: "Órdenes de Compra",
+                    Modulo: CodigoModulo,
+                    Grupo: "Órdenes de Compra",
                     Descripcion: "Gestionar y liquidar costos Landed de importación (Sensible)",
-                    Sensible: true,
-                    Area: AreaModulo.OBBETIX),          
+                    EsEspecial: true,
+                    Area: AreaModulo.Pos),          
 
                 new(
                     Codigo: "Compras.Proveedores.Ver",
-                    CodigoModulo: CodigoModulo,
-                    Categoria: "Proveedores",
+                    Modulo: CodigoModulo,
+                    Grupo: "Proveedores",
                     Descripcion: "Ver catálogo de proveedores",
-                    Sensible: false,
-                    Area: AreaModulo.OBBETIX),
+                    EsEspecial: false,
+                    Area: AreaModulo.Pos),
 
                 new(
                     Codigo: "Compras.Proveedores.Crear",
-                    CodigoModulo: CodigoModulo,
-                    Categoria: "Proveedores",
+                    Modulo: CodigoModulo,
+                    Grupo: "Proveedores",
                     Descripcion: "Registrar nuevos proveedores",
-                    Sensible: false,
-                    Area: AreaModulo.OBBETIX),
+                    EsEspecial: false,
+                    Area: AreaModulo.Pos),
 
                 new(
                     Codigo: "Compras.Proveedores.Editar",
-                    CodigoModulo: CodigoModulo,
-                    Categoria: "Proveedores",
+                    Modulo: CodigoModulo,
+                    Grupo: "Proveedores",
                     Descripcion: "Editar información de proveedores",
-                    Sensible: false,
-                    Area: AreaModulo.OBBETIX),
+                    EsEspecial: false,
+                    Area: AreaModulo.Pos),
 
                 new(
                     Codigo: "Compras.Proveedores.Eliminar",
-                    CodigoModulo: CodigoModulo,
-                    Categoria: "Proveedores",
+                    Modulo: CodigoModulo,
+                    Grupo: "Proveedores",
                     Descripcion: "Eliminar proveedores",
-                    Sensible: false,
-                    Area: AreaModulo.OBBETIX)
+                    EsEspecial: false,
+                    Area: AreaModulo.Pos)
             };
         }
     }

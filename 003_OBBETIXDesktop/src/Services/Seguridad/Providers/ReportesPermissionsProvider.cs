@@ -4,7 +4,7 @@ namespace OBBETIX.Desktop.Services.Seguridad.Providers
 {
     public class ReportesPermissionsProvider : IModuloPermisosProvider
     {
-        public AreaModulo Area => AreaModulo.OBBETIX;
+        public AreaModulo Area => AreaModulo.Pos;
         public string CodigoModulo => "REPORTES";
         public string NombreModulo => "Reportes & Analítica";
         public string IconoModulo => "BarChart";
@@ -15,43 +15,43 @@ namespace OBBETIX.Desktop.Services.Seguridad.Providers
             {
                 new(
                     Codigo: "Reportes.Ventas.Ver",
-                    CodigoModulo: CodigoModulo,
-                    Categoria: "Informes Analíticos",
+                    Modulo: CodigoModulo,
+                    Grupo: "Informes Analíticos",
                     Descripcion: "Ver reporte consolidado de ventas",
-                    Sensible: false,
-                    Area: AreaModulo.OBBETIX),
+                    EsEspecial: false,
+                    Area: AreaModulo.Pos),
 
                 new(
                     Codigo: "Reportes.Compras.Ver",
-                    CodigoModulo: CodigoModulo,
-                    Categoria: "Informes Analíticos",
+                    Modulo: CodigoModulo,
+                    Grupo: "Informes Analíticos",
                     Descripcion: "Ver reporte consolidado de compras",
-                    Sensible: false,
-                    Area: AreaModulo.OBBETIX),
+                    EsEspecial: false,
+                    Area: AreaModulo.Pos),
 
                 new(
                     Codigo: "Reportes.Diario.Ver",
-                    CodigoModulo: CodigoModulo,
-                    Categoria: "Informes Analíticos",
+                    Modulo: CodigoModulo,
+                    Grupo: "Informes Analíticos",
                     Descripcion: "Consultar el reporte diario integral",
-                    Sensible: false,
-                    Area: AreaModulo.OBBETIX),
+                    EsEspecial: false,
+                    Area: AreaModulo.Pos),
 
                 new(
                     Codigo: "Reportes.Dashboard.Ver",
-                    CodigoModulo: CodigoModulo,
-                    Categoria: "Informes Analíticos",
+                    Modulo: CodigoModulo,
+                    Grupo: "Informes Analíticos",
                     Descripcion: "Acceder al Dashboard Analítico & BI",
-                    Sensible: false,
-                    Area: AreaModulo.OBBETIX),
+                    EsEspecial: false,
+                    Area: AreaModulo.Pos),
 
                 new(
                     Codigo: "Reportes.ExportarExcel",
-                    CodigoModulo: CodigoModulo,
-                    Categoria: "Informes Analíticos",
+                    Modulo: CodigoModulo,
+                    Grupo: "Informes Analíticos",
                     Descripcion: "Exportar datos a archivos Excel/PDF (Sensible)",
-                    Sensible: true,
-                    Area: AreaModulo.OBBETIX)
+                    EsEspecial: true,
+                    Area: AreaModulo.Pos)
             };
         }
     }
