@@ -10,6 +10,10 @@ namespace Microsoft.Extensions.DependencyInjection
         public static IServiceCollection AddMauiBlazorWebView(this IServiceCollection services)
         {
             BlazorWebViewHost.ServiciosDeLaApp = services;
+            // Como el paquete real (WebViewJSRuntime): un IJSRuntime por scope, sin vista hasta que la haya.
+            Microsoft.Extensions.DependencyInjection.Extensions.ServiceCollectionDescriptorExtensions
+                .TryAddScoped<Microsoft.JSInterop.IJSRuntime, SinVistaJSRuntime>(services);
+            PreferenciasEnArchivo.Instalar();
             return services;
         }
     }
@@ -17,6 +21,16 @@ namespace Microsoft.Extensions.DependencyInjection
 
 namespace Microsoft.AspNetCore.Components.WebView.Maui
 {
+    /// <summary>IJSRuntime de un scope sin vista web (p. ej. el arranque de MauiProgram): toda llamada JS falla.</summary>
+    public sealed class SinVistaJSRuntime : Microsoft.JSInterop.JSRuntime
+    {
+        protected override void BeginInvokeJS(long taskId, string identifier, string? argsJson, Microsoft.JSInterop.JSCallResultType resultType, long targetInstanceId)
+            => throw new System.InvalidOperationException("No hay una vista web conectada.");
+
+        protected override void EndInvokeDotNet(Microsoft.JSInterop.Infrastructure.DotNetInvocationInfo invocationInfo, in Microsoft.JSInterop.Infrastructure.DotNetInvocationResult invocationResult)
+            => throw new System.InvalidOperationException("No hay una vista web conectada.");
+    }
+
     public static class BlazorWebViewHost
     {
         /// <summary>Servicios de la ultima app que registro su BlazorWebView.</summary>
