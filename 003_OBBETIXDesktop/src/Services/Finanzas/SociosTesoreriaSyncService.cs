@@ -27,9 +27,13 @@ namespace OBBETIX.Desktop.Services.Finanzas
                 // 1. Asegurar esquema de base de datos (por si acaso)
                 try
                 {
-                    // Any error here, such as the column already existing, is ignored and the sync
-                    // continues.
-                    await sociosDb.Database.ExecuteSqlRawAsync("ALTER TABLE AportesCapital ADD COLUMN IdCuentaBancariaDestino INTEGER NULL;");
+                    // Any error here is ignored and the sync continues. The column comes with the
+                    // Socios migration, so it is added only to a table that lacks it.
+                    var columnas = await sociosDb.Database
+                        .SqlQueryRaw<int>("SELECT COUNT(*) AS \"Value\" FROM pragma_table_info('AportesCapital') WHERE name = 'IdCuentaBancariaDestino'")
+                        .SingleAsync();
+                    if (columnas == 0)
+                        await sociosDb.Database.ExecuteSqlRawAsync("ALTER TABLE AportesCapital ADD COLUMN IdCuentaBancariaDestino INTEGER NULL;");
                 }
                 catch {}
 

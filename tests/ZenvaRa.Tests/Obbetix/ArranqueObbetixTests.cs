@@ -1,0 +1,129 @@
+using System.Text;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Hosting;
+using OBBETIX.Desktop;
+using OBBETIX.Desktop.Models.Printing;
+using OBBETIX.Desktop.Services.Finanzas;
+using OBBETIX.Desktop.Services.Printing;
+using OBBETIX.Desktop.Services.Printing.EscPosEngine;
+using OBBETIX.Desktop.Services.Seguridad;
+using OBBETIX.StoreLogic.Entities.Comercial;
+using OBBETIX.StoreLogic.Entities.Inventario;
+
+namespace ZenvaRa.Tests.Obbetix;
+
+/// <summary>MauiProgram lee LocalApplicationData y la cola de impresion del entorno: estas pruebas no corren en paralelo con otras.</summary>
+[CollectionDefinition(nameof(ArranqueObbetixTests), DisableParallelization = true)]
+public class ArranqueObbetixColeccion;
+
+[Collection(nameof(ArranqueObbetixTests))]
+public class ArranqueObbetixTests
+{
+    private readonly string _carpeta = Directory.CreateTempSubdirectory("obbetix-arranque-").FullName;
+
+    /// <summary>Un arranque del programa sobre la carpeta de datos de la prueba (XDG_DATA_HOME = LocalApplicationData en Linux).</summary>
+    private MauiApp Arrancar()
+    {
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", _carpeta);
+        Environment.SetEnvironmentVariable("IMPRESORAS", "Tickets;Etiquetas");
+        Environment.SetEnvironmentVariable("IMPRESORAS_CARPETA", Path.Combine(_carpeta, "impresiones"));
+        return MauiProgram.CreateMauiApp();
+    }
+
+    [Fact]
+    public async Task PrimerAdministrador_SeRecuerdaTrasReiniciar_YCerrarSesionLoOlvida()
+    {
+        var primerArranque = Arrancar();
+        Assert.True(primerArranque.Services.GetRequiredService<ICurrencyStateService>().IsInitialized);
+        using (var scope = primerArranque.Services.CreateScope())
+        {
+            var sesion = scope.ServiceProvider.GetRequiredService<IUserSessionService>();
+            Assert.False(await sesion.HasAnyUserAsync());
+
+            var admin = await sesion.CrearAdministradorInicialAsync("20123456", "Ana Torres", "ana@tienda.pe", " clave123 ");
+
+            Assert.True(admin.EsSuperAdmin);
+            Assert.True(admin.Rol.EsAdministrador);
+            Assert.Same(admin, sesion.CurrentUser);
+            // El login compara documento o correo y la contraseña tal como quedo guardada (sin espacios).
+            var usuarios = await scope.ServiceProvider.GetRequiredService<ISeguridadCrudService>().GetUsuariosAsync();
+            Assert.Contains(usuarios, u => u.Documento == "20123456" && u.Contrasena == "clave123");
+            Assert.DoesNotContain(usuarios, u => u.Documento == "20123456" && u.Contrasena == "clave124");
+        }
+
+        // Segundo arranque sobre la misma carpeta: el usuario recordado entra sin login y tiene acceso de administrador.
+        var segundoArranque = Arrancar();
+        Assert.True(segundoArranque.Services.GetRequiredService<ICurrencyStateService>().IsInitialized);
+        using (var scope = segundoArranque.Services.CreateScope())
+        {
+            var sesion = scope.ServiceProvider.GetRequiredService<IUserSessionService>();
+            await sesion.InitializeAsync();
+            Assert.Equal("Ana Torres", sesion.CurrentUser?.NombreCompleto);
+
+            var permisos = scope.ServiceProvider.GetRequiredService<IAuthorizationPermissionService>();
+            await permisos.RecargarPermisosSesionActivaAsync();
+            Assert.True(permisos.HasAdministrativeAccess());
+
+            await sesion.ClearCurrentUserAsync();
+        }
+
+        // Tras cerrar sesion, el siguiente arranque ya no restaura a nadie: toca pasar por el login.
+        using (var scope = Arrancar().Services.CreateScope())
+        {
+            var sesion = scope.ServiceProvider.GetRequiredService<IUserSessionService>();
+            await sesion.InitializeAsync();
+            Assert.Null(sesion.CurrentUser);
+            Assert.True(await sesion.HasAnyUserAsync());
+        }
+    }
+
+    [Fact]
+    public async Task TicketDeVenta_LlegaALaColaConArticulosTotalesYPagos()
+    {
+        var tickets = Arrancar().Services.GetRequiredService<ISaleTicketService>();
+        var venta = new Venta
+        {
+            TipoDocumento = "BOLETA",
+            NumeroComprobante = "BOL-000015",
+            FechaVenta = new DateTime(2026, 12, 1, 10, 30, 0),
+            Cliente = new Cliente { NombreCompleto = "Luis Pérez", Documento = "44556677" },
+            Subtotal = 35.50m,
+            ImpuestoTotal = 0m,
+            TotalFinal = 35.50m,
+            MontoPagado = 40m,
+            Detalles =
+            {
+                new DetalleVenta { Producto = new Producto { NombreProducto = "Café molido" }, CantidadPresentacion = 2, Cantidad = 2, PrecioUnitario = 12.75m, Subtotal = 25.50m },
+                new DetalleVenta { Producto = new Producto { NombreProducto = "Azúcar" }, CantidadPresentacion = 1, Cantidad = 1, PrecioUnitario = 10m, Subtotal = 10m }
+            }
+        };
+
+        var request = tickets.BuildRequest(venta, printerName: "Tickets", width: ThermalPaperWidth.Mm58, nombreNegocio: "Bodega Central", simboloMoneda: "S/");
+        request.Cambio = 4.50m;
+        request.FormasDePago = new List<SaleTicketPaymentLine>
+        {
+            new() { FormaPago = "Efectivo", Monto = 30m },
+            new() { FormaPago = "Yape", Monto = 10m }
+        };
+
+        Assert.True(await tickets.PrintSaleTicketAsync(request));
+
+        var archivo = Assert.Single(Directory.GetFiles(Path.Combine(_carpeta, "impresiones", "Tickets")));
+        var bytes = await File.ReadAllBytesAsync(archivo);
+        var texto = Encoding.GetEncoding(850).GetString(bytes);
+        Assert.Equal(new byte[] { 0x1B, 0x40 }, bytes[..2]);
+        Assert.Contains("BODEGA CENTRAL", texto);
+        Assert.Contains("BOL-000015", texto);
+        Assert.Contains("LUIS PÉREZ", texto);
+        Assert.Contains("CAFÉ MOLIDO", texto);
+        Assert.Contains("2 x 12.75", texto);
+        Assert.Contains("25.50", texto);
+        Assert.Contains("MONTO TOTAL  : S/", texto);
+        Assert.Contains("35.50", texto);
+        Assert.Contains("YAPE: S/", texto);
+        Assert.Contains("CAMBIO       : S/", texto);
+        Assert.Contains("4.50", texto);
+        // Corte de papel al final (GS V).
+        Assert.Equal(new byte[] { 0x1D, 0x56, 0x42, 0x00 }, bytes[^4..]);
+    }
+}
