@@ -44,7 +44,7 @@ public class BuscarProductoDialog : ComponentBase
         _loading = true;
         // Only current products are searched, but out-of-stock ones stay in the list so they can
         // still be picked. Their stock chip shows red.
-        Resultados = await ProductoSearchService.BuscarPorTextoAsync(Filtro, soloVigentes: true, soloConStock: false);
+        Resultados = await ProductoSearchService.BuscarPorTextoAsync(Filtro, soloActivos: true, soloConStock: false);
         _loading = false;
         // This forces a render with the new results and the loading flag cleared, whether the
         // search came from initialization or from typing.

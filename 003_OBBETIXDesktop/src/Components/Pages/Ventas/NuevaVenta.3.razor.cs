@@ -1,39 +1,22 @@
 using ClosedXML.Excel;
-using OBBETIX.Desktop.Components.Dialogs.Terceros;
 using OBBETIX.Desktop.Components.Forms.Common;
-using OBBETIX.Desktop.Helpers;
 using OBBETIX.Desktop.Models;
-using OBBETIX.Desktop.Services.Maestros;
 using OBBETIX.Desktop.Services.Printing;
-using OBBETIX.Desktop.Services.Printing.Templates;
 using OBBETIX.Desktop.Services.State;
 using OBBETIX.Desktop.Services.Storage;
 using OBBETIX.Desktop.Services.Seguridad;
-using OBBETIX.Desktop.ViewModels;
-using OBBETIX.Shared.DTOs.Seguridad;
-using OBBETIX.Shared.Models.Common;
-using OBBETIX.StoreLogic.Entities.Configuracion;
 using OBBETIX.StoreLogic.Entities.Finanzas;
 using OBBETIX.StoreLogic.Entities.Inventario;
-using OBBETIX.StoreLogic.Entities.Inventory;
 using OBBETIX.StoreLogic.Entities.Logistica;
-using OBBETIX.StoreLogic.Entities.Moneda;
-using OBBETIX.StoreLogic.Entities.Sales;
-using OBBETIX.StoreLogic.Entities.Terceros;
-using OBBETIX.StoreLogic.Enums;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using MudBlazor;
 using ZenvaRa.Caja.Shared.Ports;
-using ZenvaRa.Jerarquia.Shared.Entities;
 using ZenvaRa.Moneda.Shared.Ports;
 using ZenvaRa.Moneda.Shared.Services;
-using ZenvaRa.Persistencia;
 using ZenvaRa.Tesoreria.Shared.Ports;
 using QRCoder;
 using System.Linq;
-using OBBETIX.Desktop.Components.Dialogs.Ventas;
-using UnidadMonetariaEntity = ZenvaRa.Moneda.Shared.Entities.UnidadMonetaria;
 
 namespace OBBETIX.Desktop.Components.Pages.Ventas;
 
@@ -60,7 +43,6 @@ public partial class NuevaVenta : ComponentBase, IDisposable
     [Inject] private OBBETIX.Desktop.Services.Inventario.IInventarioCrudService InventarioCrudService { get; set; } = default!;
     [Inject] private OBBETIX.Desktop.Services.Comercial.IComercialCrudService ComercialCrudService { get; set; } = default!;
 
-    private SelectorProductoControl? _selectorProductoControl;
 
     private async Task HandleBarcodeScannedAsync(string barcode)
     {

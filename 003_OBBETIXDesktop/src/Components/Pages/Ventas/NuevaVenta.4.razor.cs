@@ -1,13 +1,9 @@
 using OBBETIX.Desktop.Components.Forms.Common;
 using OBBETIX.Desktop.Services.State;
-using OBBETIX.Desktop.UI;
-using OBBETIX.Networking;
-using OBBETIX.StoreLogic.Commons;
 using OBBETIX.StoreLogic.Data;
 using OBBETIX.StoreLogic.Entities.Comercial;
 using OBBETIX.StoreLogic.Entities.Finanzas;
 using OBBETIX.StoreLogic.Entities.Inventario;
-using OBBETIX.StoreLogic.Logic;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -16,19 +12,17 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using OBBETIX.Desktop.Extensions;
-using ZenvaRa.Moneda.Shared.Interfaces;
 using System.Security.Claims;
 using OBBETIX.Desktop.Services;
 using Microsoft.JSInterop;
-using OBBETIX.Desktop.Components.Dialogs;
 using ZenvaRa.Moneda.Shared.DTOs;
-using ZenvaRa.Finanzas.Shared.Dtos;
 
 namespace OBBETIX.Desktop.Components.Pages.Ventas
 {
-    using VentaPagoInlineState = ZenvaRa.UI.Shared.Ventas.VentaPagoInlineState;
     public partial class NuevaVenta : ComponentBase, IDisposable
     {
+        // Older version of the page state and handlers (repeats NuevaVenta.razor.cs and .2); only BuildRenderTree below is used.
+#if false
         /// <summary>
         /// The selected customer and the editable values shown in the form. The text fields write
         /// straight into these strings.
@@ -373,6 +367,7 @@ namespace OBBETIX.Desktop.Components.Pages.Ventas
             return true;
         }
 
+#endif
         /// <summary>
         /// Hand-written render tree. Each sequence number is a fixed literal that the diff uses to
         /// match frames between renders. Numbers must not be computed or moved to a different spot.

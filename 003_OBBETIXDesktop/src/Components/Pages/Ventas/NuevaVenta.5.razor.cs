@@ -6,11 +6,8 @@ using MudBlazor;
 using QRCoder;
 using OBBETIX.Desktop.Models;
 using OBBETIX.Desktop.Services;
-using OBBETIX.Desktop.Services.Puntos;
 using OBBETIX.Desktop.Services.Notifications;
 using OBBETIX.Desktop.Services.Printing;
-using OBBETIX.Desktop.Services.Security;
-using OBBETIX.Desktop.Components.Layout;
 using OBBETIX.StoreLogic.Entities.Comercial;
 using OBBETIX.StoreLogic.Entities.Finanzas;
 using OBBETIX.StoreLogic.Entities.Inventario;
@@ -21,9 +18,7 @@ using ZenvaRa.Networking;
 using System.Collections.Generic;
 using OBBETIX.Desktop.Components.Forms.Common;
 using OBBETIX.Desktop.Components.Forms.Ventas;
-using ZenvaRa.Auditoria.Shared.Interfaces;
 using ZenvaRa.Auditoria.UI.Pages;
-using ZenvaRa.Auditoria.UI.Services;
 using ZenvaRa.Auditoria.Shared.DTOs;
 
 namespace OBBETIX.Desktop.Components.Pages.Ventas;
@@ -50,6 +45,8 @@ public partial class NuevaVenta
     private List<FormaPago> _formasPagoList = new();
     private List<CuentaBancariaDto> _cuentasBancarias = new();
 
+    // Unused split of the markup (BuildRenderTree in NuevaVenta.4 is the one used).
+#if false
     // --- DATOS DE LA VENTA ---
     private void RenderDatosVenta(RenderTreeBuilder builder)
     {
@@ -233,4 +230,5 @@ public partial class NuevaVenta
         builder.AddComponentParameter(64, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _clienteDireccion = value));
         builder.CloseComponent();
     }
+#endif
 }

@@ -1,7 +1,6 @@
 using System.Linq;
 using Microsoft.AspNetCore.Components;
 using QRCoder;
-using System.Drawing.Imaging;
 using MudBlazor;
 using OBBETIX.Desktop.Services.State;
 using OBBETIX.StoreLogic.Entities.Comercial;
@@ -10,9 +9,6 @@ using OBBETIX.StoreLogic.Entities.Seguridad;
 using OBBETIX.StoreLogic.Entities.Finanzas;
 using OBBETIX.Desktop.Services.Comercial;
 using OBBETIX.Desktop.Services.Configuracion;
-using OBBETIX.Services.Inventario;
-using OBBETIX.Services.Terceros;
-using OBBETIX.Desktop.Services.Print;
 using OBBETIX.Desktop.Components.Forms.Common;
 using ZenvaRa.Caja.Shared.Entities;
 using ZenvaRa.Moneda.Shared.DTOs;
@@ -24,7 +20,7 @@ namespace OBBETIX.Desktop.Components.Pages.Ventas;
 
 public partial class NuevaVenta : ComponentBase, IDisposable
 {
-    protected override async Task OnInitializedAsync() {
+    private async Task RecargarMonedasAsync() {
         // Consulta las divisas disponibles y filtra activas.
         var divisas = await MonedasService.ObtenerAsync();
         _monedasList = divisas.Where(m => m.Estado).ToList();
@@ -67,7 +63,7 @@ public partial class NuevaVenta : ComponentBase, IDisposable
         await InvokeAsync(StateHasChanged);
     }
 
-    private async Task OnFinalizarVenta() {
+    private async Task ProcesarVentaAsync() {
         // 0. Solo lectura: bloquear emisión de documentos comerciales.
         if (LicenciaState.EsSoloLectura)
         {

@@ -6,18 +6,12 @@ using OBBETIX.StoreLogic.Entities.Inventario;
 using OBBETIX.StoreLogic.Entities.Finanzas;
 using OBBETIX.Desktop.Extensions;
 using OBBETIX.Desktop.Services;
-using OBBETIX.Desktop.Services.Actions;
 using OBBETIX.Desktop.Services.State;
 using OBBETIX.Desktop.Components.Forms.Common;
 using OBBETIX.Desktop.Components.Forms.Ventas;
-using OBBETIX.Desktop.Services.Generics.Actions.Schemas;
-using ZenvaRa.Data.Abstractions;
-using ZenvaRa.Moneda.Ui;
 using ZenvaRa.Moneda.Shared.DTOs;
 using ZenvaRa.Moneda.Shared.Ports;
-using ZenvaRa.Moneda.Shared.Enums;
 using ZenvaRa.Moneda.Shared.Entities;
-using Services.Moneda;
 using ZenvaRa.Tesoreria.Shared.DTOs;
 
 namespace OBBETIX.Desktop.Components.Pages.Ventas;

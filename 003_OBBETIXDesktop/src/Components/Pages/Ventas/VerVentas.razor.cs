@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
-using OBBETIX.Desktop.Components.Ventas;
 using OBBETIX.StoreLogic.DTOs.Ventas;
 using OBBETIX.StoreLogic.Services.Comercial;
 using OBBETIX.StoreLogic.Entities.Comercial;
@@ -275,7 +274,7 @@ namespace OBBETIX.Desktop.Components.Pages.Ventas
                 var request = SaleTicketService.BuildRequest(
                     venta: ventaCompleta,
                     printerName: config.ImpresoraTicketVenta,
-                    paperWidth: anchoPapel,
+                    width: anchoPapel,
                     nombreNegocio: nombreNegocio,
                     direccion: direccion,
                     telefono: telefono,
@@ -284,7 +283,7 @@ namespace OBBETIX.Desktop.Components.Pages.Ventas
                     numDocEmpresa: numDocEmpresa,
                     telefonoCliente: telefonoCliente,
                     nombreCajero: nombreCajero,
-                    condicionVenta: ventaCompleta.EstadoPago == "PAGADO" ? "CONTADO" : "CRÉDITO",
+                    tipoVenta: ventaCompleta.EstadoPago == "PAGADO" ? "CONTADO" : "CRÉDITO",
                     simboloMoneda: CurrencyStateService.SimboloBase);
 
                 // All finance movements of the sale are summed, so the first payment and any later
