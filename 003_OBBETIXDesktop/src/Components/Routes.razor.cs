@@ -19,6 +19,8 @@ using ZenvaRa.Socios.UI.Pages;
 using ZenvaRa.Nomina.UI.Pages;
 using ZenvaRa.Compras.UI.Pages;
 using OBBETIX.Desktop.Components.Pages;
+using OBBETIX.Desktop.Components.Pages.Inventario;
+using OBBETIX.Desktop.Components.Pages.Compras;
 
 namespace OBBETIX.Desktop.Components;
 
@@ -36,12 +38,12 @@ public class Routes : ComponentBase
         typeof(EmpresaConfigPage).Assembly,
         typeof(ClientesPage).Assembly,
         typeof(ProductosPage).Assembly,
-        typeof(RolesPage).Assembly,
+        typeof(PermisosPage).Assembly,
         typeof(SesionesCajaPage).Assembly,
         typeof(MonedasPage).Assembly,
         typeof(BitacoraAuditoriaPage).Assembly,
         typeof(ConfiguracionFiscalPage).Assembly,
-        typeof(CuentasBancariasPage).Assembly,
+        typeof(CuentasBancariasBs5Page).Assembly,
         typeof(CatalogoActivosPage).Assembly,
         typeof(PrestamosDashboardPage).Assembly,
         typeof(DirectorioSociosPage).Assembly,

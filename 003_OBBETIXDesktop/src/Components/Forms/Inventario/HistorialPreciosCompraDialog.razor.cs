@@ -5,8 +5,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using OBBETIX.Desktop.Services.Abastecimiento;
-using Color = MudBlazor.Color;
-using Size = MudBlazor.Size;
 
 namespace OBBETIX.Desktop.Components.Forms.Inventario
 {

@@ -3,7 +3,6 @@ using MudBlazor;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using Color = MudBlazor.Color;
 
 namespace OBBETIX.Desktop.Components.Forms.Inventario;
 
