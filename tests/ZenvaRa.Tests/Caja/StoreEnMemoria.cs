@@ -5,7 +5,7 @@ using OBBETIX.StoreLogic.Data;
 
 namespace ZenvaRa.Tests.Caja;
 
-/// <summary>OBBETIX's StoreDbContext, where the host's Store* repositories keep Caja, Catalogo and Inventario, on a kept-open in-memory SQLite database migrated as at start.</summary>
+/// <summary>OBBETIX's StoreDbContext, where the host's Store* repositories keep Caja, Catalogo, Inventario and Rbac, on a kept-open in-memory SQLite database migrated as at start.</summary>
 internal sealed class StoreEnMemoria : IAsyncDisposable
 {
     public SqliteConnection Conexion { get; } = new("Data Source=:memory:");
