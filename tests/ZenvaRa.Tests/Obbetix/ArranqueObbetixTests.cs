@@ -98,7 +98,12 @@ public class ArranqueObbetixTests
             }
         };
 
-        var request = tickets.BuildRequest(venta, printerName: "Tickets", width: ThermalPaperWidth.Mm58, nombreNegocio: "Bodega Central", simboloMoneda: "S/");
+        // Logo de 16 x 8 puntos, negro: sale como raster GS v 0 de 2 bytes por fila y 8 filas.
+        using var logo = new SkiaSharp.SKBitmap(16, 8);
+        logo.Erase(SkiaSharp.SKColors.Black);
+        var logoPng = logo.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100).ToArray();
+
+        var request = tickets.BuildRequest(venta, printerName: "Tickets", width: ThermalPaperWidth.Mm58, nombreNegocio: "Bodega Central", logoBytes: logoPng, simboloMoneda: "S/");
         request.Cambio = 4.50m;
         request.FormasDePago = new List<SaleTicketPaymentLine>
         {
@@ -112,6 +117,8 @@ public class ArranqueObbetixTests
         var bytes = await File.ReadAllBytesAsync(archivo);
         var texto = Encoding.GetEncoding(850).GetString(bytes);
         Assert.Equal(new byte[] { 0x1B, 0x40 }, bytes[..2]);
+        var raster = new byte[] { 0x1D, 0x76, 0x30, 0x00, 2, 0, 8, 0, 0xFF, 0xFF };
+        Assert.Contains(Convert.ToHexString(raster), Convert.ToHexString(bytes));
         Assert.Contains("BODEGA CENTRAL", texto);
         Assert.Contains("BOL-000015", texto);
         Assert.Contains("LUIS PÉREZ", texto);

@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Text;
+using SkiaSharp;
 
 namespace OBBETIX.Desktop.Services.Printing.EscPosEngine;
 
@@ -83,8 +84,55 @@ public class EscPosBuffer
         var bytes = new List<byte>();
         bytes.AddRange(Inicializar);
         bytes.AddRange(PaginaPc850);
+        if (LogoBytes != null && LogoBytes.Length > 0)
+        {
+            bytes.AddRange(LogoRaster(LogoBytes));
+        }
         bytes.AddRange(_cuerpo);
         return bytes.ToArray();
+    }
+
+    /// <summary>
+    /// El logo va centrado como imagen raster de 1 bit (GS v 0), a lo sumo la mitad del ancho del papel
+    /// (8 puntos por caracter). Una imagen que no se puede leer no imprime nada.
+    /// </summary>
+    private byte[] LogoRaster(byte[] imagen)
+    {
+        using var original = SKBitmap.Decode(imagen);
+        if (original == null) return Array.Empty<byte>();
+
+        int anchoMax = _ancho * 8 / 2;
+        int ancho = Math.Min(original.Width, anchoMax);
+        int alto = Math.Max(1, original.Height * ancho / original.Width);
+        using var logo = original.Resize(new SKImageInfo(ancho, alto), SKSamplingOptions.Default) ?? original;
+
+        int bytesPorFila = (logo.Width + 7) / 8;
+        var raster = new List<byte>(AlinearCentro)
+        {
+            0x1D, 0x76, 0x30, 0x00,
+            (byte)(bytesPorFila % 256), (byte)(bytesPorFila / 256),
+            (byte)(logo.Height % 256), (byte)(logo.Height / 256)
+        };
+        for (int y = 0; y < logo.Height; y++)
+        {
+            for (int bx = 0; bx < bytesPorFila; bx++)
+            {
+                byte octeto = 0;
+                for (int bit = 0; bit < 8; bit++)
+                {
+                    int x = bx * 8 + bit;
+                    if (x >= logo.Width) continue;
+                    var c = logo.GetPixel(x, y);
+                    // Negro donde el pixel es opaco y oscuro.
+                    if (c.Alpha > 127 && (c.Red * 299 + c.Green * 587 + c.Blue * 114) / 1000 < 128)
+                        octeto |= (byte)(0x80 >> bit);
+                }
+                raster.Add(octeto);
+            }
+        }
+        raster.Add(0x0A);
+        raster.AddRange(AlinearIzquierda);
+        return raster.ToArray();
     }
 
     private void Linea(string texto)
