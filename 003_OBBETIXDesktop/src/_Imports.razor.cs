@@ -10,3 +10,4 @@ global using OBBETIX.Desktop.Components;
 global using Microsoft.AspNetCore.Components.Forms;
 global using Microsoft.AspNetCore.Components.Routing;
 global using Microsoft.AspNetCore.Components.Web;
+global using static ZenvaRa.Finanzas.UI.Components.Pages.FinanzasPage;
