@@ -28,6 +28,8 @@ var web = WebApplication.CreateBuilder(new WebApplicationOptions
     Args = args.Skip(1).ToArray(),
     EnvironmentName = Environments.Development
 });
+// Como el contenedor de la MauiApp: sin validar registros al construir ni scopes.
+web.Host.UseDefaultServiceProvider(o => { o.ValidateOnBuild = false; o.ValidateScopes = false; });
 web.Services.AddRazorComponents().AddInteractiveServerComponents();
 var propios = web.Services.Select(d => d.ServiceType).ToHashSet();
 
