@@ -1,0 +1,166 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Hosting;
+using OBBETIX.Desktop;
+using OBBETIX.Desktop.Services.Comercial;
+using OBBETIX.Desktop.Services.Finanzas;
+using OBBETIX.StoreLogic.Data;
+using OBBETIX.StoreLogic.Entities.Comercial;
+using OBBETIX.StoreLogic.Entities.Finanzas;
+using OBBETIX.StoreLogic.Entities.Inventario;
+using OBBETIX.StoreLogic.Entities.Seguridad;
+using OBBETIX.StoreLogic.Services.Comercial;
+using ZenvaRa.Finanzas.Data;
+using ZenvaRa.Moneda.Data;
+using ZenvaRa.Moneda.Shared.Entities;
+using ZenvaRa.Moneda.Shared.Ports;
+
+namespace ZenvaRa.Tests.ObbetixVentas;
+
+/// <summary>MauiProgram lee LocalApplicationData del entorno: estas pruebas no corren en paralelo con otras.</summary>
+[CollectionDefinition(nameof(VentasPosTests), DisableParallelization = true)]
+public class VentasPosColeccion;
+
+/// <summary>
+/// Los trabajos de /ventas/nueva y /ventas/historial por los servicios que registra MauiProgram, con las
+/// mismas llamadas que hacen NuevaVenta (finalizar), AbonoVentaDialog y ModalConfirmarAnularVenta.
+/// </summary>
+[Collection(nameof(VentasPosTests))]
+public class VentasPosTests
+{
+    private readonly MauiApp _app;
+
+    public VentasPosTests()
+    {
+        var carpeta = Directory.CreateTempSubdirectory("obbetix-ventas-").FullName;
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", carpeta);
+        Environment.SetEnvironmentVariable("IMPRESORAS", "Tickets");
+        Environment.SetEnvironmentVariable("IMPRESORAS_CARPETA", Path.Combine(carpeta, "impresiones"));
+        _app = MauiProgram.CreateMauiApp();
+
+        using var scope = _app.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<StoreDbContext>();
+        db.Usuarios.Add(new Usuario { Documento = "1", NombreCompleto = "Cajero", Contrasena = "x", Estado = true, Rol = new Rol { Descripcion = "Administrador" } });
+        db.Clientes.Add(new Cliente { Documento = "45678912", NombreCompleto = "Rosa Quispe", Estado = true, FechaRegistro = DateTime.Now });
+        // 50 unidades base; la caja trae 12.
+        db.Productos.Add(new Producto
+        {
+            Codigo = "ARZ", NombreProducto = "Arroz", StockActual = 50, Estado = true, FechaRegistro = DateTime.Now,
+            Categoria = new Categoria { Descripcion = "Abarrotes", Estado = true },
+            Presentaciones = { new PresentacionProducto { Descripcion = "Caja x12", CodigoBarras = "775001", Unidades = 12, PrecioVentaFinal = 60m, Estado = true } }
+        });
+        db.SaveChanges();
+        var moneda = scope.ServiceProvider.GetRequiredService<MonedaDbContext>();
+        moneda.Monedas.Add(new Divisa { Codigo = "PEN", Nombre = "Sol", Simbolo = "S/", TasaCambio = 4m, Estado = true, OrdenVisual = 2 });
+        moneda.SaveChanges();
+    }
+
+    /// <summary>Como ProcesarVentaAsync: la venta con sus detalles en unidades base y, si hay pagos, el movimiento y el recálculo.</summary>
+    private static async Task<int> VenderAsync(IServiceProvider sp, int cajas, decimal total, int? idCliente, params (int forma, decimal monto, string moneda, decimal tasa)[] pagos)
+    {
+        var comercial = sp.GetRequiredService<IComercialCrudService>();
+        var conversor = sp.GetRequiredService<IConversorMoneda>();
+        var producto = await sp.GetRequiredService<StoreDbContext>().Productos.Include(p => p.Presentaciones).AsNoTracking().SingleAsync();
+        var pres = producto.Presentaciones.Single();
+        var detalles = pagos.Select(p => new DetalleMovimiento { IdFormaPago = p.forma, Monto = p.monto, Moneda = p.moneda, TasaCambio = p.tasa, MontoBase = conversor.ConvertirConTasa(p.monto, p.tasa) }).ToList();
+        var pagado = detalles.Sum(d => d.MontoBase);
+
+        var idVenta = await comercial.CrearVentaAsync(
+            new Venta { IdCliente = idCliente, IdUsuario = 1, TipoDocumento = "TICKET", NumeroComprobante = await comercial.GenerarConsecutivoComprobanteAsync("TICKET"), FechaVenta = DateTime.Today, Subtotal = total, TotalFinal = total, MontoPagado = pagado, MontoPendiente = Math.Max(0m, total - pagado) },
+            new List<DetalleVenta> { new() { IdProducto = producto.IdProducto, IdPresentacion = pres.IdPresentacion, DescripcionPresentacion = pres.Descripcion, CantidadPresentacion = cajas, Cantidad = cajas * pres.Unidades, PrecioUnitario = pres.PrecioVentaFinal, Subtotal = cajas * pres.PrecioVentaFinal } });
+        if (detalles.Count > 0)
+        {
+            await sp.GetRequiredService<IFinanzasCrudService>().RegistrarMovimientoAsync(
+                new MovimientoFinanciero { IdUsuario = 1, TipoMovimiento = "INGRESO", ModuloOrigen = "VENTA", ReferenciaId = idVenta, Descripcion = "Venta POS", MontoTotal = pagado, MontoRecibido = pagado, MonedaVuelto = "USD", TasaVuelto = 1m },
+                detalles);
+            await comercial.RecalcularEstadoPagoVentaAsync(idVenta);
+        }
+        return idVenta;
+    }
+
+    private int StockArroz()
+    {
+        using var scope = _app.Services.CreateScope();
+        return scope.ServiceProvider.GetRequiredService<StoreDbContext>().Productos.AsNoTracking().Single().StockActual;
+    }
+
+    [Fact]
+    public async Task VentaContado_EnDosMonedas_BajaStockEnUnidadesBaseYAsientaElCobro()
+    {
+        int idVenta;
+        using (var scope = _app.Services.CreateScope())
+            // 2 cajas = 120 USD: 100 USD en efectivo y 80 PEN (20 USD) por transferencia.
+            idVenta = await VenderAsync(scope.ServiceProvider, 2, 120m, null, (1, 100m, "USD", 1m), (2, 80m, "PEN", 4m));
+
+        Assert.Equal(26, StockArroz());
+        using (var scope = _app.Services.CreateScope())
+        {
+            var sp = scope.ServiceProvider;
+            var venta = await sp.GetRequiredService<IComercialCrudService>().GetVentaByIdAsync(idVenta);
+            Assert.Equal("PAGADO", venta!.EstadoPago);
+            Assert.Equal(0m, venta.MontoPendiente);
+
+            var cobros = await sp.GetRequiredService<IVentaService>().ObtenerCobrosVentaAsync(idVenta);
+            Assert.Equal(new[] { 20m, 100m }, cobros.Select(c => c.MontoBase).OrderBy(m => m));
+            var asiento = await sp.GetRequiredService<FinanzasDbContext>().MovimientosFinancieros.AsNoTracking()
+                .SingleAsync(m => m.ModuloOrigen == ZenvaRa.Finanzas.Shared.Enums.ModuloOrigen.VENTA && m.ReferenciaId == idVenta);
+            Assert.Equal(120m, asiento.MontoTotal);
+        }
+    }
+
+    [Fact]
+    public async Task VentaCredito_ConAbonos_PasaDePendienteAParcialYPagado()
+    {
+        using var scope = _app.Services.CreateScope();
+        var sp = scope.ServiceProvider;
+        var comercial = sp.GetRequiredService<IComercialCrudService>();
+        var idVenta = await VenderAsync(sp, 1, 60m, 1);
+        Assert.Equal("PENDIENTE", (await comercial.GetVentaByIdAsync(idVenta))!.EstadoPago);
+
+        async Task<Venta> AbonarAsync(decimal monto)
+        {
+            // Como AbonoVentaDialog: un movimiento INGRESO/VENTA y el recálculo del saldo.
+            await sp.GetRequiredService<IFinanzasCrudService>().RegistrarMovimientoAsync(
+                new MovimientoFinanciero { IdUsuario = 1, TipoMovimiento = "INGRESO", ModuloOrigen = "VENTA", ReferenciaId = idVenta, Descripcion = "Abono", MontoTotal = monto, MontoRecibido = monto },
+                new List<DetalleMovimiento> { new() { IdFormaPago = 1, Monto = monto, Moneda = "USD", TasaCambio = 1m, MontoBase = monto } });
+            await comercial.RecalcularEstadoPagoVentaAsync(idVenta);
+            var db = sp.GetRequiredService<StoreDbContext>();
+            return await db.Ventas.AsNoTracking().SingleAsync(v => v.IdVenta == idVenta);
+        }
+
+        var parcial = await AbonarAsync(25m);
+        Assert.Equal(("PARCIAL", 25m, 35m), (parcial.EstadoPago, parcial.MontoPagado, parcial.MontoPendiente));
+        var pagada = await AbonarAsync(35m);
+        Assert.Equal(("PAGADO", 0m), (pagada.EstadoPago, pagada.MontoPendiente));
+    }
+
+    [Fact]
+    public async Task AnularVentaDelPos_DevuelveElStockYAnulaElCobro()
+    {
+        int idVenta;
+        using (var scope = _app.Services.CreateScope())
+            idVenta = await VenderAsync(scope.ServiceProvider, 3, 180m, null, (1, 180m, "USD", 1m));
+        Assert.Equal(14, StockArroz());
+
+        using (var scope = _app.Services.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<IVentaService>().AnularVentaAsync(idVenta, "Devolución");
+
+        Assert.Equal(50, StockArroz());
+        using (var scope = _app.Services.CreateScope())
+        {
+            var sp = scope.ServiceProvider;
+            Assert.Equal("ANULADA", (await sp.GetRequiredService<IComercialCrudService>().GetVentaByIdAsync(idVenta))!.Estado);
+            Assert.All(await sp.GetRequiredService<FinanzasDbContext>().MovimientosFinancieros.AsNoTracking().ToListAsync(), m => Assert.False(m.Estado));
+        }
+    }
+
+    [Fact]
+    public async Task VentaConSaldoPendienteSinCliente_SeRechazaSinTocarElStock()
+    {
+        using var scope = _app.Services.CreateScope();
+        var error = await Assert.ThrowsAsync<InvalidOperationException>(() => VenderAsync(scope.ServiceProvider, 1, 60m, null, (1, 20m, "USD", 1m)));
+
+        Assert.Contains("requieren un cliente registrado", error.Message);
+        Assert.Equal(50, StockArroz());
+    }
+}
