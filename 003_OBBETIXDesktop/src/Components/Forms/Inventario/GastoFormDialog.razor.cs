@@ -136,7 +136,7 @@ public class GastoFormDialog : ComponentBase
         {
             // The list is reloaded through the category service with inactive entries included, so
             // the new category appears as an option before it is selected.
-            _categoriasGasto = await CategoriaGastoService.ObtenerCategoriasAsync(incluirInactivas: true);
+            _categoriasGasto = await CategoriaGastoService.ObtenerCategoriasAsync(soloActivas: false);
             IdCategoria = nuevaCat.IdCategoria;
             StateHasChanged();
         }
