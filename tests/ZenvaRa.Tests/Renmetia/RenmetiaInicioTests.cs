@@ -15,7 +15,11 @@ using ZenvaRa.UI.Shared.Widgets.Cotizacion.DTOs;
 
 namespace ZenvaRa.Tests.Renmetia;
 
+[CollectionDefinition(nameof(RenmetiaInicioTests), DisableParallelization = true)]
+public class RenmetiaInicioColeccion;
+
 /// <summary>Los trabajos de RENMETIA con los servicios tal como MauiProgram los registra, sobre una carpeta de datos vacia.</summary>
+[Collection(nameof(RenmetiaInicioTests))]
 public class RenmetiaInicioTests
 {
     private static readonly string Carpeta = Directory.CreateTempSubdirectory("renmetia-").FullName;
