@@ -1,0 +1,137 @@
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Hosting;
+using OBBETIX.Desktop;
+using OBBETIX.Desktop.Services.Abastecimiento;
+using OBBETIX.Desktop.Services.Configuracion;
+using OBBETIX.Desktop.Services.Finanzas;
+using OBBETIX.Desktop.Services.Printing;
+using OBBETIX.Desktop.Services.Seguridad;
+using OBBETIX.Desktop.Services.Theme;
+using OBBETIX.StoreLogic.Entities.Finanzas;
+using OBBETIX.StoreLogic.Entities.Seguridad;
+using ZenvaRa.Tests.Obbetix;
+
+namespace ZenvaRa.Tests.ObbetixUi;
+
+/// <summary>
+/// Reglas de permisos que usan la navegacion y el hub, y los trabajos de las pestanas del hub, a traves
+/// de los servicios tal como MauiProgram los registra (misma coleccion que ArranqueObbetixTests: el
+/// arranque lee LocalApplicationData del entorno).
+/// </summary>
+[Collection(nameof(ArranqueObbetixTests))]
+public class ObbetixUiTests
+{
+    private readonly string _carpeta = Directory.CreateTempSubdirectory("obbetix-ui-").FullName;
+
+    private MauiApp Arrancar()
+    {
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", _carpeta);
+        Environment.SetEnvironmentVariable("IMPRESORAS", "Tickets;Etiquetas");
+        Environment.SetEnvironmentVariable("IMPRESORAS_CARPETA", Path.Combine(_carpeta, "impresiones"));
+        return MauiProgram.CreateMauiApp();
+    }
+
+    /// <summary>Un rol con permisos dados y un usuario de ese rol que queda con la sesion abierta.</summary>
+    private static async Task<Usuario> CrearCajeroEnSesionAsync(IServiceProvider sp, params string[] permisosRol)
+    {
+        var crud = sp.GetRequiredService<ISeguridadCrudService>();
+        await crud.UpsertRolAsync(new Rol { Descripcion = "Cajero" });
+        var rol = (await crud.GetRolesAsync()).Single(r => r.Descripcion == "Cajero");
+        var permisos = sp.GetRequiredService<IAuthorizationPermissionService>();
+        await permisos.GuardarPermisosRolAsync(rol.IdRol, permisosRol);
+
+        await crud.UpsertUsuarioAsync(new Usuario { Documento = "555", NombreCompleto = "Carlos Caja", Correo = "c@t.pe", Contrasena = "x", IdRol = rol.IdRol, Estado = true });
+        var usuario = (await crud.GetUsuariosAsync()).Single(u => u.Documento == "555");
+        await sp.GetRequiredService<IUserSessionService>().SetCurrentUserAsync(usuario);
+        await permisos.RecargarPermisosSesionActivaAsync();
+        return usuario;
+    }
+
+    [Fact]
+    public async Task Administrador_VeTodoElCatalogo()
+    {
+        using var scope = Arrancar().Services.CreateScope();
+        var sp = scope.ServiceProvider;
+        await sp.GetRequiredService<IUserSessionService>().CrearAdministradorInicialAsync("1", "Ana", "a@t.pe", "clave");
+        var permisos = sp.GetRequiredService<IAuthorizationPermissionService>();
+        await permisos.RecargarPermisosSesionActivaAsync();
+
+        Assert.True(permisos.HasAdministrativeAccess());
+        Assert.All(permisos.CatalogRegistry.ObtenerCatalogoCompleto(), p => Assert.True(permisos.HasPermission(p.Codigo), p.Codigo));
+        Assert.True(permisos.HasModuleAccess("NOMINA"));
+    }
+
+    [Fact]
+    public async Task Rol_VeSoloSusPermisos()
+    {
+        using var scope = Arrancar().Services.CreateScope();
+        var sp = scope.ServiceProvider;
+        await CrearCajeroEnSesionAsync(sp, "Ventas.POS.Acceso", "Inventario.Productos.Ver");
+        var permisos = sp.GetRequiredService<IAuthorizationPermissionService>();
+
+        Assert.True(permisos.HasPermission("Ventas.POS.Acceso"));
+        Assert.True(permisos.HasPermission("Inventario.Productos.Ver"));
+        Assert.False(permisos.HasPermission("Inventario.Productos.Crear"));
+        Assert.False(permisos.HasModuleAccess("NOMINA"));
+        Assert.False(permisos.HasAdministrativeAccess());
+    }
+
+    [Fact]
+    public async Task ExcepcionPorUsuario_GanaAlRol()
+    {
+        using var scope = Arrancar().Services.CreateScope();
+        var sp = scope.ServiceProvider;
+        var usuario = await CrearCajeroEnSesionAsync(sp, "Ventas.POS.Acceso", "Inventario.Productos.Ver");
+        var permisos = sp.GetRequiredService<IAuthorizationPermissionService>();
+
+        await permisos.GuardarOverridesUsuarioAsync(usuario.IdUsuario, new Dictionary<string, bool>
+        {
+            ["Ventas.POS.Acceso"] = false,
+            ["Compras.Ordenes.Ver"] = true
+        });
+
+        Assert.False(permisos.HasPermission("Ventas.POS.Acceso"));
+        Assert.True(permisos.HasPermission("Inventario.Productos.Ver"));
+        Assert.True(permisos.HasPermission("Compras.Ordenes.Ver"));
+    }
+
+    [Fact]
+    public async Task FormasDePagoYPaises_SeGuardanYSeListan()
+    {
+        using var scope = Arrancar().Services.CreateScope();
+        var sp = scope.ServiceProvider;
+        var finanzas = sp.GetRequiredService<IFinanzasCrudService>();
+
+        await finanzas.UpsertFormaPagoAsync(new FormaPago { Nombre = "Yape", Orden = 9, Estado = true });
+        await finanzas.UpsertPaisAsync(new Pais { Nombre = "Perú", CodigoISO = "PE" });
+
+        Assert.Contains(await finanzas.GetFormasPagoAsync(), f => f.Nombre == "Yape");
+        Assert.Contains(await sp.GetRequiredService<IAbastecimientoCrudService>().GetPaisesAsync(), p => p.Nombre == "Perú" && p.CodigoISO == "PE");
+    }
+
+    [Fact]
+    public async Task EmpresaImpresorasYPaleta_SeConservanTrasReiniciar()
+    {
+        string paleta;
+        using (var scope = Arrancar().Services.CreateScope())
+        {
+            var sp = scope.ServiceProvider;
+            await sp.GetRequiredService<IEmpresaService>().SaveEmpresaAsync("Bodega Ana", "999", "RUC", "20100", "Av. 1", "");
+            await sp.GetRequiredService<IPrinterConfigurationService>().SavePOSConfigurationAsync("Tickets", "Etiquetas", "80mm", true, false);
+            var tema = sp.GetRequiredService<IThemeService>();
+            paleta = tema.AvailablePalettes.First(p => p.Key != tema.CurrentPaletteKey).Key;
+            await tema.SetPaletteAsync(paleta);
+        }
+
+        var segundo = Arrancar();
+        Assert.Equal(paleta, segundo.Services.GetRequiredService<IThemeService>().CurrentPaletteKey);
+        using (var scope = segundo.Services.CreateScope())
+        {
+            var sp = scope.ServiceProvider;
+            Assert.Equal("Bodega Ana", (await sp.GetRequiredService<IEmpresaService>().GetEmpresaAsync())?.NombreComercial);
+            var impresoras = await sp.GetRequiredService<IPrinterConfigurationService>().GetConfiguracionAsync();
+            Assert.Equal("Tickets", impresoras?.ImpresoraTicketVenta);
+            Assert.Equal("80mm", impresoras?.AnchoPapelTicket);
+        }
+    }
+}
