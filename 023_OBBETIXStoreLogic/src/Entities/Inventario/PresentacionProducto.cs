@@ -12,8 +12,20 @@ public class PresentacionProducto
     public bool EsPrecioPorcentaje { get; set; }
     public decimal PorcentajeGanancia { get; set; }
     public decimal PrecioVentaFijo { get; set; }
-    public decimal PrecioVentaFinal { get; set; }
-    public decimal GananciaBruta { get; set; }
+    /// <summary>
+    /// Precio de venta segun la estrategia: fijo, o porcentaje con la formula 1 (Costo + % sobre costo)
+    /// o 2 (Costo / (1 - %)). Se guarda calculado; el valor leido de la base se ignora.
+    /// </summary>
+    public decimal PrecioVentaFinal
+    {
+        get => !EsPrecioPorcentaje
+            ? Math.Round(PrecioVentaFijo, 2, MidpointRounding.AwayFromZero)
+            : TipoFormulaMargen == 2
+                ? (PorcentajeGanancia < 100m ? Math.Round(PrecioCompra / (1m - PorcentajeGanancia / 100m), 2, MidpointRounding.AwayFromZero) : 0m)
+                : Math.Round(PrecioCompra * (1m + PorcentajeGanancia / 100m), 2, MidpointRounding.AwayFromZero);
+        set { }
+    }
+    public decimal GananciaBruta { get => PrecioVentaFinal - PrecioCompra; set { } }
     public int TipoFormulaMargen { get; set; } = 1;
     public bool PrecioModificadoManualmente { get; set; }
     public bool Estado { get; set; } = true;
