@@ -19,7 +19,7 @@ namespace OBBETIX.Desktop.Components.Pages.Ventas
     [Route("/ventas/historial")]
     [Route("/ventas/ver")]
     [Route("/ventas/creditos")]
-    public partial class VerVentas : ComponentBase
+    public partial class VerVentas : ComponentBase, IDisposable
     {
         [Inject]
         private NavigationManager NavigationManager { get; set; } = null!;
@@ -77,11 +77,23 @@ namespace OBBETIX.Desktop.Components.Pages.Ventas
                 _filtro.EstadoPago = "PENDIENTE";
             }
 
+            NavigationManager.LocationChanged += OnLocationChanged;
+
             // Clients are loaded before the first search. A failure there only shows a warning and
             // the search still runs, with an empty client list in the filters.
             await CargarClientesAsync();
             await EjecutarBusquedaAsync();
         }
+
+        // Moving between this page's routes keeps the same instance, so the filter is set again for the new route.
+        private void OnLocationChanged(object? sender, Microsoft.AspNetCore.Components.Routing.LocationChangedEventArgs e)
+        {
+            var ruta = NavigationManager.ToBaseRelativePath(e.Location);
+            if (new[] { "ventas/historial", "ventas/ver", "ventas/creditos" }.Any(r => ruta.StartsWith(r, StringComparison.OrdinalIgnoreCase)))
+                _ = InvokeAsync(LimpiarFiltrosAsync);
+        }
+
+        public void Dispose() => NavigationManager.LocationChanged -= OnLocationChanged;
 
         private async Task CargarClientesAsync()
         {
