@@ -47,7 +47,7 @@ public class VentasPosTests
         {
             Codigo = "ARZ", NombreProducto = "Arroz", StockActual = 50, Estado = true, FechaRegistro = DateTime.Now,
             Categoria = new Categoria { Descripcion = "Abarrotes", Estado = true },
-            Presentaciones = { new PresentacionProducto { Descripcion = "Caja x12", CodigoBarras = "775001", Unidades = 12, PrecioVentaFinal = 60m, Estado = true } }
+            Presentaciones = { new PresentacionProducto { Descripcion = "Caja x12", CodigoBarras = "775001", Unidades = 12, PrecioVentaFijo = 60m, Estado = true } }
         });
         db.SaveChanges();
         var moneda = scope.ServiceProvider.GetRequiredService<MonedaDbContext>();
