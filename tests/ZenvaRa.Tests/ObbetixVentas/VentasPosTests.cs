@@ -85,6 +85,27 @@ public class VentasPosTests
     }
 
     [Fact]
+    public async Task Compra_registrada_como_recibida_sube_el_stock_en_unidades_base()
+    {
+        using var scope = _app.Services.CreateScope();
+        var sp = scope.ServiceProvider;
+        var db = sp.GetRequiredService<StoreDbContext>();
+        var proveedor = new OBBETIX.StoreLogic.Entities.Comercial.Proveedor { Documento = "20123", RazonSocial = "Molino SAC" };
+        db.Proveedores.Add(proveedor);
+        await db.SaveChangesAsync();
+        var producto = await db.Productos.Include(p => p.Presentaciones).AsNoTracking().SingleAsync();
+
+        await sp.GetRequiredService<OBBETIX.StoreLogic.Services.Abastecimiento.ICompraService>().RegistrarCompraAsync(
+            new OBBETIX.StoreLogic.DTOs.Abastecimiento.RegistrarCompraDTO
+            {
+                Proveedor_Id = proveedor.IdProveedor, NumeroFactura = "F001-1", MontoTotalFactura = 90m, EstadoOrden = "RECIBIDA",
+                Detalles = { new() { Producto_Id = producto.IdProducto, Presentacion_Id = producto.Presentaciones.Single().IdPresentacion, CantidadPresentacion = 2, CostoUnitario = 45m } }
+            });
+
+        Assert.Equal(50 + 24, (await db.Productos.AsNoTracking().SingleAsync()).StockActual);
+    }
+
+    [Fact]
     public async Task VentaContado_EnDosMonedas_BajaStockEnUnidadesBaseYAsientaElCobro()
     {
         int idVenta;
