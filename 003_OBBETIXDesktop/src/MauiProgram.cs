@@ -285,6 +285,20 @@ public static class MauiProgram
         builder.Services.AddCompras();
         builder.Services.AddComprasUI();
 
+        // ---- Auditoría: el interceptor de AddAuditoriaData se añade a cada contexto de módulo ----
+        void AuditarContexto<TContext>() where TContext : DbContext =>
+            builder.Services.ConfigureDbContext<TContext>((sp, options) => options.AddInterceptors(
+                sp.GetRequiredService<ZenvaRa.Auditoria.Data.Interceptors.AuditoriaSaveChangesInterceptor>()));
+        AuditarContexto<ZenvaRa.Finanzas.Data.FinanzasDbContext>();
+        AuditarContexto<ZenvaRa.Moneda.Data.MonedaDbContext>();
+        AuditarContexto<ZenvaRa.Impuestos.Data.ImpuestosDbContext>();
+        AuditarContexto<ZenvaRa.Tesoreria.Data.Data.TesoreriaDbContext>();
+        AuditarContexto<ZenvaRa.ActivosFijos.Data.Data.ActivosFijosDbContext>();
+        AuditarContexto<ZenvaRa.Prestamos.Data.Data.PrestamosDbContext>();
+        AuditarContexto<ZenvaRa.Socios.Data.Data.SociosDbContext>();
+        AuditarContexto<ZenvaRa.Nomina.Data.NominaDbContext>();
+        AuditarContexto<ZenvaRa.Compras.Data.ComprasDbContext>();
+
         // ---- Ventas ----
         builder.Services.AddVentas();
 
@@ -400,6 +414,15 @@ public static class MauiProgram
                 // Aplica migraciones del BC Activos Fijos
                 var activosFijosContext = scope.ServiceProvider.GetRequiredService<ZenvaRa.ActivosFijos.Data.Data.ActivosFijosDbContext>();
                 activosFijosContext.Database.MigrateAsync().GetAwaiter().GetResult();
+                // Sin categoría no se puede registrar ningún activo: se siembra una sobre las cuentas
+                // sembradas de Finanzas (3 Activo Fijo, 8 Ingresos, 9 Gastos).
+                var activosFijosService = scope.ServiceProvider.GetRequiredService<ZenvaRa.ActivosFijos.Shared.Ports.IActivosFijosService>();
+                if (activosFijosService.ObtenerCategoriasAsync(soloActivos: false).GetAwaiter().GetResult().Count == 0)
+                {
+                    activosFijosService.CrearCategoriaAsync(new ZenvaRa.ActivosFijos.Shared.DTOs.CrearCategoriaActivoDto(
+                        null, "Mobiliario y Equipo", ZenvaRa.ActivosFijos.Shared.Enums.MetodoDepreciacion.LineaRecta, 60, 20.00m,
+                        3, 9, 3, 9, 8, 9)).GetAwaiter().GetResult();
+                }
 
                 // Aplica migraciones del BC Préstamos
                 var prestamosContext = scope.ServiceProvider.GetRequiredService<ZenvaRa.Prestamos.Data.Data.PrestamosDbContext>();

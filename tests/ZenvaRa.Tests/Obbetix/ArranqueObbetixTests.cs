@@ -9,6 +9,15 @@ using OBBETIX.Desktop.Services.Printing.EscPosEngine;
 using OBBETIX.Desktop.Services.Seguridad;
 using OBBETIX.StoreLogic.Entities.Comercial;
 using OBBETIX.StoreLogic.Entities.Inventario;
+using ZenvaRa.ActivosFijos.Shared.DTOs;
+using ZenvaRa.ActivosFijos.Shared.Enums;
+using ZenvaRa.ActivosFijos.Shared.Ports;
+using ZenvaRa.Auditoria.Shared.DTOs;
+using ZenvaRa.Auditoria.Shared.Ports;
+using ZenvaRa.Prestamos.Shared.DTOs;
+using ZenvaRa.Prestamos.Shared.Enums;
+using ZenvaRa.Prestamos.Shared.Ports;
+using ZenvaRa.Tesoreria.Shared.Ports;
 
 namespace ZenvaRa.Tests.Obbetix;
 
@@ -132,5 +141,40 @@ public class ArranqueObbetixTests
         Assert.Contains("4.50", texto);
         // Corte de papel al final (GS V).
         Assert.Equal(new byte[] { 0x1D, 0x56, 0x42, 0x00 }, bytes[^4..]);
+    }
+
+    [Fact]
+    public async Task ActivoFijo_SeRegistraEnLaCategoriaSembrada_YLaBitacoraRecogeLaEscrituraDelModulo()
+    {
+        Arrancar();
+        using var scope = Arrancar().Services.CreateScope();
+        var activos = scope.ServiceProvider.GetRequiredService<IActivosFijosService>();
+        var categoria = Assert.Single(await activos.ObtenerCategoriasAsync());
+
+        var activo = await activos.RegistrarActivoAsync(new RegistrarActivoFijoRequest(
+            null, "EQ-1", "Laptop", null, categoria.IdCategoria, DateTime.Today, 1200m, 0m, "USD", null, CondicionCompra.Contado, 1));
+
+        var auditoria = scope.ServiceProvider.GetRequiredService<IAuditoriaService>();
+        var bitacora = await auditoria.ConsultarBitacoraAsync(new ConsultaAuditoriaFilter(EntidadAfectada: "ActivoFijo"));
+        Assert.Contains(bitacora.Items, l => l.ValoresNuevosJson!.Contains("EQ-1"));
+        Assert.True((await auditoria.VerificarIntegridadCadenaAsync()).EsValida);
+    }
+
+    [Fact]
+    public async Task Prestamo_DesembolsaEnTesoreria_YLaCuotaPagadaSaleDeLaMismaCuenta()
+    {
+        using var scope = Arrancar().Services.CreateScope();
+        var tesoreria = scope.ServiceProvider.GetRequiredService<ITesoreriaService>();
+        var caja = (await tesoreria.ObtenerOAsegurarCuentaEfectivoEmpresaAsync()).IdCuenta;
+        var prestamos = scope.ServiceProvider.GetRequiredService<IPrestamosService>();
+
+        var prestamo = await prestamos.CrearPrestamoAsync(new CrearPrestamoRequest(
+            null, null, "Banco Demo", 1000m, "USD", 12m, PeriodicidadCuota.Mensual, 4, DateTime.UtcNow, DateTime.Today.AddMonths(1),
+            IdCuentaBancariaTesoreria: caja));
+        Assert.Equal(1000m, await tesoreria.ObtenerSaldoCalculadoAsync(caja));
+
+        var cuota = prestamo.Cuotas.OrderBy(c => c.NumeroCuota).First();
+        await prestamos.RegistrarPagoCuotaAsync(new RegistrarPagoCuotaRequest(cuota.IdCuota, cuota.CuotaTotalProgramada, "USD", 1, "PAGO-1", IdCuentaBancariaTesoreria: caja));
+        Assert.Equal(1000m - cuota.CuotaTotalProgramada, await tesoreria.ObtenerSaldoCalculadoAsync(caja));
     }
 }
