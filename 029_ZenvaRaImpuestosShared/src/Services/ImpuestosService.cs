@@ -431,6 +431,9 @@ public class ImpuestosService : IImpuestosService
             // still saved, but without a finance reference.
             if (detallesFinanzas.Count > 0)
             {
+                // The lines carry no payment method of their own: they take method 1, as the
+                // Finanzas recipes do; 0 names no FormaPago and the foreign key refuses it.
+                foreach (var linea in detallesFinanzas) linea.IdFormaPago = 1;
                 var asientoFinanzas = new MovimientoFinanciero
                 {
                     Fecha = DateTime.UtcNow,
@@ -500,6 +503,7 @@ public class ImpuestosService : IImpuestosService
                         // the withholding liability is debited and the treasury account is
                         // credited.
                         IdCuentaFinanciera = request.IdCuentaPasivoRetenciones,
+                        IdFormaPago = 1,
                         TipoLinea = TipoLineaContable.DEBE, // Salda el Pasivo acumulado en SEDAT
                         Monto = acumulado,
                         Moneda = "USD",
@@ -508,6 +512,7 @@ public class ImpuestosService : IImpuestosService
                     new()
                     {
                         IdCuentaFinanciera = request.IdCuentaBancariaTesoreria,
+                        IdFormaPago = 1,
                         TipoLinea = TipoLineaContable.HABER, // Crédito a Banco de salida
                         Monto = acumulado,
                         Moneda = "USD",
