@@ -257,7 +257,13 @@ public class DividendosService : IDividendosService
         var pagos = await _repository.ObtenerPagosPorDecretoAsync(idDecreto, cancellationToken);
         // When the partner navigation is not loaded, a placeholder name built from the id is
         // shown.
-        return pagos.Select(p => MapPagoToDto(p, p.Socio?.NombreCompleto ?? $"Socio #{p.IdSocio}")).ToList();
+        var dtos = pagos.Select(p => MapPagoToDto(p, p.Socio?.NombreCompleto ?? $"Socio #{p.IdSocio}")).ToList();
+        // The decree is liquidated to each active partner: one not paid yet shows as a pending
+        // payout of its gross share, which PagarDividendoSocioAsync then pays.
+        var decreto = await _repository.ObtenerDecretoPorIdAsync(idDecreto, cancellationToken);
+        foreach (var socio in (await _repository.ObtenerSociosAsync(decreto.IdEmpresa, true, cancellationToken)).Where(s => pagos.All(p => p.IdSocio != s.IdSocio)))
+            dtos.Add(MapPagoToDto(new PagoDividendo { IdDecreto = idDecreto, IdSocio = socio.IdSocio, CantidadAccionesAlCorte = socio.CantidadAcciones, MontoBrutoDividendo = Math.Round(decreto.MontoDividendoPorAccion * socio.CantidadAcciones, 2, MidpointRounding.AwayFromZero) }, socio.NombreCompleto));
+        return dtos;
     }
 
     /// <summary>

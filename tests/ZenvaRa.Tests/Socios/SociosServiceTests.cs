@@ -91,4 +91,24 @@ public class SociosServiceTests : IAsyncLifetime
         await Assert.ThrowsAsync<InvalidOperationException>(() => servicio.RegistrarAporteCapitalAsync(
             new RegistrarAporteCapitalDto(socio.IdSocio, TipoAporteCapital.EspecieActivoFijo, 1200m, "USD", 3)));
     }
+
+    [Fact]
+    public async Task Un_decreto_se_liquida_a_cada_socio_y_su_pago_asienta_la_retencion()
+    {
+        using var scope = _proveedor.CreateScope();
+        var socio = await Socio(scope.ServiceProvider.GetRequiredService<ISociosService>(), "J-5", 400m);
+        var dividendos = scope.ServiceProvider.GetRequiredService<IDividendosService>();
+        var decreto = await dividendos.DecretarDividendosAsync(new CrearDecretoDividendoDto(null, "Acta 9", "2025", 10000m));
+
+        var pendiente = Assert.Single(await dividendos.ObtenerPagosPorDecretoAsync(decreto.IdDecreto));
+        Assert.Equal((socio.IdSocio, EstadoPagoDividendo.Pendiente, 4000m), (pendiente.IdSocio, pendiente.Estado, pendiente.MontoBrutoDividendo));
+
+        await dividendos.PagarDividendoSocioAsync(new PagarDividendoRequest(decreto.IdDecreto, socio.IdSocio, 2, 5m, "REF-1"));
+
+        var pagado = Assert.Single(await dividendos.ObtenerPagosPorDecretoAsync(decreto.IdDecreto));
+        Assert.Equal((EstadoPagoDividendo.Pagado, 200m, 3800m), (pagado.Estado, pagado.MontoRetenidoImpuesto, pagado.NetoPagado));
+        var asiento = await scope.ServiceProvider.GetRequiredService<FinanzasDbContext>().MovimientosFinancieros
+            .Include(m => m.Detalles).SingleAsync(m => m.IdMovimiento == pagado.IdMovimientoFinanzasRef);
+        Assert.Equal(3800m, asiento.Detalles.Single(d => d.TipoLinea == TipoLineaContable.HABER && d.IdCuentaFinanciera == 2).Monto);
+    }
 }
