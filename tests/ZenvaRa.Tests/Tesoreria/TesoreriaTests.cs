@@ -91,4 +91,23 @@ public class TesoreriaTests : IAsyncLifetime
         Assert.Equal(100m, await servicio.ObtenerSaldoCalculadoAsync(caja));
         Assert.False(await sp.GetRequiredService<FinanzasDbContext>().MovimientosFinancieros.AnyAsync());
     }
+
+    [Fact]
+    public async Task Auto_conciliar_enlaza_la_linea_del_extracto_con_el_movimiento_de_igual_referencia_y_monto()
+    {
+        using var scope = _proveedor.CreateScope();
+        var sp = scope.ServiceProvider;
+        var (caja, banco) = await CrearCuentasConSaldoAsync(sp, 500m);
+        var tesoreria = sp.GetRequiredService<ITesoreriaService>();
+        var (origen, _) = await tesoreria.TransferirFondosAsync(new TransferenciaFondosDto(caja, banco, 200m, Referencia: "TRF-9"));
+        var conciliacion = sp.GetRequiredService<IConciliacionBancariaService>();
+        var extracto = await conciliacion.ImportarExtractoAsync(new ImportarExtractoRequest(caja, "caja.csv",
+            [new(origen.FechaOperacion, "Transferencia", " trf-9", 200m, false), new(origen.FechaOperacion.AddDays(-20), "Comisión", "COM-1", 12m, false)]));
+
+        var resultado = await conciliacion.AutoConciliarPorReferenciaYMontoAsync(extracto.IdExtracto);
+
+        Assert.Equal((2, 1, 1), (resultado.TotalLineas, resultado.LineasConciliadasAutomaticamente, resultado.LineasPendientes));
+        Assert.True((await tesoreria.ObtenerMovimientosAsync(caja)).Single(m => m.IdMovimientoTesoreria == origen.IdMovimientoTesoreria).EstaConciliado);
+        Assert.Single(await conciliacion.ObtenerLineasExtractoAsync(extracto.IdExtracto, soloPendientes: true));
+    }
 }
