@@ -125,4 +125,25 @@ public class NominaServiceTests : IAsyncLifetime
         Assert.Equal(624.90m, asiento.MontoTotal);
         Assert.Equal(new DateTime(2026, 3, 31), asiento.Fecha);
     }
+
+    [Fact]
+    public async Task Finiquito_por_despido_suma_cesantias_indemnizacion_y_vacaciones_y_su_pago_da_de_baja_al_empleado()
+    {
+        using var scope = _proveedor.CreateScope();
+        var nomina = scope.ServiceProvider.GetRequiredService<INominaService>();
+        var liquidaciones = scope.ServiceProvider.GetRequiredService<ILiquidacionesService>();
+        var empleado = await Empleado(nomina, "V-400", 1000m);
+
+        var liquidacion = await liquidaciones.CalcularLiquidacionEmpleadoAsync(new CalcularLiquidacionRequest(
+            empleado.IdEmpleado, new DateTime(2026, 1, 6), MotivoSalidaEmpleado.DespidoInjustificado, 120m, 20m, "Acta 3"));
+
+        Assert.Equal((999.32m, 1000m, 2099.32m), (liquidacion.TotalPrestacionesAcumuladas, liquidacion.TotalIndemnizacionDespido, liquidacion.NetoLiquidacion));
+
+        var pagada = await liquidaciones.PagarLiquidacionAsync(new PagarLiquidacionRequest(liquidacion.IdLiquidacion, 2, 6));
+
+        Assert.Equal(EstadoLiquidacion.Pagada, pagada.Estado);
+        Assert.Empty(await nomina.ObtenerEmpleadosAsync(true));
+        var asiento = await scope.ServiceProvider.GetRequiredService<FinanzasDbContext>().MovimientosFinancieros.SingleAsync(m => m.IdMovimiento == pagada.IdMovimientoFinanzas);
+        Assert.Equal(2099.32m, asiento.MontoTotal);
+    }
 }
