@@ -1139,7 +1139,7 @@ public class CompraService : ICompraService
             CostoBaseUnitarioFactura = (d.Cantidad > 0 && d.CantidadPresentacion > 0) ? (decimal)d.CantidadPresentacion * d.PrecioCompraFactura / d.Cantidad : d.PrecioCompraFactura,
             CBM = d.CBM,
             Subtotal = d.CantidadPresentacion * d.PrecioCompraFactura,
-            CostoUnitarioRealLanded = d.CostoUnitarioReal > 0 ? d.CostoUnitarioReal : null,
+            CostoUnitarioRealLanded = d.CostoLandedTotalUnitario > 0 ? d.CostoLandedTotalUnitario : null,
             CostoProrrateado = d.CostoProrrateado > 0 ? d.CostoProrrateado : null,
             MonedaBase = simboloBase
         }).ToList();
@@ -1363,7 +1363,7 @@ public class CompraService : ICompraService
             string cant = d.CantidadPresentacion.ToString().PadLeft(5);
             string fob = $"{simboloBase} {d.PrecioCompraFactura:N2}".PadLeft(11);
             // When no real landed cost is stored, the invoice price is printed in its place.
-            string landed = $"{simboloBase} {(d.CostoUnitarioReal > 0 ? d.CostoUnitarioReal : d.PrecioCompraFactura):N2}".PadLeft(14);
+            string landed = $"{simboloBase} {(d.CostoLandedTotalUnitario > 0 ? d.CostoLandedTotalUnitario : d.PrecioCompraFactura):N2}".PadLeft(14);
             string sub = $"{simboloBase} {(d.CantidadPresentacion * d.PrecioCompraFactura):N2}".PadLeft(11);
 
             sb.AppendLine("0 -13 Td");
