@@ -128,6 +128,7 @@ public class SaleTicketService : ISaleTicketService
         var printerName = !string.IsNullOrWhiteSpace(request.NombreImpresora)
             ? request.NombreImpresora
             : SelectedTicketPrinter ?? GetInstalledPrinters().FirstOrDefault() ?? string.Empty;
+        request.NombreImpresora = printerName;
 
         return await ThermalPrinterHelper.SendRawAsync(printerName, b.BuildBytes());
     }

@@ -1,0 +1,183 @@
+using ClosedXML.Excel;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Hosting;
+using OBBETIX.Desktop;
+using OBBETIX.Desktop.Models.Finanzas;
+using OBBETIX.Desktop.Models.Inventario;
+using OBBETIX.Desktop.Services.Export;
+using OBBETIX.Desktop.Services.Finanzas;
+using OBBETIX.Desktop.Services.Inventario;
+using OBBETIX.Desktop.Services.Printing;
+using OBBETIX.StoreLogic.Data;
+using OBBETIX.StoreLogic.DTOs.Abastecimiento;
+using OBBETIX.StoreLogic.Entities.Comercial;
+using OBBETIX.StoreLogic.Entities.Finanzas;
+using OBBETIX.StoreLogic.Entities.Inventario;
+using OBBETIX.StoreLogic.Entities.Seguridad;
+using OBBETIX.StoreLogic.Services.Abastecimiento;
+using ZenvaRa.Finanzas.Shared.DTOs;
+
+namespace ZenvaRa.Tests.Obbetix;
+
+/// <summary>
+/// Importación de productos, compra con costos adicionales pagada después y gastos de administración,
+/// por los servicios que registra MauiProgram, con las llamadas que hacen ProductoImportDialog,
+/// NuevaCompra / VerCompras y GastosAdminPage.
+/// </summary>
+[Collection(nameof(ArranqueObbetixTests))]
+public class TrabajosObbetixTests
+{
+    private readonly string _carpeta = Directory.CreateTempSubdirectory("obbetix-trabajos-").FullName;
+    private readonly MauiApp _app;
+
+    public TrabajosObbetixTests()
+    {
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", _carpeta);
+        Environment.SetEnvironmentVariable("IMPRESORAS", "Tickets;Etiquetas");
+        Environment.SetEnvironmentVariable("IMPRESORAS_CARPETA", Path.Combine(_carpeta, "impresiones"));
+        _app = MauiProgram.CreateMauiApp();
+
+        using var scope = _app.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<StoreDbContext>();
+        db.Usuarios.Add(new Usuario { Documento = "1", NombreCompleto = "Admin", Contrasena = "x", Estado = true, Rol = new Rol { Descripcion = "Administrador" } });
+        db.Productos.Add(new Producto
+        {
+            Codigo = "F-001", NombreProducto = "Martillo", Estado = true, FechaRegistro = DateTime.Now,
+            Categoria = new Categoria { Descripcion = "Ferreteria", Estado = true },
+            Presentaciones = { new PresentacionProducto { Descripcion = "UND", Unidades = 1, Estado = true } }
+        });
+        db.Productos.Add(new Producto
+        {
+            Codigo = "P-001", NombreProducto = "Pintura", Estado = true, FechaRegistro = DateTime.Now,
+            Categoria = new Categoria { Descripcion = "Pinturas", Estado = true },
+            Presentaciones = { new PresentacionProducto { Descripcion = "UND", Unidades = 1, Estado = true } }
+        });
+        db.SaveChanges();
+    }
+
+    [Fact]
+    public async Task Importar_productos_desde_Excel_inserta_crea_categorias_y_reporta_las_filas_malas()
+    {
+        var archivo = Path.Combine(_carpeta, "productos.xlsx");
+        using (var libro = new XLWorkbook())
+        {
+            var hoja = libro.AddWorksheet("P");
+            hoja.Cell(1, 1).InsertData(new[]
+            {
+                new[] { "Nombre", "Categoría", "Código", "Descripción" },
+                new[] { "Destornillador", "ferreteria", "", "Plano" },
+                new[] { "Serrucho", "Herramientas", "H-001", "" },
+                new[] { "", "Herramientas", "H-002", "sin nombre" },
+                new[] { "Martillo grande", "Ferreteria", "F-001", "código ya usado" }
+            });
+            libro.SaveAs(archivo);
+        }
+
+        using var scope = _app.Services.CreateScope();
+        var resultado = await scope.ServiceProvider.GetRequiredService<IInventarioCrudService>()
+            .ImportProductosDesdeExcelAsync(new ProductoImportRequest { FilePath = archivo, BatchSize = 250 });
+
+        Assert.Equal(4, resultado.TotalRowsRead);
+        Assert.Equal(2, resultado.ProductosInsertados);
+        // "ferreteria" es la categoría existente; solo "Herramientas" es nueva.
+        Assert.Equal(1, resultado.CategoriasCreadas);
+        Assert.Equal(new[] { 4, 5 }, resultado.Errores.Select(e => e.RowNumber));
+        Assert.Contains("'F-001'", resultado.Errores[1].Message);
+
+        var db = scope.ServiceProvider.GetRequiredService<StoreDbContext>();
+        var destornillador = await db.Productos.Include(p => p.Categoria).Include(p => p.Presentaciones).AsNoTracking().SingleAsync(p => p.NombreProducto == "Destornillador");
+        Assert.Equal("Ferreteria", destornillador.Categoria!.Descripcion);
+        // Código generado por categoría: la segunda de Ferreteria.
+        Assert.Equal("FE-00002", destornillador.Codigo);
+        Assert.Single(destornillador.Presentaciones);
+    }
+
+    [Fact]
+    public async Task Compra_a_credito_reparte_el_costo_adicional_por_valor_y_se_paga_despues()
+    {
+        using var scope = _app.Services.CreateScope();
+        var sp = scope.ServiceProvider;
+        var db = sp.GetRequiredService<StoreDbContext>();
+        var proveedor = new Proveedor { Documento = "20123456789", RazonSocial = "Ferretera Sur" };
+        db.Proveedores.Add(proveedor);
+        await db.SaveChangesAsync();
+        var productos = await db.Productos.Include(p => p.Presentaciones).AsNoTracking().OrderBy(p => p.IdProducto).ToListAsync();
+        var efectivo = (await sp.GetRequiredService<IFinanzasCrudService>().GetFormasPagoAsync()).First(f => f.Estado);
+        var compras = sp.GetRequiredService<ICompraService>();
+
+        // 10 x 8 + 5 x 20 = 180; el flete de 30 se reparte por valor: 13.33 y 16.67.
+        var idCompra = await compras.RegistrarCompraAsync(new RegistrarCompraDTO
+        {
+            Proveedor_Id = proveedor.IdProveedor, Usuario_Id = 1, TipoDocumento = "Factura", NumeroFactura = "F001-101",
+            FechaEmision = DateTime.Now, MontoTotalFactura = 180m, EstadoOrden = "RECIBIDA", MetodoProrrateo = "VALOR",
+            Detalles =
+            {
+                new() { Producto_Id = productos[0].IdProducto, Presentacion_Id = productos[0].Presentaciones.Single().IdPresentacion, CantidadPresentacion = 10, Cantidad = 10, CostoUnitario = 8m },
+                new() { Producto_Id = productos[1].IdProducto, Presentacion_Id = productos[1].Presentaciones.Single().IdPresentacion, CantidadPresentacion = 5, Cantidad = 5, CostoUnitario = 20m }
+            },
+            CostosAdicionales = { new() { Concepto = "Flete Proveedor", CategoriaCosto = "ORIGEN", Monto = 30m } }
+        });
+
+        var detalle = await compras.ObtenerDetalleProductosAsync(idCompra);
+        Assert.Equal(new decimal?[] { 9.333m, 23.334m }, detalle.Select(d => d.CostoUnitarioRealLanded));
+        Assert.Equal(30m, (await compras.ObtenerCostosCompraAsync(idCompra)).Sum(c => c.Monto));
+
+        async Task<string> PagarAsync(decimal monto)
+        {
+            await compras.RegistrarPagoCompraAsync(idCompra, new RegistrarPagoCompraDTO
+            {
+                Usuario_Id = 1, Descripcion = "Pago compra F001-101", MontoTotal = monto,
+                Detalles = { new() { FormaPago_Id = efectivo.IdFormaPago, Monto = monto } }
+            });
+            var compra = await db.Compras.AsNoTracking().SingleAsync(c => c.IdCompra == idCompra);
+            return $"{compra.EstadoPago} {compra.MontoPagado:0.##} {compra.MontoPendiente:0.##}";
+        }
+
+        Assert.Equal("Parcial 100 80", await PagarAsync(100m));
+        Assert.Equal("Pagado 180 0", await PagarAsync(80m));
+        Assert.Equal(2, (await compras.ObtenerPagosCompraAsync(idCompra)).Count);
+    }
+
+    [Fact]
+    public async Task Gasto_admin_con_su_categoria_se_registra_se_anula_y_el_listado_se_exporta()
+    {
+        using var scope = _app.Services.CreateScope();
+        var sp = scope.ServiceProvider;
+        var categoria = await sp.GetRequiredService<ICategoriaGastoService>().CrearCategoriaAsync("Servicios básicos", true);
+        var efectivo = (await sp.GetRequiredService<IFinanzasCrudService>().GetFormasPagoAsync()).First(f => f.Estado);
+        var gastos = sp.GetRequiredService<IGastosAdminService>();
+
+        async Task<int> RegistrarAsync(string concepto, decimal monto) => await gastos.RegistrarGastoAdminAsync(
+            new Gasto { IdUsuario = 1, IdCategoria = categoria.IdCategoria, Descripcion = concepto, FechaRegistro = DateTime.Now, Estado = true },
+            new List<MovimientoPagoItem> { new() { IdFormaPago = efectivo.IdFormaPago, FormaPagoNombre = efectivo.Nombre, Monto = monto } },
+            monto, efectivo.Nombre, "-", "USD", 1m);
+
+        await RegistrarAsync("Internet diciembre", 45m);
+        var idReparacion = await RegistrarAsync("Reparación de vitrina", 120m);
+        Assert.Equal(165m, (await gastos.ObtenerGastosAsync()).Sum(g => g.MontoBase));
+
+        Assert.True(await gastos.AnularGastoAdminAsync(idReparacion));
+        var listado = await gastos.ObtenerGastosAsync();
+        var gasto = Assert.Single(listado);
+        Assert.Equal(("Internet diciembre", "Servicios básicos", true, 45m), (gasto.Concepto, gasto.Categoria, gasto.EsGastoFijo, gasto.MontoBase));
+
+        var ruta = await sp.GetRequiredService<IExcelExportService>().ExportAsync(listado,
+            new List<ExcelExportColumn<GastoListadoDto>> { new("Concepto", g => g.Concepto), new("Monto Base ($)", g => g.MontoBase) },
+            "Gastos_Administrativos", "Administración");
+        using var libro = new XLWorkbook(ruta);
+        Assert.StartsWith(_carpeta, ruta);
+        Assert.Equal(45m, libro.Worksheet(1).Cell(2, 2).GetValue<decimal>());
+    }
+
+    [Fact]
+    public async Task Ticket_sin_impresora_configurada_nombra_la_impresora_a_la_que_se_envio()
+    {
+        var tickets = _app.Services.GetRequiredService<ISaleTicketService>();
+        var request = tickets.BuildRequest(new Venta { NumeroComprobante = "FAC-000001", TotalFinal = 15m }, printerName: "");
+
+        Assert.True(await tickets.PrintSaleTicketAsync(request));
+        Assert.Equal("Tickets", request.NombreImpresora);
+        Assert.Single(Directory.GetFiles(Path.Combine(_carpeta, "impresiones", "Tickets")));
+    }
+}
