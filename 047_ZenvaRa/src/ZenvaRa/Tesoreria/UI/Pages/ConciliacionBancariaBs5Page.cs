@@ -1,5 +1,7 @@
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
+using ClosedXML.Excel;
 using ZenvaRa.Tesoreria.Shared.DTOs;
 using ZenvaRa.Tesoreria.Shared.Enums;
 using ZenvaRa.Tesoreria.Shared.Ports;
@@ -126,6 +128,32 @@ public partial class ConciliacionBancariaBs5Page : ComponentBase
             // Runs on success and failure alike, so the buttons never stay disabled and the
             // spinner never stays on after an exception.
             _procesandoAutoConciliar = false;
+        }
+    }
+
+    // Primera hoja, fila 1 de encabezados; columnas Fecha, Concepto, Referencia, Monto (negativo = débito).
+    private async Task ImportarExtractoAsync(InputFileChangeEventArgs e)
+    {
+        try
+        {
+            using var memoria = new MemoryStream();
+            await e.File.OpenReadStream(10 * 1024 * 1024).CopyToAsync(memoria);
+            using var libro = new XLWorkbook(memoria);
+            var lineas = libro.Worksheet(1).RowsUsed().Skip(1).Select(fila => new LineaExtractoImportDto(
+                fila.Cell(1).GetDateTime(),
+                fila.Cell(2).GetString().Trim(),
+                fila.Cell(3).GetString().Trim(),
+                Math.Abs(fila.Cell(4).GetValue<decimal>()),
+                fila.Cell(4).GetValue<decimal>() >= 0)).ToList();
+            var extracto = await ConciliacionService.ImportarExtractoAsync(new ImportarExtractoRequest(_cuentaSeleccionadaId, e.File.Name, lineas));
+            await CargarDatosCuentaAsync(_cuentaSeleccionadaId);
+            _extractoSeleccionadoId = extracto.IdExtracto;
+            _lineasExtracto = (await ConciliacionService.ObtenerLineasExtractoAsync(extracto.IdExtracto)).ToList();
+            MostrarNotificacion($"Extracto {e.File.Name} importado con {lineas.Count} líneas.");
+        }
+        catch (Exception ex)
+        {
+            MostrarNotificacion("Error al importar el extracto: " + ex.GetBaseException().Message, "error");
         }
     }
 
