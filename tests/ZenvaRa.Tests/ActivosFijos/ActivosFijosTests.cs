@@ -14,33 +14,12 @@ using ZenvaRa.Tests.Finanzas;
 
 namespace ZenvaRa.Tests.ActivosFijos;
 
-public class ActivosFijosTests : IAsyncLifetime
+public class ActivosFijosTests : ModuloSobreFinanzas<ActivosFijosDbContext>
 {
-    private readonly SqliteConnection _conexion = new("Data Source=:memory:");
-    private ServiceProvider _proveedor = null!;
-
-    public async Task InitializeAsync()
+    protected override void RegistrarModulo(IServiceCollection services, SqliteConnection conexion)
     {
-        await _conexion.OpenAsync();
-        var services = new ServiceCollection();
-        services.AddFinanzasData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Finanzas")));
-        services.AddFinanzas();
-        MonedaBaseUsd.Registrar(services, _conexion);
-        services.AddActivosFijosData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_ActivosFijos")));
+        services.AddActivosFijosData(o => o.UseSqlite(conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_ActivosFijos")));
         services.AddActivosFijos();
-        _proveedor = services.BuildServiceProvider();
-        using var scope = _proveedor.CreateScope();
-        await MonedaBaseUsd.PrepararAsync(scope.ServiceProvider);
-        await scope.ServiceProvider.GetRequiredService<FinanzasDbContext>().Database.MigrateAsync();
-        var db = scope.ServiceProvider.GetRequiredService<ActivosFijosDbContext>();
-        await db.Database.MigrateAsync();
-        Assert.False(db.Database.HasPendingModelChanges());
-    }
-
-    public async Task DisposeAsync()
-    {
-        await _proveedor.DisposeAsync();
-        await _conexion.DisposeAsync();
     }
 
     // Seeded Finanzas accounts: 1 Caja POS, 3 Activo Fijo, 9 Gastos.

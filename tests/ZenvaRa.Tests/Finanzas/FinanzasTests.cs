@@ -10,32 +10,8 @@ using ZenvaRa.Finanzas.Shared.Services;
 
 namespace ZenvaRa.Tests.Finanzas;
 
-public class FinanzasTests : IAsyncLifetime
+public class FinanzasTests : ModuloSobreFinanzas<FinanzasDbContext>
 {
-    private readonly SqliteConnection _conexion = new("Data Source=:memory:");
-    private ServiceProvider _proveedor = null!;
-
-    public async Task InitializeAsync()
-    {
-        await _conexion.OpenAsync();
-        var services = new ServiceCollection();
-        services.AddFinanzasData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Finanzas")));
-        services.AddFinanzas();
-        MonedaBaseUsd.Registrar(services, _conexion);
-        _proveedor = services.BuildServiceProvider();
-        using var scope = _proveedor.CreateScope();
-        await MonedaBaseUsd.PrepararAsync(scope.ServiceProvider);
-        var db = scope.ServiceProvider.GetRequiredService<FinanzasDbContext>();
-        await db.Database.MigrateAsync();
-        Assert.False(db.Database.HasPendingModelChanges());
-    }
-
-    public async Task DisposeAsync()
-    {
-        await _proveedor.DisposeAsync();
-        await _conexion.DisposeAsync();
-    }
-
     private static MovimientoFinanciero Asiento(decimal debe, decimal haber) => new()
     {
         IdUsuario = 1, Fecha = DateTime.UtcNow, ModuloOrigen = ModuloOrigen.VENTA, ReferenciaId = 7, Descripcion = "Venta",

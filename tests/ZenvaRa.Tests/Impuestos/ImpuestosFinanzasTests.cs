@@ -14,32 +14,14 @@ using ZenvaRa.Tests.Finanzas;
 namespace ZenvaRa.Tests.Impuestos;
 
 /// <summary>Impuestos with Finanzas beside it, as OBBETIX registers both on one SQLite file.</summary>
-public class ImpuestosFinanzasTests : IAsyncLifetime
+public class ImpuestosFinanzasTests : ModuloSobreFinanzas<ImpuestosDbContext>
 {
     private static readonly Guid Empresa = Guid.Parse("11111111-1111-1111-1111-111111111111");
-    private readonly SqliteConnection _conexion = new("Data Source=:memory:");
-    private ServiceProvider _proveedor = null!;
 
-    public async Task InitializeAsync()
+    protected override void RegistrarModulo(IServiceCollection services, SqliteConnection conexion)
     {
-        await _conexion.OpenAsync();
-        var services = new ServiceCollection();
-        services.AddFinanzasData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Finanzas")));
-        services.AddFinanzas();
-        MonedaBaseUsd.Registrar(services, _conexion);
-        services.AddImpuestosData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Impuestos")));
+        services.AddImpuestosData(o => o.UseSqlite(conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Impuestos")));
         services.AddImpuestos();
-        _proveedor = services.BuildServiceProvider();
-        using var scope = _proveedor.CreateScope();
-        await MonedaBaseUsd.PrepararAsync(scope.ServiceProvider);
-        await scope.ServiceProvider.GetRequiredService<FinanzasDbContext>().Database.MigrateAsync();
-        await scope.ServiceProvider.GetRequiredService<ImpuestosDbContext>().Database.MigrateAsync();
-    }
-
-    public async Task DisposeAsync()
-    {
-        await _proveedor.DisposeAsync();
-        await _conexion.DisposeAsync();
     }
 
     [Fact]

@@ -15,33 +15,12 @@ using ZenvaRa.Tests.Finanzas;
 
 namespace ZenvaRa.Tests.Nomina;
 
-public class NominaServiceTests : IAsyncLifetime
+public class NominaServiceTests : ModuloSobreFinanzas<NominaDbContext>
 {
-    private readonly SqliteConnection _conexion = new("Data Source=:memory:");
-    private ServiceProvider _proveedor = null!;
-
-    public async Task InitializeAsync()
+    protected override void RegistrarModulo(IServiceCollection services, SqliteConnection conexion)
     {
-        await _conexion.OpenAsync();
-        var services = new ServiceCollection();
-        services.AddFinanzasData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Finanzas")));
-        services.AddFinanzas();
-        MonedaBaseUsd.Registrar(services, _conexion);
-        services.AddNominaData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Nomina")));
+        services.AddNominaData(o => o.UseSqlite(conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Nomina")));
         services.AddNomina();
-        _proveedor = services.BuildServiceProvider();
-        using var scope = _proveedor.CreateScope();
-        await MonedaBaseUsd.PrepararAsync(scope.ServiceProvider);
-        await scope.ServiceProvider.GetRequiredService<FinanzasDbContext>().Database.MigrateAsync();
-        var db = scope.ServiceProvider.GetRequiredService<NominaDbContext>();
-        await db.Database.MigrateAsync();
-        Assert.False(db.Database.HasPendingModelChanges());
-    }
-
-    public async Task DisposeAsync()
-    {
-        await _proveedor.DisposeAsync();
-        await _conexion.DisposeAsync();
     }
 
     private static async Task<EmpleadoDto> Empleado(INominaService servicio, string documento, decimal salario) =>

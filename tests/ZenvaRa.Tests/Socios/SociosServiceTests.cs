@@ -16,33 +16,12 @@ using ZenvaRa.Tests.Finanzas;
 
 namespace ZenvaRa.Tests.Socios;
 
-public class SociosServiceTests : IAsyncLifetime
+public class SociosServiceTests : ModuloSobreFinanzas<SociosDbContext>
 {
-    private readonly SqliteConnection _conexion = new("Data Source=:memory:");
-    private ServiceProvider _proveedor = null!;
-
-    public async Task InitializeAsync()
+    protected override void RegistrarModulo(IServiceCollection services, SqliteConnection conexion)
     {
-        await _conexion.OpenAsync();
-        var services = new ServiceCollection();
-        services.AddFinanzasData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Finanzas")));
-        services.AddFinanzas();
-        MonedaBaseUsd.Registrar(services, _conexion);
-        services.AddSociosData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Socios")));
+        services.AddSociosData(o => o.UseSqlite(conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Socios")));
         services.AddSocios();
-        _proveedor = services.BuildServiceProvider();
-        using var scope = _proveedor.CreateScope();
-        await MonedaBaseUsd.PrepararAsync(scope.ServiceProvider);
-        await scope.ServiceProvider.GetRequiredService<FinanzasDbContext>().Database.MigrateAsync();
-        var db = scope.ServiceProvider.GetRequiredService<SociosDbContext>();
-        await db.Database.MigrateAsync();
-        Assert.False(db.Database.HasPendingModelChanges());
-    }
-
-    public async Task DisposeAsync()
-    {
-        await _proveedor.DisposeAsync();
-        await _conexion.DisposeAsync();
     }
 
     private static Task<SocioDto> Socio(ISociosService servicio, string rif, decimal acciones) =>

@@ -15,33 +15,12 @@ using ZenvaRa.Tests.Finanzas;
 
 namespace ZenvaRa.Tests.Tesoreria;
 
-public class TesoreriaTests : IAsyncLifetime
+public class TesoreriaTests : ModuloSobreFinanzas<TesoreriaDbContext>
 {
-    private readonly SqliteConnection _conexion = new("Data Source=:memory:");
-    private ServiceProvider _proveedor = null!;
-
-    public async Task InitializeAsync()
+    protected override void RegistrarModulo(IServiceCollection services, SqliteConnection conexion)
     {
-        await _conexion.OpenAsync();
-        var services = new ServiceCollection();
-        services.AddFinanzasData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Finanzas")));
-        services.AddFinanzas();
-        MonedaBaseUsd.Registrar(services, _conexion);
-        services.AddTesoreriaData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Tesoreria")));
+        services.AddTesoreriaData(o => o.UseSqlite(conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Tesoreria")));
         services.AddTesoreria();
-        _proveedor = services.BuildServiceProvider();
-        using var scope = _proveedor.CreateScope();
-        await MonedaBaseUsd.PrepararAsync(scope.ServiceProvider);
-        await scope.ServiceProvider.GetRequiredService<FinanzasDbContext>().Database.MigrateAsync();
-        var db = scope.ServiceProvider.GetRequiredService<TesoreriaDbContext>();
-        await db.Database.MigrateAsync();
-        Assert.False(db.Database.HasPendingModelChanges());
-    }
-
-    public async Task DisposeAsync()
-    {
-        await _proveedor.DisposeAsync();
-        await _conexion.DisposeAsync();
     }
 
     private static async Task<(long Caja, long Banco)> CrearCuentasConSaldoAsync(IServiceProvider sp, decimal saldoCaja)
