@@ -145,10 +145,9 @@ public partial class ConciliacionBancariaBs5Page : ComponentBase
                 fila.Cell(3).GetString().Trim(),
                 Math.Abs(fila.Cell(4).GetValue<decimal>()),
                 fila.Cell(4).GetValue<decimal>() >= 0)).ToList();
-            var extracto = await ConciliacionService.ImportarExtractoAsync(new ImportarExtractoRequest(_cuentaSeleccionadaId, e.File.Name, lineas));
+            await ConciliacionService.ImportarExtractoAsync(new ImportarExtractoRequest(_cuentaSeleccionadaId, e.File.Name, lineas));
+            // Newest statement first: the reload selects the one just imported.
             await CargarDatosCuentaAsync(_cuentaSeleccionadaId);
-            _extractoSeleccionadoId = extracto.IdExtracto;
-            _lineasExtracto = (await ConciliacionService.ObtenerLineasExtractoAsync(extracto.IdExtracto)).ToList();
             MostrarNotificacion($"Extracto {e.File.Name} importado con {lineas.Count} líneas.");
         }
         catch (Exception ex)
