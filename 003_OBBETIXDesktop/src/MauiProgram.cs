@@ -243,6 +243,7 @@ public static class MauiProgram
 
         // ---- Auditoria ----
         builder.Services.AddAuditoriaData(options => options.UseSqlite($"Data Source={dbPath}", x => x.MigrationsHistoryTable("__EFMigrationsHistory_Auditoria")));
+        builder.Services.AddScoped<ZenvaRa.Auditoria.Shared.Ports.IAuditoriaContextAccessor, AuditoriaContextAccessor>();
         builder.Services.AddAuditoria();
         builder.Services.AddAuditoriaUI();
 

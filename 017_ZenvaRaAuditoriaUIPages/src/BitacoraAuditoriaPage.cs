@@ -258,6 +258,7 @@ public class BitacoraAuditoriaPage : ComponentBase
             contenedor.AddComponentParameter(124, "Dense", true);
             contenedor.AddComponentParameter(125, "Loading", _cargando);
             contenedor.AddComponentParameter(126, "Elevation", 2);
+            contenedor.AddComponentParameter(126, "RowsPerPage", _tamanoPagina);
             contenedor.AddAttribute(127, "HeaderContent", (RenderFragment)(encabezado =>
             {
                 // This header order must match the order of the MudTd cells in RowTemplate, or the

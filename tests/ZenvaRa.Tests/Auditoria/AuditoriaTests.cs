@@ -1,5 +1,6 @@
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
+using System.Text.RegularExpressions;
 using Microsoft.Extensions.DependencyInjection;
 using ZenvaRa.Auditoria.Data;
 using ZenvaRa.Auditoria.Data.Data;
@@ -7,6 +8,8 @@ using ZenvaRa.Auditoria.Shared;
 using ZenvaRa.Auditoria.Shared.DTOs;
 using ZenvaRa.Auditoria.Shared.Enums;
 using ZenvaRa.Auditoria.Shared.Ports;
+using ZenvaRa.Auditoria.UI.Pages;
+using ZenvaRa.Tests.Caja;
 
 namespace ZenvaRa.Tests.Auditoria;
 
@@ -77,5 +80,22 @@ public class AuditoriaTests : IDisposable
         var resto = await servicio.ConsultarBitacoraAsync(new ConsultaAuditoriaFilter());
         Assert.Equal(2, resto.Items.Count(x => x.TipoAccion == TipoAccionAuditoria.ArchiveAnchor));
         Assert.True((await servicio.VerificarIntegridadCadenaAsync()).EsValida);
+    }
+
+    [Fact]
+    public async Task La_bitacora_muestra_las_25_entradas_de_cada_pagina()
+    {
+        var services = new ServiceCollection();
+        services.AddAuditoriaData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Auditoria")));
+        services.AddAuditoria();
+
+        var html = await RenderPagina.RenderAsync<BitacoraAuditoriaPage>(services, async sp =>
+        {
+            for (var i = 1; i <= 26; i++)
+                await sp.GetRequiredService<IAuditoriaService>().RegistrarEventoAsync(Evento($"F-{i}"));
+        });
+
+        Assert.Equal(25, Regex.Matches(html, @"Factura / F-\d+<").Count);
+        Assert.DoesNotContain("Factura / F-1<", html);
     }
 }

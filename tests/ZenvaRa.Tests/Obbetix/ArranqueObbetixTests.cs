@@ -144,10 +144,11 @@ public class ArranqueObbetixTests
     }
 
     [Fact]
-    public async Task ActivoFijo_SeRegistraEnLaCategoriaSembrada_YLaBitacoraRecogeLaEscrituraDelModulo()
+    public async Task ActivoFijo_SeRegistraEnLaCategoriaSembrada_YLaBitacoraRecogeLaEscrituraDelModuloConSuUsuario()
     {
         Arrancar();
         using var scope = Arrancar().Services.CreateScope();
+        var admin = await scope.ServiceProvider.GetRequiredService<IUserSessionService>().CrearAdministradorInicialAsync("1", "Ana Torres", "a@t.pe", "clave");
         var activos = scope.ServiceProvider.GetRequiredService<IActivosFijosService>();
         var categoria = Assert.Single(await activos.ObtenerCategoriasAsync());
 
@@ -156,7 +157,7 @@ public class ArranqueObbetixTests
 
         var auditoria = scope.ServiceProvider.GetRequiredService<IAuditoriaService>();
         var bitacora = await auditoria.ConsultarBitacoraAsync(new ConsultaAuditoriaFilter(EntidadAfectada: "ActivoFijo"));
-        Assert.Contains(bitacora.Items, l => l.ValoresNuevosJson!.Contains("EQ-1"));
+        Assert.Contains(bitacora.Items, l => l.ValoresNuevosJson!.Contains("EQ-1") && l.NombreUsuario == "Ana Torres" && l.IdUsuario == admin.IdUsuario.ToString());
         Assert.True((await auditoria.VerificarIntegridadCadenaAsync()).EsValida);
     }
 

@@ -1,4 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Maui.Hosting;
 using OBBETIX.Desktop;
 using OBBETIX.Desktop.Services.Abastecimiento;
@@ -9,6 +10,9 @@ using OBBETIX.Desktop.Services.Seguridad;
 using OBBETIX.Desktop.Services.Theme;
 using OBBETIX.StoreLogic.Entities.Finanzas;
 using OBBETIX.StoreLogic.Entities.Seguridad;
+using Microsoft.AspNetCore.Components.WebView.Maui;
+using OBBETIX.Desktop.Components.Layout;
+using ZenvaRa.Tests.Caja;
 using ZenvaRa.Tests.Obbetix;
 
 namespace ZenvaRa.Tests.ObbetixUi;
@@ -31,17 +35,17 @@ public class ObbetixUiTests
         return MauiProgram.CreateMauiApp();
     }
 
-    /// <summary>Un rol con permisos dados y un usuario de ese rol que queda con la sesion abierta.</summary>
-    private static async Task<Usuario> CrearCajeroEnSesionAsync(IServiceProvider sp, params string[] permisosRol)
+    /// <summary>Un rol con nombre y permisos dados y un usuario de ese rol que queda con la sesion abierta.</summary>
+    private static async Task<Usuario> CrearUsuarioEnSesionAsync(IServiceProvider sp, string nombreRol, params string[] permisosRol)
     {
         var crud = sp.GetRequiredService<ISeguridadCrudService>();
-        await crud.UpsertRolAsync(new Rol { Descripcion = "Cajero" });
-        var rol = (await crud.GetRolesAsync()).Single(r => r.Descripcion == "Cajero");
+        await crud.UpsertRolAsync(new Rol { Descripcion = nombreRol });
+        var rol = (await crud.GetRolesAsync()).Single(r => r.Descripcion == nombreRol);
         var permisos = sp.GetRequiredService<IAuthorizationPermissionService>();
         await permisos.GuardarPermisosRolAsync(rol.IdRol, permisosRol);
 
-        await crud.UpsertUsuarioAsync(new Usuario { Documento = "555", NombreCompleto = "Carlos Caja", Correo = "c@t.pe", Contrasena = "x", IdRol = rol.IdRol, Estado = true });
-        var usuario = (await crud.GetUsuariosAsync()).Single(u => u.Documento == "555");
+        await crud.UpsertUsuarioAsync(new Usuario { Documento = nombreRol, NombreCompleto = "Carlos Caja", Correo = "c@t.pe", Contrasena = "x", IdRol = rol.IdRol, Estado = true });
+        var usuario = (await crud.GetUsuariosAsync()).Single(u => u.Documento == nombreRol);
         await sp.GetRequiredService<IUserSessionService>().SetCurrentUserAsync(usuario);
         await permisos.RecargarPermisosSesionActivaAsync();
         return usuario;
@@ -66,7 +70,7 @@ public class ObbetixUiTests
     {
         using var scope = Arrancar().Services.CreateScope();
         var sp = scope.ServiceProvider;
-        await CrearCajeroEnSesionAsync(sp, "Ventas.POS.Acceso", "Inventario.Productos.Ver");
+        await CrearUsuarioEnSesionAsync(sp, "Cajero", "Ventas.POS.Acceso", "Inventario.Productos.Ver");
         var permisos = sp.GetRequiredService<IAuthorizationPermissionService>();
 
         Assert.True(permisos.HasPermission("Ventas.POS.Acceso"));
@@ -77,11 +81,28 @@ public class ObbetixUiTests
     }
 
     [Fact]
+    public async Task Menu_EnlazaCadaSeccionDelHub_QueElUsuarioPuedeAbrir()
+    {
+        Arrancar();
+        var tabs = new[] { "gastos", "bancos", "finanzas", "socios", "capital", "nomina", "prestamos", "empresa", "pos", "formas-pago", "monedas", "paises", "apariencia", "seguridad" };
+        Task<string> MenuDe(string rol) => RenderPagina.RenderAsync<MainLayout>(
+            new ServiceCollection { BlazorWebViewHost.ServiciosDeLaApp! }, sp => CrearUsuarioEnSesionAsync(sp, rol, "Admin.Configuracion.Ver"));
+
+        var administrador = await MenuDe("Admin de tienda");
+        Assert.All(tabs, tab => Assert.Contains($"href=\"/administracion?tab={tab}\"", administrador));
+
+        // Con Admin.Configuracion.Ver el hub abre solo sus secciones de configuracion: el menu enlaza esas.
+        var cajero = await MenuDe("Cajero");
+        var permitidas = new[] { "empresa", "pos", "formas-pago", "paises", "apariencia" };
+        Assert.All(tabs, tab => Assert.Equal(permitidas.Contains(tab), cajero.Contains($"href=\"/administracion?tab={tab}\"")));
+    }
+
+    [Fact]
     public async Task ExcepcionPorUsuario_GanaAlRol()
     {
         using var scope = Arrancar().Services.CreateScope();
         var sp = scope.ServiceProvider;
-        var usuario = await CrearCajeroEnSesionAsync(sp, "Ventas.POS.Acceso", "Inventario.Productos.Ver");
+        var usuario = await CrearUsuarioEnSesionAsync(sp, "Cajero", "Ventas.POS.Acceso", "Inventario.Productos.Ver");
         var permisos = sp.GetRequiredService<IAuthorizationPermissionService>();
 
         await permisos.GuardarOverridesUsuarioAsync(usuario.IdUsuario, new Dictionary<string, bool>

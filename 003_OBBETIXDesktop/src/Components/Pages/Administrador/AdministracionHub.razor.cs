@@ -63,7 +63,9 @@ public partial class AdministracionHub
         SincronizarQueryString();
     }
 
-    private bool TienePermisoParaTab(AdminTab tab)
+    private bool TienePermisoParaTab(AdminTab tab) => TienePermisoParaTab(AuthService, tab);
+
+    public static bool TienePermisoParaTab(IAuthorizationPermissionService AuthService, AdminTab tab)
     {
         return tab switch
         {
