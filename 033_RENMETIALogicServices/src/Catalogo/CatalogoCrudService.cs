@@ -51,7 +51,7 @@ public class CatalogoCrudService : ICatalogoCrudService
                 FechaRegistro = DateTime.Now
             };
             _context.Categorias.Add(nueva);
-            await _context.SaveChangesAsync(ct);
+            await GuardarCambiosAsync(ct);
             return nueva;
         }
 
@@ -62,7 +62,7 @@ public class CatalogoCrudService : ICatalogoCrudService
         existente.Descripcion = categoria.Descripcion;
         existente.MargenSugerido = categoria.MargenSugerido;
         existente.Estado = categoria.Estado;
-        await _context.SaveChangesAsync(ct);
+        await GuardarCambiosAsync(ct);
         return existente;
     }
 
@@ -74,7 +74,7 @@ public class CatalogoCrudService : ICatalogoCrudService
         if (categoria == null || categoria.Productos.Count > 0) return false;
 
         categoria.Estado = false;
-        await _context.SaveChangesAsync(ct);
+        await GuardarCambiosAsync(ct);
         return true;
     }
 
@@ -142,7 +142,7 @@ public class CatalogoCrudService : ICatalogoCrudService
                 FechaRegistro = DateTime.Now
             };
             _context.Productos.Add(nuevo);
-            await _context.SaveChangesAsync(ct);
+            await GuardarCambiosAsync(ct);
             return nuevo;
         }
 
@@ -175,7 +175,7 @@ public class CatalogoCrudService : ICatalogoCrudService
         existente.PrecioCompra = producto.PrecioCompra;
         existente.Margen = producto.Margen;
         existente.Estado = producto.Estado;
-        await _context.SaveChangesAsync(ct);
+        await GuardarCambiosAsync(ct);
         return existente;
     }
 
@@ -184,7 +184,7 @@ public class CatalogoCrudService : ICatalogoCrudService
         var producto = await _context.Productos.FindAsync(new object[] { idProducto }, ct);
         if (producto == null) return false;
         producto.Estado = activo;
-        await _context.SaveChangesAsync(ct);
+        await GuardarCambiosAsync(ct);
         return true;
     }
 
@@ -193,7 +193,7 @@ public class CatalogoCrudService : ICatalogoCrudService
         var producto = await _context.Productos.FindAsync(new object[] { idProducto }, ct);
         if (producto == null) return false;
         _context.Productos.Remove(producto);
-        await _context.SaveChangesAsync(ct);
+        await GuardarCambiosAsync(ct);
         return true;
     }
 
@@ -231,6 +231,7 @@ public class CatalogoCrudService : ICatalogoCrudService
         }
 
         var categorias = await _context.Categorias.ToListAsync(ct);
+        var codigos = (await _context.Productos.Select(p => p.Codigo).ToListAsync(ct)).ToHashSet();
         int pendientes = 0;
         foreach (var fila in hoja.RowsUsed().Where(f => f.RowNumber() > 1))
         {
@@ -253,6 +254,13 @@ public class CatalogoCrudService : ICatalogoCrudService
                 continue;
             }
 
+            var codigo = Texto(colCodigo);
+            if (codigo.Length > 0 && !codigos.Add(codigo))
+            {
+                resultado.Errores.Add(new ProductoImportError { RowNumber = fila.RowNumber(), Message = $"El código {codigo} ya existe." });
+                continue;
+            }
+
             var categoria = categorias.FirstOrDefault(c => string.Equals(c.Nombre, nombreCategoria, StringComparison.OrdinalIgnoreCase));
             if (categoria == null)
             {
@@ -264,7 +272,7 @@ public class CatalogoCrudService : ICatalogoCrudService
 
             _context.Productos.Add(new Producto
             {
-                Codigo = Texto(colCodigo),
+                Codigo = codigo,
                 Nombre = nombre,
                 Descripcion = colDescripcion == 0 ? null : Texto(colDescripcion),
                 Categoria = categoria,
@@ -277,13 +285,27 @@ public class CatalogoCrudService : ICatalogoCrudService
 
             if (++pendientes >= Math.Max(1, request.BatchSize))
             {
-                await _context.SaveChangesAsync(ct);
+                await GuardarCambiosAsync(ct);
                 pendientes = 0;
             }
         }
 
-        await _context.SaveChangesAsync(ct);
+        await GuardarCambiosAsync(ct);
         return resultado;
+    }
+
+    // Un guardado rechazado no deja sus cambios pendientes en el contexto, que es el mismo para toda la ventana.
+    private async Task GuardarCambiosAsync(CancellationToken ct)
+    {
+        try
+        {
+            await _context.SaveChangesAsync(ct);
+        }
+        catch (DbUpdateException)
+        {
+            _context.ChangeTracker.Clear();
+            throw;
+        }
     }
 
     private static string Normalizar(string texto) =>

@@ -31,7 +31,7 @@ public class RenmetiaDbContext : DbContext
             e.ToTable("Productos");
             e.HasKey(p => p.IdProducto);
             e.Property(p => p.Codigo).IsRequired().HasMaxLength(50);
-            e.HasIndex(p => p.Codigo).IsUnique();
+            e.HasIndex(p => p.Codigo).IsUnique().HasFilter("\"Codigo\" <> ''");
             e.Property(p => p.Nombre).IsRequired().HasMaxLength(200);
             e.Property(p => p.PrecioCompra).HasPrecision(18, 4);
             e.Property(p => p.Margen).HasPrecision(18, 4);

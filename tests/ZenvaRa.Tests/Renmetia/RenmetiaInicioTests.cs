@@ -1,9 +1,11 @@
 using ClosedXML.Excel;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Hosting;
 using RENMETIA.Desktop.Models.Printing;
 using RENMETIA.Desktop.Services.Export;
 using RENMETIA.Desktop.Services.Printing;
+using RENMETIA.Logic.DTOs;
 using RENMETIA.Logic.Entities.Catalogo;
 using RENMETIA.Logic.Entities.Configuracion;
 using RENMETIA.Logic.Services.Catalogo;
@@ -49,7 +51,7 @@ public class RenmetiaInicioTests
 
         var lista = await sp.GetRequiredService<ICalculadoraPreciosService>()
             .ProyectarListaPreciosMultimonedaAsync(await catalogo.ObtenerProductosAsync());
-        var precios = Assert.Single(lista).Monedas.ToDictionary(m => m.CodigoMoneda, m => m.PrecioVenta);
+        var precios = lista.Single(p => p.Codigo == "F-1").Monedas.ToDictionary(m => m.CodigoMoneda, m => m.PrecioVenta);
         Assert.Equal(13m, precios["USD"]);
         Assert.Equal(474.5m, precios["VES"]);
 
@@ -83,5 +85,37 @@ public class RenmetiaInicioTests
         Assert.Equal(2, texto.Split("{BF-1").Length - 1);
         Assert.StartsWith("\u001b@", texto);
         Assert.StartsWith("data:image/svg+xml;base64,", impresion.GenerateCodePreviewDataUri("F-1", isQrCode: true));
+    }
+
+    [Fact]
+    public async Task Productos_sin_codigo_se_guardan_y_un_codigo_repetido_se_rechaza_sin_trabar_los_guardados_siguientes()
+    {
+        using var scope = App.Value.Services.CreateScope();
+        var catalogo = scope.ServiceProvider.GetRequiredService<ICatalogoCrudService>();
+        var categoria = await catalogo.GuardarCategoriaAsync(new Categoria { Nombre = "Libreria" });
+        await catalogo.GuardarProductoAsync(new Producto { Nombre = "Lapiz", IdCategoria = categoria!.IdCategoria });
+        await catalogo.GuardarProductoAsync(new Producto { Codigo = " ", Nombre = "Borrador", IdCategoria = categoria.IdCategoria });
+        await catalogo.GuardarProductoAsync(new Producto { Codigo = "L-1", Nombre = "Cuaderno", IdCategoria = categoria.IdCategoria });
+        await Assert.ThrowsAsync<DbUpdateException>(() => catalogo.GuardarProductoAsync(new Producto { Codigo = "L-1", Nombre = "Regla", IdCategoria = categoria.IdCategoria }));
+        await catalogo.GuardarCategoriaAsync(new Categoria { Nombre = "Papeleria" });
+
+        var ruta = Path.Combine(Carpeta, "productos.xlsx");
+        using (var libro = new XLWorkbook())
+        {
+            var hoja = libro.AddWorksheet("Productos");
+            hoja.Cell(1, 1).Value = "Nombre"; hoja.Cell(1, 2).Value = "Categoría"; hoja.Cell(1, 3).Value = "Código";
+            hoja.Cell(2, 1).Value = "Tijera"; hoja.Cell(2, 2).Value = "Libreria";
+            hoja.Cell(3, 1).Value = "Goma"; hoja.Cell(3, 2).Value = "Libreria"; hoja.Cell(3, 3).Value = "L-1";
+            hoja.Cell(4, 1).Value = "Compas"; hoja.Cell(4, 2).Value = "Libreria"; hoja.Cell(4, 3).Value = "L-2";
+            libro.SaveAs(ruta);
+        }
+        var resultado = await catalogo.ImportarDesdeExcelAsync(new ProductoImportRequest { FilePath = ruta, BatchSize = 250 });
+
+        Assert.Equal((3, 2, 3), (resultado.TotalRowsRead, resultado.ProductosInsertados, Assert.Single(resultado.Errores).RowNumber));
+        using var otra = App.Value.Services.CreateScope();
+        var nuevo = otra.ServiceProvider.GetRequiredService<ICatalogoCrudService>();
+        Assert.Equal(new[] { "Borrador", "Compas", "Cuaderno", "Lapiz", "Tijera" },
+            (await nuevo.ObtenerProductosAsync()).Where(p => p.IdCategoria == categoria.IdCategoria).Select(p => p.Nombre));
+        Assert.Contains(await nuevo.ObtenerCategoriasAsync(), c => c.Nombre == "Papeleria");
     }
 }
