@@ -1,65 +1,100 @@
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using ZenvaRa.Finanzas.Data;
-using ZenvaRa.Finanzas.Shared;
 using ZenvaRa.Finanzas.Shared.Entities;
-using ZenvaRa.Moneda.Data;
-using ZenvaRa.Moneda.Shared;
-using ZenvaRa.Moneda.Shared.Entities;
 using Microsoft.Extensions.DependencyInjection;
+using ZenvaRa.Tests.Finanzas;
+using ZenvaRa.Ventas.Data;
 using ZenvaRa.Ventas.Shared;
 using ZenvaRa.Ventas.Shared.DTOs;
-using ZenvaRa.Ventas.Shared.Entities;
 using ZenvaRa.Ventas.Shared.Enums;
 using ZenvaRa.Ventas.Shared.Ports;
 using ZenvaRa.Ventas.Shared.Services;
 
 namespace ZenvaRa.Tests.Ventas;
 
-public class VentasServiceTests
+/// <summary>AddVentas over AddVentasData on a SQLite file migrated as the sibling modules are.</summary>
+public class VentasServiceTests : IAsyncLifetime
 {
-    private static (IVentasService Servicio, FakeVentasRepository Repo) CrearServicio()
+    private readonly string _dbPath = Path.Combine(Path.GetTempPath(), $"ventas_{Guid.NewGuid():N}.db");
+    private ServiceProvider _proveedor = null!;
+
+    public async Task InitializeAsync()
     {
-        var repo = new FakeVentasRepository();
         var services = new ServiceCollection();
+        services.AddVentasData(o => o.UseSqlite($"Data Source={_dbPath}", x => x.MigrationsHistoryTable("__EFMigrationsHistory_Ventas")));
         services.AddVentas();
-        services.AddSingleton<IVentasRepository>(repo);
-        return (services.BuildServiceProvider().CreateScope().ServiceProvider.GetRequiredService<IVentasService>(), repo);
+        _proveedor = services.BuildServiceProvider();
+        using var scope = _proveedor.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<VentasDbContext>();
+        await db.Database.MigrateAsync();
+        Assert.False(db.Database.HasPendingModelChanges());
+    }
+
+    public async Task DisposeAsync()
+    {
+        await _proveedor.DisposeAsync();
+        SqliteConnection.ClearAllPools();
+        File.Delete(_dbPath);
     }
 
     [Fact]
-    public async Task Venta_en_otra_moneda_aplica_descuento_iva_y_abono_parcial()
+    public async Task Venta_en_otra_moneda_aplica_descuento_iva_y_abono_parcial_y_admite_devolucion()
     {
-        var (ventas, repo) = CrearServicio();
-
-        var id = await ventas.EmitirVentaAsync(new EmitirVentaDTO
+        long id;
+        using (var emision = _proveedor.CreateScope())
         {
-            MonedaCodigo = "VES",
-            TasaCambio = 40m,
-            Lineas = new List<VentaCartLineDTO>
+            id = await emision.ServiceProvider.GetRequiredService<IVentasService>().EmitirVentaAsync(new EmitirVentaDTO
             {
-                new() { Descripcion = "Caja x24", CantidadPresentacion = 2, UnidadesPorPresentacion = 24, PrecioUnitario = 100m, PorcentajeDescuento = 10m },
-                new() { Descripcion = "Instalación", EsServicio = true, PrecioUnitario = 20m }
-            },
-            Pagos = new List<VentaPagoInlineDTO> { new() { Monto = 120m, Moneda = "VES", TasaCambio = 40m } }
-        });
+                MonedaCodigo = "VES",
+                TasaCambio = 40m,
+                Lineas = new List<VentaCartLineDTO>
+                {
+                    new() { Descripcion = "Caja x24", CantidadPresentacion = 2, UnidadesPorPresentacion = 24, PrecioUnitario = 100m, PorcentajeDescuento = 10m },
+                    new() { Descripcion = "Instalación", EsServicio = true, PrecioUnitario = 20m }
+                },
+                Pagos = new List<VentaPagoInlineDTO> { new() { Monto = 120m, Moneda = "VES", TasaCambio = 40m } }
+            });
+        }
 
-        var venta = repo.Ventas.Single(v => v.IdVenta == id);
-        Assert.Equal(48, venta.Detalles[0].Cantidad);
+        using var scope = _proveedor.CreateScope();
+        var ventas = scope.ServiceProvider.GetRequiredService<IVentasService>();
+        var repo = scope.ServiceProvider.GetRequiredService<IVentasRepository>();
+        var venta = (await repo.ObtenerVentaPorIdAsync(id))!;
+        var caja = venta.Detalles.Single(d => !d.EsServicio);
+        Assert.Equal((2, 48), (venta.Detalles.Count, caja.Cantidad));
         Assert.Equal((200m, 20m, 32m, 232m, 5.80m), (venta.SubtotalBaseImponible, venta.TotalDescuento, venta.ImpuestoTotal, venta.TotalFinal, venta.TotalFinalMonedaBase));
         Assert.Equal((3.00m, 2.80m, EstadoCobroVenta.PARCIAL), (venta.MontoPagado, venta.MontoPendiente, venta.EstadoCobro));
+        Assert.Equal(id, Assert.Single((await ventas.BuscarVentasAsync(new FiltroVentasDTO { SoloConSaldoPendiente = true })).Items).IdVenta);
+
+        await ventas.RegistrarDevolucionAsync(new RegistrarDevolucionVentaDTO
+        {
+            IdVenta = id, Motivo = "Dañada", ItemsADevolver = new() { new() { IdDetalleVentaOriginal = caja.IdDetalleVenta, CantidadADevolver = 12 } }
+        });
+        Assert.Equal(45m, Assert.Single(await repo.ObtenerDevolucionesVentaAsync(id)).MontoTotalReversado);
+    }
+
+    [Fact]
+    public async Task Cotizacion_se_crea_y_se_lista_con_sus_lineas()
+    {
+        using var scope = _proveedor.CreateScope();
+        await scope.ServiceProvider.GetRequiredService<IVentasService>().CrearCotizacionAsync(
+            new RegistrarCotizacionVentaDTO { Lineas = new() { new() { Descripcion = "A", CantidadPresentacion = 3, PrecioUnitario = 10m } } });
+
+        var cotizacion = Assert.Single(await scope.ServiceProvider.GetRequiredService<IVentasRepository>().ObtenerCotizacionesAsync(1));
+        Assert.Equal((EstadoCotizacionVenta.PENDIENTE, 34.80m, 3), (cotizacion.Estado, cotizacion.TotalFinal, Assert.Single(cotizacion.Detalles).CantidadUnidades));
     }
 
     [Fact]
     public async Task Venta_vacia_y_devolucion_de_mas_o_sobre_venta_anulada_se_rechazan()
     {
-        var (ventas, repo) = CrearServicio();
+        using var scope = _proveedor.CreateScope();
+        var ventas = scope.ServiceProvider.GetRequiredService<IVentasService>();
         await Assert.ThrowsAsync<InvalidOperationException>(() => ventas.EmitirVentaAsync(new EmitirVentaDTO()));
 
         var id = await ventas.EmitirVentaAsync(new EmitirVentaDTO { Lineas = new() { new() { Descripcion = "A", PrecioUnitario = 1m } } });
-        var detalle = repo.Ventas.Single().Detalles[0];
-        detalle.IdDetalleVenta = 1;
-        var devolverDos = new RegistrarDevolucionVentaDTO { IdVenta = id, ItemsADevolver = new() { new() { IdDetalleVentaOriginal = 1, CantidadADevolver = 2 } } };
+        var idDetalle = Assert.Single(await scope.ServiceProvider.GetRequiredService<IVentasRepository>().ObtenerDetalleProductosAsync(id)).IdDetalleVenta;
+        var devolverDos = new RegistrarDevolucionVentaDTO { IdVenta = id, ItemsADevolver = new() { new() { IdDetalleVentaOriginal = idDetalle, CantidadADevolver = 2 } } };
 
         await Assert.ThrowsAsync<InvalidOperationException>(() => ventas.RegistrarDevolucionAsync(devolverDos));
         await ventas.AnularVentaAsync(id, "error de caja");
@@ -68,55 +103,12 @@ public class VentasServiceTests
     }
 }
 
-/// <summary>Port kept in memory; no implementation of IVentasRepository exists in the repository.</summary>
-internal sealed class FakeVentasRepository : IVentasRepository
+public class VentasFinanzasTests : ModuloSobreFinanzas<VentasDbContext>
 {
-    public List<Venta> Ventas { get; } = new();
-
-    public Task<Venta?> ObtenerVentaPorIdAsync(long idVenta, CancellationToken ct = default) => Task.FromResult(Ventas.FirstOrDefault(v => v.IdVenta == idVenta));
-    public Task<Venta> CrearVentaAsync(Venta venta, CancellationToken ct = default) { venta.IdVenta = Ventas.Count + 1; Ventas.Add(venta); return Task.FromResult(venta); }
-    public Task ActualizarVentaAsync(Venta venta, CancellationToken ct = default) => Task.CompletedTask;
-    public Task<DevolucionVenta> CrearDevolucionAsync(DevolucionVenta devolucion, CancellationToken ct = default) => Task.FromResult(devolucion);
-    public Task<CotizacionVenta?> ObtenerCotizacionPorIdAsync(long idCotizacion, CancellationToken ct = default) => Task.FromResult<CotizacionVenta?>(null);
-    public Task GuardarCambiosAsync(CancellationToken ct = default) => Task.CompletedTask;
-    public Task<ResultadoPaginadoVentasDTO> BuscarVentasAsync(FiltroVentasDTO filtro, CancellationToken ct = default) => throw new NotSupportedException();
-    public Task<List<CotizacionVenta>> ObtenerCotizacionesAsync(long idEmpresa, CancellationToken ct = default) => throw new NotSupportedException();
-    public Task<CotizacionVenta> CrearCotizacionAsync(CotizacionVenta cotizacion, CancellationToken ct = default) => throw new NotSupportedException();
-    public Task ActualizarCotizacionAsync(CotizacionVenta cotizacion, CancellationToken ct = default) => throw new NotSupportedException();
-    public Task<List<VerVentasDetalleProductoDTO>> ObtenerDetalleProductosAsync(long idVenta, CancellationToken ct = default) => throw new NotSupportedException();
-    public Task<List<VerVentasDetalleCobroDTO>> ObtenerCobrosVentaAsync(long idVenta, CancellationToken ct = default) => throw new NotSupportedException();
-    public Task<List<VerVentasDetalleDevolucionDTO>> ObtenerDevolucionesVentaAsync(long idVenta, CancellationToken ct = default) => throw new NotSupportedException();
-}
-
-public class VentasFinanzasTests : IAsyncLifetime
-{
-    private readonly SqliteConnection _conexion = new("Data Source=:memory:");
-    private readonly FakeVentasRepository _repo = new();
-    private ServiceProvider _proveedor = null!;
-
-    public async Task InitializeAsync()
+    protected override void RegistrarModulo(IServiceCollection services, SqliteConnection conexion)
     {
-        await _conexion.OpenAsync();
-        var services = new ServiceCollection();
-        services.AddFinanzasData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Finanzas")));
-        services.AddFinanzas();
-        services.AddMonedaData(o => o.UseSqlite(_conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Moneda")));
-        services.AddMoneda();
+        services.AddVentasData(o => o.UseSqlite(conexion, x => x.MigrationsHistoryTable("__EFMigrationsHistory_Ventas")));
         services.AddVentas();
-        services.AddSingleton<IVentasRepository>(_repo);
-        _proveedor = services.BuildServiceProvider();
-        using var scope = _proveedor.CreateScope();
-        var monedas = scope.ServiceProvider.GetRequiredService<MonedaDbContext>();
-        await monedas.Database.MigrateAsync();
-        monedas.Monedas.Add(new Divisa { Codigo = "USD", Nombre = "Dólar", EsMonedaBase = true, TasaCambio = 1m });
-        await monedas.SaveChangesAsync();
-        await scope.ServiceProvider.GetRequiredService<FinanzasDbContext>().Database.MigrateAsync();
-    }
-
-    public async Task DisposeAsync()
-    {
-        await _proveedor.DisposeAsync();
-        await _conexion.DisposeAsync();
     }
 
     [Fact]
@@ -129,7 +121,7 @@ public class VentasFinanzasTests : IAsyncLifetime
             CondicionVenta = CondicionVenta.CREDITO,
             Lineas = new() { new() { Descripcion = "A", CantidadPresentacion = 2, PrecioUnitario = 10m, CostoUnitarioEstimado = 4m } }
         });
-        var venta = _repo.Ventas.Single();
+        var venta = (await scope.ServiceProvider.GetRequiredService<IVentasRepository>().ObtenerVentaPorIdAsync(id))!;
         Assert.NotNull(venta.IdMovimientoFinanzas);
         Assert.NotNull(venta.IdMovimientoCostoVentas);
 
