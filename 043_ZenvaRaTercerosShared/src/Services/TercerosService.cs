@@ -50,9 +50,8 @@ public class TercerosService : ITercerosService
             Estado = true
         };
 
-        await _repo.CrearClienteAsync(cliente, ct);
-        // Maps the local instance rather than what the repository returns, so any key the
-        // repository sets shows only if it writes it back onto this object.
+        // The DTO is built from the client the repository returns, which carries the stored Id.
+        cliente = await _repo.CrearClienteAsync(cliente, ct);
         return Mapear(cliente);
     }
 
@@ -124,7 +123,7 @@ public class TercerosService : ITercerosService
             Estado = true
         };
 
-        await _repo.CrearProveedorAsync(proveedor, ct);
+        proveedor = await _repo.CrearProveedorAsync(proveedor, ct);
         return Mapear(proveedor);
     }
 
