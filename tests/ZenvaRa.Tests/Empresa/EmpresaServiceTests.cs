@@ -1,27 +1,26 @@
 using Microsoft.Extensions.DependencyInjection;
 using ZenvaRa.Empresa.Shared;
 using ZenvaRa.Empresa.Shared.DTOs;
-using ZenvaRa.Empresa.Shared.Entities;
 using ZenvaRa.Empresa.Shared.Ports;
 using ZenvaRa.Empresa.Shared.Services;
+using ZenvaRa.Tests.Caja;
 
 namespace ZenvaRa.Tests.Empresa;
 
 public class EmpresaServiceTests
 {
-    private static IEmpresaService CrearServicio()
+    private static IEmpresaService CrearServicio(StoreEnMemoria store)
     {
-        var services = new ServiceCollection();
-        services.AddEmpresa();
-        // The host (OBBETIX) supplies this port over its own StoreDbContext.
-        services.AddSingleton<IEmpresaRepository, RepositorioEnMemoria>();
-        return services.BuildServiceProvider().CreateScope().ServiceProvider.GetRequiredService<IEmpresaService>();
+        store.Servicios.AddEmpresa();
+        store.Servicios.AddScoped<IEmpresaRepository, OBBETIX.Desktop.Services.Configuracion.StoreEmpresaRepository>();
+        return store.Servicios.BuildServiceProvider().CreateScope().ServiceProvider.GetRequiredService<IEmpresaService>();
     }
 
     [Fact]
     public async Task Guarda_y_lee_los_datos_de_la_empresa()
     {
-        var servicio = CrearServicio();
+        await using var store = await StoreEnMemoria.CrearAsync();
+        var servicio = CrearServicio(store);
         Assert.Equal("Mi Empresa", (await servicio.ObtenerEmpresaAsync()).NombreComercial);
 
         await servicio.ActualizarEmpresaAsync(new ActualizarEmpresaDto
@@ -45,25 +44,11 @@ public class EmpresaServiceTests
     [Fact]
     public async Task Un_codigo_ISO_repetido_con_otro_formato_se_rechaza()
     {
-        var servicio = CrearServicio();
+        await using var store = await StoreEnMemoria.CrearAsync();
+        var servicio = CrearServicio(store);
         await servicio.CrearPaisAsync(new CrearPaisDto { Nombre = "Perú", CodigoISO = "pe" });
 
         await Assert.ThrowsAsync<InvalidOperationException>(() => servicio.CrearPaisAsync(new CrearPaisDto { Nombre = "Otro", CodigoISO = " PE " }));
         Assert.Equal("PE", Assert.Single(await servicio.ObtenerPaisesAsync()).CodigoISO);
-    }
-
-    private sealed class RepositorioEnMemoria : IEmpresaRepository
-    {
-        private ConfiguracionEmpresa? _empresa;
-        private readonly List<Pais> _paises = new();
-
-        public Task<ConfiguracionEmpresa?> ObtenerEmpresaAsync(CancellationToken ct = default) => Task.FromResult(_empresa);
-        public Task GuardarEmpresaAsync(ConfiguracionEmpresa empresa, CancellationToken ct = default) { _empresa = empresa; return Task.CompletedTask; }
-        public Task<List<Pais>> ObtenerPaisesAsync(CancellationToken ct = default) => Task.FromResult(_paises.ToList());
-        public Task<Pais?> ObtenerPaisPorCodigoIsoAsync(string codigoIso, CancellationToken ct = default) => Task.FromResult(_paises.FirstOrDefault(p => p.CodigoISO == codigoIso));
-        public Task<Pais> CrearPaisAsync(Pais pais, CancellationToken ct = default) { pais.IdPais = _paises.Count + 1; _paises.Add(pais); return Task.FromResult(pais); }
-        public Task ActualizarPaisAsync(Pais pais, CancellationToken ct = default) => Task.CompletedTask;
-        public Task EliminarPaisAsync(int id, CancellationToken ct = default) { _paises.RemoveAll(p => p.IdPais == id); return Task.CompletedTask; }
-        public Task GuardarCambiosAsync(CancellationToken ct = default) => Task.CompletedTask;
     }
 }
