@@ -33,6 +33,7 @@ public class ComprasDbContext : DbContext
             entity.HasKey(e => e.IdCompra);
             entity.HasIndex(e => new { e.IdEmpresa, e.NumeroCompra }).IsUnique();
             entity.HasIndex(e => new { e.IdEmpresa, e.IdProveedor, e.NumeroFacturaProveedor });
+            entity.Ignore(e => e.Devoluciones);
         });
 
         modelBuilder.Entity<DetalleCompra>(entity =>
@@ -69,10 +70,9 @@ public class ComprasDbContext : DbContext
         {
             entity.ToTable("DevolucionesCompra");
             entity.HasKey(e => e.IdDevolucion);
-            entity.HasOne(e => e.Compra)
-                .WithMany(c => c.Devoluciones)
-                .HasForeignKey(e => e.IdCompra)
-                .OnDelete(DeleteBehavior.Cascade);
+            // IdCompra es la compra del host (en OBBETIX, la del store), sin llave hacia FacturasCompra.
+            entity.Ignore(e => e.Compra);
+            entity.HasIndex(e => e.IdCompra);
         });
 
         modelBuilder.Entity<DetalleDevolucionCompra>(entity =>

@@ -515,8 +515,8 @@ namespace ZenvaRa.Compras.Data.Migrations
 
             modelBuilder.Entity("ZenvaRa.Compras.Shared.Entities.DetalleDevolucionCompra", b =>
                 {
-                    // The cascade runs two levels deep. Deleting a purchase deletes its returns,
-                    // and each return deletes its own lines.
+                    // Deleting a return deletes its own lines. Returns keep their IdCompra with no
+                    // foreign key (the host's purchase, the store's one in OBBETIX).
                     b.HasOne("ZenvaRa.Compras.Shared.Entities.DevolucionCompra", "Devolucion")
                         .WithMany("Detalles")
                         .HasForeignKey("IdDevolucion")
@@ -535,19 +535,6 @@ namespace ZenvaRa.Compras.Data.Migrations
                         .IsRequired();
 
                     b.Navigation("OrdenCompra");
-                });
-
-            modelBuilder.Entity("ZenvaRa.Compras.Shared.Entities.DevolucionCompra", b =>
-                {
-                    // Deleting a purchase also removes its supplier returns and their credit-note
-                    // data. No row is kept to show the return happened.
-                    b.HasOne("ZenvaRa.Compras.Shared.Entities.Compra", "Compra")
-                        .WithMany("Devoluciones")
-                        .HasForeignKey("IdCompra")
-                        .OnDelete(DeleteBehavior.Cascade)
-                        .IsRequired();
-
-                    b.Navigation("Compra");
                 });
 
             modelBuilder.Entity("ZenvaRa.Compras.Shared.Entities.PagoCompra", b =>
@@ -572,8 +559,6 @@ namespace ZenvaRa.Compras.Data.Migrations
                     b.Navigation("CostosAdicionales");
 
                     b.Navigation("Detalles");
-
-                    b.Navigation("Devoluciones");
 
                     b.Navigation("Pagos");
                 });
