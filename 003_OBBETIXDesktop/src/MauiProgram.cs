@@ -283,6 +283,10 @@ public static class MauiProgram
         builder.Services.AddComprasData(options => options.UseSqlite($"Data Source={dbPath}", x => x.MigrationsHistoryTable("__EFMigrationsHistory_Compras")));
         builder.Services.AddScoped<ZenvaRa.Compras.Shared.Ports.IComprasRepository, StoreComprasRepository>();
         builder.Services.AddCompras();
+        // Las compras de OBBETIX se asientan en Finanzas por el CompraService del store (StoreComprasRepository);
+        // el servicio del modulo va sin IMovimientoFinancieroService para no asentarlas dos veces.
+        builder.Services.AddScoped<ZenvaRa.Compras.Shared.Services.IComprasService>(sp => new ZenvaRa.Compras.Shared.Services.ComprasService(
+            sp.GetRequiredService<ZenvaRa.Compras.Shared.Ports.IComprasRepository>(), sp.GetRequiredService<ZenvaRa.Compras.Shared.Services.ILandedCostCalculator>()));
         builder.Services.AddComprasUI();
 
         // ---- Auditoría: el interceptor de AddAuditoriaData se añade a cada contexto de módulo ----

@@ -20,7 +20,6 @@ using ZenvaRa.Nomina.UI.Pages;
 using ZenvaRa.Compras.UI.Pages;
 using OBBETIX.Desktop.Components.Pages;
 using OBBETIX.Desktop.Components.Pages.Inventario;
-using OBBETIX.Desktop.Components.Pages.Compras;
 
 namespace OBBETIX.Desktop.Components;
 

@@ -16,14 +16,19 @@ using OBBETIX.StoreLogic.Entities.Finanzas;
 using OBBETIX.StoreLogic.Entities.Inventario;
 using OBBETIX.StoreLogic.Entities.Seguridad;
 using OBBETIX.StoreLogic.Services.Abastecimiento;
+using ZenvaRa.Compras.Shared.Enums;
+using ZenvaRa.Compras.Shared.Ports;
+using ZenvaRa.Compras.Shared.Services;
+using ZenvaRa.Finanzas.Data;
 using ZenvaRa.Finanzas.Shared.DTOs;
+using Modulo = ZenvaRa.Compras.Shared.DTOs;
 
 namespace ZenvaRa.Tests.Obbetix;
 
 /// <summary>
-/// Importación de productos, compra con costos adicionales pagada después y gastos de administración,
-/// por los servicios que registra MauiProgram, con las llamadas que hacen ProductoImportDialog,
-/// NuevaCompra / VerCompras y GastosAdminPage.
+/// Importación de productos, compra con costos adicionales pagada después, su listado en Compras
+/// (pagos y devolución) y gastos de administración, por los servicios que registra MauiProgram, con las
+/// llamadas que hacen ProductoImportDialog, NuevaCompra, VerCompras y sus diálogos, y GastosAdminPage.
 /// </summary>
 [Collection(nameof(ArranqueObbetixTests))]
 public class TrabajosObbetixTests
@@ -137,6 +142,83 @@ public class TrabajosObbetixTests
         Assert.Equal("Parcial 100 80", await PagarAsync(100m));
         Assert.Equal("Pagado 180 0", await PagarAsync(80m));
         Assert.Equal(2, (await compras.ObtenerPagosCompraAsync(idCompra)).Count);
+    }
+
+    private async Task<int> RegistrarCompraAsync(IServiceProvider sp, string estadoOrden)
+    {
+        var db = sp.GetRequiredService<StoreDbContext>();
+        var proveedor = new Proveedor { Documento = "20999999999", RazonSocial = "Ferretera Norte" };
+        db.Proveedores.Add(proveedor);
+        await db.SaveChangesAsync();
+        var martillo = await db.Productos.Include(p => p.Presentaciones).AsNoTracking().SingleAsync(p => p.Codigo == "F-001");
+        return await sp.GetRequiredService<ICompraService>().RegistrarCompraAsync(new RegistrarCompraDTO
+        {
+            Proveedor_Id = proveedor.IdProveedor, Usuario_Id = 1, TipoDocumento = "Factura", NumeroFactura = "F002-7",
+            FechaEmision = DateTime.Now, MontoTotalFactura = 100m, EstadoOrden = estadoOrden,
+            Detalles = { new() { Producto_Id = martillo.IdProducto, Presentacion_Id = martillo.Presentaciones.Single().IdPresentacion, CantidadPresentacion = 10, Cantidad = 10, CostoUnitario = 10m } },
+            CostosAdicionales = { new() { Concepto = "Flete Proveedor", CategoriaCosto = "ORIGEN", Monto = 20m } }
+        });
+    }
+
+    private static async Task<int> StockMartilloAsync(IServiceProvider sp) =>
+        (await sp.GetRequiredService<StoreDbContext>().Productos.AsNoTracking().SingleAsync(p => p.Codigo == "F-001")).StockActual;
+
+    [Fact]
+    public async Task Compra_del_store_se_lista_en_Compras_se_paga_en_dos_partes_y_una_devolucion_parcial_baja_el_stock()
+    {
+        using var scope = _app.Services.CreateScope();
+        var sp = scope.ServiceProvider;
+        var idCompra = await RegistrarCompraAsync(sp, "RECIBIDA");
+        var efectivo = (await sp.GetRequiredService<IFinanzasCrudService>().GetFormasPagoAsync()).First(f => f.Estado);
+        var compras = sp.GetRequiredService<IComprasService>();
+        var repositorio = sp.GetRequiredService<IComprasRepository>();
+
+        async Task<string> PagarAsync(decimal monto)
+        {
+            // Lo que ModalPagarCompra envía por cada forma de pago capturada.
+            await compras.RegistrarPagoCompraAsync(idCompra, new Modulo.RegistrarPagoCompraDTO { IdCuentaFinanciera = 1, FormaPago = efectivo.Nombre, Monto = monto, Moneda = "USD" });
+            var compra = Assert.Single((await compras.BuscarComprasAsync(new Modulo.FiltroComprasDTO())).Items);
+            return $"{compra.EstadoPago} {compra.GranTotalLanded:0.##} {compra.MontoPagado:0.##} {compra.MontoPendiente:0.##}";
+        }
+
+        Assert.Equal("PARCIAL 120 40 60", await PagarAsync(40m));
+        Assert.Equal("PAGADO 120 100 0", await PagarAsync(60m));
+        Assert.Equal(new[] { 40m, 60m }, (await repositorio.ObtenerPagosCompraAsync(idCompra)).Select(p => p.Monto));
+        // Un asiento por pago: el servicio del módulo no los asienta otra vez.
+        Assert.Equal(2, await sp.GetRequiredService<FinanzasDbContext>().MovimientosFinancieros.CountAsync(m => m.ReferenciaId == idCompra));
+        Assert.Equal(20m, Assert.Single(await repositorio.ObtenerCostosCompraAsync(idCompra)).Monto);
+
+        var linea = Assert.Single(await repositorio.ObtenerDetalleProductosAsync(idCompra));
+        await compras.RegistrarDevolucionAsync(new Modulo.RegistrarDevolucionCompraDTO
+        {
+            IdCompra = idCompra, NumeroNotaCreditoProveedor = "NC-01", Motivo = "Mangos rotos",
+            ItemsADevolver = { new() { IdDetalleCompraOriginal = linea.IdDetalleCompra, CantidadADevolver = 3 } }
+        });
+
+        Assert.Equal(30m, Assert.Single(await repositorio.ObtenerDevolucionesCompraAsync(idCompra)).MontoTotalReversado);
+        Assert.Equal(7, await StockMartilloAsync(sp));
+    }
+
+    [Fact]
+    public async Task Compra_pendiente_se_recibe_desde_Compras_y_anular_sin_permiso_se_rechaza()
+    {
+        using var scope = _app.Services.CreateScope();
+        var sp = scope.ServiceProvider;
+        var idCompra = await RegistrarCompraAsync(sp, "PENDIENTE");
+        var compras = sp.GetRequiredService<IComprasService>();
+        var repositorio = sp.GetRequiredService<IComprasRepository>();
+        Assert.True(Assert.Single((await compras.BuscarComprasAsync(new Modulo.FiltroComprasDTO())).Items).PendienteDeRecepcion);
+
+        // Lo que hace "Marcar recibida" en VerCompras.
+        var compra = (await repositorio.ObtenerCompraPorIdAsync(idCompra))!;
+        compra.FechaRecepcion = DateTime.Now;
+        await repositorio.ActualizarCompraAsync(compra);
+
+        Assert.Equal(10, await StockMartilloAsync(sp));
+        Assert.Equal("COMPLETA", Assert.Single((await compras.BuscarComprasAsync(new Modulo.FiltroComprasDTO())).Items).EstadoCompra);
+        // Sin sesión no hay permiso Compras.Ordenes.Anular.
+        await Assert.ThrowsAsync<InvalidOperationException>(() => compras.AnularCompraAsync(idCompra, "Error de carga"));
+        Assert.Equal(EstadoFacturaCompra.RECIBIDA, Assert.Single((await compras.BuscarComprasAsync(new Modulo.FiltroComprasDTO())).Items).EstadoOrden);
     }
 
     [Fact]
