@@ -124,6 +124,7 @@ public class StoreComprasRepository : IComprasRepository
         IdCompra = c.IdCompra,
         NumeroCompra = $"OC-{c.IdCompra:D6}",
         NumeroFacturaProveedor = c.NumeroDocumento,
+        TipoCompra = TipoCompra.MERCANCIA,
         IdProveedor = c.IdProveedor,
         ProveedorNombre = c.Proveedor?.RazonSocial ?? $"Proveedor #{c.IdProveedor}",
         Origen = string.IsNullOrWhiteSpace(c.PaisOrigen) ? "Nacional" : c.PaisOrigen,
