@@ -420,7 +420,7 @@ public class BitacoraAuditoriaPage : ComponentBase
                 ModuloOrigen: string.IsNullOrWhiteSpace(_filtroModulo) ? null : _filtroModulo,
                 TipoAccion: _filtroAccion,
                 Severidad: _filtroSeveridad,
-                IdUsuario: string.IsNullOrWhiteSpace(_filtroUsuario) ? null : _filtroUsuario,
+                NombreUsuario: string.IsNullOrWhiteSpace(_filtroUsuario) ? null : _filtroUsuario,
                 EntidadAfectada: string.IsNullOrWhiteSpace(_filtroEntidad) ? null : _filtroEntidad,
                 ClavePrimariaEntidad: string.IsNullOrWhiteSpace(_filtroClave) ? null : _filtroClave,
                 Pagina: _paginaActual,

@@ -83,6 +83,9 @@ public class SqliteAuditoriaRepository : IAuditoriaRepository
         if (!string.IsNullOrWhiteSpace(filter.IdUsuario))
             query = query.Where(x => x.IdUsuario == filter.IdUsuario);
 
+        if (!string.IsNullOrWhiteSpace(filter.NombreUsuario))
+            query = query.Where(x => x.IdUsuario == filter.NombreUsuario || EF.Functions.Like(x.NombreUsuario, "%" + filter.NombreUsuario + "%"));
+
         if (!string.IsNullOrWhiteSpace(filter.EntidadAfectada))
             query = query.Where(x => x.EntidadAfectada == filter.EntidadAfectada);
 

@@ -45,6 +45,7 @@ namespace ZenvaRa.Auditoria.Shared.DTOs
         string? EntidadAfectada = null,
         string? ClavePrimariaEntidad = null,
         int Pagina = 1,
-        int TamanoPagina = 50
+        int TamanoPagina = 50,
+        string? NombreUsuario = null
     );
 }

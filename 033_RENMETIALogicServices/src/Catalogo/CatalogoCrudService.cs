@@ -294,7 +294,8 @@ public class CatalogoCrudService : ICatalogoCrudService
         return resultado;
     }
 
-    // Un guardado rechazado no deja sus cambios pendientes en el contexto, que es el mismo para toda la ventana.
+    // Un guardado rechazado no deja sus cambios pendientes en el contexto, que es el mismo para toda la ventana,
+    // y devuelve a los objetos que la ventana muestra los valores guardados.
     private async Task GuardarCambiosAsync(CancellationToken ct)
     {
         try
@@ -303,6 +304,8 @@ public class CatalogoCrudService : ICatalogoCrudService
         }
         catch (DbUpdateException)
         {
+            foreach (var entrada in _context.ChangeTracker.Entries().Where(e => e.State == EntityState.Modified))
+                entrada.CurrentValues.SetValues(entrada.OriginalValues);
             _context.ChangeTracker.Clear();
             throw;
         }

@@ -83,6 +83,17 @@ public class AuditoriaTests : IDisposable
     }
 
     [Fact]
+    public async Task El_filtro_de_usuario_encuentra_por_parte_del_nombre_o_por_id()
+    {
+        using var scope = _proveedor.CreateScope();
+        var servicio = scope.ServiceProvider.GetRequiredService<IAuditoriaService>();
+        await servicio.RegistrarEventoAsync(Evento("F-1"));
+
+        async Task<int> Contar(string texto) => (await servicio.ConsultarBitacoraAsync(new ConsultaAuditoriaFilter(NombreUsuario: texto))).Items.Count;
+        Assert.Equal((1, 1, 0), (await Contar("sistema"), await Contar("SYSTEM"), await Contar("Elena")));
+    }
+
+    [Fact]
     public async Task La_bitacora_muestra_las_25_entradas_de_cada_pagina()
     {
         var services = new ServiceCollection();

@@ -98,6 +98,10 @@ public class RenmetiaInicioTests
         await catalogo.GuardarProductoAsync(new Producto { Codigo = "L-1", Nombre = "Cuaderno", IdCategoria = categoria.IdCategoria });
         await Assert.ThrowsAsync<DbUpdateException>(() => catalogo.GuardarProductoAsync(new Producto { Codigo = "L-1", Nombre = "Regla", IdCategoria = categoria.IdCategoria }));
         await catalogo.GuardarCategoriaAsync(new Categoria { Nombre = "Papeleria" });
+        var lapiz = (await catalogo.ObtenerProductosAsync()).Single(p => p.Nombre == "Lapiz");
+        await Assert.ThrowsAsync<DbUpdateException>(() => catalogo.GuardarProductoAsync(new Producto { IdProducto = lapiz.IdProducto, Codigo = "L-1", Nombre = "Lapiz", IdCategoria = categoria.IdCategoria }));
+        Assert.Equal("", lapiz.Codigo);
+        await catalogo.GuardarProductoAsync(new Producto { IdProducto = lapiz.IdProducto, Codigo = lapiz.Codigo, Nombre = "Lapiz", IdCategoria = categoria.IdCategoria, PrecioCompra = 2m });
 
         var ruta = Path.Combine(Carpeta, "productos.xlsx");
         using (var libro = new XLWorkbook())
