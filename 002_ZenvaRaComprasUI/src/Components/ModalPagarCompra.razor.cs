@@ -232,6 +232,7 @@ namespace ZenvaRa.Compras.UI.Components
                         item.AddComponentParameter(8, "MonedaInicial", MonedaCodigo);
                         item.AddComponentParameter(9, "DescripcionPredeterminada", "Pago Proveedor Compra " + NumeroCompra);
                         item.AddComponentParameter(10, "OnMovimientoValido", EventCallback.Factory.Create<MovimientoFinancieroData>(this, OnMovimientoCapturado));
+                        item.AddComponentParameter(11, "OnEstadoValidezChanged", EventCallback.Factory.Create<bool>(this, valido => { if (!valido) _movimiento = null; }));
                         // The key ties this instance to _movimientoKey, so a new key discards its
                         // internal state.
                         item.SetKey(_movimientoKey);

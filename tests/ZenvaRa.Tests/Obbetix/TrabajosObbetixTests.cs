@@ -1,7 +1,11 @@
+using Bunit;
 using ClosedXML.Excel;
+using Microsoft.AspNetCore.Components;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Hosting;
+using MudBlazor;
+using MudBlazor.Services;
 using OBBETIX.Desktop;
 using OBBETIX.Desktop.Models.Finanzas;
 using OBBETIX.Desktop.Models.Inventario;
@@ -19,8 +23,10 @@ using OBBETIX.StoreLogic.Services.Abastecimiento;
 using ZenvaRa.Compras.Shared.Enums;
 using ZenvaRa.Compras.Shared.Ports;
 using ZenvaRa.Compras.Shared.Services;
+using ZenvaRa.Compras.UI.Components;
 using ZenvaRa.Finanzas.Data;
 using ZenvaRa.Finanzas.Shared.DTOs;
+using ZenvaRa.UI.Shared.Components.Finanzas;
 using Modulo = ZenvaRa.Compras.Shared.DTOs;
 
 namespace ZenvaRa.Tests.Obbetix;
@@ -219,6 +225,31 @@ public class TrabajosObbetixTests
         // Sin sesión no hay permiso Compras.Ordenes.Anular.
         await Assert.ThrowsAsync<InvalidOperationException>(() => compras.AnularCompraAsync(idCompra, "Error de carga"));
         Assert.Equal(EstadoFacturaCompra.RECIBIDA, Assert.Single((await compras.BuscarComprasAsync(new Modulo.FiltroComprasDTO())).Items).EstadoOrden);
+    }
+
+    /// <summary>Abre un diálogo de Compras como lo abren sus páginas, con los servicios de MauiProgram.</summary>
+    private static async Task<IRenderedComponent<IComponent>> AbrirDialogoAsync<TDialogo>(BunitContext ctx, IServiceProvider sp, DialogParameters parametros) where TDialogo : IComponent
+    {
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.AddMudServices();
+        ctx.Services.AddFallbackServiceProvider(sp);
+        var host = ctx.Render(b => { b.OpenComponent<MudPopoverProvider>(0); b.CloseComponent(); b.OpenComponent<MudDialogProvider>(1); b.CloseComponent(); });
+        await host.InvokeAsync(() => ctx.Services.GetRequiredService<IDialogService>().ShowAsync<TDialogo>("", parametros));
+        return host;
+    }
+
+    [Fact]
+    public async Task Pagar_compra_con_la_linea_de_pago_en_cero_no_deja_confirmar_la_captura_anterior()
+    {
+        using var scope = _app.Services.CreateScope();
+        await using var ctx = new BunitContext();
+        var host = await AbrirDialogoAsync<ModalPagarCompra>(ctx, scope.ServiceProvider, new DialogParameters { { "IdCompra", 1L }, { "SaldoPendiente", 15m }, { "MonedaCodigo", "USD" } });
+        var confirmar = () => host.FindAll("button").Single(b => b.TextContent.Contains("Confirmar Pago"));
+        host.WaitForAssertion(() => Assert.False(confirmar().HasAttribute("disabled")));
+
+        host.FindComponent<MovimientoFinancieroComponent>().FindComponent<MudNumericField<decimal>>().Find("input").Change("0");
+
+        Assert.True(confirmar().HasAttribute("disabled"));
     }
 
     [Fact]
