@@ -7,12 +7,14 @@ using Microsoft.Maui.Hosting;
 using MudBlazor;
 using MudBlazor.Services;
 using OBBETIX.Desktop;
+using OBBETIX.Desktop.Components.Pages.Compras;
 using OBBETIX.Desktop.Models.Finanzas;
 using OBBETIX.Desktop.Models.Inventario;
 using OBBETIX.Desktop.Services.Export;
 using OBBETIX.Desktop.Services.Finanzas;
 using OBBETIX.Desktop.Services.Inventario;
 using OBBETIX.Desktop.Services.Printing;
+using OBBETIX.Desktop.Services.State;
 using OBBETIX.StoreLogic.Data;
 using OBBETIX.StoreLogic.DTOs.Abastecimiento;
 using OBBETIX.StoreLogic.Entities.Comercial;
@@ -24,6 +26,7 @@ using ZenvaRa.Compras.Shared.Enums;
 using ZenvaRa.Compras.Shared.Ports;
 using ZenvaRa.Compras.Shared.Services;
 using ZenvaRa.Compras.UI.Components;
+using ZenvaRa.Catalogo.Shared.DTOs;
 using ZenvaRa.Finanzas.Data;
 using ZenvaRa.Finanzas.Shared.DTOs;
 using ZenvaRa.UI.Shared.Components.Finanzas;
@@ -250,6 +253,38 @@ public class TrabajosObbetixTests
         host.FindComponent<MovimientoFinancieroComponent>().FindComponent<MudNumericField<decimal>>().Find("input").Change("0");
 
         Assert.True(confirmar().HasAttribute("disabled"));
+    }
+
+    [Fact]
+    public async Task Orden_con_dos_productos_del_catalogo_se_recibe_en_Nueva_compra_con_sus_lineas()
+    {
+        using var scope = _app.Services.CreateScope();
+        var sp = scope.ServiceProvider;
+        var db = sp.GetRequiredService<StoreDbContext>();
+        var proveedor = new Proveedor { Documento = "20999999999", RazonSocial = "Ferretera Norte" };
+        db.Proveedores.Add(proveedor);
+        await db.SaveChangesAsync();
+        await using var ctx = new BunitContext();
+        var host = await AbrirDialogoAsync<ModalNuevaOrdenCompra>(ctx, sp, new DialogParameters());
+
+        await host.InvokeAsync(() => host.FindComponent<MudSelect<long>>().Instance.SelectOption((long)proveedor.IdProveedor));
+        host.FindAll("button").Single(b => b.TextContent.Contains("Agregar ítem")).Click();
+        var lineas = new[] { ("martillo", "4", "15"), ("P-001", "2", "30") };
+        for (var i = 0; i < lineas.Length; i++)
+        {
+            var producto = host.FindComponents<MudAutocomplete<ProductoDto>>()[i];
+            var elegido = Assert.Single(await producto.Instance.SearchFunc!(lineas[i].Item1, default));
+            await host.InvokeAsync(() => producto.Instance.SelectOptionAsync(elegido));
+            host.FindComponents<MudNumericField<int>>()[i].Find("input").Change(lineas[i].Item2);
+            // El primer campo decimal es la tasa de la orden.
+            host.FindComponents<MudNumericField<decimal>>()[i + 1].Find("input").Change(lineas[i].Item3);
+        }
+        await host.FindAll("button").Single(b => b.TextContent.Contains("Crear Orden")).ClickAsync(new());
+        var orden = Assert.Single(await sp.GetRequiredService<IComprasRepository>().ObtenerOrdenesAsync(1));
+
+        ctx.Services.GetRequiredService<NavigationManager>().NavigateTo($"/compras/nueva?idOrden={orden.IdOrdenCompra}");
+        ctx.Render<NuevaCompra>().WaitForAssertion(() => Assert.Equal(new[] { ("F-001", "UND", 4, 15m), ("P-001", "UND", 2, 30m) },
+            sp.GetRequiredService<IAppStateStore>().Compras.CartLines.Select(l => (l.Producto.Codigo, l.Presentacion.Descripcion, l.CantidadPresentacion, l.CostoUnitario))));
     }
 
     [Fact]
