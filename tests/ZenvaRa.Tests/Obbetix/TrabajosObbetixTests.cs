@@ -1,14 +1,20 @@
+using Bunit;
 using ClosedXML.Excel;
+using Microsoft.AspNetCore.Components;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Hosting;
+using MudBlazor;
+using MudBlazor.Services;
 using OBBETIX.Desktop;
+using OBBETIX.Desktop.Components.Pages.Compras;
 using OBBETIX.Desktop.Models.Finanzas;
 using OBBETIX.Desktop.Models.Inventario;
 using OBBETIX.Desktop.Services.Export;
 using OBBETIX.Desktop.Services.Finanzas;
 using OBBETIX.Desktop.Services.Inventario;
 using OBBETIX.Desktop.Services.Printing;
+using OBBETIX.Desktop.Services.State;
 using OBBETIX.StoreLogic.Data;
 using OBBETIX.StoreLogic.DTOs.Abastecimiento;
 using OBBETIX.StoreLogic.Entities.Comercial;
@@ -19,8 +25,11 @@ using OBBETIX.StoreLogic.Services.Abastecimiento;
 using ZenvaRa.Compras.Shared.Enums;
 using ZenvaRa.Compras.Shared.Ports;
 using ZenvaRa.Compras.Shared.Services;
+using ZenvaRa.Compras.UI.Components;
+using ZenvaRa.Catalogo.Shared.DTOs;
 using ZenvaRa.Finanzas.Data;
 using ZenvaRa.Finanzas.Shared.DTOs;
+using ZenvaRa.UI.Shared.Components.Finanzas;
 using Modulo = ZenvaRa.Compras.Shared.DTOs;
 
 namespace ZenvaRa.Tests.Obbetix;
@@ -219,6 +228,63 @@ public class TrabajosObbetixTests
         // Sin sesión no hay permiso Compras.Ordenes.Anular.
         await Assert.ThrowsAsync<InvalidOperationException>(() => compras.AnularCompraAsync(idCompra, "Error de carga"));
         Assert.Equal(EstadoFacturaCompra.RECIBIDA, Assert.Single((await compras.BuscarComprasAsync(new Modulo.FiltroComprasDTO())).Items).EstadoOrden);
+    }
+
+    /// <summary>Abre un diálogo de Compras como lo abren sus páginas, con los servicios de MauiProgram.</summary>
+    private static async Task<IRenderedComponent<IComponent>> AbrirDialogoAsync<TDialogo>(BunitContext ctx, IServiceProvider sp, DialogParameters parametros) where TDialogo : IComponent
+    {
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.AddMudServices();
+        ctx.Services.AddFallbackServiceProvider(sp);
+        var host = ctx.Render(b => { b.OpenComponent<MudPopoverProvider>(0); b.CloseComponent(); b.OpenComponent<MudDialogProvider>(1); b.CloseComponent(); });
+        await host.InvokeAsync(() => ctx.Services.GetRequiredService<IDialogService>().ShowAsync<TDialogo>("", parametros));
+        return host;
+    }
+
+    [Fact]
+    public async Task Pagar_compra_con_la_linea_de_pago_en_cero_no_deja_confirmar_la_captura_anterior()
+    {
+        using var scope = _app.Services.CreateScope();
+        await using var ctx = new BunitContext();
+        var host = await AbrirDialogoAsync<ModalPagarCompra>(ctx, scope.ServiceProvider, new DialogParameters { { "IdCompra", 1L }, { "SaldoPendiente", 15m }, { "MonedaCodigo", "USD" } });
+        var confirmar = () => host.FindAll("button").Single(b => b.TextContent.Contains("Confirmar Pago"));
+        host.WaitForAssertion(() => Assert.False(confirmar().HasAttribute("disabled")));
+
+        host.FindComponent<MovimientoFinancieroComponent>().FindComponent<MudNumericField<decimal>>().Find("input").Change("0");
+
+        Assert.True(confirmar().HasAttribute("disabled"));
+    }
+
+    [Fact]
+    public async Task Orden_con_dos_productos_del_catalogo_se_recibe_en_Nueva_compra_con_sus_lineas()
+    {
+        using var scope = _app.Services.CreateScope();
+        var sp = scope.ServiceProvider;
+        var db = sp.GetRequiredService<StoreDbContext>();
+        var proveedor = new Proveedor { Documento = "20999999999", RazonSocial = "Ferretera Norte" };
+        db.Proveedores.Add(proveedor);
+        await db.SaveChangesAsync();
+        await using var ctx = new BunitContext();
+        var host = await AbrirDialogoAsync<ModalNuevaOrdenCompra>(ctx, sp, new DialogParameters());
+
+        await host.InvokeAsync(() => host.FindComponent<MudSelect<long>>().Instance.SelectOption((long)proveedor.IdProveedor));
+        host.FindAll("button").Single(b => b.TextContent.Contains("Agregar ítem")).Click();
+        var lineas = new[] { ("martillo", "4", "15"), ("P-001", "2", "30") };
+        for (var i = 0; i < lineas.Length; i++)
+        {
+            var producto = host.FindComponents<MudAutocomplete<ProductoDto>>()[i];
+            var elegido = Assert.Single(await producto.Instance.SearchFunc!(lineas[i].Item1, default));
+            await host.InvokeAsync(() => producto.Instance.SelectOptionAsync(elegido));
+            host.FindComponents<MudNumericField<int>>()[i].Find("input").Change(lineas[i].Item2);
+            // El primer campo decimal es la tasa de la orden.
+            host.FindComponents<MudNumericField<decimal>>()[i + 1].Find("input").Change(lineas[i].Item3);
+        }
+        await host.FindAll("button").Single(b => b.TextContent.Contains("Crear Orden")).ClickAsync(new());
+        var orden = Assert.Single(await sp.GetRequiredService<IComprasRepository>().ObtenerOrdenesAsync(1));
+
+        ctx.Services.GetRequiredService<NavigationManager>().NavigateTo($"/compras/nueva?idOrden={orden.IdOrdenCompra}");
+        ctx.Render<NuevaCompra>().WaitForAssertion(() => Assert.Equal(new[] { ("F-001", "UND", 4, 15m), ("P-001", "UND", 2, 30m) },
+            sp.GetRequiredService<IAppStateStore>().Compras.CartLines.Select(l => (l.Producto.Codigo, l.Presentacion.Descripcion, l.CantidadPresentacion, l.CostoUnitario))));
     }
 
     [Fact]
