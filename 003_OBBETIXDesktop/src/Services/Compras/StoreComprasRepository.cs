@@ -80,8 +80,8 @@ public class StoreComprasRepository : IComprasRepository
             filtradas = filtradas.Where(c => c.NumeroCompra.Contains(texto, StringComparison.OrdinalIgnoreCase)
                 || c.NumeroFacturaProveedor.Contains(texto, StringComparison.OrdinalIgnoreCase));
         }
-        if (filtro.EstadoPago.HasValue) filtradas = filtradas.Where(c => c.EstadoPago == filtro.EstadoPago.Value);
-        if (filtro.SoloConSaldoPendiente) filtradas = filtradas.Where(c => c.MontoPendiente > 0m);
+        if (filtro.EstadoPago.HasValue) filtradas = filtradas.Where(c => c.EstadoPago == filtro.EstadoPago.Value && c.EstadoOrden != EstadoFacturaCompra.ANULADA);
+        if (filtro.SoloConSaldoPendiente) filtradas = filtradas.Where(c => c.MontoPendiente > 0m && c.EstadoOrden != EstadoFacturaCompra.ANULADA);
         if (filtro.SoloPagadas) filtradas = filtradas.Where(c => c.MontoPendiente <= 0m);
 
         // Claves de orden de VerComprasTabla.
