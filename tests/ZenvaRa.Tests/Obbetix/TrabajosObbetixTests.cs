@@ -9,6 +9,7 @@ using OBBETIX.Desktop.Services.Export;
 using OBBETIX.Desktop.Services.Finanzas;
 using OBBETIX.Desktop.Services.Inventario;
 using OBBETIX.Desktop.Services.Printing;
+using OBBETIX.Desktop.Services.Seguridad;
 using OBBETIX.StoreLogic.Data;
 using OBBETIX.StoreLogic.DTOs.Abastecimiento;
 using OBBETIX.StoreLogic.Entities.Comercial;
@@ -21,6 +22,9 @@ using ZenvaRa.Compras.Shared.Ports;
 using ZenvaRa.Compras.Shared.Services;
 using ZenvaRa.Finanzas.Data;
 using ZenvaRa.Finanzas.Shared.DTOs;
+using ZenvaRa.Tesoreria.Shared.DTOs;
+using ZenvaRa.Tesoreria.Shared.Enums;
+using ZenvaRa.Tesoreria.Shared.Ports;
 using Modulo = ZenvaRa.Compras.Shared.DTOs;
 
 namespace ZenvaRa.Tests.Obbetix;
@@ -219,6 +223,59 @@ public class TrabajosObbetixTests
         // Sin sesión no hay permiso Compras.Ordenes.Anular.
         await Assert.ThrowsAsync<InvalidOperationException>(() => compras.AnularCompraAsync(idCompra, "Error de carga"));
         Assert.Equal(EstadoFacturaCompra.RECIBIDA, Assert.Single((await compras.BuscarComprasAsync(new Modulo.FiltroComprasDTO())).Items).EstadoOrden);
+    }
+
+    /// <summary>El usuario de la prueba queda en sesión con su rol limitado a los permisos dados.</summary>
+    private static async Task EnSesionConPermisosAsync(IServiceProvider sp, params string[] permisos)
+    {
+        var usuario = await sp.GetRequiredService<StoreDbContext>().Usuarios.Include(u => u.Rol).SingleAsync();
+        var autorizacion = sp.GetRequiredService<IAuthorizationPermissionService>();
+        await autorizacion.GuardarPermisosRolAsync(usuario.IdRol, permisos);
+        await sp.GetRequiredService<IUserSessionService>().SetCurrentUserAsync(usuario);
+        await autorizacion.RecargarPermisosSesionActivaAsync();
+    }
+
+    [Fact]
+    public async Task Compra_pagada_en_parte_por_transferencia_se_anula_desde_Compras_el_banco_vuelve_y_deja_de_deberse()
+    {
+        using var scope = _app.Services.CreateScope();
+        var sp = scope.ServiceProvider;
+        var idCompra = await RegistrarCompraAsync(sp, "RECIBIDA");
+        var tesoreria = sp.GetRequiredService<ITesoreriaService>();
+        var banco = await tesoreria.CrearCuentaAsync(new CrearCuentaBancariaDto(null, "Banco Uno", TipoCuentaBancaria.Corriente, "0102-1", "Empresa", "USD", true, 1000m, 2));
+        var finanzas = sp.GetRequiredService<IFinanzasCrudService>();
+        var formas = await finanzas.GetFormasPagoAsync();
+        var transferencia = formas.Single(f => f.Nombre == "Transferencia");
+        transferencia.IdCuentaBancaria = banco.IdCuenta;
+        await finanzas.UpsertFormaPagoAsync(transferencia);
+        var compras = sp.GetRequiredService<IComprasService>();
+        foreach (var (forma, monto) in new[] { (formas.First(f => f.Estado).Nombre, 40m), ("Transferencia", 30m) })
+            await compras.RegistrarPagoCompraAsync(idCompra, new Modulo.RegistrarPagoCompraDTO { IdCuentaFinanciera = 1, FormaPago = forma, Monto = monto, Moneda = "USD" });
+        Assert.Equal(-30m, await tesoreria.ObtenerSaldoCalculadoAsync(banco.IdCuenta));
+
+        // Lo que hace "Anular" en VerCompras.
+        await EnSesionConPermisosAsync(sp, "Compras.Ordenes.Anular");
+        await compras.AnularCompraAsync(idCompra, "Anulada desde el listado de compras");
+
+        Assert.Equal(0m, await tesoreria.ObtenerSaldoCalculadoAsync(banco.IdCuenta));
+        Assert.Empty((await compras.BuscarComprasAsync(new Modulo.FiltroComprasDTO { EstadoPago = EstadoPagoCompra.PENDIENTE })).Items);
+        Assert.Empty((await compras.BuscarComprasAsync(new Modulo.FiltroComprasDTO { SoloConSaldoPendiente = true })).Items);
+    }
+
+    [Fact]
+    public async Task Anular_desde_Compras_una_compra_de_un_dia_anterior_se_rechaza_con_su_motivo()
+    {
+        using var scope = _app.Services.CreateScope();
+        var sp = scope.ServiceProvider;
+        var idCompra = await RegistrarCompraAsync(sp, "RECIBIDA");
+        var db = sp.GetRequiredService<StoreDbContext>();
+        (await db.Compras.SingleAsync(c => c.IdCompra == idCompra)).FechaRegistro = DateTime.Today.AddDays(-1);
+        await db.SaveChangesAsync();
+        await EnSesionConPermisosAsync(sp, "Compras.Ordenes.Anular");
+
+        var error = await Assert.ThrowsAsync<InvalidOperationException>(() => sp.GetRequiredService<IComprasService>().AnularCompraAsync(idCompra, "Anulada desde el listado de compras"));
+        Assert.Contains("fecha anterior", error.Message);
+        Assert.Equal(10, await StockMartilloAsync(sp));
     }
 
     [Fact]

@@ -609,7 +609,7 @@ public class AbastecimientoCrudService : IAbastecimientoCrudService
             .Include(c => c.Detalles)
             .FirstOrDefaultAsync(c => c.IdCompra == idCompra);
 
-        // The cancelled marker lives in EstadoPago, not EstadoOrden. A second call returns false.
+        // A second call returns false.
         // A purchase registered before today throws before any change is made.
         if (compra == null || compra.EstadoPago == "ANULADA") return false;
 
@@ -639,6 +639,7 @@ public class AbastecimientoCrudService : IAbastecimientoCrudService
         // The state change, stock reversal and tracked changes are all written by the single save
         // at the end.
         compra.EstadoPago = "ANULADA";
+        compra.EstadoOrden = "ANULADA";
 
         // Restaurar Stock
         foreach (var detalle in compra.Detalles)

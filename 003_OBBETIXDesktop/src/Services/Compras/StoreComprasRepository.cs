@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using OBBETIX.Desktop.Services.Abastecimiento;
 using OBBETIX.Desktop.Services.Seguridad;
 using OBBETIX.StoreLogic.Data;
 using OBBETIX.StoreLogic.Services.Abastecimiento;
@@ -18,7 +19,8 @@ namespace OBBETIX.Desktop.Services.Compras;
 
 /// <summary>
 /// Adaptador de <see cref="IComprasRepository"/>: las compras son las que OBBETIX registra en su store
-/// (StoreDbContext); pagos, recepcion y anulacion pasan por el <see cref="ICompraService"/> del store.
+/// (StoreDbContext); pagos y recepcion pasan por el <see cref="ICompraService"/> del store, la anulacion por
+/// <see cref="IAbastecimientoCrudService"/>.
 /// Ordenes y devoluciones van en las tablas del modulo (ComprasDbContext, misma ObbetixLocal.db); las
 /// devoluciones llevan el IdCompra del store.
 /// </summary>
@@ -32,9 +34,11 @@ public class StoreComprasRepository : IComprasRepository
     private readonly IUserSessionService _sesion;
     private readonly IAuthorizationPermissionService _permisos;
     private readonly ILicenciaStateService _licencia;
+    private readonly IAbastecimientoCrudService _abastecimiento;
 
     public StoreComprasRepository(ComprasDbContext db, StoreDbContext store, ICompraService compras, IConversorMoneda conversor,
-        IFormaPagoRepository formasPago, IUserSessionService sesion, IAuthorizationPermissionService permisos, ILicenciaStateService licencia)
+        IFormaPagoRepository formasPago, IUserSessionService sesion, IAuthorizationPermissionService permisos, ILicenciaStateService licencia,
+        IAbastecimientoCrudService abastecimiento)
     {
         _db = db;
         _store = store;
@@ -44,6 +48,7 @@ public class StoreComprasRepository : IComprasRepository
         _sesion = sesion;
         _permisos = permisos;
         _licencia = licencia;
+        _abastecimiento = abastecimiento;
     }
 
     // --- COMPRAS / FACTURAS RECIBIDAS ---
@@ -197,9 +202,9 @@ public class StoreComprasRepository : IComprasRepository
     }
 
     /// <summary>
-    /// Lleva al store lo que ComprasService cambio: la anulacion y los pagos nuevos (Id 0) por el
-    /// CompraService del store (stock, libro mayor y tesoreria con sus reglas); una FechaRecepcion
-    /// puesta a una compra sin recibir la marca RECIBIDA.
+    /// Lleva al store lo que ComprasService cambio: la anulacion por AbastecimientoCrudService y los
+    /// pagos nuevos (Id 0) por el CompraService del store (stock, libro mayor y tesoreria con sus
+    /// reglas); una FechaRecepcion puesta a una compra sin recibir la marca RECIBIDA.
     /// </summary>
     public async Task ActualizarCompraAsync(Compra compra, CancellationToken ct = default)
     {
@@ -209,7 +214,8 @@ public class StoreComprasRepository : IComprasRepository
         {
             if (!_permisos.HasPermission("Compras.Ordenes.Anular"))
                 throw new InvalidOperationException("No tiene permiso para anular compras.");
-            await _compras.AnularCompraAsync(idCompra, "Anulada desde el listado de compras", ct);
+            _licencia.EnsureWritable();
+            await _abastecimiento.AnularCompraAsync(idCompra);
             return;
         }
         if (compra.FechaRecepcion != default && actual.FechaRecepcion == null)
