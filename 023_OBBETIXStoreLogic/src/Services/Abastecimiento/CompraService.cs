@@ -783,8 +783,7 @@ public class CompraService : ICompraService
             TipoMovimiento = "EGRESO",
             ModuloOrigen = "COMPRA",
             ReferenciaId = idCompra,
-            // Treasury takes this as its concept; AnularPorOrigenAsync("COMPRA", id) finds it by "COMPRA #id ".
-            Descripcion = $"COMPRA #{idCompra} - " + (string.IsNullOrWhiteSpace(pagoDto.Descripcion) ? $"Pago a proveedor de orden #{idCompra}" : pagoDto.Descripcion),
+            Descripcion = string.IsNullOrWhiteSpace(pagoDto.Descripcion) ? $"Pago a proveedor de orden #{idCompra}" : pagoDto.Descripcion,
             MontoTotal = totalBase,
             MontoRecibido = totalBase,
             Vuelto = 0m,

@@ -258,9 +258,9 @@ namespace OBBETIX.StoreLogic.Services.Finanzas
                     var lineas = await _tesoreria.ObtenerMovimientosAsync(0, null, null, null, ct);
                     var prefijo = $"{moduloOrigen} #{referenciaId}";
                     // An exact match or the prefix plus a space is required, so "VENTA #1" never
-                    // matches "VENTA #12".
-                    var anular = lineas.Where(m => !string.IsNullOrEmpty(m.Concepto) &&
-                        (m.Concepto == prefijo || m.Concepto!.StartsWith(prefijo + " "))).ToList();
+                    // matches "VENTA #12". A described movement keeps its origin only in BeneficiarioOrdenante.
+                    bool DeOrigen(string? texto) => !string.IsNullOrEmpty(texto) && (texto == prefijo || texto.StartsWith(prefijo + " "));
+                    var anular = lineas.Where(m => DeOrigen(m.Concepto) || DeOrigen(m.BeneficiarioOrdenante)).ToList();
                     foreach (var linea in anular)
                     {
                         await _tesoreria.AnularMovimientoAsync(linea.IdMovimientoTesoreria, ct);
