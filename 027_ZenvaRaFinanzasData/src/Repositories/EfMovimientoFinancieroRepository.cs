@@ -170,7 +170,7 @@ public class EfMovimientoFinancieroRepository : IMovimientoFinancieroRepository
     public async Task<List<DetalleMovimiento>> ObtenerDetallesAsync(FiltroReporteDto filtro, CancellationToken ct = default)
     {
         var query = _db.DetallesMovimiento
-            .AsNoTracking()
+            .AsNoTrackingWithIdentityResolution()
             .Include(d => d.CuentaFinanciera)
             .Include(d => d.FormaPago)
             .Include(d => d.Movimiento)

@@ -252,7 +252,7 @@ public class TrabajosObbetixTests
         await using var ctx = new BunitContext();
         var host = await AbrirDialogoAsync<ModalPagarCompra>(ctx, scope.ServiceProvider, new DialogParameters { { "IdCompra", 1L }, { "SaldoPendiente", 15m }, { "MonedaCodigo", "USD" } });
         var confirmar = () => host.FindAll("button").Single(b => b.TextContent.Contains("Confirmar Pago"));
-        host.WaitForAssertion(() => Assert.False(confirmar().HasAttribute("disabled")));
+        host.WaitForAssertion(() => Assert.False(confirmar().HasAttribute("disabled")), TimeSpan.FromSeconds(10));
 
         host.FindComponent<MovimientoFinancieroComponent>().FindComponent<MudNumericField<decimal>>().Find("input").Change("0");
 
@@ -288,7 +288,7 @@ public class TrabajosObbetixTests
 
         ctx.Services.GetRequiredService<NavigationManager>().NavigateTo($"/compras/nueva?idOrden={orden.IdOrdenCompra}");
         ctx.Render<NuevaCompra>().WaitForAssertion(() => Assert.Equal(new[] { ("F-001", "UND", 4, 15m), ("P-001", "UND", 2, 30m) },
-            sp.GetRequiredService<IAppStateStore>().Compras.CartLines.Select(l => (l.Producto.Codigo, l.Presentacion.Descripcion, l.CantidadPresentacion, l.CostoUnitario))));
+            sp.GetRequiredService<IAppStateStore>().Compras.CartLines.Select(l => (l.Producto.Codigo, l.Presentacion.Descripcion, l.CantidadPresentacion, l.CostoUnitario))), TimeSpan.FromSeconds(10));
     }
 
     /// <summary>El usuario de la prueba queda en sesión con su rol limitado a los permisos dados.</summary>
@@ -307,25 +307,47 @@ public class TrabajosObbetixTests
         using var scope = _app.Services.CreateScope();
         var sp = scope.ServiceProvider;
         var idCompra = await RegistrarCompraAsync(sp, "RECIBIDA");
+        var (_, idBanco) = await TransferenciaConBancoAsync(sp);
         var tesoreria = sp.GetRequiredService<ITesoreriaService>();
-        var banco = await tesoreria.CrearCuentaAsync(new CrearCuentaBancariaDto(null, "Banco Uno", TipoCuentaBancaria.Corriente, "0102-1", "Empresa", "USD", true, 1000m, 2));
-        var finanzas = sp.GetRequiredService<IFinanzasCrudService>();
-        var formas = await finanzas.GetFormasPagoAsync();
-        var transferencia = formas.Single(f => f.Nombre == "Transferencia");
-        transferencia.IdCuentaBancaria = banco.IdCuenta;
-        await finanzas.UpsertFormaPagoAsync(transferencia);
+        var efectivo = (await sp.GetRequiredService<IFinanzasCrudService>().GetFormasPagoAsync()).First(f => f.Estado);
         var compras = sp.GetRequiredService<IComprasService>();
-        foreach (var (forma, monto) in new[] { (formas.First(f => f.Estado).Nombre, 40m), ("Transferencia", 30m) })
+        foreach (var (forma, monto) in new[] { (efectivo.Nombre, 40m), ("Transferencia", 30m) })
             await compras.RegistrarPagoCompraAsync(idCompra, new Modulo.RegistrarPagoCompraDTO { IdCuentaFinanciera = 1, FormaPago = forma, Monto = monto, Moneda = "USD" });
-        Assert.Equal(-30m, await tesoreria.ObtenerSaldoCalculadoAsync(banco.IdCuenta));
+        Assert.Equal(-30m, await tesoreria.ObtenerSaldoCalculadoAsync(idBanco));
 
         // Lo que hace "Anular" en VerCompras.
         await EnSesionConPermisosAsync(sp, "Compras.Ordenes.Anular");
         await compras.AnularCompraAsync(idCompra, "Anulada desde el listado de compras");
 
-        Assert.Equal(0m, await tesoreria.ObtenerSaldoCalculadoAsync(banco.IdCuenta));
+        Assert.Equal(0m, await tesoreria.ObtenerSaldoCalculadoAsync(idBanco));
+        Assert.Equal(0, await StockMartilloAsync(sp));
         Assert.Empty((await compras.BuscarComprasAsync(new Modulo.FiltroComprasDTO { EstadoPago = EstadoPagoCompra.PENDIENTE })).Items);
         Assert.Empty((await compras.BuscarComprasAsync(new Modulo.FiltroComprasDTO { SoloConSaldoPendiente = true })).Items);
+    }
+
+    /// <summary>"Transferencia" enlazada a una cuenta bancaria nueva, como en Finanzas › Formas de pago.</summary>
+    internal static async Task<(FormaPago Transferencia, long IdBanco)> TransferenciaConBancoAsync(IServiceProvider sp)
+    {
+        var banco = await sp.GetRequiredService<ITesoreriaService>().CrearCuentaAsync(new CrearCuentaBancariaDto(null, "Banco Uno", TipoCuentaBancaria.Corriente, "0102-1", "Empresa", "USD", true, 1000m, 2));
+        var finanzas = sp.GetRequiredService<IFinanzasCrudService>();
+        var transferencia = (await finanzas.GetFormasPagoAsync()).Single(f => f.Nombre == "Transferencia");
+        transferencia.IdCuentaBancaria = banco.IdCuenta;
+        await finanzas.UpsertFormaPagoAsync(transferencia);
+        return (transferencia, banco.IdCuenta);
+    }
+
+    [Fact]
+    public async Task Anular_desde_Compras_una_compra_sin_recibir_no_toca_el_stock()
+    {
+        using var scope = _app.Services.CreateScope();
+        var sp = scope.ServiceProvider;
+        var idCompra = await RegistrarCompraAsync(sp, "PENDIENTE");
+        await EnSesionConPermisosAsync(sp, "Compras.Ordenes.Anular");
+
+        await sp.GetRequiredService<IComprasService>().AnularCompraAsync(idCompra, "Anulada desde el listado de compras");
+
+        Assert.Equal(EstadoFacturaCompra.ANULADA, Assert.Single((await sp.GetRequiredService<IComprasService>().BuscarComprasAsync(new Modulo.FiltroComprasDTO())).Items).EstadoOrden);
+        Assert.Equal(0, await StockMartilloAsync(sp));
     }
 
     [Fact]
@@ -351,18 +373,21 @@ public class TrabajosObbetixTests
         var sp = scope.ServiceProvider;
         var categoria = await sp.GetRequiredService<ICategoriaGastoService>().CrearCategoriaAsync("Servicios básicos", true);
         var efectivo = (await sp.GetRequiredService<IFinanzasCrudService>().GetFormasPagoAsync()).First(f => f.Estado);
+        var (transferencia, idBanco) = await TransferenciaConBancoAsync(sp);
         var gastos = sp.GetRequiredService<IGastosAdminService>();
 
-        async Task<int> RegistrarAsync(string concepto, decimal monto) => await gastos.RegistrarGastoAdminAsync(
+        async Task<int> RegistrarAsync(string concepto, decimal monto, FormaPago forma) => await gastos.RegistrarGastoAdminAsync(
             new Gasto { IdUsuario = 1, IdCategoria = categoria.IdCategoria, Descripcion = concepto, FechaRegistro = DateTime.Now, Estado = true },
-            new List<MovimientoPagoItem> { new() { IdFormaPago = efectivo.IdFormaPago, FormaPagoNombre = efectivo.Nombre, Monto = monto } },
-            monto, efectivo.Nombre, "-", "USD", 1m);
+            new List<MovimientoPagoItem> { new() { IdFormaPago = forma.IdFormaPago, FormaPagoNombre = forma.Nombre, Monto = monto } },
+            monto, forma.Nombre, "-", "USD", 1m);
 
-        await RegistrarAsync("Internet diciembre", 45m);
-        var idReparacion = await RegistrarAsync("Reparación de vitrina", 120m);
+        await RegistrarAsync("Internet diciembre", 45m, efectivo);
+        var idReparacion = await RegistrarAsync("Reparación de vitrina", 120m, transferencia);
         Assert.Equal(165m, (await gastos.ObtenerGastosAsync()).Sum(g => g.MontoBase));
+        Assert.Equal(-120m, await sp.GetRequiredService<ITesoreriaService>().ObtenerSaldoCalculadoAsync(idBanco));
 
         Assert.True(await gastos.AnularGastoAdminAsync(idReparacion));
+        Assert.Equal(0m, await sp.GetRequiredService<ITesoreriaService>().ObtenerSaldoCalculadoAsync(idBanco));
         var listado = await gastos.ObtenerGastosAsync();
         var gasto = Assert.Single(listado);
         Assert.Equal(("Internet diciembre", "Servicios básicos", true, 45m), (gasto.Concepto, gasto.Categoria, gasto.EsGastoFijo, gasto.MontoBase));

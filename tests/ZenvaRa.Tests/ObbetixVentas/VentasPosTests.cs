@@ -3,7 +3,9 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Hosting;
 using OBBETIX.Desktop;
 using OBBETIX.Desktop.Services.Comercial;
+using OBBETIX.Desktop.Models.Finanzas;
 using OBBETIX.Desktop.Services.Finanzas;
+using OBBETIX.Desktop.Services.Reportes;
 using OBBETIX.StoreLogic.Data;
 using OBBETIX.StoreLogic.Entities.Comercial;
 using OBBETIX.StoreLogic.Entities.Finanzas;
@@ -11,9 +13,11 @@ using OBBETIX.StoreLogic.Entities.Inventario;
 using OBBETIX.StoreLogic.Entities.Seguridad;
 using OBBETIX.StoreLogic.Services.Comercial;
 using ZenvaRa.Finanzas.Data;
+using ZenvaRa.Finanzas.Shared.DTOs;
 using ZenvaRa.Moneda.Data;
 using ZenvaRa.Moneda.Shared.Entities;
 using ZenvaRa.Moneda.Shared.Ports;
+using ZenvaRa.Tesoreria.Shared.Ports;
 
 namespace ZenvaRa.Tests.ObbetixVentas;
 
@@ -156,23 +160,51 @@ public class VentasPosTests
     }
 
     [Fact]
-    public async Task AnularVentaDelPos_DevuelveElStockYAnulaElCobro()
+    public async Task AnularVentaDelPos_DevuelveElStockYAnulaSuCobroConSuFilaDelBanco()
     {
-        int idVenta;
+        int idVenta, idOtra;
+        long idBanco;
         using (var scope = _app.Services.CreateScope())
-            idVenta = await VenderAsync(scope.ServiceProvider, 3, 180m, null, (1, 180m, "USD", 1m));
-        Assert.Equal(14, StockArroz());
+        {
+            var (transferencia, banco) = await ZenvaRa.Tests.Obbetix.TrabajosObbetixTests.TransferenciaConBancoAsync(scope.ServiceProvider);
+            idBanco = banco;
+            idVenta = await VenderAsync(scope.ServiceProvider, 3, 180m, null, (transferencia.IdFormaPago, 180m, "USD", 1m));
+            idOtra = await VenderAsync(scope.ServiceProvider, 1, 60m, null, (transferencia.IdFormaPago, 60m, "USD", 1m));
+        }
+        Assert.Equal(2, StockArroz());
 
         using (var scope = _app.Services.CreateScope())
             await scope.ServiceProvider.GetRequiredService<IVentaService>().AnularVentaAsync(idVenta, "Devolución");
 
-        Assert.Equal(50, StockArroz());
+        Assert.Equal(38, StockArroz());
         using (var scope = _app.Services.CreateScope())
         {
             var sp = scope.ServiceProvider;
             Assert.Equal("ANULADA", (await sp.GetRequiredService<IComercialCrudService>().GetVentaByIdAsync(idVenta))!.Estado);
-            Assert.All(await sp.GetRequiredService<FinanzasDbContext>().MovimientosFinancieros.AsNoTracking().ToListAsync(), m => Assert.False(m.Estado));
+            Assert.Equal(new[] { idOtra }, await sp.GetRequiredService<FinanzasDbContext>().MovimientosFinancieros.Where(m => m.Estado).Select(m => m.ReferenciaId).ToListAsync());
+            Assert.Equal(60m, await sp.GetRequiredService<ITesoreriaService>().ObtenerSaldoCalculadoAsync(idBanco));
         }
+    }
+
+    [Fact]
+    public async Task Inicio_cuenta_una_vez_cada_venta_y_cada_gasto()
+    {
+        using var scope = _app.Services.CreateScope();
+        var sp = scope.ServiceProvider;
+        var efectivo = (await sp.GetRequiredService<IFinanzasCrudService>().GetFormasPagoAsync()).First(f => f.Estado);
+        await VenderAsync(sp, 1, 60m, null, (efectivo.IdFormaPago, 60m, "USD", 1m));
+        var categoria = await sp.GetRequiredService<ICategoriaGastoService>().CrearCategoriaAsync("Servicios básicos", true);
+        foreach (var monto in new[] { 18.5m, 12m })
+            await sp.GetRequiredService<IGastosAdminService>().RegistrarGastoAdminAsync(
+                new Gasto { IdUsuario = 1, IdCategoria = categoria.IdCategoria, Descripcion = "Luz", FechaRegistro = DateTime.Now, Estado = true },
+                new List<MovimientoPagoItem> { new() { IdFormaPago = efectivo.IdFormaPago, FormaPagoNombre = efectivo.Nombre, Monto = monto } },
+                monto, efectivo.Nombre, "-", "USD", 1m);
+
+        // Lo que carga /inicio para el día de hoy.
+        var flujo = await sp.GetRequiredService<IDashboardService>().ObtenerFlujoCajaAsync(DateTime.Today, DateTime.Today);
+
+        Assert.Equal((60m, 30.5m), (flujo.TotalIngresos, flujo.TotalEgresos));
+        Assert.Equal((60m, 30.5m), (flujo.SerieDiaria.Single().Ingresos, flujo.SerieDiaria.Single().Egresos));
     }
 
     [Fact]

@@ -638,11 +638,13 @@ public class AbastecimientoCrudService : IAbastecimientoCrudService
 
         // The state change, stock reversal and tracked changes are all written by the single save
         // at the end.
+        // Only a received purchase put its quantities in stock.
+        var recibida = compra.EstadoOrden is "RECIBIDA" or "LIQUIDADA";
         compra.EstadoPago = "ANULADA";
         compra.EstadoOrden = "ANULADA";
 
         // Restaurar Stock
-        foreach (var detalle in compra.Detalles)
+        foreach (var detalle in recibida ? compra.Detalles : [])
         {
             var producto = await _dbContext.Productos.FirstOrDefaultAsync(p => p.IdProducto == detalle.IdProducto);
             if (producto != null)

@@ -608,7 +608,7 @@ public class FinanzasCrudService : IFinanzasCrudService
         gasto.Estado = false;
 
         // 2. Anular su movimiento financiero e inyectar contrapartida Reversa en ledger canónico
-        await finanzas.AnularPorOrigenAsync(ModuloOrigen.GASTO, idGasto);
+        await movimientoFinancieroService.AnularPorOrigenAsync("GASTO", idGasto);
 
         await SaveChangesAsync();
         return true;

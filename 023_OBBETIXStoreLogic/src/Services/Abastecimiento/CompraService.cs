@@ -1292,13 +1292,11 @@ public class CompraService : ICompraService
         if (compra == null)
             throw new InvalidOperationException($"La orden de compra #{idCompra} no existe.");
 
-        // Cancelling here always subtracts stock, whatever the order's state, so an order that
-        // was never received also loses stock.
         if (compra.EstadoPago == "ANULADA" || compra.EstadoOrden == "ANULADA")
             throw new InvalidOperationException($"La orden de compra #{idCompra} ya se encuentra anulada.");
 
-        // 1. Restar stock de productos
-        foreach (var det in compra.Detalles)
+        // 1. Restar stock de productos si estaba recibida
+        foreach (var det in compra.EstadoOrden is "RECIBIDA" or "LIQUIDADA" ? compra.Detalles : [])
         {
             var prod = await _context.Productos.FirstOrDefaultAsync(p => p.IdProducto == det.IdProducto, cancellationToken);
             if (prod != null)

@@ -26,12 +26,14 @@ public class VentaService : IVentaService
     private readonly StoreDbContext _context;
     private readonly IConversorMoneda _conversor;
     private readonly IFinanzasModuleGateway _finanzas;
+    private readonly IMovimientoFinancieroService _movimientos;
 
-    public VentaService(StoreDbContext context, IConversorMoneda conversor, IFinanzasModuleGateway finanzas)
+    public VentaService(StoreDbContext context, IConversorMoneda conversor, IFinanzasModuleGateway finanzas, IMovimientoFinancieroService movimientos)
     {
         _context = context;
         _conversor = conversor;
         _finanzas = finanzas;
+        _movimientos = movimientos;
     }
 
     /// <summary>Busca y filtra ventas con paginacion y totales dinamicos.</summary>
@@ -366,8 +368,8 @@ public class VentaService : IVentaService
             }
         }
 
-        // 2. Crear reversion financiera contable compartida.
-        await _finanzas.AnularPorOrigenAsync(ModuloOrigen.VENTA, idVenta, cancellationToken);
+        // 2. Crear reversion financiera contable compartida (libro mayor y tesorería).
+        await _movimientos.AnularPorOrigenAsync("VENTA", idVenta, cancellationToken);
 
         // 3. Estado final local
         venta.Estado = "ANULADA";
