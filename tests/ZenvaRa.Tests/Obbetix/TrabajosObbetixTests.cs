@@ -366,6 +366,13 @@ public class TrabajosObbetixTests
         Assert.Equal(10, await StockMartilloAsync(sp));
     }
 
+    /// <summary>Lo que guarda GastosAdminPage: un gasto pagado con una sola forma de pago.</summary>
+    internal static Task<int> RegistrarGastoAdminAsync(IServiceProvider sp, int idCategoria, string concepto, decimal monto, FormaPago forma) =>
+        sp.GetRequiredService<IGastosAdminService>().RegistrarGastoAdminAsync(
+            new Gasto { IdUsuario = 1, IdCategoria = idCategoria, Descripcion = concepto, FechaRegistro = DateTime.Now, Estado = true },
+            new List<MovimientoPagoItem> { new() { IdFormaPago = forma.IdFormaPago, FormaPagoNombre = forma.Nombre, Monto = monto } },
+            monto, forma.Nombre, "-", "USD", 1m);
+
     [Fact]
     public async Task Gasto_admin_con_su_categoria_se_registra_se_anula_y_el_listado_se_exporta()
     {
@@ -376,13 +383,8 @@ public class TrabajosObbetixTests
         var (transferencia, idBanco) = await TransferenciaConBancoAsync(sp);
         var gastos = sp.GetRequiredService<IGastosAdminService>();
 
-        async Task<int> RegistrarAsync(string concepto, decimal monto, FormaPago forma) => await gastos.RegistrarGastoAdminAsync(
-            new Gasto { IdUsuario = 1, IdCategoria = categoria.IdCategoria, Descripcion = concepto, FechaRegistro = DateTime.Now, Estado = true },
-            new List<MovimientoPagoItem> { new() { IdFormaPago = forma.IdFormaPago, FormaPagoNombre = forma.Nombre, Monto = monto } },
-            monto, forma.Nombre, "-", "USD", 1m);
-
-        await RegistrarAsync("Internet diciembre", 45m, efectivo);
-        var idReparacion = await RegistrarAsync("Reparación de vitrina", 120m, transferencia);
+        await RegistrarGastoAdminAsync(sp, categoria.IdCategoria, "Internet diciembre", 45m, efectivo);
+        var idReparacion = await RegistrarGastoAdminAsync(sp, categoria.IdCategoria, "Reparación de vitrina", 120m, transferencia);
         Assert.Equal(165m, (await gastos.ObtenerGastosAsync()).Sum(g => g.MontoBase));
         Assert.Equal(-120m, await sp.GetRequiredService<ITesoreriaService>().ObtenerSaldoCalculadoAsync(idBanco));
 

@@ -3,7 +3,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Hosting;
 using OBBETIX.Desktop;
 using OBBETIX.Desktop.Services.Comercial;
-using OBBETIX.Desktop.Models.Finanzas;
 using OBBETIX.Desktop.Services.Finanzas;
 using OBBETIX.Desktop.Services.Reportes;
 using OBBETIX.StoreLogic.Data;
@@ -13,10 +12,10 @@ using OBBETIX.StoreLogic.Entities.Inventario;
 using OBBETIX.StoreLogic.Entities.Seguridad;
 using OBBETIX.StoreLogic.Services.Comercial;
 using ZenvaRa.Finanzas.Data;
-using ZenvaRa.Finanzas.Shared.DTOs;
 using ZenvaRa.Moneda.Data;
 using ZenvaRa.Moneda.Shared.Entities;
 using ZenvaRa.Moneda.Shared.Ports;
+using ZenvaRa.Tests.Obbetix;
 using ZenvaRa.Tesoreria.Shared.Ports;
 
 namespace ZenvaRa.Tests.ObbetixVentas;
@@ -166,8 +165,7 @@ public class VentasPosTests
         long idBanco;
         using (var scope = _app.Services.CreateScope())
         {
-            var (transferencia, banco) = await ZenvaRa.Tests.Obbetix.TrabajosObbetixTests.TransferenciaConBancoAsync(scope.ServiceProvider);
-            idBanco = banco;
+            (var transferencia, idBanco) = await TrabajosObbetixTests.TransferenciaConBancoAsync(scope.ServiceProvider);
             idVenta = await VenderAsync(scope.ServiceProvider, 3, 180m, null, (transferencia.IdFormaPago, 180m, "USD", 1m));
             idOtra = await VenderAsync(scope.ServiceProvider, 1, 60m, null, (transferencia.IdFormaPago, 60m, "USD", 1m));
         }
@@ -195,10 +193,7 @@ public class VentasPosTests
         await VenderAsync(sp, 1, 60m, null, (efectivo.IdFormaPago, 60m, "USD", 1m));
         var categoria = await sp.GetRequiredService<ICategoriaGastoService>().CrearCategoriaAsync("Servicios básicos", true);
         foreach (var monto in new[] { 18.5m, 12m })
-            await sp.GetRequiredService<IGastosAdminService>().RegistrarGastoAdminAsync(
-                new Gasto { IdUsuario = 1, IdCategoria = categoria.IdCategoria, Descripcion = "Luz", FechaRegistro = DateTime.Now, Estado = true },
-                new List<MovimientoPagoItem> { new() { IdFormaPago = efectivo.IdFormaPago, FormaPagoNombre = efectivo.Nombre, Monto = monto } },
-                monto, efectivo.Nombre, "-", "USD", 1m);
+            await TrabajosObbetixTests.RegistrarGastoAdminAsync(sp, categoria.IdCategoria, "Luz", monto, efectivo);
 
         // Lo que carga /inicio para el día de hoy.
         var flujo = await sp.GetRequiredService<IDashboardService>().ObtenerFlujoCajaAsync(DateTime.Today, DateTime.Today);

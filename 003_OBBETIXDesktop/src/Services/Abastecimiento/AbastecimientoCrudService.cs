@@ -636,10 +636,10 @@ public class AbastecimientoCrudService : IAbastecimientoCrudService
             }
         }
 
-        // The state change, stock reversal and tracked changes are all written by the single save
-        // at the end.
         // Only a received purchase put its quantities in stock.
         var recibida = compra.EstadoOrden is "RECIBIDA" or "LIQUIDADA";
+        // The state change, stock reversal and tracked changes are all written by the single save
+        // at the end.
         compra.EstadoPago = "ANULADA";
         compra.EstadoOrden = "ANULADA";
 
