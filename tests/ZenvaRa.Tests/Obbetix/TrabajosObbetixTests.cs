@@ -254,9 +254,9 @@ public class TrabajosObbetixTests
         var confirmar = () => host.FindAll("button").Single(b => b.TextContent.Contains("Confirmar Pago"));
         host.WaitForAssertion(() => Assert.False(confirmar().HasAttribute("disabled")), TimeSpan.FromSeconds(10));
 
-        host.FindComponent<MovimientoFinancieroComponent>().FindComponent<MudNumericField<decimal>>().Find("input").Change("0");
+        await host.InvokeAsync(() => host.FindComponent<MovimientoFinancieroComponent>().FindComponent<MudNumericField<decimal>>().Find("input").ChangeAsync(new() { Value = "0" }));
 
-        Assert.True(confirmar().HasAttribute("disabled"));
+        host.WaitForAssertion(() => Assert.True(confirmar().HasAttribute("disabled")), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
@@ -271,19 +271,22 @@ public class TrabajosObbetixTests
         await using var ctx = new BunitContext();
         var host = await AbrirDialogoAsync<ModalNuevaOrdenCompra>(ctx, sp, new DialogParameters());
 
+        // Cada elemento se busca en el despachador justo antes de su evento: MudBlazor vuelve a pintar el diálogo en segundo plano.
+        Task Boton(string texto) => host.InvokeAsync(() => host.FindAll("button").Single(b => b.TextContent.Contains(texto)).ClickAsync(new()));
+        Task Campo<T>(int i, string valor) => host.InvokeAsync(() => host.FindComponents<MudNumericField<T>>()[i].Find("input").ChangeAsync(new() { Value = valor }));
         await host.InvokeAsync(() => host.FindComponent<MudSelect<long>>().Instance.SelectOption((long)proveedor.IdProveedor));
-        host.FindAll("button").Single(b => b.TextContent.Contains("Agregar ítem")).Click();
+        await Boton("Agregar ítem");
         var lineas = new[] { ("martillo", "4", "15"), ("P-001", "2", "30") };
         for (var i = 0; i < lineas.Length; i++)
         {
             var producto = host.FindComponents<MudAutocomplete<ProductoDto>>()[i];
             var elegido = Assert.Single(await producto.Instance.SearchFunc!(lineas[i].Item1, default));
             await host.InvokeAsync(() => producto.Instance.SelectOptionAsync(elegido));
-            host.FindComponents<MudNumericField<int>>()[i].Find("input").Change(lineas[i].Item2);
+            await Campo<int>(i, lineas[i].Item2);
             // El primer campo decimal es la tasa de la orden.
-            host.FindComponents<MudNumericField<decimal>>()[i + 1].Find("input").Change(lineas[i].Item3);
+            await Campo<decimal>(i + 1, lineas[i].Item3);
         }
-        await host.FindAll("button").Single(b => b.TextContent.Contains("Crear Orden")).ClickAsync(new());
+        await Boton("Crear Orden");
         var orden = Assert.Single(await sp.GetRequiredService<IComprasRepository>().ObtenerOrdenesAsync(1));
 
         ctx.Services.GetRequiredService<NavigationManager>().NavigateTo($"/compras/nueva?idOrden={orden.IdOrdenCompra}");
