@@ -314,10 +314,15 @@ public class ComponenteMovimientoDinero : ComponentBase
     private void ActualizarTasa()
     {
         var moneda = _monedas.FirstOrDefault(m => m.Codigo == _selectedMonedaCodigo);
-        // An unknown currency or a non-positive rate falls back to 0.1.
+        // The base currency missing from the list uses 1; any other unknown currency or a
+        // non-positive rate falls back to 0.1.
         if (moneda != null && moneda.TasaCambio > 0)
         {
             _tasaCambioActual = moneda.TasaCambio;
+        }
+        else if (moneda == null && _selectedMonedaCodigo == _monedaBaseCodigo)
+        {
+            _tasaCambioActual = 1m;
         }
         else
         {
