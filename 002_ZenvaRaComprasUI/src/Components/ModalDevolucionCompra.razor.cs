@@ -31,6 +31,7 @@ public class ModalDevolucionCompra : ComponentBase
 
     private string _notaCredito = string.Empty;
     private string _motivo = string.Empty;
+    private bool _procesando;
 
     private List<ItemDevolucionModel> _detallesDevolucion = new();
 
@@ -62,6 +63,8 @@ public class ModalDevolucionCompra : ComponentBase
 
     private async Task ConfirmarAsync()
     {
+        if (_procesando) return;
+        _procesando = true;
         try
         {
             // Only rows with a positive quantity are sent; rows left at zero are dropped. When the
@@ -93,6 +96,10 @@ public class ModalDevolucionCompra : ComponentBase
         {
             // The exception message is shown to the user as-is, after the fixed prefix.
             Snackbar.Add("Error al registrar devolución: " + ex.Message, Severity.Error);
+        }
+        finally
+        {
+            _procesando = false;
         }
     }
 
@@ -279,7 +286,7 @@ public class ModalDevolucionCompra : ComponentBase
         builder.AddAttribute(5, "Color", Color.Error);
         builder.AddAttribute(6, "Variant", Variant.Filled);
         builder.AddAttribute(7, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, ConfirmarAsync));
-        builder.AddAttribute(8, "Disabled", !PuedeConfirmar);
+        builder.AddAttribute(8, "Disabled", !PuedeConfirmar || _procesando);
         builder.AddAttribute(9, "ChildContent", (RenderFragment)(boton => boton.AddContent(10, "Emitir Devolución")));
         builder.CloseComponent();
     }
