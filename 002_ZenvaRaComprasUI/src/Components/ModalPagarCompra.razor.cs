@@ -31,6 +31,7 @@ namespace ZenvaRa.Compras.UI.Components
         private decimal _retencion;
         private bool _guardando;
         private Guid _movimientoKey = Guid.NewGuid();
+        private readonly List<MovimientoPagoItem> _pagosEnviados = new();
 
         protected override void OnInitialized()
         {
@@ -90,9 +91,18 @@ namespace ZenvaRa.Compras.UI.Components
             try
             {
                 // Registrar un pago en la API por cada forma de pago ingresada
-                bool primera = true;
+                bool primera = _pagosEnviados.Count == 0;
+                // Each edit of the capture hands over new copies, so sent payments are matched by their data.
+                var yaEnviados = new List<MovimientoPagoItem>(_pagosEnviados);
                 foreach (var pago in _movimiento.Pagos)
                 {
+                    var enviado = yaEnviados.FirstOrDefault(p => p.IdFormaPago == pago.IdFormaPago && p.Monto == pago.Monto && p.Moneda == pago.Moneda
+                        && p.TasaCambio == pago.TasaCambio && p.NumeroOperacion == pago.NumeroOperacion && p.IdCuentaBancariaTesoreria == pago.IdCuentaBancariaTesoreria);
+                    if (enviado != null)
+                    {
+                        yaEnviados.Remove(enviado);
+                        continue;
+                    }
                     var dto = new RegistrarPagoCompraDTO
                     {
                         IdCuentaFinanciera = pago.IdCuentaFinanciera ?? (pago.IdCuentaBancariaTesoreria.HasValue ? 2 : 1),
@@ -108,8 +118,10 @@ namespace ZenvaRa.Compras.UI.Components
                     // zero withholding.
                     primera = false;
                     // Payments are sent one at a time, in capture order. If one throws, the loop
-                    // stops and the dialog stays open. Payments already sent are not undone here.
+                    // stops and the dialog stays open. Payments already sent are not undone here,
+                    // and a later confirm skips them.
                     await ComprasService.RegistrarPagoCompraAsync(IdCompra, dto);
+                    _pagosEnviados.Add(pago);
                 }
 
                 Snackbar.Add("Pago registrado exitosamente.", Severity.Success);
