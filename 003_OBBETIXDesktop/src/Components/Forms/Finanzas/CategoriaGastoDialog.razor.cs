@@ -74,8 +74,7 @@ public class CategoriaGastoDialog : ComponentBase
         // Sequence numbers are literal constants so Blazor can match frames between renders. Keep
         // each one fixed to its call site and never compute them.
         builder.OpenComponent<MudDialog>(0);
-        builder.AddComponentParameter(1, "MaxWidth", "MaxWidth.ExtraSmall");
-        builder.AddComponentParameter(2, "FullWidth", "true");
+        builder.AddComponentParameter(1, "Options", new DialogOptions { MaxWidth = MaxWidth.ExtraSmall, FullWidth = true });
         builder.AddAttribute(3, "TitleContent", (RenderFragment)(titulo =>
         {
             titulo.OpenElement(4, "div");
@@ -105,7 +104,7 @@ public class CategoriaGastoDialog : ComponentBase
                 pila.AddComponentParameter(23, "Margin", Margin.Dense);
                 pila.AddComponentParameter(24, "Variant", Variant.Outlined);
                 pila.AddComponentParameter(25, "Placeholder", "Ej. Servicios Públicos, Fletes, Mantenimiento...");
-                pila.AddComponentParameter(26, "AutoGrow", "false");
+                pila.AddComponentParameter(26, "AutoGrow", false);
                 // Updates _nombre on every keystroke instead of on blur, so the save button
                 // enables while the user types.
                 pila.AddComponentParameter(27, "Immediate", true);
