@@ -268,8 +268,8 @@ public class PresentacionFormDialog : ComponentBase
         builder.AddComponentParameter(5, "Dense", true);
         builder.AddComponentParameter(6, "Required", true);
         // The product cannot be changed when editing, when it was preset, or when there is at most
-        // one product to choose from.
-        builder.AddComponentParameter(7, "Disabled", Productos.Count <= 1 || _productoBloqueado || Model.IdPresentacion > 0);
+        // one product to choose from and a product is already selected.
+        builder.AddComponentParameter(7, "Disabled", (Productos.Count <= 1 && Model.IdProducto > 0) || _productoBloqueado || Model.IdPresentacion > 0);
         builder.AddAttribute(8, "ChildContent", (RenderFragment)RenderOpcionesProducto);
         builder.CloseComponent();
 
