@@ -207,7 +207,7 @@ public class ProductoImportDialog : ComponentBase
         builder.AddComponentParameter(39, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, ImportarAsync));
         // Import needs a selected path and no import in progress.
         builder.AddComponentParameter(40, "Disabled", _importando || string.IsNullOrWhiteSpace(_filePath));
-        builder.AddComponentParameter(41, "Loading", "_importando");
+        builder.AddComponentParameter(41, "Loading", _importando);
         builder.AddAttribute(42, "ChildContent", (RenderFragment)(boton => boton.AddMarkupContent(43, "Importar")));
         builder.CloseComponent();
     }
