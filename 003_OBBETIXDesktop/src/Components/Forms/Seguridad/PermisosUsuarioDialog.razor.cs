@@ -35,6 +35,7 @@ namespace OBBETIX.Desktop.Components.Forms.Seguridad
         /// </summary>
         private HashSet<string> _selectedCodes = new(StringComparer.OrdinalIgnoreCase);
         private List<string> _codigosRolBase = new();
+        private bool _cargaFallida;
 
         protected override async Task OnInitializedAsync()
         {
@@ -60,6 +61,7 @@ namespace OBBETIX.Desktop.Components.Forms.Seguridad
             }
             catch (Exception ex)
             {
+                _cargaFallida = true;
                 Snackbar.Add("Error al cargar permisos del usuario: " + ex.Message, Severity.Error);
             }
             finally
@@ -236,7 +238,7 @@ namespace OBBETIX.Desktop.Components.Forms.Seguridad
                 actions.AddComponentParameter(57, "Color", Color.Primary);
                 actions.AddComponentParameter(58, "StartIcon", IconoGuardar);
                 actions.AddComponentParameter(59, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, SaveAsync));
-                actions.AddComponentParameter(60, "Disabled", _loading);
+                actions.AddComponentParameter(60, "Disabled", _loading || _cargaFallida);
                 actions.AddAttribute(61, "ChildContent", (RenderFragment)(texto =>
                 {
                     texto.AddMarkupContent(62, "Guardar Permisos del Usuario");
