@@ -138,8 +138,7 @@ namespace OBBETIX.Desktop.Components.Forms.Seguridad
             // Sequence numbers are fixed per call site so Blazor can match render frames between
             // renders. Keep each one constant and unique within its builder.
             builder.OpenComponent<MudBlazor.MudDialog>(0);
-            builder.AddComponentParameter(1, "MaxWidth", "MaxWidth.ExtraLarge");
-            builder.AddComponentParameter(2, "FullWidth", "true");
+            builder.AddComponentParameter(1, "Options", new DialogOptions { MaxWidth = MaxWidth.ExtraLarge, FullWidth = true });
             builder.AddAttribute(3, "DialogContent", (RenderFragment)(content =>
             {
                 content.OpenElement(4, "div");

@@ -53,8 +53,7 @@ public class RolFormDialog : ComponentBase
         // The sequence numbers are literal per call site because Blazor's diffing matches frames
         // by them. Keep them as constants and never compute them.
         builder.OpenComponent<MudDialog>(0);
-        builder.AddComponentParameter(1, "MaxWidth", "MaxWidth.Small");
-        builder.AddComponentParameter(2, "FullWidth", "true");
+        builder.AddComponentParameter(1, "Options", new DialogOptions { MaxWidth = MaxWidth.Small, FullWidth = true });
         builder.AddAttribute(3, "DialogContent", (RenderFragment)BuildDialogContent);
         // 76 follows the numbers used inside the content fragment, so each call site keeps its own
         // distinct value.

@@ -66,8 +66,7 @@ namespace OBBETIX.Desktop.Components.Forms.Seguridad
             // The type is fully qualified because, inside this class, the name MudDialog refers to
             // the cascading property above.
             builder.OpenComponent<MudBlazor.MudDialog>(0);
-            builder.AddComponentParameter(1, "MaxWidth", "MaxWidth.Medium");
-            builder.AddComponentParameter(2, "FullWidth", "true");
+            builder.AddComponentParameter(1, "Options", new DialogOptions { MaxWidth = MaxWidth.Medium, FullWidth = true });
             builder.AddAttribute(3, "DialogContent", (RenderFragment)(content =>
             {
                 content.OpenElement(4, "div");
