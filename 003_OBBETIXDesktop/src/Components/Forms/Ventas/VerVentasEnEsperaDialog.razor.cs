@@ -123,7 +123,7 @@ public class VerVentasEnEsperaDialog : ComponentBase
 
     private async Task OnRangoFechasChanged(DateRange rango)
     {
-        _rangoFechas = rango;
+        _rangoFechas = rango ?? new DateRange();
         await CargarCotizacionesAsync();
     }
 
