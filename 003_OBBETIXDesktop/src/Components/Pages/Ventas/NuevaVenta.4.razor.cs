@@ -210,7 +210,14 @@ namespace OBBETIX.Desktop.Components.Pages.Ventas
             var moneda = _monedasList.FirstOrDefault(m => m.Codigo == newCodigo);
             _paymentService.UpdatePayment(_paymentStateId, m => m.CurrencySymbol = moneda?.Simbolo ?? CurrencyFormatExtensions.SimboloBase);
             
-            await RecalcularMontosPagosInline();
+            try
+            {
+                await RecalcularMontosPagosInline();
+            }
+            catch (Exception)
+            {
+                // A failed save of the cart keeps the recalculated values on screen.
+            }
             await RefreshComponentStateAsync();
 
             // Guardar preferencia del usuario para el próximo pago
