@@ -531,7 +531,8 @@ public class AbastecimientoCrudService : IAbastecimientoCrudService
             int idCostoAdicional = await _compraService.AgregarCostoAdicionalAOrdenAsync(idCompra, dtoConGasto);
 
             // The commit happens here, before step 6. The movement registration below runs outside
-            // this transaction.
+            // this transaction: the ledger writes through another connection to the same database,
+            // which would wait on this transaction's lock.
             await transaction.CommitAsync();
 
             // 6. Persistir movimiento financiero completo con detalles de pago
@@ -561,7 +562,8 @@ public class AbastecimientoCrudService : IAbastecimientoCrudService
         }
         catch (Exception)
         {
-            await transaction.RollbackAsync();
+            // A failure in step 6 comes after the commit; rolling back then would throw and hide it.
+            if (_dbContext.Database.CurrentTransaction != null) await transaction.RollbackAsync();
             throw;
         }
     }
