@@ -161,6 +161,9 @@ public class ComercialCrudService : IComercialCrudService
         venta.FechaRegistro = DateTime.Now;
         venta.Estado = "COMPLETADA";
         
+        await using var transaccion = _dbContext.Database.CurrentTransaction == null
+            ? await _dbContext.Database.BeginTransactionAsync()
+            : null;
         _dbContext.Ventas.Add(venta);
         // The sale is saved first so its generated IdVenta exists before the detail rows point to
         // it. If this save throws, no details or stock change are applied.
@@ -181,6 +184,7 @@ public class ComercialCrudService : IComercialCrudService
         }
 
         await SaveChangesAsync();
+        if (transaccion != null) await transaccion.CommitAsync();
         return venta.IdVenta;
     }
 
