@@ -546,6 +546,7 @@ public class FinanzasCrudService : IFinanzasCrudService
                 ModuloOrigen = "GASTO",
                 ReferenciaId = gasto.IdGasto,
                 Descripcion = $"Gasto Operativo [{nombreCategoria}]: {gasto.Descripcion}",
+                MontoTotal = montoBase,
                 MontoRecibido = montoBase,
                 Vuelto = 0m,
                 MonedaVuelto = "BASE",
