@@ -79,12 +79,22 @@ namespace OBBETIX.Desktop.Services.Finanzas
 
                 foreach (var aporte in aportesBanco)
                 {
-                    // Verificar si ya existe el movimiento en tesorería
-                    bool existe = aporte.IdMovimientoFinanzasRef.HasValue &&
-                        movimientosExistentes.Any(m => m.IdMovimientoFinanzasRef == aporte.IdMovimientoFinanzasRef.Value);
+                    // This is one lookup per contribution. A missing partner falls back to "Socio
+                    // #id" as the name.
+                    var socio = await sociosDb.Socios.FindAsync(aporte.IdSocio);
+                    var nombreSocio = socio?.NombreCompleto ?? $"Socio #{aporte.IdSocio}";
 
-                    // Only contributions with an IdMovimientoFinanzasRef can match an existing
-                    // movement. Those without one get a new movement on every run.
+                    // Verificar si ya existe el movimiento en tesorería
+                    bool existe = aporte.IdMovimientoFinanzasRef.HasValue
+                        ? movimientosExistentes.Any(m => m.IdMovimientoFinanzasRef == aporte.IdMovimientoFinanzasRef.Value)
+                        : movimientosExistentes.Any(m => m.IdMovimientoFinanzasRef == null &&
+                            m.FechaOperacion == aporte.FechaAporteUtc &&
+                            m.Monto == aporte.Monto &&
+                            m.ReferenciaBancaria == aporte.NumeroActaAsamblea &&
+                            m.BeneficiarioOrdenante == nombreSocio);
+
+                    // Contributions with an IdMovimientoFinanzasRef match by that reference. Those
+                    // without one match by date, amount, minutes number and partner name.
                     if (existe) continue;
 
                     // The destination is chosen in this order: the stored account id, then an
@@ -110,11 +120,6 @@ namespace OBBETIX.Desktop.Services.Finanzas
                     }
 
                     if (cuentaDestino == null) continue;
-
-                    // This is one lookup per contribution. A missing partner falls back to "Socio
-                    // #id" as the name.
-                    var socio = await sociosDb.Socios.FindAsync(aporte.IdSocio);
-                    var nombreSocio = socio?.NombreCompleto ?? $"Socio #{aporte.IdSocio}";
 
                     var movimiento = new MovimientoTesoreria
                     {
