@@ -437,9 +437,20 @@ namespace OBBETIX.Desktop.Services.Inventario
 
                     if (productosBatch.Count >= batchSize)
                     {
-                        var insertados = await GuardarLoteProductosConPresentacionBaseAsync(productosBatch);
-                        result.ProductosInsertados += insertados;
-                        productosBatch.Clear();
+                        try
+                        {
+                            var insertados = await GuardarLoteProductosConPresentacionBaseAsync(productosBatch);
+                            result.ProductosInsertados += insertados;
+                        }
+                        catch
+                        {
+                            DescartarInsercionesPendientes();
+                            throw;
+                        }
+                        finally
+                        {
+                            productosBatch.Clear();
+                        }
                     }
                 }
                 catch (Exception ex)
@@ -497,6 +508,14 @@ namespace OBBETIX.Desktop.Services.Inventario
             await SaveChangesAsync();
 
             return productosBatch.Count;
+        }
+
+        private void DescartarInsercionesPendientes()
+        {
+            foreach (var entry in _dbContext.ChangeTracker.Entries().Where(e => e.State == EntityState.Added).ToList())
+            {
+                entry.State = EntityState.Detached;
+            }
         }
 
         private static string GenerarCodigoProducto(
