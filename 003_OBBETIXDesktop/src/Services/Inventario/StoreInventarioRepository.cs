@@ -130,6 +130,7 @@ public class StoreInventarioRepository : PortalInventario
         {
             // Any failure undoes the header, the earlier details and the stock changes together,
             // then rethrows.
+            _db.ChangeTracker.Clear();
             await transaction.RollbackAsync(ct);
             throw;
         }
