@@ -99,8 +99,9 @@ public class PrinterConfigurationService : IPrinterConfigurationService
 
     public async Task SaveFullConfigurationAsync(string ticketPrinter, string labelPrinter, bool autoAgregarAlEscanearVentas)
     {
-        // Saving through this overload resets the paper width to 58mm and auto-print to on.
-        await SavePOSConfigurationAsync(ticketPrinter, labelPrinter, "58mm", true, autoAgregarAlEscanearVentas);
+        // Saving through this overload keeps the stored paper width, auto-print and margin formula.
+        var current = await GetConfiguracionAsync();
+        await SavePOSConfigurationAsync(ticketPrinter, labelPrinter, current.AnchoPapelTicket, current.AutoImprimirTicket, autoAgregarAlEscanearVentas, current.TipoFormulaMargenDefault);
     }
 
     public async Task SavePOSConfigurationAsync(
