@@ -130,6 +130,7 @@ namespace OBBETIX.Desktop.Services.Seguridad
             // null.
             var entities = await _db.Usuarios.AsNoTracking()
                 .Include(u => u.Rol)
+                .Where(u => !soloActivos || u.Estado)
                 .ToListAsync(ct);
             return entities.Select(MapearUsuarioBasico).ToList();
         }
