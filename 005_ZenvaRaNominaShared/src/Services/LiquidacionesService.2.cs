@@ -197,7 +197,7 @@ public class LiquidacionesService : ILiquidacionesService
             {
                 Fecha = new DateTime(request.Anio, request.Mes, 1).AddMonths(1).AddDays(-1),
                 Descripcion = $"Causación Provisión Beneficios Laborales {request.Anio}-{request.Mes:D2}",
-                TipoMovimiento = TipoMovimientoFinanciero.Ingreso,
+                TipoMovimiento = TipoMovimientoFinanciero.Egreso,
                 ModuloOrigen = ModuloOrigen.Nomina,
                 ReferenciaId = (request.Anio * 100) + request.Mes,
                 IdUsuario = 1,
