@@ -71,8 +71,8 @@ public class EnteroRetencionesService : IEnteroRetencionesService
         // 3. Crédito a la cuenta bancaria de salida (liquidación)
         if (_finanzasService != null)
         {
-            // The default is "USD". It is replaced only by a non-blank base currency code, and any
-            // exception from the lookup keeps the default.
+            // The default is "USD". It is replaced only by a non-blank base currency code; an
+            // exception from the lookup propagates.
             string codigoBase = "USD";
             if (_conversorMoneda != null)
             {
@@ -86,7 +86,8 @@ public class EnteroRetencionesService : IEnteroRetencionesService
                 }
                 catch
                 {
-                    // Fallback silencioso a la moneda por defecto
+                    // El error del conversor se propaga al llamador
+                    throw;
                 }
             }
 

@@ -27,8 +27,8 @@ public class LiquidacionesService : ILiquidacionesService
     }
 
     /// <summary>
-    /// Returns "USD" when no converter is registered, when the base currency has no usable code, or
-    /// when the lookup throws.
+    /// Returns "USD" when no converter is registered or when the base currency has no usable code.
+    /// Errors from the lookup propagate to the caller.
     /// </summary>
     private async Task<string> ObtenerCodigoMonedaBaseAsync()
     {
@@ -44,7 +44,8 @@ public class LiquidacionesService : ILiquidacionesService
             }
             catch
             {
-                // Fallback silencioso
+                // El error del conversor se propaga al llamador
+                throw;
             }
         }
         return "USD";

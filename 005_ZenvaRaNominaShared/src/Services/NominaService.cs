@@ -38,9 +38,8 @@ public class NominaService : INominaService
     }
 
     /// <summary>
-    /// Returns the base currency code, or "USD" when there is no converter, the converter returns a
-    /// null or blank code, or the call throws. The empty catch also swallows cancellation, so a
-    /// cancelled token still yields "USD".
+    /// Returns the base currency code, or "USD" when there is no converter or the converter returns a
+    /// null or blank code. Errors from the lookup propagate to the caller.
     /// </summary>
     private async Task<string> ObtenerCodigoMonedaBaseAsync(CancellationToken ct = default)
     {
@@ -52,7 +51,7 @@ public class NominaService : INominaService
                 if (monedaBase != null && !string.IsNullOrWhiteSpace(monedaBase.Codigo))
                     return monedaBase.Codigo;
             }
-            catch { }
+            catch { throw; }
         }
         return "USD";
     }
@@ -94,11 +93,12 @@ public class NominaService : INominaService
             FechaCreacionUtc = DateTime.UtcNow
         };
 
+        // The base currency is read before anything is saved, so a failed lookup saves nothing.
+        var codigoBaseLocal = await ObtenerCodigoMonedaBaseAsync();
         // The employee is saved first because the contract needs its generated IdEmpleado.
         var savedEmp = await _repository.AddEmpleadoAsync(empleado);
 
         // 2. Crear Contrato Laboral asociado
-        var codigoBaseLocal = await ObtenerCodigoMonedaBaseAsync();
         var contrato = new ContratoLaboral
         {
             IdEmpleado = savedEmp.IdEmpleado,
