@@ -229,6 +229,13 @@ public class NominaService : INominaService
             throw new InvalidOperationException("No se puede recalcular un período que ya está cerrado o pagado.");
         }
 
+        if (_finanzasService != null && periodo.IdMovimientoFinanzasDevengo.HasValue && periodo.IdMovimientoFinanzasDevengo > 0)
+        {
+            await _finanzasService.AnularAsientoPorIdAsync(periodo.IdMovimientoFinanzasDevengo.Value);
+            periodo.IdMovimientoFinanzasDevengo = null;
+            await _repository.UpdatePeriodoAsync(periodo);
+        }
+
         return await CalcularRecibosInternoAsync(idPeriodo);
     }
 
@@ -519,18 +526,20 @@ public class NominaService : INominaService
 
         var recibos = await _repository.GetRecibosByPeriodoAsync(request.IdPeriodo);
 
+        var netoPendiente = recibos.Sum(r => Math.Max(0m, r.NetoCobrar - r.MontoPagado));
+
         // The treasury outflow needs a treasury repository, a positive account id and a positive
         // net. Any of these missing skips the bank movement, but the period is still paid below.
-        if (_tesoreriaRepository != null && request.IdCuentaBancariaTesoreria > 0 && periodo.SnapshotTotalNetoPagar > 0)
+        if (_tesoreriaRepository != null && request.IdCuentaBancariaTesoreria > 0 && netoPendiente > 0)
         {
             var movDispersion = new ZenvaRa.Tesoreria.Shared.Entities.MovimientoTesoreria
             {
                 IdCuenta = request.IdCuentaBancariaTesoreria,
                 Tipo = ZenvaRa.Tesoreria.Shared.Enums.TipoMovimientoTesoreria.Egreso,
-                Monto = periodo.SnapshotTotalNetoPagar,
+                Monto = netoPendiente,
                 Moneda = "USD",
                 TasaCambio = 1.0m,
-                MontoBase = periodo.SnapshotTotalNetoPagar,
+                MontoBase = netoPendiente,
                 FechaOperacion = DateTime.UtcNow,
                 BeneficiarioOrdenante = $"Dispersión Nómina {periodo.CodigoPeriodo} ({recibos.Count} colaboradores)",
                 Concepto = $"Pago y Dispersión de Nómina Período {periodo.CodigoPeriodo}",
@@ -542,7 +551,7 @@ public class NominaService : INominaService
         }
 
         // INTEGRACIÓN CONTABLE: Registrar asiento de Pago/Dispersión en Finanzas
-        if (_finanzasService != null && periodo.SnapshotTotalNetoPagar > 0)
+        if (_finanzasService != null && netoPendiente > 0)
         {
             var pagoMov = new MovimientoFinanciero
             {
@@ -551,7 +560,7 @@ public class NominaService : INominaService
                 TipoMovimiento = TipoMovimientoFinanciero.EgresoIncluyeIva,
                 ModuloOrigen = ModuloOrigen.Nomina,
                 ReferenciaId = (int)periodo.IdPeriodo,
-                MontoTotal = periodo.SnapshotTotalNetoPagar,
+                MontoTotal = netoPendiente,
                 IdUsuario = 1,
                 Detalles = new List<DetalleMovimiento>
                 {
@@ -559,7 +568,7 @@ public class NominaService : INominaService
                     { 
                         IdCuentaFinanciera = request.IdCuentaPasivoSueldos, 
                         TipoLinea = TipoLineaContable.Debito, 
-                        Monto = periodo.SnapshotTotalNetoPagar, 
+                        Monto = netoPendiente, 
                         Moneda = "USD", 
                         TasaCambio = 1.0m
                     },
@@ -567,7 +576,7 @@ public class NominaService : INominaService
                     { 
                         IdCuentaFinanciera = (int)request.IdCuentaBancariaTesoreria, 
                         TipoLinea = TipoLineaContable.Credito, 
-                        Monto = periodo.SnapshotTotalNetoPagar, 
+                        Monto = netoPendiente, 
                         Moneda = "USD", 
                         TasaCambio = 1.0m
                     }
@@ -580,6 +589,7 @@ public class NominaService : INominaService
         // Marcar todos los recibos como pagados
         foreach (var r in recibos)
         {
+            r.MontoPagado = Math.Max(r.MontoPagado, r.NetoCobrar);
             r.EstadoPago = EstadoPagoRecibo.Pagado;
         }
         await _repository.SaveRecibosAsync(request.IdPeriodo, recibos);
@@ -702,7 +712,7 @@ public class NominaService : INominaService
                 .Where(d => d.TipoConcepto == TipoConceptoNomina.Deduccion && d.CodigoConcepto != "DED-SEG-SOC")
                 .Sum(d => d.Monto);
 
-            var difNetoDevengado = Math.Max(0m, sueldo - deduc);
+            var difNetoDevengado = Math.Max(0m, r.TotalAsignaciones - deduc);
             var yaPagado = r.MontoPagado;
             // The amount still due never goes below zero. For example, salary 1000 less deductions
             // 100 less 950 already paid gives 0, not −50.
@@ -743,8 +753,13 @@ public class NominaService : INominaService
         // With itemised payments, their base amounts set the total and the requested amount is
         // ignored.
         decimal totalMovimientoBruto = request.Pagos != null && request.Pagos.Count > 0
-            ? request.Pagos.Sum(p => p.MontoBase)
+            ? request.Pagos.Sum(p => p.MontoBase > 0 ? p.MontoBase : p.Monto)
             : request.MontoAPagar;
+
+        if (request.Pagos != null && request.Pagos.Count > 0 && totalMovimientoBruto > pendienteNeto + 0.01m)
+        {
+            throw new InvalidOperationException("El total de los pagos supera el monto pendiente del recibo.");
+        }
 
         // The applied amount is capped at what is still owed. For example, 600 offered against 450
         // pending applies 450.

@@ -314,6 +314,14 @@ public class NominaService : INominaService
         if (periodo.Estado == EstadoPeriodoNomina.Cerrado || periodo.Estado == EstadoPeriodoNomina.Pagado)
             throw new InvalidOperationException("No se puede recalcular un período que ya está cerrado o pagado.");
 
+        // A posted accrual is voided so the next close or monthly view posts the new totals.
+        if (_finanzasService != null && periodo.IdMovimientoFinanzasDevengo > 0)
+        {
+            await _finanzasService.AnularAsientoPorIdAsync(periodo.IdMovimientoFinanzasDevengo.Value);
+            periodo.IdMovimientoFinanzasDevengo = null;
+            await _repository.UpdatePeriodoAsync(periodo);
+        }
+
         return await CalcularRecibosInternoAsync(idPeriodo);
     }
 
@@ -569,18 +577,20 @@ public class NominaService : INominaService
 
         var recibos = await _repository.GetRecibosByPeriodoAsync(request.IdPeriodo);
         var codigoBaseLocal = await ObtenerCodigoMonedaBaseAsync();
+        // Slips already paid one by one are not disbursed again.
+        var netoPendiente = recibos.Sum(r => Math.Max(0m, r.NetoCobrar - r.MontoPagado));
 
         // 1. Interfaz con Tesorería (Generar Dispersión de Salida Bancaria Masiva)
-        if (_tesoreriaRepository != null && request.IdCuentaBancariaTesoreria > 0 && periodo.SnapshotTotalNetoPagar > 0)
+        if (_tesoreriaRepository != null && request.IdCuentaBancariaTesoreria > 0 && netoPendiente > 0)
         {
             var dispersionNomina = new MovimientoTesoreria
             {
                 IdCuenta = request.IdCuentaBancariaTesoreria,
                 Tipo = TipoMovimientoTesoreria.Egreso,
-                Monto = periodo.SnapshotTotalNetoPagar,
+                Monto = netoPendiente,
                 Moneda = codigoBaseLocal,
                 TasaCambio = 1.0m,
-                MontoBase = periodo.SnapshotTotalNetoPagar,
+                MontoBase = netoPendiente,
                 FechaOperacion = DateTime.UtcNow,
                 BeneficiarioOrdenante = $"Dispersión Nómina {periodo.CodigoPeriodo} ({recibos.Count} colaboradores)",
                 Concepto = $"Pago y Dispersión de Nómina Período {periodo.CodigoPeriodo}",
@@ -593,7 +603,7 @@ public class NominaService : INominaService
         }
 
         // 2. Interfaz contable NIIF: Registrar Asiento Contable de Salida Tesorería (Debitar Pasivo Sueldos por Pagar / Acreditar Banco)
-        if (_finanzasService != null && periodo.SnapshotTotalNetoPagar > 0)
+        if (_finanzasService != null && netoPendiente > 0)
         {
             var asientoPago = new MovimientoFinanciero
             {
@@ -602,14 +612,14 @@ public class NominaService : INominaService
                 TipoMovimiento = TipoMovimientoFinanciero.EGRESO,
                 ModuloOrigen = ModuloOrigen.NOMINA,
                 ReferenciaId = (int)periodo.IdPeriodo,
-                MontoTotal = periodo.SnapshotTotalNetoPagar,
+                MontoTotal = netoPendiente,
                 IdUsuario = 1,
                 Detalles = new List<DetalleMovimiento>
                 {
                     // Débito: Disminuye el Pasivo de Sueldos por Pagar (Cumplimiento de obligación laboral)
-                    new() { IdCuentaFinanciera = request.IdCuentaPasivoSueldos, TipoLinea = TipoLineaContable.DEBE, Monto = periodo.SnapshotTotalNetoPagar, Moneda = codigoBaseLocal, TasaCambio = 1.0m },
+                    new() { IdCuentaFinanciera = request.IdCuentaPasivoSueldos, TipoLinea = TipoLineaContable.DEBE, Monto = netoPendiente, Moneda = codigoBaseLocal, TasaCambio = 1.0m },
                     // Crédito: Disminuye el Banco o Caja Chica
-                    new() { IdCuentaFinanciera = (int)request.IdCuentaBancariaTesoreria, TipoLinea = TipoLineaContable.HABER, Monto = periodo.SnapshotTotalNetoPagar, Moneda = codigoBaseLocal, TasaCambio = 1.0m }
+                    new() { IdCuentaFinanciera = (int)request.IdCuentaBancariaTesoreria, TipoLinea = TipoLineaContable.HABER, Monto = netoPendiente, Moneda = codigoBaseLocal, TasaCambio = 1.0m }
                 }
             };
 
@@ -617,9 +627,10 @@ public class NominaService : INominaService
             periodo.IdMovimientoFinanzasPago = registradoPago.IdMovimiento;
         }
 
-        // Receipts are marked Pagado, but their MontoPagado is left unchanged.
+        // Receipts are marked Pagado and their MontoPagado covers their net.
         foreach (var r in recibos)
         {
+            r.MontoPagado = Math.Max(r.MontoPagado, r.NetoCobrar);
             r.EstadoPago = EstadoPagoRecibo.Pagado;
         }
 
@@ -733,12 +744,12 @@ public class NominaService : INominaService
         var nominaList = new List<NominaEmpleadoMesDto>();
         foreach (var r in recibos)
         {
-            // This view's net uses only the base salary line, minus deductions other than
-            // "DED-SEG-SOC". Bonus and overtime lines are left out. Example: salary 1000, bonus
-            // 200 and discount 100 give 900 here, while NetoCobrar is 1100.
+            // The salary column shows only the base salary line. The pending amount uses all
+            // earnings minus deductions other than "DED-SEG-SOC". Example: salary 1000, bonus 200
+            // and discount 100 give 1100, like NetoCobrar.
             var sueldoBaseDev = r.Detalles.FirstOrDefault(d => d.CodigoConcepto == "ASIG-SUELDO")?.Monto ?? r.TotalAsignaciones;
             var deduccionesSinSS = r.Detalles.Where(d => d.TipoConcepto == TipoConceptoNomina.Deduccion && d.CodigoConcepto != "DED-SEG-SOC").Sum(d => d.Monto);
-            var netoAPagarCalculado = Math.Max(0, sueldoBaseDev - deduccionesSinSS);
+            var netoAPagarCalculado = Math.Max(0, r.TotalAsignaciones - deduccionesSinSS);
             var pagado = r.MontoPagado;
             var pendiente = Math.Max(0, netoAPagarCalculado - pagado);
 
@@ -775,9 +786,13 @@ public class NominaService : INominaService
         if (pendienteReal <= 0)
             throw new InvalidOperationException("El recibo de este colaborador ya se encuentra completamente pagado.");
 
-        // With a breakdown, the amount is the sum of its MontoBase values, including lines skipped
-        // later by the account filter.
-        decimal totalDesgloseBase = (request.Pagos != null && request.Pagos.Count > 0) ? request.Pagos.Sum(p => p.MontoBase) : request.MontoAPagar;
+        // With a breakdown, the amount is the sum of its MontoBase values (Monto when MontoBase is 0),
+        // including lines skipped later by the account filter.
+        decimal totalDesgloseBase = (request.Pagos != null && request.Pagos.Count > 0) ? request.Pagos.Sum(p => p.MontoBase > 0 ? p.MontoBase : p.Monto) : request.MontoAPagar;
+        // A breakdown above the pending amount (beyond 0.01 of rounding) is rejected before any
+        // bank movement is written.
+        if (request.Pagos != null && request.Pagos.Count > 0 && totalDesgloseBase > pendienteReal + 0.01m)
+            throw new InvalidOperationException("El total de los pagos supera el monto pendiente del recibo.");
         // Example: 300 pending and a 500 request give 300 applied to the receipt.
         decimal montoEfectivo = Math.Min(totalDesgloseBase, pendienteReal);
 
