@@ -62,6 +62,8 @@ public class AppHistoricalChart : ComponentBase
         // explicit true or false always wins.
         _chartOptions.ShowLegend = ShowLegend ?? realSeriesCount > 1;
         _chartOptions.ShowDataMarkers = ShowDataMarkers;
+        _chartOptions.InterpolationOption = SmoothLines ? InterpolationOption.NaturalSpline : InterpolationOption.Straight;
+        _chartOptions.LineStrokeWidth = LineStrokeWidth;
     }
 
     private List<ChartSeries<double>> GetEffectiveMudSeries()
