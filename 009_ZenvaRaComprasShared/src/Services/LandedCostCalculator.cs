@@ -26,7 +26,7 @@ public class LandedCostCalculator : ILandedCostCalculator
                 det.CostoProrrateado = 0m;
                 // Without extra costs the real unit cost is the invoice subtotal per base unit to
                 // 4 decimals.
-                det.CostoUnitarioRealLanded = det.CantidadPresentacion > 0 ? Math.Round(det.Subtotal / det.Cantidad, 4, MidpointRounding.AwayFromZero) : det.CostoUnitarioFactura;
+                det.CostoUnitarioRealLanded = det.Cantidad > 0 ? Math.Round(det.Subtotal / det.Cantidad, 4, MidpointRounding.AwayFromZero) : det.CostoUnitarioFactura;
             }
             return;
         }
