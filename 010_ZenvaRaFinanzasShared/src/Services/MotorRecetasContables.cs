@@ -487,8 +487,8 @@ namespace ZenvaRa.Finanzas.Shared.Services
         }
 
         /// <summary>
-        /// Expense: when no base is given (0 or less), the full total is used as the expense. In
-        /// that case a positive tax on a non-exempt fact would make the debits exceed the credit.
+        /// Expense: when no base is given (0 or less), the total less any tax posted is used as the
+        /// expense, so a positive tax on a non-exempt fact still leaves the debits equal to the credit.
         /// </summary>
         private async Task ConstruirGastoOperativoAsync(MovimientoFinanciero mov, RegistrarHechoContableDTO hecho, CancellationToken ct)
         {
@@ -501,7 +501,9 @@ namespace ZenvaRa.Finanzas.Shared.Services
             {
                 TipoLinea = TipoLineaContable.DEBE,
                 IdCuentaFinanciera = ctaGasto,
-                Monto = hecho.MontoBaseImponible > 0 ? hecho.MontoBaseImponible : hecho.MontoTotal,
+                Monto = hecho.MontoBaseImponible > 0
+                    ? hecho.MontoBaseImponible
+                    : (!hecho.EsExento && hecho.MontoImpuesto > 0 ? hecho.MontoTotal - hecho.MontoImpuesto : hecho.MontoTotal),
                 Moneda = hecho.Moneda,
                 TasaCambio = hecho.TasaCambio
             });
