@@ -402,7 +402,7 @@ namespace ZenvaRa.Finanzas.Shared.Services
             return new DesgloseMonedaBaseDto
             {
                 MonedaBase = moneda.Codigo,
-                TotalBase = lineas.Sum(l => l.MontoBase),
+                TotalBase = mov.Detalles.Where(d => d.Estado && d.TipoLinea == TipoLineaContable.DEBE).Sum(d => d.MontoBase),
                 Lineas = lineas
             };
         }
