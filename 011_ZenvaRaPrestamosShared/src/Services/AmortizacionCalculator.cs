@@ -29,8 +29,8 @@ public class AmortizacionCalculator : IAmortizacionCalculator
         var n = request.CantidadCuotasTotal;
         
         // Calcular interés total fijo sobre la base del capital (interés plano repartido linealmente)
-        // InteresTotal = Capital * (TasaAnual / 100)
-        var interesTotal = Math.Round(request.MontoPrincipal * (request.TasaInteresPorcentual / 100m), 2, MidpointRounding.AwayFromZero);
+        // InteresTotal = Capital * TasaPeriodica * n
+        var interesTotal = Math.Round(request.MontoPrincipal * CalcularTasaPeriodica(request.TasaInteresPorcentual, request.Periodicidad) * n, 2, MidpointRounding.AwayFromZero);
 
         var amortizacionCapitalBase = Math.Round(request.MontoPrincipal / n, 2, MidpointRounding.AwayFromZero);
         // Per-installment base amounts are rounded to cents; with many installments the remainder

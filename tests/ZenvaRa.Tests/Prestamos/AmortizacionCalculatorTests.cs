@@ -14,8 +14,8 @@ public class AmortizacionCalculatorTests
 
         Assert.Equal(new[] { 333.33m, 333.33m, 333.34m }, tabla.Cuotas.Select(c => c.MontoCapital));
         Assert.Equal(1000m, tabla.Cuotas.Sum(c => c.MontoCapital));
-        Assert.Equal(120m, tabla.TotalIntereses);
-        Assert.Equal(1120m, tabla.TotalAPagar);
+        Assert.Equal(30m, tabla.TotalIntereses);
+        Assert.Equal(1030m, tabla.TotalAPagar);
         Assert.Equal(0m, tabla.Cuotas[^1].SaldoInsolutoRestante);
         Assert.Equal(new DateTime(2026, 2, 28), tabla.Cuotas[1].FechaVencimiento);
     }

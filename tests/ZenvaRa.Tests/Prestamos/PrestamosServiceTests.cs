@@ -40,14 +40,14 @@ public class PrestamosServiceTests : ModuloSobreFinanzas<PrestamosDbContext>
 
         var pago = await servicio.RegistrarPagoCuotaAsync(new RegistrarPagoCuotaRequest(primera.IdCuota, primera.CuotaTotalProgramada, "USD", 2, "TRF-1"));
 
-        Assert.Equal(40m, pago.MontoInteresAplicado);
+        Assert.Equal(10m, pago.MontoInteresAplicado);
         Assert.Equal(333.33m, pago.MontoCapitalAplicado);
         var releido = await servicio.ObtenerPrestamoPorIdAsync(prestamo.IdPrestamo);
         Assert.True(releido!.Cuotas.Single(c => c.IdCuota == primera.IdCuota).EstaPagada);
         Assert.Equal(EstadoPrestamo.Activo, releido.Estado);
         var db = scope.ServiceProvider.GetRequiredService<FinanzasDbContext>();
         var asiento = await db.MovimientosFinancieros.Include(m => m.Detalles).SingleAsync(m => m.ModuloOrigen == ModuloOrigen.AMORTIZACION_PRESTAMO);
-        Assert.Equal(373.33m, asiento.MontoTotal);
+        Assert.Equal(343.33m, asiento.MontoTotal);
     }
 
     [Fact]
@@ -61,8 +61,8 @@ public class PrestamosServiceTests : ModuloSobreFinanzas<PrestamosDbContext>
         var pago = await servicio.RegistrarPagoCuotaAsync(new RegistrarPagoCuotaRequest(primera.IdCuota, 50m, "USD", 2, "EF-1", MontoMoraManual: 20m));
 
         Assert.Equal(20m, pago.MontoMoraAplicado);
-        Assert.Equal(30m, pago.MontoInteresAplicado);
-        Assert.Equal(0m, pago.MontoCapitalAplicado);
+        Assert.Equal(10m, pago.MontoInteresAplicado);
+        Assert.Equal(20m, pago.MontoCapitalAplicado);
         var releido = await servicio.ObtenerPrestamoPorIdAsync(prestamo.IdPrestamo);
         Assert.False(releido!.Cuotas.Single(c => c.IdCuota == primera.IdCuota).EstaPagada);
     }
