@@ -263,10 +263,16 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
 
             // 1. Agrupar líneas por cuenta de gasto y acumulado para armar el comprobante contable dinámico
             var detallesContables = new List<DetalleMovimiento>();
-            // One debit/credit pair per distinct pair of expense and accumulated accounts, so
-            // assets that share accounts are posted as a single summed amount. Each pair is
-            // balanced on its own, so the whole entry balances.
-            var lineasAgrupadas = previsualizacion.Lineas.GroupBy(l => new { l.IdCuentaGasto, l.IdCuentaDeprecAcum });
+            // One debit/credit pair per distinct expense account, accumulated account and asset
+            // currency, so assets that share accounts and currency are posted as a single summed
+            // amount. Each pair is balanced on its own, so the whole entry balances.
+            var monedaPorActivo = new Dictionary<long, string>();
+            foreach (var linea in previsualizacion.Lineas)
+            {
+                var actMoneda = await _repository.ObtenerActivoPorIdAsync(linea.IdActivo, cancellationToken);
+                monedaPorActivo[linea.IdActivo] = actMoneda?.MonedaCodigo ?? "USD";
+            }
+            var lineasAgrupadas = previsualizacion.Lineas.GroupBy(l => new { l.IdCuentaGasto, l.IdCuentaDeprecAcum, Moneda = monedaPorActivo[l.IdActivo] });
 
             foreach (var grupo in lineasAgrupadas)
             {
@@ -277,7 +283,7 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
                     IdCuentaFinanciera = grupo.Key.IdCuentaGasto,
                     IdFormaPago = 1,
                     Monto = montoDebeGrupo,
-                    Moneda = "USD",
+                    Moneda = grupo.Key.Moneda,
                     TasaCambio = 1m
                 });
                 detallesContables.Add(new DetalleMovimiento 
@@ -286,7 +292,7 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
                     IdCuentaFinanciera = grupo.Key.IdCuentaDeprecAcum,
                     IdFormaPago = 1,
                     Monto = montoDebeGrupo,
-                    Moneda = "USD",
+                    Moneda = grupo.Key.Moneda,
                     TasaCambio = 1m
                 });
             }
