@@ -125,9 +125,9 @@ public class DepreciacionesLotePage : ComponentBase
                     item.AddComponentParameter(48, "DateFormat", "yyyy-MM");
                     item.AddComponentParameter(49, "Variant", Variant.Outlined);
                     item.AddComponentParameter(50, "Date", _periodo);
-                    // Changing the month only stores the value. The preview on screen keeps
-                    // showing the previous month until the user clicks "Previsualizar Lote" again.
-                    item.AddComponentParameter(51, "DateChanged", EventCallback.Factory.Create<DateTime?>(this, value => { _periodo = value; }));
+                    // Changing the month stores the value and clears the preview on screen, so the
+                    // user must click "Previsualizar Lote" again before executing.
+                    item.AddComponentParameter(51, "DateChanged", EventCallback.Factory.Create<DateTime?>(this, value => { _periodo = value; _previsualizacion = null; }));
                     item.CloseComponent();
                 }));
                 grid.CloseComponent();
@@ -415,14 +415,14 @@ public class DepreciacionesLotePage : ComponentBase
     /// </summary>
     private async Task CalcularPrevisualizacion()
     {
-        // With no period chosen, this returns without clearing anything, and the last preview
-        // stays on screen.
+        // With no period chosen, this returns without loading anything; clearing the month has
+        // already cleared the preview.
         if (!_periodo.HasValue) return;
         _cargando = true;
         try
         {
-            // If the call throws, _previsualizacion is not reassigned. The previous month's
-            // preview stays visible next to the error message.
+            // If the call throws, _previsualizacion is not reassigned. The last preview of this
+            // month, if any, stays visible next to the error message.
             _previsualizacion = await ActivosService.PrevisualizarCierreDepreciacionAsync(_periodo.Value);
         }
         catch (Exception ex)
@@ -440,9 +440,8 @@ public class DepreciacionesLotePage : ComponentBase
 
     private async Task EjecutarCierre()
     {
-        // A preview must exist before a close can run. The request, however, uses the picker's
-        // current month, not the month that was previewed. These differ if the user changed the
-        // date without previewing again.
+        // A preview must exist before a close can run. Changing the picker's month clears the
+        // preview, so the request uses the month that was previewed.
         if (!_periodo.HasValue || _previsualizacion is null) return;
         _ejecutando = true;
         try
