@@ -106,11 +106,11 @@ public static class HashChainHelper
         if (!string.Equals(log.HashActual, recalculado, StringComparison.OrdinalIgnoreCase))
             return false;
 
-        // Si el registro tiene firma HWID y se provee la clave HWID, validar la firma HMAC (Req 2.5)
-        if (!string.IsNullOrEmpty(claveHwid) && !string.IsNullOrEmpty(log.FirmaHwid))
+        // Si se provee la clave HWID, validar la firma HMAC (Req 2.5)
+        if (!string.IsNullOrEmpty(claveHwid))
         {
-            // The signature is checked only when both a key and a stored signature are present. A
-            // record without a signature passes on its hash alone.
+            // The signature is checked whenever a key is provided. A record without a signature
+            // then fails validation.
             var firmaRecalculada = CalcularFirmaHmac(log.HashActual, claveHwid);
             if (!string.Equals(log.FirmaHwid, firmaRecalculada, StringComparison.OrdinalIgnoreCase))
                 return false;
