@@ -231,7 +231,7 @@ public class BitacoraAuditoriaPage : ComponentBase
                         celda.AddComponentParameter(106, "Variant", Variant.Filled);
                         celda.AddComponentParameter(107, "Color", Color.Primary);
                         celda.AddComponentParameter(108, "StartIcon", Icons.Material.Filled.Search);
-                        celda.AddComponentParameter(109, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, CargarLogsAsync));
+                        celda.AddComponentParameter(109, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { _paginaActual = 1; return CargarLogsAsync(); }));
                         celda.AddComponentParameter(110, "Class", "mr-2");
                         celda.AddAttribute(111, "ChildContent", (RenderFragment)(texto => texto.AddContent(112, " Buscar ")));
                         celda.CloseComponent();
