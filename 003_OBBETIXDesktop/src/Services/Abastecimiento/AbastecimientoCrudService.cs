@@ -277,7 +277,7 @@ public class AbastecimientoCrudService : IAbastecimientoCrudService
             // 145 against an invoice of 130 gives 15.
             if (total <= 0 && compra.Detalles.Any())
             {
-                decimal landedCostValue = compra.Detalles.Sum(d => d.CostoLandedTotalUnitario > 0 ? (d.CostoLandedTotalUnitario * (d.CantidadPresentacion > 0 ? d.CantidadPresentacion : d.Cantidad)) : 0);
+                decimal landedCostValue = compra.Detalles.Sum(d => d.CostoLandedTotalUnitario > 0 ? (d.CostoLandedTotalUnitario * d.Cantidad) : 0);
                 if (landedCostValue > compra.MontoTotalFactura)
                 {
                     total = landedCostValue - compra.MontoTotalFactura;

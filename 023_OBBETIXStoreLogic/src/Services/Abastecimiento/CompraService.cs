@@ -322,9 +322,9 @@ public class CompraService : ICompraService
                         if (precioPresentacion != null)
                         {
                             // The presentation's purchase price is overwritten with the landed
-                            // unit cost of this line. When several lines share a presentation, the
-                            // last one wins.
-                            precioPresentacion.PrecioCompra = resLinea.CostoLandedTotalUnitario;
+                            // cost per base unit of this line times the presentation's units. When
+                            // several lines share a presentation, the last one wins.
+                            precioPresentacion.PrecioCompra = resLinea.CostoLandedTotalUnitario * precioPresentacion.Unidades;
                         }
                     }
                 }
@@ -446,7 +446,7 @@ public class CompraService : ICompraService
                             .FirstOrDefaultAsync(p => p.IdPresentacion == det.IdPresentacion.Value, cancellationToken);
                         if (precioPresentacion != null)
                         {
-                            precioPresentacion.PrecioCompra = resLinea.CostoLandedTotalUnitario;
+                            precioPresentacion.PrecioCompra = resLinea.CostoLandedTotalUnitario * precioPresentacion.Unidades;
                         }
                     }
                 }

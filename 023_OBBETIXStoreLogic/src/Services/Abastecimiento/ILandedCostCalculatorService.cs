@@ -95,7 +95,7 @@ public class LandedCostCalculatorService : ILandedCostCalculatorService
                 DescripcionPresentacion = l.DescripcionPresentacion,
                 CantidadPresentacion = l.CantidadPresentacion,
                 CantidadBase = l.CantidadBase,
-                PrecioFOBUnitario = l.PrecioUnitarioFactura,
+                PrecioFOBUnitario = (decimal)l.CantidadBase > 0 ? l.Subtotal / (decimal)l.CantidadBase : l.PrecioUnitarioFactura,
                 CostoOrigenProrrateado = 0m,
                 CostoComisionProrrateado = 0m,
                 CostoFleteInternacionalProrrateado = 0m,
