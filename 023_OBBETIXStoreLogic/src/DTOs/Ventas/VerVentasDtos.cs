@@ -17,9 +17,8 @@ namespace OBBETIX.StoreLogic.DTOs.Ventas
         /// <summary>TODOS, VENCIDOS, POR_VENCER o AL_DIA.</summary>
         public string FiltroVencimiento { get; set; } = "TODOS";
         public bool SoloCreditos { get; set; }
-        /// <summary>Fecha, Cliente, Total, Pendiente o Vencimiento; sin valor se ordena por fecha, la más reciente primero.</summary>
-        public string? OrdenarPor { get; set; }
-        public bool OrdenDescendente { get; set; }
+        public string? OrdenarPor { get; set; } = "Fecha";
+        public bool OrdenDescendente { get; set; } = true;
         public int Pagina { get; set; } = 1;
         public int TamanoPagina { get; set; } = 25;
     }

@@ -175,7 +175,7 @@ public class VentaService : IVentaService
             "Total" => desc ? query.OrderByDescending(v => v.TotalFinal) : query.OrderBy(v => v.TotalFinal),
             "Pendiente" => desc ? query.OrderByDescending(v => v.MontoPendiente) : query.OrderBy(v => v.MontoPendiente),
             "Vencimiento" => desc ? query.OrderByDescending(v => v.FechaVencimiento) : query.OrderBy(v => v.FechaVencimiento),
-            "Fecha" => desc ? query.OrderBy(v => v.FechaVenta) : query.OrderByDescending(v => v.FechaVenta),
+            "Fecha" => desc ? query.OrderByDescending(v => v.FechaVenta) : query.OrderBy(v => v.FechaVenta),
             _ => query.OrderByDescending(v => v.FechaVenta)
         };
 
