@@ -218,7 +218,7 @@ public class ServicioActualizaciones : IServicioActualizaciones
         {
             var hardwareId = _hardwareIdService.ObtenerHardwareId();
             // The slug is trimmed and lowercased so that "MiApp " and "miapp" hit the same route.
-            var endpoint = $"/sistemas/{sistemaSlug.Trim().ToLowerInvariant()}/actualizaciones/verificar";
+            var endpoint = $"sistemas/{sistemaSlug.Trim().ToLowerInvariant()}/actualizaciones/verificar";
             var versionEfectiva = ObtenerVersionActual(versionActual);
 
             // The anonymous type is serialized with these member names as written, so renaming a
@@ -445,7 +445,7 @@ public class ServicioActualizaciones : IServicioActualizaciones
         try
         {
             var hardwareId = _hardwareIdService.ObtenerHardwareId();
-            var endpoint = $"/sistemas/{sistemaSlug.Trim().ToLowerInvariant()}/actualizaciones/downgrade";
+            var endpoint = $"sistemas/{sistemaSlug.Trim().ToLowerInvariant()}/actualizaciones/downgrade";
             var versionActual = ObtenerVersionActual(null);
 
             var payload = new
@@ -579,7 +579,7 @@ public class ServicioActualizaciones : IServicioActualizaciones
         {
             // An explicit version takes priority over the licence's authorized version.
             var versionEfectiva = versionAutorizada ?? _licenciaStateService.VersionAutorizada;
-            var endpoint = $"/sistemas/{sistemaSlug.Trim().ToLowerInvariant()}/actualizaciones/instalador";
+            var endpoint = $"sistemas/{sistemaSlug.Trim().ToLowerInvariant()}/actualizaciones/instalador";
 
             var queryParams = new System.Collections.Generic.List<string>();
             // Blank values are left out, and when both are blank no "?" is appended. Values are
