@@ -76,13 +76,19 @@ public class MonedaCrudService : IMonedaCrudService
 
         var moneda = await ObtenerOExcepcionAsync(idMoneda, ct);
 
-        // The code is changed without the duplicate check done in CrearAsync.
-        moneda.Codigo = Normalizar(dto.Codigo);
+        // The code is changed with the same duplicate check done in CrearAsync.
+        var codigo = Normalizar(dto.Codigo);
+        var existente = await _repo.ObtenerPorCodigoAsync(codigo, ct);
+        if (existente is not null && existente.IdMoneda != moneda.IdMoneda)
+            throw new InvalidOperationException($"Ya existe una moneda con el código '{codigo}'.");
+        moneda.Codigo = codigo;
         moneda.Nombre = dto.Nombre.Trim();
         moneda.Simbolo = dto.Simbolo;
         moneda.Decimales = dto.Decimales;
         moneda.OrdenVisual = dto.OrdenVisual;
-        // Estado is written as sent, without the base currency check done in CambiarEstadoAsync.
+        // Estado is written as sent, with the base currency check done in CambiarEstadoAsync.
+        if (!dto.Estado && moneda.EsMonedaBase)
+            throw new InvalidOperationException("No se puede desactivar la moneda base del sistema.");
         moneda.Estado = dto.Estado;
 
         await _repo.ActualizarAsync(moneda, ct);
@@ -100,6 +106,17 @@ public class MonedaCrudService : IMonedaCrudService
 
         // Clearing every existing flag before setting this one keeps a single base currency; these
         // are separate repository updates, not one transaction.
+        if (!moneda.EsMonedaBase)
+        {
+            var factor = moneda.TasaCambio;
+            var todas = await _repo.ObtenerTodasAsync(ct);
+            foreach (var d in todas.Where(m => m.IdMoneda != moneda.IdMoneda))
+            {
+                d.TasaCambio = d.TasaCambio / factor;
+                await _repo.ActualizarAsync(d, ct);
+            }
+        }
+
         await DesmarcarBaseAsync(ct);
 
         moneda.EsMonedaBase = true;
