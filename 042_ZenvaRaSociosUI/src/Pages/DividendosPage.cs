@@ -243,7 +243,7 @@ public class DividendosPage : ComponentBase
         builder.OpenComponent<MudTh>(0);
         if (derecha)
         {
-            builder.AddComponentParameter(1, "Align", "Align.Right");
+            builder.AddComponentParameter(1, "Align", Align.Right);
         }
         builder.AddAttribute(2, "ChildContent", (RenderFragment)(b => b.AddContent(0, texto)));
         builder.CloseComponent();
@@ -255,7 +255,7 @@ public class DividendosPage : ComponentBase
         builder.AddComponentParameter(1, "DataLabel", etiqueta);
         if (derecha)
         {
-            builder.AddComponentParameter(2, "Align", "Align.Right");
+            builder.AddComponentParameter(2, "Align", Align.Right);
         }
         builder.AddAttribute(3, "ChildContent", contenido);
         builder.CloseComponent();
