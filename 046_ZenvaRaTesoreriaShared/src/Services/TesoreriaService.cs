@@ -226,13 +226,12 @@ public class TesoreriaService : ITesoreriaService
 
         try
         {
-            // A failed rate lookup is treated as parity (1.0) so the transfer proceeds instead of
-            // aborting.
+            // A failed rate lookup aborts the transfer so no amounts are posted at a wrong rate.
             tasaOrigenBase = await _conversorMoneda.ObtenerTasaCambioAsync(origen.MonedaCodigo, cancellationToken);
         }
-        catch
+        catch (Exception ex)
         {
-            tasaOrigenBase = 1.0m;
+            throw new InvalidOperationException($"No se pudo obtener la tasa de cambio para {origen.MonedaCodigo}.", ex);
         }
 
         // Calcular el monto base total (USD) que realmente sale físicamente de la cuenta origen
@@ -278,7 +277,7 @@ public class TesoreriaService : ITesoreriaService
                 // Calcular usando tasas del catálogo (USD como base)
                 decimal tasaDestBase = 1.0m;
                 try { tasaDestBase = await _conversorMoneda.ObtenerTasaCambioAsync(destino.MonedaCodigo, cancellationToken); }
-                catch { tasaDestBase = 1.0m; }
+                catch (Exception ex) { throw new InvalidOperationException($"No se pudo obtener la tasa de cambio para {destino.MonedaCodigo}.", ex); }
                 // Both catalog rates are per base unit, so destination over source gives the cross
                 // rate; a zero source rate falls back to 1.
                 tasaCambio = tasaOrigenBase != 0m
