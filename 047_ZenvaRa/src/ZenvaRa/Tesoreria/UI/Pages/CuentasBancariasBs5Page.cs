@@ -994,7 +994,7 @@ namespace ZenvaRa.Tesoreria.UI.Pages
                 builder.AddAttribute(535, "class", "form-control");
                 // The debit amount updates on every keystroke through OnTransfMontoInput, so the
                 // credited amount tracks it live, unlike the fee field, which binds on change.
-                builder.AddAttribute(536, "value", _transfMonto);
+                builder.AddAttribute(536, "value", BindConverter.FormatValue(_transfMonto, CultureInfo.InvariantCulture));
                 builder.AddAttribute(537, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, OnTransfMontoInput));
                 builder.CloseElement();
                 builder.CloseElement();
@@ -1054,7 +1054,7 @@ namespace ZenvaRa.Tesoreria.UI.Pages
                     builder.AddAttribute(575, "step", "0.000001");
                     builder.AddAttribute(576, "min", "0.000001");
                     builder.AddAttribute(577, "class", "form-control form-control-sm");
-                    builder.AddAttribute(578, "value", _transfTasaCambioManual);
+                    builder.AddAttribute(578, "value", BindConverter.FormatValue(_transfTasaCambioManual, CultureInfo.InvariantCulture));
                     builder.AddAttribute(579, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, OnTransfTasaInput));
                     builder.CloseElement();
                     builder.CloseElement();
@@ -1069,7 +1069,7 @@ namespace ZenvaRa.Tesoreria.UI.Pages
                     builder.AddAttribute(587, "step", "0.01");
                     builder.AddAttribute(588, "min", "0.01");
                     builder.AddAttribute(589, "class", "form-control form-control-sm");
-                    builder.AddAttribute(590, "value", _transfMontoDestino);
+                    builder.AddAttribute(590, "value", BindConverter.FormatValue(_transfMontoDestino, CultureInfo.InvariantCulture));
                     builder.AddAttribute(591, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, OnTransfMontoDestinoInput));
                     builder.CloseElement();
                     builder.CloseElement();
@@ -1456,7 +1456,6 @@ namespace ZenvaRa.Tesoreria.UI.Pages
             _formMonedaCodigo = cuenta.MonedaCodigo;
             _formPermiteSobregiro = cuenta.PermiteSobregiro;
             _formLimiteSobregiro = cuenta.LimiteSobregiro;
-            _formIdCuentaFinanciera = cuenta.IdCuentaFinanciera;
             _mostrarModalCuenta = true;
         }
 
@@ -1581,7 +1580,7 @@ namespace ZenvaRa.Tesoreria.UI.Pages
         {
             // Any parseable value is accepted here, including zero or negatives. The
             // positive-amount rule is enforced only when submitting.
-            if (decimal.TryParse(e.Value?.ToString(), out var val))
+            if (decimal.TryParse(e.Value?.ToString(), NumberStyles.Number, CultureInfo.InvariantCulture, out var val))
             {
                 _transfMonto = val;
                 if (TransfEsMultimoneda && _transfTasaCambioManual > 0)
@@ -1604,7 +1603,7 @@ namespace ZenvaRa.Tesoreria.UI.Pages
         {
             // Zero, negative or unparseable rates are ignored and the previous rate is kept. The
             // credited amount is recomputed only while the debit amount is positive.
-            if (decimal.TryParse(e.Value?.ToString(), out var val) && val > 0)
+            if (decimal.TryParse(e.Value?.ToString(), NumberStyles.Number, CultureInfo.InvariantCulture, out var val) && val > 0)
             {
                 _transfTasaCambioManual = val;
                 if (_transfMonto > 0)
@@ -1618,7 +1617,7 @@ namespace ZenvaRa.Tesoreria.UI.Pages
         {
             // Zero, negative or unparseable amounts are ignored. The rate is then recalculated
             // from this amount, so of the three fields the last one edited wins.
-            if (decimal.TryParse(e.Value?.ToString(), out var val) && val > 0)
+            if (decimal.TryParse(e.Value?.ToString(), NumberStyles.Number, CultureInfo.InvariantCulture, out var val) && val > 0)
             {
                 _transfMontoDestino = val;
                 if (_transfMonto > 0)
