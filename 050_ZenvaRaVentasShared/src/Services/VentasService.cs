@@ -237,6 +237,12 @@ public class VentasService : IVentasService
 
     public async Task<long> ConvertirCotizacionAVentaAsync(long idCotizacion, EmitirVentaDTO dto, CancellationToken ct = default)
     {
+        var cotizacion = await _repository.ObtenerCotizacionPorIdAsync(idCotizacion, ct);
+        if (cotizacion != null && cotizacion.Estado == EstadoCotizacionVenta.PROCESADA)
+        {
+            throw new InvalidOperationException($"La cotización {idCotizacion} ya fue procesada.");
+        }
+
         dto.IdCotizacionOrigen = idCotizacion;
         return await EmitirVentaAsync(dto, ct);
     }
