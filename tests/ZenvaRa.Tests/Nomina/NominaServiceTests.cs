@@ -89,6 +89,38 @@ public class NominaServiceTests : ModuloSobreFinanzas<NominaDbContext>
     }
 
     [Fact]
+    public async Task La_vista_del_mes_cuenta_las_horas_extra_en_lo_pendiente()
+    {
+        using var scope = _proveedor.CreateScope();
+        var servicio = scope.ServiceProvider.GetRequiredService<INominaService>();
+        var empleado = await Empleado(servicio, "V-500", 1000m);
+        await servicio.RegistrarNovedadAsync(new RegistrarNovedadRequest(empleado.IdEmpleado, null, TipoNovedadNomina.HorasExtraDiurnas, 10m, 150m, "Inventario"));
+        await servicio.AbrirNominaMesAsync(2026, 5);
+
+        var fila = Assert.Single(await servicio.ObtenerNominaMensualAsync(2026, 5));
+
+        Assert.Equal((1000m, 1150m), (fila.SueldoBase, fila.MontoPendiente));
+    }
+
+    [Fact]
+    public async Task Recalcular_anula_el_devengo_asentado_y_la_vista_del_mes_asienta_los_nuevos_totales()
+    {
+        using var scope = _proveedor.CreateScope();
+        var servicio = scope.ServiceProvider.GetRequiredService<INominaService>();
+        var empleado = await Empleado(servicio, "V-600", 1000m);
+        var periodo = await servicio.AbrirNominaMesAsync(2026, 6);
+        await servicio.RegistrarNovedadAsync(new RegistrarNovedadRequest(empleado.IdEmpleado, periodo.IdPeriodo, TipoNovedadNomina.HorasExtraDiurnas, 10m, 150m, "Inventario"));
+
+        await servicio.RecalcularPeriodoAsync(periodo.IdPeriodo);
+        await servicio.ObtenerNominaMensualAsync(2026, 6);
+
+        var db = scope.ServiceProvider.GetRequiredService<FinanzasDbContext>();
+        var idDevengo = (await servicio.ObtenerPeriodoPorIdAsync(periodo.IdPeriodo))!.IdMovimientoFinanzasDevengo;
+        Assert.False((await db.MovimientosFinancieros.SingleAsync(m => m.IdMovimiento == periodo.IdMovimientoFinanzasDevengo)).Estado);
+        Assert.Equal(1150m, (await db.MovimientosFinancieros.SingleAsync(m => m.IdMovimiento == idDevengo && m.Estado)).MontoTotal);
+    }
+
+    [Fact]
     public async Task Causar_provisiones_asienta_el_20_83_por_ciento_de_la_masa_salarial()
     {
         using var scope = _proveedor.CreateScope();
