@@ -1,7 +1,11 @@
+using Bunit;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Hosting;
+using MudBlazor;
+using MudBlazor.Services;
 using OBBETIX.Desktop;
+using OBBETIX.Desktop.Components.Forms.Ventas;
 using OBBETIX.Desktop.Services.Comercial;
 using OBBETIX.Desktop.Services.Finanzas;
 using OBBETIX.Desktop.Services.Reportes;
@@ -200,6 +204,31 @@ public class VentasPosTests
 
         Assert.Equal((60m, 30.5m), (flujo.TotalIngresos, flujo.TotalEgresos));
         Assert.Equal((60m, 30.5m), (flujo.SerieDiaria.Single().Ingresos, flujo.SerieDiaria.Single().Egresos));
+    }
+
+    [Fact]
+    public async Task VentasEnEspera_al_borrar_el_rango_de_fechas_vuelve_a_listar_todas()
+    {
+        using var scope = _app.Services.CreateScope();
+        var sp = scope.ServiceProvider;
+        var db = sp.GetRequiredService<StoreDbContext>();
+        db.CotizacionesVenta.Add(new CotizacionVenta { IdUsuario = 1, NumeroComprobante = "ESP-001", TipoDocumento = "TICKET", FechaCotizacion = DateTime.Today.AddDays(-40), TotalFinal = 60m });
+        await db.SaveChangesAsync();
+        await using var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.AddMudServices();
+        ctx.Services.AddFallbackServiceProvider(sp);
+        var host = ctx.Render(b => { b.OpenComponent<MudPopoverProvider>(0); b.CloseComponent(); b.OpenComponent<MudDialogProvider>(1); b.CloseComponent(); });
+        await host.InvokeAsync(() => ctx.Services.GetRequiredService<IDialogService>().ShowAsync<VerVentasEnEsperaDialog>("Ventas en Espera"));
+        host.WaitForAssertion(() => Assert.Contains("ESP-001", host.Markup), TimeSpan.FromSeconds(10));
+
+        // El usuario elige solo hoy y luego borra el rango con la X del selector (que envía null).
+        var selector = host.FindComponent<MudDateRangePicker>().Instance;
+        await host.InvokeAsync(() => selector.DateRangeChanged.InvokeAsync(new DateRange(DateTime.Today, DateTime.Today)));
+        host.WaitForAssertion(() => Assert.DoesNotContain("ESP-001", host.Markup), TimeSpan.FromSeconds(10));
+        await host.InvokeAsync(() => selector.ClearAsync());
+
+        host.WaitForAssertion(() => Assert.Contains("ESP-001", host.Markup), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
