@@ -1,3 +1,5 @@
+using System.Reflection;
+using Bunit;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Maui.Hosting;
@@ -12,6 +14,9 @@ using OBBETIX.StoreLogic.Entities.Finanzas;
 using OBBETIX.StoreLogic.Entities.Seguridad;
 using Microsoft.AspNetCore.Components.WebView.Maui;
 using OBBETIX.Desktop.Components.Layout;
+using OBBETIX.Desktop.Components.Forms.Seguridad;
+using MudBlazor;
+using MudBlazor.Services;
 using ZenvaRa.Tests.Caja;
 using ZenvaRa.Tests.Obbetix;
 
@@ -114,6 +119,38 @@ public class ObbetixUiTests
         Assert.False(permisos.HasPermission("Ventas.POS.Acceso"));
         Assert.True(permisos.HasPermission("Inventario.Productos.Ver"));
         Assert.True(permisos.HasPermission("Compras.Ordenes.Ver"));
+    }
+
+    /// <summary>El servicio de la app, salvo la lectura de los permisos efectivos, que falla.</summary>
+    public class PermisosEfectivosQueFallan : DispatchProxy
+    {
+        public IAuthorizationPermissionService Real = null!;
+        protected override object? Invoke(MethodInfo? metodo, object?[]? args) =>
+            metodo!.Name == nameof(IAuthorizationPermissionService.ObtenerPermisosEfectivosUsuarioAsync)
+                ? Task.FromException<HashSet<string>>(new InvalidOperationException("base ocupada"))
+                : metodo.Invoke(Real, args);
+    }
+
+    [Fact]
+    public async Task PermisosDelUsuario_SiNoCarganLosEfectivos_NoDejaGuardar()
+    {
+        using var scope = Arrancar().Services.CreateScope();
+        var sp = scope.ServiceProvider;
+        var usuario = await CrearUsuarioEnSesionAsync(sp, "Cajero", "Ventas.POS.Acceso", "Inventario.Productos.Ver");
+        var permisos = DispatchProxy.Create<IAuthorizationPermissionService, PermisosEfectivosQueFallan>();
+        ((PermisosEfectivosQueFallan)(object)permisos).Real = sp.GetRequiredService<IAuthorizationPermissionService>();
+
+        await using var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.AddMudServices();
+        ctx.Services.AddSingleton(permisos);
+        ctx.Services.AddFallbackServiceProvider(sp);
+        var host = ctx.Render(b => { b.OpenComponent<MudPopoverProvider>(0); b.CloseComponent(); b.OpenComponent<MudDialogProvider>(1); b.CloseComponent(); });
+        await host.InvokeAsync(() => ctx.Services.GetRequiredService<IDialogService>().ShowAsync<PermisosUsuarioDialog>("", new DialogParameters { { "Usuario", usuario } }));
+
+        // Tras la carga fallida la matriz queda vacía: guardarla revocaría al usuario los permisos de su rol.
+        host.WaitForAssertion(() => Assert.Contains("matriz-dialog-scroll", host.Markup), TimeSpan.FromSeconds(10));
+        Assert.True(host.FindAll("button").Single(b => b.TextContent.Contains("Guardar Permisos")).HasAttribute("disabled"));
     }
 
     [Fact]
