@@ -60,6 +60,32 @@ public class InventarioServiceTests
     }
 
     [Fact]
+    public async Task Perdida_que_falla_a_medias_no_estorba_a_la_siguiente()
+    {
+        await using var store = await CrearStoreAsync();
+        using var ambito = CrearAmbito(store);
+        var inventario = ambito.ServiceProvider.GetRequiredService<IInventarioService>();
+        var db = ambito.ServiceProvider.GetRequiredService<StoreDbContext>();
+
+        // La segunda linea apunta a un producto que ya no existe: la perdida entera se deshace.
+        await Assert.ThrowsAsync<DbUpdateException>(() => inventario.RegistrarPerdidaAsync(new RegistrarPerdidaDto
+        {
+            IdUsuario = 1,
+            Motivo = "Rotura",
+            Detalles = new() { new() { IdProducto = 1, Cantidad = 3 }, new() { IdProducto = 99, Cantidad = 1 } }
+        }));
+        await inventario.RegistrarPerdidaAsync(new RegistrarPerdidaDto
+        {
+            IdUsuario = 1,
+            Motivo = "Vencidos",
+            Detalles = new() { new() { IdProducto = 2, Cantidad = 2 } }
+        });
+
+        Assert.Equal(new[] { 10, 8 }, await db.Productos.AsNoTracking().OrderBy(p => p.IdProducto).Select(p => p.StockActual).ToArrayAsync());
+        Assert.Equal("Vencidos", Assert.Single(await inventario.ObtenerPerdidasAsync(new FiltroPerdidasDto())).Motivo);
+    }
+
+    [Fact]
     public async Task Perdida_sin_motivo_o_con_cantidad_cero_se_rechaza()
     {
         await using var store = await CrearStoreAsync();
