@@ -1,4 +1,5 @@
 using System.Text;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Hosting;
 using OBBETIX.Desktop;
@@ -17,6 +18,10 @@ using ZenvaRa.Auditoria.Shared.Ports;
 using ZenvaRa.Prestamos.Shared.DTOs;
 using ZenvaRa.Prestamos.Shared.Enums;
 using ZenvaRa.Prestamos.Shared.Ports;
+using ZenvaRa.Socios.Data.Data;
+using ZenvaRa.Socios.Shared.Entities;
+using ZenvaRa.Socios.Shared.Enums;
+using ZenvaRa.Tesoreria.Data.Data;
 using ZenvaRa.Tesoreria.Shared.Ports;
 
 namespace ZenvaRa.Tests.Obbetix;
@@ -84,6 +89,27 @@ public class ArranqueObbetixTests
             Assert.Null(sesion.CurrentUser);
             Assert.True(await sesion.HasAnyUserAsync());
         }
+    }
+
+    [Fact]
+    public async Task AporteBancarioSinAsiento_EntraEnTesoreriaUnaSolaVez_AunqueSeArranqueDeNuevo()
+    {
+        using (var scope = Arrancar().Services.CreateScope())
+        {
+            var socios = scope.ServiceProvider.GetRequiredService<SociosDbContext>();
+            socios.Socios.Add(new Socio
+            {
+                IdentificacionFiscal = "J-1", NombreCompleto = "Luis Perez", CantidadAcciones = 10m,
+                Aportes = { new AporteCapital { TipoAporte = TipoAporteCapital.Banco, Monto = 500m, MontoBase = 500m, NumeroActaAsamblea = "Acta 3" } }
+            });
+            await socios.SaveChangesAsync();
+        }
+
+        // Cada arranque sincroniza los aportes con Tesoreria.
+        Arrancar();
+        using var ultimo = Arrancar().Services.CreateScope();
+        var tesoreria = ultimo.ServiceProvider.GetRequiredService<TesoreriaDbContext>();
+        Assert.Equal(1, await tesoreria.Movimientos.CountAsync(m => m.BeneficiarioOrdenante == "Luis Perez"));
     }
 
     [Fact]
