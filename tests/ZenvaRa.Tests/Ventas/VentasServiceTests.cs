@@ -86,6 +86,23 @@ public class VentasServiceTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task Una_cotizacion_procesada_no_se_convierte_en_otra_venta()
+    {
+        using var scope = _proveedor.CreateScope();
+        var ventas = scope.ServiceProvider.GetRequiredService<IVentasService>();
+        var idCotizacion = await ventas.CrearCotizacionAsync(
+            new RegistrarCotizacionVentaDTO { Lineas = new() { new() { Descripcion = "A", PrecioUnitario = 10m } } });
+        EmitirVentaDTO Venta() => new() { Lineas = new() { new() { Descripcion = "A", PrecioUnitario = 10m } } };
+
+        var idVenta = await ventas.ConvertirCotizacionAVentaAsync(idCotizacion, Venta());
+        await Assert.ThrowsAsync<InvalidOperationException>(() => ventas.ConvertirCotizacionAVentaAsync(idCotizacion, Venta()));
+
+        var cotizacion = await scope.ServiceProvider.GetRequiredService<IVentasRepository>().ObtenerCotizacionPorIdAsync(idCotizacion);
+        Assert.Equal((EstadoCotizacionVenta.PROCESADA, idVenta), (cotizacion!.Estado, cotizacion.IdVentaGenerada));
+        Assert.Single((await ventas.BuscarVentasAsync(new FiltroVentasDTO())).Items);
+    }
+
+    [Fact]
     public async Task Venta_vacia_y_devolucion_de_mas_o_sobre_venta_anulada_se_rechazan()
     {
         using var scope = _proveedor.CreateScope();
