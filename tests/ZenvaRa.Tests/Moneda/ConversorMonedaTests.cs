@@ -64,6 +64,23 @@ public class ConversorMonedaTests : IDisposable
         Assert.Equal("EUR", (await scope.ServiceProvider.GetRequiredService<IConversorMoneda>().ObtenerMonedaBaseAsync()).Codigo);
     }
 
+    [Fact]
+    public async Task Cambiar_la_moneda_base_reexpresa_las_tasas_de_las_demas_monedas()
+    {
+        await using var sp = await CrearProveedorAsync();
+        using var scope = sp.CreateScope();
+        var crud = scope.ServiceProvider.GetRequiredService<IMonedaCrudService>();
+        var conversor = scope.ServiceProvider.GetRequiredService<IConversorMoneda>();
+
+        await crud.CrearAsync(new CrearMonedaDto { Codigo = "USD", Nombre = "Dólar", EsMonedaBase = true });
+        await crud.CrearAsync(new CrearMonedaDto { Codigo = "VES", Nombre = "Bolívar", TasaCambio = 36m, OrdenVisual = 2 });
+        var eur = await crud.CrearAsync(new CrearMonedaDto { Codigo = "EUR", Nombre = "Euro", TasaCambio = 0.9m, OrdenVisual = 3 });
+        await crud.EstablecerMonedaBaseAsync(eur.IdMoneda);
+
+        Assert.Equal(40m, await conversor.ObtenerTasaCambioAsync("VES"));
+        Assert.Equal(9m, await conversor.ConvertirAMonedaBaseAsync(10m, "USD"));
+    }
+
     public void Dispose()
     {
         Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
