@@ -72,6 +72,26 @@ public class TesoreriaTests : ModuloSobreFinanzas<TesoreriaDbContext>
     }
 
     [Fact]
+    public async Task Transferir_con_una_moneda_sin_tasa_se_rechaza_en_vez_de_asentar_a_tasa_uno()
+    {
+        using var scope = _proveedor.CreateScope();
+        var sp = scope.ServiceProvider;
+        var (caja, banco) = await CrearCuentasConSaldoAsync(sp, 500m);
+        var servicio = sp.GetRequiredService<ITesoreriaService>();
+        var euros = await servicio.CrearCuentaAsync(new CrearCuentaBancariaDto(null, "Banco Euro", TipoCuentaBancaria.Corriente, "ES-1", "Empresa", "EUR", false, 0m, 2));
+        await sp.GetRequiredService<ITesoreriaRepository>().RegistrarMovimientoAsync(new MovimientoTesoreria
+        {
+            IdCuenta = euros.IdCuenta, Tipo = TipoMovimientoTesoreria.Ingreso, Monto = 300m, MontoBase = 300m, Moneda = "EUR", Concepto = "Apertura"
+        });
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => servicio.TransferirFondosAsync(new TransferenciaFondosDto(euros.IdCuenta, banco, 100m)));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => servicio.TransferirFondosAsync(new TransferenciaFondosDto(caja, euros.IdCuenta, 100m)));
+
+        Assert.Equal(500m, await servicio.ObtenerSaldoCalculadoAsync(caja));
+        Assert.False(await sp.GetRequiredService<FinanzasDbContext>().MovimientosFinancieros.AnyAsync());
+    }
+
+    [Fact]
     public async Task Auto_conciliar_enlaza_la_linea_del_extracto_con_el_movimiento_de_igual_referencia_y_monto()
     {
         using var scope = _proveedor.CreateScope();
