@@ -1,12 +1,16 @@
+using Bunit;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
+using MudBlazor.Services;
 using ZenvaRa.ActivosFijos.Data;
 using ZenvaRa.ActivosFijos.Data.Data;
 using ZenvaRa.ActivosFijos.Shared;
 using ZenvaRa.ActivosFijos.Shared.DTOs;
 using ZenvaRa.ActivosFijos.Shared.Enums;
 using ZenvaRa.ActivosFijos.Shared.Ports;
+using ZenvaRa.ActivosFijos.UI.Pages;
 using ZenvaRa.Finanzas.Data;
 using ZenvaRa.Finanzas.Shared;
 using ZenvaRa.Finanzas.Shared.Enums;
@@ -79,5 +83,27 @@ public class ActivosFijosTests : ModuloSobreFinanzas<ActivosFijosDbContext>
 
         Assert.Equal(new[] { 16.67m, 16.67m, 16.67m, 16.67m, 16.67m, 16.65m, 0m }, montos);
         Assert.Equal(EstadoActivoFijo.TotalmenteDepreciado, (await servicio.ObtenerActivoPorIdAsync(activo.IdActivo)).Estado);
+    }
+
+    [Fact]
+    public async Task Cambiar_el_mes_tras_previsualizar_retira_el_boton_de_cierre()
+    {
+        using var scope = _proveedor.CreateScope();
+        await RegistrarAsync(scope.ServiceProvider.GetRequiredService<IActivosFijosService>(), new DateTime(2026, 1, 10), 1200m, 0m, 12);
+        await using var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.AddMudServices();
+        ctx.Services.AddFallbackServiceProvider(scope.ServiceProvider);
+        var pagina = ctx.Render<DepreciacionesLotePage>();
+        Task Mes(int mes) => pagina.InvokeAsync(() => pagina.FindComponent<MudDatePicker>().Instance.DateChanged.InvokeAsync(new DateTime(2026, mes, 1)));
+        bool HayCierre() => pagina.FindAll("button").Any(b => b.TextContent.Contains("Ejecutar Asiento de Cierre"));
+
+        await Mes(2);
+        await pagina.InvokeAsync(() => pagina.FindAll("button").Single(b => b.TextContent.Contains("Previsualizar Lote")).ClickAsync(new()));
+        pagina.WaitForAssertion(() => Assert.True(HayCierre()), TimeSpan.FromSeconds(10));
+
+        // Sin volver a previsualizar, el cierre no puede asentarse para un mes que no se revisó.
+        await Mes(3);
+        pagina.WaitForAssertion(() => Assert.False(HayCierre()), TimeSpan.FromSeconds(10));
     }
 }
