@@ -1,3 +1,5 @@
+using System.Globalization;
+using Bunit;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -11,6 +13,7 @@ using ZenvaRa.Tesoreria.Shared.DTOs;
 using ZenvaRa.Tesoreria.Shared.Entities;
 using ZenvaRa.Tesoreria.Shared.Enums;
 using ZenvaRa.Tesoreria.Shared.Ports;
+using ZenvaRa.Tesoreria.UI.Pages;
 using ZenvaRa.Tests.Finanzas;
 
 namespace ZenvaRa.Tests.Tesoreria;
@@ -108,5 +111,43 @@ public class TesoreriaTests : ModuloSobreFinanzas<TesoreriaDbContext>
         Assert.Equal((2, 1, 1), (resultado.TotalLineas, resultado.LineasConciliadasAutomaticamente, resultado.LineasPendientes));
         Assert.True((await tesoreria.ObtenerMovimientosAsync(caja)).Single(m => m.IdMovimientoTesoreria == origen.IdMovimientoTesoreria).EstaConciliado);
         Assert.Single(await conciliacion.ObtenerLineasExtractoAsync(extracto.IdExtracto, soloPendientes: true));
+    }
+
+    [Fact]
+    public async Task Pantalla_de_cuentas_enlaza_la_cuenta_nueva_al_Banco_y_transfiere_el_monto_tecleado_con_coma_decimal()
+    {
+        using var scope = _proveedor.CreateScope();
+        var sp = scope.ServiceProvider;
+        var (caja, banco) = await CrearCuentasConSaldoAsync(sp, 500m);
+        var servicio = sp.GetRequiredService<ITesoreriaService>();
+        await using var ctx = new BunitContext();
+        ctx.Services.AddFallbackServiceProvider(sp);
+        var pagina = ctx.Render<CuentasBancariasBs5Page>();
+        Task Boton(string texto) => pagina.InvokeAsync(() => pagina.FindAll("button").First(b => b.TextContent.Contains(texto)).ClickAsync(new()));
+
+        // Editar la caja (cuenta contable 1) y luego registrar una cuenta nueva.
+        await pagina.InvokeAsync(() => pagina.FindAll("button[title='Editar cuenta']").Single(b => b.Closest(".card")!.TextContent.Contains("Caja General")).ClickAsync(new()));
+        await Boton("Cancelar");
+        await Boton("Registrar Cuenta");
+        await pagina.InvokeAsync(() => pagina.Find("input[placeholder^='Ej. Banesco']").ChangeAsync(new() { Value = "Banco Dos" }));
+        await pagina.InvokeAsync(() => pagina.Find("input[placeholder^='Ej. 0134']").ChangeAsync(new() { Value = "0102-2" }));
+        await Boton("Crear Cuenta");
+        Assert.Equal(2, (await servicio.ObtenerCuentasAsync()).Single(c => c.Banco == "Banco Dos").IdCuentaFinanciera);
+
+        var cultura = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("es-ES");
+        try
+        {
+            await Boton("Transferir Fondos");
+            await pagina.InvokeAsync(() => pagina.FindAll("select.form-select")[^2].ChangeAsync(new() { Value = caja.ToString() }));
+            await pagina.InvokeAsync(() => pagina.FindAll("select.form-select")[^1].ChangeAsync(new() { Value = banco.ToString() }));
+            await pagina.InvokeAsync(() => pagina.Find("input[type=number]").InputAsync(new() { Value = "12.5" }));
+            await Boton("Confirmar Transferencia");
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = cultura;
+        }
+        Assert.Equal(12.5m, await servicio.ObtenerSaldoCalculadoAsync(banco));
     }
 }
