@@ -259,6 +259,54 @@ public class TrabajosObbetixTests
         host.WaitForAssertion(() => Assert.True(confirmar().HasAttribute("disabled")), TimeSpan.FromSeconds(10));
     }
 
+    /// <summary>Servicio de Compras que anota los pagos pedidos; el segundo pago falla.</summary>
+    private sealed class ComprasAnotadas : IComprasService
+    {
+        public List<Modulo.RegistrarPagoCompraDTO> Pagos { get; } = new();
+        private int _llamadasPago;
+
+        public Task RegistrarPagoCompraAsync(long idCompra, Modulo.RegistrarPagoCompraDTO dto, CancellationToken ct = default)
+        {
+            if (++_llamadasPago == 2) throw new InvalidOperationException("Banco sin conexión");
+            Pagos.Add(dto);
+            return Task.CompletedTask;
+        }
+
+        public Task<long> RegistrarDevolucionAsync(Modulo.RegistrarDevolucionCompraDTO dto, CancellationToken ct = default) => throw new NotSupportedException();
+        public Task<long> RegistrarCompraAsync(Modulo.RegistrarCompraDTO dto, CancellationToken ct = default) => throw new NotSupportedException();
+        public Task<long> CrearOrdenCompraAsync(Modulo.RegistrarOrdenCompraDTO dto, CancellationToken ct = default) => throw new NotSupportedException();
+        public Task<long> ConvertirOrdenACompraAsync(long idOrden, Modulo.RegistrarCompraDTO datosFactura, CancellationToken ct = default) => throw new NotSupportedException();
+        public Task AnularCompraAsync(long idCompra, string motivo, CancellationToken ct = default) => throw new NotSupportedException();
+        public Task<Modulo.ResultadoPaginadoComprasDTO> BuscarComprasAsync(Modulo.FiltroComprasDTO filtro, CancellationToken ct = default) => throw new NotSupportedException();
+    }
+
+    [Fact]
+    public async Task Pagar_compra_en_dos_formas_con_la_segunda_fallida_y_corregida_no_repite_la_primera_ni_la_retencion()
+    {
+        using var scope = _app.Services.CreateScope();
+        await using var ctx = new BunitContext();
+        var compras = new ComprasAnotadas();
+        ctx.Services.AddSingleton<IComprasService>(compras);
+        var host = await AbrirDialogoAsync<ModalPagarCompra>(ctx, scope.ServiceProvider, new DialogParameters { { "IdCompra", 1L }, { "SaldoPendiente", 100m }, { "MonedaCodigo", "USD" } });
+        Task Boton(string texto) => host.InvokeAsync(() => host.FindAll("button").Single(b => b.TextContent.Contains(texto)).ClickAsync(new()));
+        Task Campo(int i, string valor) => host.InvokeAsync(() => host.FindComponents<MudNumericField<decimal>>()[i].Find("input").ChangeAsync(new() { Value = valor }));
+        host.WaitForAssertion(() => Assert.Equal(3, host.FindComponents<MudNumericField<decimal>>().Count), TimeSpan.FromSeconds(10));
+
+        // Total, retención y la línea de pago; la segunda línea propone los 60 que faltan.
+        await Campo(1, "5");
+        await Campo(2, "40");
+        await Boton("Agregar forma de pago");
+        await Boton("Confirmar Pago");
+        // El usuario cambia la forma de pago de la línea que falló y vuelve a confirmar.
+        var otra = (await scope.ServiceProvider.GetRequiredService<ZenvaRa.Finanzas.Shared.Services.IFormaPagoService>().ObtenerTodasAsync())
+            .First(f => f.Estado && f.Nombre != compras.Pagos[0].FormaPago);
+        await host.InvokeAsync(() => host.FindComponents<MudSelect<int>>()[1].Instance.ValueChanged.InvokeAsync(otra.IdFormaPago));
+        await Boton("Confirmar Pago");
+
+        Assert.Equal(new[] { (40m, 5m), (60m, 0m) }, compras.Pagos.Select(p => (p.Monto, p.MontoRetencionFiscal)));
+        Assert.Equal(otra.Nombre, compras.Pagos[1].FormaPago);
+    }
+
     [Fact]
     public async Task Orden_con_dos_productos_del_catalogo_se_recibe_en_Nueva_compra_con_sus_lineas()
     {
