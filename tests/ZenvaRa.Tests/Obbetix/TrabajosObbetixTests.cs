@@ -308,6 +308,32 @@ public class TrabajosObbetixTests
     }
 
     [Fact]
+    public async Task Compra_por_cajas_de_doce_lleva_el_costo_por_unidad_y_la_caja_a_su_precio()
+    {
+        using var scope = _app.Services.CreateScope();
+        var sp = scope.ServiceProvider;
+        var db = sp.GetRequiredService<StoreDbContext>();
+        var proveedor = new Proveedor { Documento = "20555555555", RazonSocial = "Ferretera Este" };
+        var martillo = await db.Productos.AsNoTracking().SingleAsync(p => p.Codigo == "F-001");
+        var caja = new PresentacionProducto { IdProducto = martillo.IdProducto, Descripcion = "CAJA 12", Unidades = 12, Estado = true };
+        db.AddRange(proveedor, caja);
+        await db.SaveChangesAsync();
+        var compras = sp.GetRequiredService<ICompraService>();
+
+        // 2 cajas de 12 a 120 = 240; el flete de 48 son 2 por unidad: 10 + 2 = 12 la unidad y 144 la caja.
+        var idCompra = await compras.RegistrarCompraAsync(new RegistrarCompraDTO
+        {
+            Proveedor_Id = proveedor.IdProveedor, Usuario_Id = 1, TipoDocumento = "Factura", NumeroFactura = "F003-1",
+            FechaEmision = DateTime.Now, MontoTotalFactura = 240m, EstadoOrden = "RECIBIDA",
+            Detalles = { new() { Producto_Id = martillo.IdProducto, Presentacion_Id = caja.IdPresentacion, CantidadPresentacion = 2, Cantidad = 24, CostoUnitario = 120m } },
+            CostosAdicionales = { new() { Concepto = "Flete", CategoriaCosto = "LOGISTICA_INTERNACIONAL", Monto = 48m } }
+        });
+
+        Assert.Equal(12m, Assert.Single(await compras.ObtenerDetalleProductosAsync(idCompra)).CostoUnitarioRealLanded);
+        Assert.Equal(144m, (await db.PresentacionesProductos.AsNoTracking().SingleAsync(p => p.IdPresentacion == caja.IdPresentacion)).PrecioCompra);
+    }
+
+    [Fact]
     public async Task Orden_con_dos_productos_del_catalogo_se_recibe_en_Nueva_compra_con_sus_lineas()
     {
         using var scope = _app.Services.CreateScope();
