@@ -4,7 +4,7 @@ namespace ZenvaRa.Auditoria.Shared;
 
 /// <summary>
 /// Define los permisos granulares exportables del módulo de Auditoría & Seguridad Forense
-/// para su registro en el catálogo transversal del RBAC centralizado (ADR-0051).
+/// para su registro en el catálogo transversal del RBAC centralizado.
 /// </summary>
 public class AuditoriaPermissionsProvider : IModuloPermisosProvider
 {

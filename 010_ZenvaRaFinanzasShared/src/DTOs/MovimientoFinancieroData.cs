@@ -3,7 +3,7 @@ using ZenvaRa.Finanzas.Shared.Enums;
 namespace ZenvaRa.Finanzas.Shared.DTOs;
 
 /// <summary>
-/// Una línea del desglose de pagos de un hecho de negocio (HU 3.5: la misma venta/compra puede cobrarse con
+/// Una línea del desglose de pagos de un hecho de negocio (la misma venta/compra puede cobrarse con
 /// varios métodos a la vez: parte en Efectivo, parte en Zelle, etc.). Cada ítem genera su propio asiento gemelo
 /// Debe/Haber; el desglose es la fuente de verdad del EE.FF. y de los saldos de caja.
 /// </summary>
@@ -30,10 +30,10 @@ public class MovimientoPagoItem
     public string? NumeroOperacion { get; set; }
     public bool RequiereReferencia { get; set; }
 
-    /// <summary>HU 3.13: CuentaBancaria concreta (catálogo de la Tesorería Multidivisa) por la que entró el pago dentro de la forma de pago seleccionada. Opcional.</summary>
+    /// <summary>CuentaBancaria concreta (catálogo de la Tesorería Multidivisa) por la que entró el pago dentro de la forma de pago seleccionada. Opcional.</summary>
     public long? IdCuentaBancariaTesoreria { get; set; }
 
-    /// <summary>HU 3.7: cuenta del Plan Maestro a la que apunta el pago.</summary>
+    /// <summary>Cuenta del Plan Maestro a la que apunta el pago.</summary>
     public int? IdCuentaFinanciera { get; set; }
 }
 
@@ -51,7 +51,7 @@ public class MovimientoFinancieroData
     private decimal _tasaCambioLegacy = 1m;
 
     /// <summary>
-    /// HU 3.5 (multi-pago): la fuente de verdad pasó a ser <see cref="Pagos"/>. Estos campos siguen
+    /// Multi-pago: la fuente de verdad pasó a ser <see cref="Pagos"/>. Estos campos siguen
     /// existiendo como "espejo" del primer ítem para no romper a los módulos existentes que aún
     /// construyen el DTO con un solo método de pago; si <see cref="Pagos"/> tiene al menos un ítem,
     /// manda él.

@@ -8,7 +8,7 @@ public class DetalleMovimiento
     public int IdMovimiento { get; set; }
     public int IdFormaPago { get; set; }
 
-    /// <summary>FK al Plan Maestro de Cuentas (HU 3.7).</summary>
+    /// <summary>FK al Plan Maestro de Cuentas.</summary>
     public int IdCuentaFinanciera { get; set; }
     public TipoLineaContable TipoLinea { get; set; }
     public string Moneda { get; set; } = string.Empty;

@@ -1,7 +1,7 @@
 namespace ZenvaRa.Finanzas.Shared.Entities;
 
 /// <summary>
-/// Catálogo editable de formas de pago (HU 3.2). Reemplaza el antiguo enum rígido
+/// Catálogo editable de formas de pago. Reemplaza el antiguo enum rígido
 /// <c>FormaPagoMonetaria</c> (Efectivo/Pago móvil/Zelle): ahora cualquier forma nueva
 /// (Transferencia USD, Cripto, Banco Nacional, etc.) se da de alta en este catálogo sin modificar código.
 /// </summary>
@@ -18,7 +18,7 @@ public class FormaPago
     /// <summary>True si la forma de pago exige un número de referencia/operación.</summary>
     public bool RequiereReferencia { get; set; }
     public int Orden { get; set; }
-    /// <summary>HU 3.13: cuenta bancaria de la Tesorería asociada por defecto a esta forma de pago. Nullable.</summary>
+    /// <summary>Cuenta bancaria de la Tesorería asociada por defecto a esta forma de pago. Nullable.</summary>
     public long? IdCuentaBancaria { get; set; }
 
     /// <summary>

@@ -42,7 +42,7 @@ public interface IMovimientoFinancieroRepository
     public virtual Task<List<ZenvaRa.Finanzas.Shared.Entities.MovimientoFinanciero>> ObtenerAsientosAsync(DateTime? desde = null, DateTime? hasta = null, ZenvaRa.Finanzas.Shared.Enums.ModuloOrigen? modulo = null, CancellationToken ct = default)
         => ObtenerTodosAsync(ct);
 
-    /// <summary>Líneas de detalle (HU 3.9/3.10) filtradas por fecha y/o sesión de caja, con JOIN a la cabecera del asiento para poblar los filtros del reporte detallado.</summary>
+    /// <summary>Líneas de detalle filtradas por fecha y/o sesión de caja, con JOIN a la cabecera del asiento para poblar los filtros del reporte detallado.</summary>
     Task<List<DetalleMovimiento>> ObtenerDetallesAsync(FiltroReporteDto filtro, CancellationToken ct = default);
 
     /// <summary>True si la forma de pago ya fue usada en al menos una línea de detalle (histórico). Usado para proteger el inactivar/eliminar del catálogo (ST05) cuando ya hay movimientos.</summary>
