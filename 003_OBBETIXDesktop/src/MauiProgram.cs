@@ -346,12 +346,12 @@ public static class MauiProgram
                 // (gastos.db, finanzas.db, moneda.db) ya consolidadas en ObbetixLocal.db.
                 foreach (var archivoObsoleto in new[] { "gastos.db", "finanzas.db", "moneda.db" })
                 {
-                    var aborra = Path.Combine(folderPath, archivoObsoleto);
+                    var rutaObsoleta = Path.Combine(folderPath, archivoObsoleto);
                     try
                     {
-                        if (File.Exists(aborra))
+                        if (File.Exists(rutaObsoleta))
                         {
-                            File.Delete(aborra);
+                            File.Delete(rutaObsoleta);
                             logger.LogInformation("BD única: eliminado archivo aislado obsoleto {Archivo}.", archivoObsoleto);
                         }
                     }
