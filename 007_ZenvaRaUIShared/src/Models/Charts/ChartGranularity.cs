@@ -67,10 +67,9 @@ public static class ChartGranularityExtensions
     {
         // Uses ISO-like rules, Monday first and the first four-day week, but this is not strict
         // ISO 8601. A date such as 31 Dec can come out as week 53 where ISO would give week 1.
-        var day = System.Globalization.CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(
+        return System.Globalization.CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(
             date,
             System.Globalization.CalendarWeekRule.FirstFourDayWeek,
             DayOfWeek.Monday);
-        return day;
     }
 }
