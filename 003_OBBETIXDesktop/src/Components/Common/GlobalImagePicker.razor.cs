@@ -451,8 +451,7 @@ public class GlobalImagePicker : ComponentBase
             }
             catch
             {
-                var fileUri = "file:///" + rutaAbsoluta.Replace('\\', '/');
-                return fileUri;
+                return "file:///" + rutaAbsoluta.Replace('\\', '/');
             }
         }
 

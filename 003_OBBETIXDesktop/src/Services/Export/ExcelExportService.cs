@@ -74,7 +74,6 @@ public class ExcelExportService : IExcelExportService
             return "Export";
 
         var invalidChars = Path.GetInvalidFileNameChars();
-        var cleaned = new string(value.Trim().Select(c => invalidChars.Contains(c) ? '_' : c).ToArray());
-        return cleaned;
+        return new string(value.Trim().Select(c => invalidChars.Contains(c) ? '_' : c).ToArray());
     }
 }

@@ -115,7 +115,7 @@ namespace OBBETIX.Desktop.Services.Finanzas
 
             // Passing the session id ties the outflow to the open shift. The rate is 1 because the
             // amount is taken in base currency.
-            var idGasto = await _finanzasCrudService.UpsertGastoAsync(
+            return await _finanzasCrudService.UpsertGastoAsync(
                 gasto,
                 null, // Sin pagos adicionales
                 monto,
@@ -124,8 +124,6 @@ namespace OBBETIX.Desktop.Services.Finanzas
                 nombreMonedaBase,
                 1m, // Misma moneda base, tasa de cambio 1:1
                 sesion.IdSesion);
-
-            return idGasto;
         }
 
         public async Task<bool> AnularGastoPosAsync(int idGasto)

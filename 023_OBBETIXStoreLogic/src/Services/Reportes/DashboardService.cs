@@ -954,8 +954,7 @@ namespace OBBETIX.StoreLogic.Services.Reportes
 
             // A positive stored CostoTotalEstimado wins. Otherwise the cost is the sum of the line
             // costs.
-            decimal total = pRows.Sum(p => p.CostoTotalEstimado > 0 ? p.CostoTotalEstimado : p.Detalles.Sum(d => d.SubtotalCosto));
-            return total;
+            return pRows.Sum(p => p.CostoTotalEstimado > 0 ? p.CostoTotalEstimado : p.Detalles.Sum(d => d.SubtotalCosto));
         }
 
         private async Task<decimal> CalcularCobradoRealCajaAsync(DateTime inicio, DateTime fin, List<Venta> ventas)
