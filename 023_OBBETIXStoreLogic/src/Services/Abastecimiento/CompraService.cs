@@ -194,8 +194,8 @@ public class CompraService : ICompraService
                 MontoPagado = montoPagadoInicial,
                 MontoPendiente = Math.Max(0m, dto.MontoTotalFactura - montoPagadoInicial),
                 FechaVencimiento = dto.FechaVencimiento,
-                FechaRecepcion = (estadoOrdenInicial == "RECIBIDA" || estadoOrdenInicial == "LIQUIDADA") ? (DateTime?)DateTime.Now : null,
-                FechaLiquidacion = (estadoOrdenInicial == "RECIBIDA" || estadoOrdenInicial == "LIQUIDADA") ? (DateTime?)DateTime.Now : null,
+                FechaRecepcion = (estadoOrdenInicial == "RECIBIDA" || estadoOrdenInicial == "LIQUIDADA") ? DateTime.Now : null,
+                FechaLiquidacion = (estadoOrdenInicial == "RECIBIDA" || estadoOrdenInicial == "LIQUIDADA") ? DateTime.Now : null,
                 FechaRegistro = dto.FechaEmision != default ? dto.FechaEmision : DateTime.Now
             };
 
@@ -1136,7 +1136,7 @@ public class CompraService : ICompraService
             CantidadPresentacion = d.CantidadPresentacion,
             CantidadUnidadesBase = d.Cantidad,
             CostoUnitario = d.PrecioCompraFactura,
-            CostoBaseUnitarioFactura = (d.Cantidad > 0 && d.CantidadPresentacion > 0) ? (decimal)d.CantidadPresentacion * d.PrecioCompraFactura / d.Cantidad : d.PrecioCompraFactura,
+            CostoBaseUnitarioFactura = (d.Cantidad > 0 && d.CantidadPresentacion > 0) ? d.CantidadPresentacion * d.PrecioCompraFactura / d.Cantidad : d.PrecioCompraFactura,
             CBM = d.CBM,
             Subtotal = d.CantidadPresentacion * d.PrecioCompraFactura,
             CostoUnitarioRealLanded = d.CostoLandedTotalUnitario > 0 ? d.CostoLandedTotalUnitario : null,

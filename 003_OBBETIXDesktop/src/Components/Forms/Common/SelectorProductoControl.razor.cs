@@ -306,7 +306,7 @@ public class SelectorProductoControl : ComponentBase
         builder.AddAttribute(137, "style", "width: 250px; min-width: 250px; max-width: 250px; flex-shrink: 0;");
         builder.AddAttribute(138, "class", "d-flex align-center justify-center");
         builder.OpenComponent<AppImageCarousel>(139);
-        builder.AddComponentParameter(140, "Images", (IReadOnlyList<string>)_selectedProductoImagenesPreview);
+        builder.AddComponentParameter(140, "Images", _selectedProductoImagenesPreview);
         builder.AddComponentParameter(141, "Height", "160px");
         builder.AddComponentParameter(142, "OnImageClick", EventCallback.Factory.Create<string>(this, src =>
         {
@@ -759,7 +759,7 @@ public class SelectorProductoControl : ComponentBase
                     preseleccionados.Add(new ZenvaRa.UI.Shared.Widgets.Cotizacion.DTOs.LineaCotizacion
                     {
                         Item = itemCotizable,
-                        Cantidad = (decimal)item.Cantidad
+                        Cantidad = item.Cantidad
                     });
                 }
             }
