@@ -61,7 +61,7 @@ public class VerComprasDetalleDevoluciones : ComponentBase
             builder.OpenElement(10, "div");
             builder.AddAttribute(11, "class", "flex-grow-1 overflow-auto");
             builder.OpenComponent<MudTable<VerComprasDetalleDevolucionDTO>>(12);
-            builder.AddComponentParameter(13, "Items", (IEnumerable<VerComprasDetalleDevolucionDTO>)Devoluciones);
+            builder.AddComponentParameter(13, "Items", Devoluciones);
             builder.AddComponentParameter(14, "Dense", true);
             builder.AddComponentParameter(15, "Hover", true);
             builder.AddComponentParameter(16, "Striped", true);

@@ -56,7 +56,7 @@ public class Routes : ComponentBase
         // matches frames by them. The gap at 8 is allowed.
         builder.OpenComponent<Router>(0);
         builder.AddComponentParameter(1, nameof(Router.AppAssembly), typeof(MauiProgram).Assembly);
-        builder.AddComponentParameter(2, nameof(Router.AdditionalAssemblies), (IEnumerable<Assembly>)_modulosAdicionales);
+        builder.AddComponentParameter(2, nameof(Router.AdditionalAssemblies), _modulosAdicionales);
         builder.AddComponentParameter(3, nameof(Router.NotFoundPage), typeof(NotFound));
         builder.AddAttribute(4, nameof(Router.Found), (RenderFragment<RouteData>)(routeData => found =>
         {

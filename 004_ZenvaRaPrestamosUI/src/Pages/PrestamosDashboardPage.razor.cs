@@ -183,7 +183,7 @@ public class PrestamosDashboardPage : ComponentBase
             papel.OpenElement(5, "div");
             papel.AddAttribute(6, "class", "jv-table-container app-table-container");
             papel.OpenComponent<MudTable<PrestamoDto>>(7);
-            papel.AddAttribute(8, "Items", (IEnumerable<PrestamoDto>)_prestamos);
+            papel.AddAttribute(8, "Items", _prestamos);
             papel.AddAttribute(9, "Dense", true);
             papel.AddAttribute(10, "Hover", true);
             papel.AddAttribute(11, "Striped", true);

@@ -78,7 +78,7 @@ public class DeclaracionesPage : ComponentBase
         builder.OpenComponent<MudTable<DeclaracionFiscalDto>>(20);
         // The table receives the list reference itself; a reload replaces the field with a new
         // list rather than mutating it, and the next render passes that new reference.
-        builder.AddComponentParameter(21, "Items", (IEnumerable<DeclaracionFiscalDto>)_declaraciones);
+        builder.AddComponentParameter(21, "Items", _declaraciones);
         builder.AddComponentParameter(22, "Dense", true);
         builder.AddComponentParameter(23, "Hover", true);
         builder.AddComponentParameter(24, "Striped", true);

@@ -173,9 +173,7 @@ public class RetencionesPage : ComponentBase
     private void ConstruirTabla(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MudTable<ComprobanteRetencionDto>>(70);
-        // The explicit cast matches the Items parameter type, since AddComponentParameter is not
-        // checked against the component's declared type.
-        builder.AddComponentParameter(71, "Items", (IEnumerable<ComprobanteRetencionDto>)_comprobantes);
+        builder.AddComponentParameter(71, "Items", _comprobantes);
         builder.AddComponentParameter(72, "Dense", true);
         builder.AddComponentParameter(73, "Hover", true);
         builder.AddComponentParameter(74, "Striped", true);

@@ -63,8 +63,7 @@ public class CompraTablaDetalle : ComponentBase
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "compra-table-container");
         builder.OpenComponent<MudTable<CompraCartLineItemState>>(2);
-        // The cast makes the value match the IEnumerable<T> type MudTable declares for Items.
-        builder.AddComponentParameter(3, "Items", (IEnumerable<CompraCartLineItemState>)CartLines);
+        builder.AddComponentParameter(3, "Items", CartLines);
         builder.AddComponentParameter(4, "Class", "compra-detail-table v2-table-header");
         builder.AddComponentParameter(5, "Dense", true);
         builder.AddComponentParameter(6, "Hover", true);

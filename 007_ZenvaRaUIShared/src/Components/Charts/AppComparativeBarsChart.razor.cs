@@ -208,7 +208,7 @@ public class AppComparativeBarsChart : ComponentBase
             __builder.AddComponentParameter(36, "ChartLabels", XAxisLabels);
             __builder.AddComponentParameter(37, "Width", Width);
             __builder.AddComponentParameter(38, "Height", Height);
-            __builder.AddComponentParameter(39, "ChartOptions", (IChartOptions)_chartOptions);
+            __builder.AddComponentParameter(39, "ChartOptions", _chartOptions);
             __builder.CloseComponent();
         }
         else

@@ -105,7 +105,7 @@ public class CategoriasPage : ComponentBase
         builder.AddAttribute(19, "ChildContent", (RenderFragment)(opciones =>
         {
             opciones.OpenComponent<MudSelectItem<bool?>>(0);
-            opciones.AddComponentParameter(1, "Value", (bool?)null);
+            opciones.AddComponentParameter(1, "Value", null);
             opciones.AddAttribute(2, "ChildContent", (RenderFragment)(t => t.AddContent(0, $"Todas ({_categorias.Count})")));
             opciones.CloseComponent();
 

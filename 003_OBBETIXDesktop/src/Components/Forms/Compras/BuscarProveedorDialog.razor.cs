@@ -151,7 +151,7 @@ namespace OBBETIX.Desktop.Components.Forms.Compras
                 content.CloseElement();
 
                 content.OpenComponent<MudTable<Proveedor>>(31);
-                content.AddComponentParameter(32, "Items", (IEnumerable<Proveedor>)Filtrados);
+                content.AddComponentParameter(32, "Items", Filtrados);
                 content.AddComponentParameter(33, "Dense", true);
                 content.AddComponentParameter(34, "Hover", true);
                 content.AddComponentParameter(35, "Bordered", true);

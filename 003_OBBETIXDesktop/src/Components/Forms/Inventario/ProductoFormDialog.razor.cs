@@ -289,7 +289,7 @@ namespace OBBETIX.Desktop.Components.Forms.Inventario
             {
                 if (!string.IsNullOrWhiteSpace(baseCodigo))
                 {
-                    _presentaciones[i].CodigoBarras = (string)$"{baseCodigo}{i + 1}";
+                    _presentaciones[i].CodigoBarras = $"{baseCodigo}{i + 1}";
                 }
                 else
                 {
@@ -502,7 +502,7 @@ namespace OBBETIX.Desktop.Components.Forms.Inventario
             var parameters = new DialogParameters<HistorialPreciosCompraDialog>
             {
                 { x => x.IdProducto, Model.IdProducto },
-                { x => x.IdPresentacion, presentacion.IdPresentacion > 0 ? presentacion.IdPresentacion : (int?)null },
+                { x => x.IdPresentacion, presentacion.IdPresentacion > 0 ? presentacion.IdPresentacion : null },
                 { x => x.NombreProducto, Model.NombreProducto },
                 { x => x.DescripcionPresentacion, presentacion.Descripcion },
                 { x => x.PrecioActual, presentacion.PrecioCompra }
@@ -595,7 +595,7 @@ namespace OBBETIX.Desktop.Components.Forms.Inventario
                             item.AddComponentParameter(47, "Margin", Margin.Dense);
                             item.AddComponentParameter(48, "Variant", Variant.Outlined);
                             item.AddComponentParameter(49, "Value", Model.Descripcion);
-                            item.AddComponentParameter(50, "ValueChanged", EventCallback.Factory.Create<string>(this, (Action<string>)(value => Model.Descripcion = value)));
+                            item.AddComponentParameter(50, "ValueChanged", EventCallback.Factory.Create<string>(this, value => Model.Descripcion = value));
                             item.CloseComponent();
                         }));
                         grid.CloseComponent();
@@ -667,7 +667,7 @@ namespace OBBETIX.Desktop.Components.Forms.Inventario
                             item.AddComponentParameter(102, "Label", "Estado Activo");
                             item.AddComponentParameter(103, "Color", Color.Success);
                             item.AddComponentParameter(104, "Value", Model.Estado);
-                            item.AddComponentParameter(105, "ValueChanged", EventCallback.Factory.Create<bool>(this, (Action<bool>)(value => Model.Estado = value)));
+                            item.AddComponentParameter(105, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => Model.Estado = value));
                             item.CloseComponent();
                             item.CloseElement();
                         }));
@@ -711,7 +711,7 @@ namespace OBBETIX.Desktop.Components.Forms.Inventario
                     else
                     {
                         stack.OpenComponent<MudTable<PresentacionProducto>>(133);
-                        stack.AddComponentParameter(134, "Items", (IEnumerable<PresentacionProducto>)_presentaciones);
+                        stack.AddComponentParameter(134, "Items", _presentaciones);
                         stack.AddComponentParameter(135, "Dense", true);
                         stack.AddComponentParameter(136, "Hover", true);
                         stack.AddComponentParameter(137, "Bordered", true);
@@ -794,7 +794,7 @@ namespace OBBETIX.Desktop.Components.Forms.Inventario
                                 cell.AddComponentParameter(194, "Margin", Margin.Dense);
                                 cell.AddComponentParameter(195, "Variant", Variant.Outlined);
                                 cell.AddComponentParameter(196, "Value", context.Descripcion);
-                                cell.AddComponentParameter(197, "ValueChanged", EventCallback.Factory.Create<string>(this, (Action<string>)(value => context.Descripcion = value)));
+                                cell.AddComponentParameter(197, "ValueChanged", EventCallback.Factory.Create<string>(this, value => context.Descripcion = value));
                                 cell.CloseComponent();
                             }));
                             row.CloseComponent();
@@ -832,7 +832,7 @@ namespace OBBETIX.Desktop.Components.Forms.Inventario
                                 }
                                 cell.OpenComponent<MudNumericField<int>>(218);
                                 cell.AddComponentParameter(219, "Value", context.Unidades);
-                                cell.AddComponentParameter(220, "ValueChanged", EventCallback.Factory.Create<int>(this, (Action<int>)(value => OnUnidadesChanged(context, value))));
+                                cell.AddComponentParameter(220, "ValueChanged", EventCallback.Factory.Create<int>(this, value => OnUnidadesChanged(context, value)));
                                 // Rows other than the base are limited to 2 units or more in this
                                 // field.
                                 cell.AddComponentParameter(221, "Min", 2);
@@ -851,7 +851,7 @@ namespace OBBETIX.Desktop.Components.Forms.Inventario
                                 cell.AddAttribute(230, "class", "d-flex align-center gap-1");
                                 cell.OpenComponent<MudNumericField<decimal>>(231);
                                 cell.AddComponentParameter(232, "Value", context.PrecioCompra);
-                                cell.AddComponentParameter(233, "ValueChanged", EventCallback.Factory.Create<decimal>(this, (Action<decimal>)(value => OnPrecioCompraChanged(context, value))));
+                                cell.AddComponentParameter(233, "ValueChanged", EventCallback.Factory.Create<decimal>(this, value => OnPrecioCompraChanged(context, value)));
                                 cell.AddComponentParameter(234, "Min", 0m);
                                 cell.AddComponentParameter(235, "Format", "F2");
                                 cell.AddComponentParameter(236, "Margin", Margin.Dense);
@@ -865,7 +865,7 @@ namespace OBBETIX.Desktop.Components.Forms.Inventario
                                     tooltip.AddComponentParameter(243, "Icon", Icons.Material.Filled.ShowChart);
                                     tooltip.AddComponentParameter(244, "Size", Size.Small);
                                     tooltip.AddComponentParameter(245, "Color", Color.Info);
-                                    tooltip.AddComponentParameter(246, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, (Func<Task>)(() => OpenHistorialPreciosAsync(context))));
+                                    tooltip.AddComponentParameter(246, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OpenHistorialPreciosAsync(context)));
                                     tooltip.CloseComponent();
                                 }));
                                 cell.CloseComponent();
@@ -885,7 +885,7 @@ namespace OBBETIX.Desktop.Components.Forms.Inventario
                                 // Switching strategy only flips the flag. PorcentajeGanancia and
                                 // PrecioVentaFijo both keep their values, so switching back
                                 // restores the earlier figure.
-                                cell.AddComponentParameter(256, "ValueChanged", EventCallback.Factory.Create<bool>(this, (Action<bool>)(value => context.EsPrecioPorcentaje = value)));
+                                cell.AddComponentParameter(256, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => context.EsPrecioPorcentaje = value));
                                 cell.CloseComponent();
                             }));
                             row.CloseComponent();
@@ -905,7 +905,7 @@ namespace OBBETIX.Desktop.Components.Forms.Inventario
                                     cell.AddComponentParameter(267, "Adornment", Adornment.End);
                                     cell.AddComponentParameter(268, "AdornmentText", "%");
                                     cell.AddComponentParameter(269, "Value", context.PorcentajeGanancia);
-                                    cell.AddComponentParameter(270, "ValueChanged", EventCallback.Factory.Create<decimal>(this, (Action<decimal>)(value => context.PorcentajeGanancia = value)));
+                                    cell.AddComponentParameter(270, "ValueChanged", EventCallback.Factory.Create<decimal>(this, value => context.PorcentajeGanancia = value));
                                     cell.CloseComponent();
                                     return;
                                 }
@@ -917,7 +917,7 @@ namespace OBBETIX.Desktop.Components.Forms.Inventario
                                 cell.AddComponentParameter(276, "Adornment", Adornment.Start);
                                 cell.AddComponentParameter(277, "AdornmentText", CurrencyFormatExtensions.SimboloBase);
                                 cell.AddComponentParameter(278, "Value", context.PrecioVentaFijo);
-                                cell.AddComponentParameter(279, "ValueChanged", EventCallback.Factory.Create<decimal>(this, (Action<decimal>)(value => context.PrecioVentaFijo = value)));
+                                cell.AddComponentParameter(279, "ValueChanged", EventCallback.Factory.Create<decimal>(this, value => context.PrecioVentaFijo = value));
                                 cell.CloseComponent();
                             }));
                             row.CloseComponent();
@@ -975,7 +975,7 @@ namespace OBBETIX.Desktop.Components.Forms.Inventario
                                 cell.OpenComponent<MudIconButton>(317);
                                 cell.AddComponentParameter(318, "Icon", Icons.Material.Filled.Delete);
                                 cell.AddComponentParameter(319, "Color", Color.Error);
-                                cell.AddComponentParameter(320, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, (Action)(() => RemovePresentacion(context))));
+                                cell.AddComponentParameter(320, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => RemovePresentacion(context)));
                                 cell.AddComponentParameter(321, "Disabled", isDefault);
                                 cell.CloseComponent();
                             }));

@@ -112,7 +112,7 @@ public class BuscarClienteDialog : ComponentBase
                 stack.OpenComponent<MudTable<Cliente>>(23);
                 // ApplyFilter replaces this list rather than editing it, so the table gets a new
                 // Items value on each change.
-                stack.AddComponentParameter(24, "Items", (IEnumerable<Cliente>)Filtrados);
+                stack.AddComponentParameter(24, "Items", Filtrados);
                 stack.AddComponentParameter(25, "Dense", true);
                 stack.AddComponentParameter(26, "Hover", true);
                 stack.AddComponentParameter(27, "Bordered", true);

@@ -112,7 +112,7 @@ public class BuscarProductoDialog : ComponentBase
                 stack.CloseComponent();
 
                 stack.OpenComponent<MudTable<ProductoSearchResult>>(24);
-                stack.AddComponentParameter(25, "Items", (IEnumerable<ProductoSearchResult>)Resultados);
+                stack.AddComponentParameter(25, "Items", Resultados);
                 stack.AddComponentParameter(26, "Dense", true);
                 stack.AddComponentParameter(27, "Hover", true);
                 stack.AddComponentParameter(28, "Bordered", true);
@@ -244,7 +244,7 @@ public class BuscarProductoDialog : ComponentBase
                         // Only a strictly positive stock is green; zero or negative stock is red.
                         // The value is the product's StockActual, not a figure per presentation.
                         td.AddComponentParameter(110, "Color", (Color?)(context.Producto.StockActual > 0 ? Color.Success : Color.Error));
-                        td.AddAttribute(111, "ChildContent", (RenderFragment)(t => t.AddContent(112, (object)context.Producto.StockActual)));
+                        td.AddAttribute(111, "ChildContent", (RenderFragment)(t => t.AddContent(112, context.Producto.StockActual)));
                         td.CloseComponent();
                     }));
                     row.CloseComponent();

@@ -237,7 +237,7 @@ public class MovimientosCaja : ComponentBase
         builder.OpenElement(48, "div");
         builder.AddAttribute(49, "class", "compra-table-container flex-grow-1");
         builder.OpenComponent<MudTable<MovimientoFinanciero>>(50);
-        builder.AddComponentParameter(51, "Items", (IEnumerable<MovimientoFinanciero>)FilteredMovimientos);
+        builder.AddComponentParameter(51, "Items", FilteredMovimientos);
         builder.AddComponentParameter(52, "Dense", true);
         builder.AddComponentParameter(53, "Hover", true);
         builder.AddComponentParameter(54, "Striped", true);

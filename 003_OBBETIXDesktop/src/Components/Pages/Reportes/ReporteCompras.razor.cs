@@ -318,7 +318,7 @@ namespace OBBETIX.Desktop.Components.Pages.Reportes
             builder.OpenElement(117, "div");
             builder.AddAttribute(118, "class", "compra-table-container");
             builder.OpenComponent<MudTable<CompraReporteItem>>(119);
-            builder.AddComponentParameter(120, "Items", (IEnumerable<CompraReporteItem>)_filteredReporte);
+            builder.AddComponentParameter(120, "Items", _filteredReporte);
             builder.AddComponentParameter(121, "Dense", true);
             builder.AddComponentParameter(122, "Hover", true);
             builder.AddComponentParameter(123, "Striped", true);

@@ -172,7 +172,7 @@ namespace OBBETIX.Desktop.Components.Pages.Ventas
             {
                 items.OpenComponent<MudSelectItem<bool?>>(77);
                 // A null item value selects "all" and maps straight to a null _filtroEstado.
-                items.AddComponentParameter(78, "Value", (bool?)null);
+                items.AddComponentParameter(78, "Value", null);
                 items.AddComponentParameter(79, "ChildContent", (RenderFragment)(t =>
                 {
                     t.AddContent(80, "Todos (");
@@ -255,7 +255,7 @@ namespace OBBETIX.Desktop.Components.Pages.Ventas
             builder.OpenComponent<MudTable<Cliente>>(129);
             // Gets a new list reference after each ApplyFilter, which lets the table pick up the
             // change.
-            builder.AddComponentParameter(130, "Items", (IEnumerable<Cliente>)FilteredClientes);
+            builder.AddComponentParameter(130, "Items", FilteredClientes);
             builder.AddComponentParameter(131, "Dense", true);
             builder.AddComponentParameter(132, "Hover", true);
             builder.AddComponentParameter(133, "Striped", true);

@@ -122,7 +122,7 @@ public class VerVentasTabla : ComponentBase
         builder.AddAttribute(1, "class", "compra-table-container");
 
         builder.OpenComponent<MudTable<VerVentasItemDTO>>(2);
-        builder.AddComponentParameter(3, "Items", (IEnumerable<VerVentasItemDTO>)Ventas);
+        builder.AddComponentParameter(3, "Items", Ventas);
         builder.AddComponentParameter(4, "Dense", true);
         builder.AddComponentParameter(5, "Hover", true);
         builder.AddComponentParameter(6, "Striped", true);
