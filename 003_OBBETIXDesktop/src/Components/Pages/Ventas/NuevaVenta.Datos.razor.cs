@@ -45,7 +45,7 @@ public partial class NuevaVenta
     private List<FormaPago> _formasPagoList = new();
     private List<CuentaBancariaDto> _cuentasBancarias = new();
 
-    // Unused split of the markup (BuildRenderTree in NuevaVenta.4 is the one used).
+    // Unused split of the markup (BuildRenderTree in NuevaVenta.BuildRenderTree.razor.cs is the one used).
 #if false
     // --- DATOS DE LA VENTA ---
     private void RenderDatosVenta(RenderTreeBuilder builder)
