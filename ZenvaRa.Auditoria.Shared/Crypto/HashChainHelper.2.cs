@@ -72,7 +72,7 @@ public static class HashChainHelper
 
     /// <summary>
     /// Calcula la firma HMAC-SHA256 usando el Hardware ID (HWID) de la máquina cliente
-    /// como clave de cifrado simétrico (Req 2.5).
+    /// como clave de cifrado simétrico.
     /// </summary>
     public static string CalcularFirmaHmac(string hashActual, string claveSecreta)
     {
@@ -106,7 +106,7 @@ public static class HashChainHelper
         if (!string.Equals(log.HashActual, recalculado, StringComparison.OrdinalIgnoreCase))
             return false;
 
-        // Si se provee la clave HWID, validar la firma HMAC (Req 2.5)
+        // Si se provee la clave HWID, validar la firma HMAC
         if (!string.IsNullOrEmpty(claveHwid))
         {
             // The signature is checked whenever a key is provided. A record without a signature

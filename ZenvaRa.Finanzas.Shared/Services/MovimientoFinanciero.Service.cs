@@ -7,7 +7,7 @@ using ZenvaRa.Moneda.Shared.Ports;
 namespace ZenvaRa.Finanzas.Shared.Services
 {
     /// <summary>
-    /// Servicio de dominio financiero (subdominio de Tesorería — Bloque A). Gestiona el
+    /// Servicio de dominio financiero (subdominio de Tesorería). Gestiona el
     /// libro mayor: registra movimientos/asientos de doble entrada validando su cuadratura,
     /// deriva el tipo del movimiento desde su naturaleza y alimenta el balance del cuadre
     /// de caja, con soporte multimoneda vía la inyección del conversor (Shared, sin EF).
@@ -25,10 +25,10 @@ namespace ZenvaRa.Finanzas.Shared.Services
             _recetas = new MotorRecetasContables(repo, conversor);
         }
 
-        // ----- Bloque A (HU-003): motor de recetas contables -----------------------
+        // ----- Motor de recetas contables -----------------------
 
         /// <summary>
-        /// Traduce un hecho de negocio a un asiento cuadrado (motor de recetas, HU-003)
+        /// Traduce un hecho de negocio a un asiento cuadrado (motor de recetas)
         /// y lo registra. Es el punto único de traducción hecho→asiento.
         /// </summary>
         public async Task<long> RegistrarHechoAsync(RegistrarHechoContableDTO hecho, CancellationToken ct = default)
@@ -178,7 +178,7 @@ namespace ZenvaRa.Finanzas.Shared.Services
             return TipoMovimientoFinanciero.NEUTRAL;
         }
 
-        // ----- Reportes y auditoría (HU-008) ----------------------------------------
+        // ----- Reportes y auditoría ----------------------------------------
 
         /// <inheritdoc />
         public async Task<decimal> CalcularTotalEsperadoCajaAsync(int idSesion, CancellationToken ct = default)
@@ -373,7 +373,7 @@ namespace ZenvaRa.Finanzas.Shared.Services
             return Math.Round(total, 2, MidpointRounding.AwayFromZero);
         }
 
-        // ----- Desglose del movimiento en su moneda base (HU-008 Criterio 5) ---------
+        // ----- Desglose del movimiento en su moneda base ---------
 
         /// <inheritdoc />
         public async Task<DesgloseMonedaBaseDto> DesglosarAsync(int idMovimiento, CancellationToken ct = default)
