@@ -21,7 +21,7 @@ namespace OBBETIX.Desktop.Components.Pages.Ventas
 {
     public partial class NuevaVenta : ComponentBase, IDisposable
     {
-        // Older version of the page state and handlers (repeats NuevaVenta.razor.cs and .2); only BuildRenderTree below is used.
+        // Older version of the page state and handlers (repeats NuevaVenta.razor.cs and NuevaVenta.PagosEsperaTicket.razor.cs); only BuildRenderTree below is used.
 #if false
         /// <summary>
         /// The selected customer and the editable values shown in the form. The text fields write
