@@ -128,9 +128,9 @@ public class ReporteDiarioService : IReporteDiarioService
         }).ToList();
 
         // 3. Movimientos Financieros (Enriquecidos con Documento Origen)
-        var movimientosFinanieros = await _finanzas.ObtenerDetallesAsync(new FiltroReporteDto { Desde = inicioDia, Hasta = finDia });
+        var movimientosFinancieros = await _finanzas.ObtenerDetallesAsync(new FiltroReporteDto { Desde = inicioDia, Hasta = finDia });
         // Each group is one movement with its detail lines, ordered newest first.
-        var movsAgrupados = movimientosFinanieros.GroupBy(d => d.Movimiento).OrderByDescending(g => g.Key.Fecha).ToList();
+        var movsAgrupados = movimientosFinancieros.GroupBy(d => d.Movimiento).OrderByDescending(g => g.Key.Fecha).ToList();
         var movimientosParaReporte = movsAgrupados.Select(g => g.Key).ToList();
 
         var idsUsuariosMov = movimientosParaReporte.Select(m => m.IdUsuario).Distinct().ToList();
@@ -146,7 +146,7 @@ public class ReporteDiarioService : IReporteDiarioService
         var ventasDict = await _dbContext.Ventas.Include(v => v.Cliente).AsNoTracking().Where(v => ventaIdsReferenciadas.Contains(v.IdVenta)).ToDictionaryAsync(v => v.IdVenta);
         var comprasDict = await _dbContext.Compras.Include(c => c.Proveedor).AsNoTracking().Where(c => comprasIdsReferenciadas.Contains(c.IdCompra)).ToDictionaryAsync(c => c.IdCompra);
 
-        decimal ingresosEfectivTotal = 0m; decimal egresosEfectivoTotal = 0m;
+        decimal ingresosEfectivoTotal = 0m; decimal egresosEfectivoTotal = 0m;
         var formasPagoDict = new Dictionary<string, (decimal ingresos, decimal egresos, int trans)>();
 
         foreach (var grupo in movsAgrupados)
@@ -156,7 +156,7 @@ public class ReporteDiarioService : IReporteDiarioService
             var mov = grupo.Key; bool esIngreso = mov.TipoMovimiento == TipoMovimientoFinanciero.INGRESO; var cabecerasFiltradas = grupo.Where(d => (int)d.TipoLinea == (esIngreso ? (int)TipoLineaContable.DEBE : (int)TipoLineaContable.HABER)).ToList();
             // Totals use the movement's MontoTotal for every payment method, not the sum of its
             // lines. They can therefore differ from the per-method breakdown.
-            if (esIngreso) ingresosEfectivTotal += mov.MontoTotal; else egresosEfectivoTotal += mov.MontoTotal;
+            if (esIngreso) ingresosEfectivoTotal += mov.MontoTotal; else egresosEfectivoTotal += mov.MontoTotal;
             // Lines with no payment method are counted as "Efectivo". Each line adds one
             // transaction, so a movement split across two methods counts twice.
             foreach (var cab in cabecerasFiltradas) { var fName = cab.FormaPago?.Nombre ?? "Efectivo"; if (!formasPagoDict.ContainsKey(fName)) formasPagoDict[fName] = (0m, 0m, 0); var doc = formasPagoDict[fName]; if (esIngreso) formasPagoDict[fName] = (doc.Item1 + cab.MontoBase, doc.Item2, doc.Item3 + 1); else formasPagoDict[fName] = (doc.Item1, doc.Item2 + cab.MontoBase, doc.Item3 + 1); }
@@ -198,7 +198,7 @@ public class ReporteDiarioService : IReporteDiarioService
 
         reporte.TotalAbonosCreditosRecibidos = reporte.AbonosRecibidos.Sum(a => a.MontoAbonadoHoy); reporte.CantidadAbonosRecibidos = reporte.AbonosRecibidos.Count;
         reporte.TotalPagosAProveedores = reporte.PagosAProveedores.Sum(p => p.MontoPagadoHoy);
-        reporte.TotalEntradasCaja = ingresosEfectivTotal; reporte.TotalSalidasCaja = egresosEfectivoTotal;
+        reporte.TotalEntradasCaja = ingresosEfectivoTotal; reporte.TotalSalidasCaja = egresosEfectivoTotal;
         // Payment methods are ordered by income plus outgoing totals combined.
         reporte.DesgloseFormasPago = formasPagoDict.Select(kvp => new ReporteDiarioFormaPagoItem { FormaPagoNombre = kvp.Key, TotalIngresos = kvp.Value.ingresos, TotalEgresos = kvp.Value.egresos, CantidadTransacciones = kvp.Value.trans }).OrderByDescending(x => x.TotalIngresos + x.TotalEgresos).ToList();
 
@@ -291,7 +291,7 @@ public class ReporteDiarioService : IReporteDiarioService
                 IdSesion = sesionPrincipalDia.IdSesion, CajeroApertura = usuariosCaja.GetValueOrDefault(sesionPrincipalDia.IdUsuario) ?? "Operador",
                 CajeroCierre = sesionPrincipalDia.IdUsuarioCierre.HasValue ? usuariosCaja.GetValueOrDefault(sesionPrincipalDia.IdUsuarioCierre.Value) : null,
                 FechaApertura = sesionPrincipalDia.FechaApertura.ToLocalTime(), FechaCierre = sesionPrincipalDia.FechaCierre?.ToLocalTime(), Estado = (sesionPrincipalDia.Estado == ZenvaRa.Caja.Shared.Enums.EstadoSesionCaja.Abierta) ? "ABIERTA" : "CERRADA",
-                MontoInicial = sesionPrincipalDia.MontoInicial, TotalIngresosCaja = ingresosEfectivTotal, TotalEgresosCaja = egresosEfectivoTotal, TotalEsperado = sesionPrincipalDia.TotalEsperado,
+                MontoInicial = sesionPrincipalDia.MontoInicial, TotalIngresosCaja = ingresosEfectivoTotal, TotalEgresosCaja = egresosEfectivoTotal, TotalEsperado = sesionPrincipalDia.TotalEsperado,
                 TotalContado = sesionPrincipalDia.TotalContado, Diferencia = sesionPrincipalDia.Diferencia, ComentarioApertura = sesionPrincipalDia.ComentarioApertura, ComentarioCierre = sesionPrincipalDia.ComentarioCierre
             };
         }

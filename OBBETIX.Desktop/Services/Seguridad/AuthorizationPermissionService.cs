@@ -175,11 +175,11 @@ namespace OBBETIX.Desktop.Services.Seguridad
             }
             else if (user.Rol != null)
             {
-                var winner = user.Rol.Permisos?
+                var codigosRol = user.Rol.Permisos?
                     .Where(rp => rp.Permiso != null && !string.IsNullOrWhiteSpace(rp.Permiso.Codigo))
                     .Select(rp => rp.Permiso!.Codigo).ToList() ?? new List<string>();
 
-                foreach (var code in winner) result.Add(code);
+                foreach (var code in codigosRol) result.Add(code);
             }
 
             if (user.PermisosPersonalizados != null)

@@ -67,7 +67,7 @@ public class LandedCostCalculatorService : ILandedCostCalculatorService
         // Totales por categoría de costos extranjeros/locales
         decimal totalCostosOrigen = costos.Where(c => c.CategoriaCosto == "ORIGEN").Sum(c => c.Monto);
         decimal totalLogisticaInternacional = costos.Where(c => c.CategoriaCosto == "LOGISTICA_INTERNACIONAL").Sum(c => c.Monto);
-        decimal totalAduasImpuestos = costos.Where(c => c.CategoriaCosto == "ADUANAS_LOCALES").Sum(c => c.Monto);
+        decimal totalAduanasImpuestos = costos.Where(c => c.CategoriaCosto == "ADUANAS_LOCALES").Sum(c => c.Monto);
         decimal totalGastosLocales = costos.Where(c => c.CategoriaCosto == "OPERATIVOS_LOCALES").Sum(c => c.Monto);
 
         // Comisión (se calcula en base al FOB capitalizado: FOB Subtotal + Costos Origen)
@@ -84,7 +84,7 @@ public class LandedCostCalculatorService : ILandedCostCalculatorService
             PorcentajeComision = porcentajeComisionPlataforma,
             MontoComisionCalculada = montoComision,
             TotalLogisticaInternacional = totalLogisticaInternacional,
-            TotalAduanasImpuestos = totalAduasImpuestos,
+            TotalAduanasImpuestos = totalAduanasImpuestos,
             TotalGastosLocales = totalGastosLocales,
             Lineas = lineas.Select(l => new LineaProrrateoResultado
             {
@@ -120,7 +120,7 @@ public class LandedCostCalculatorService : ILandedCostCalculatorService
         ProrratearMontoEnLineas(lineas, resultado.Lineas, totalLogisticaInternacional, metodoFlete, totalCBMProductos, totalSubtotalProductos, totalCantidadBase, (res, m) => res.CostoFleteInternacionalProrrateado = m);
 
         // 4. Prorratear aduanas e impuestos: por valor FOB/Base Imponible
-        ProrratearMontoEnLineas(lineas, resultado.Lineas, totalAduasImpuestos, "VALOR", totalCBMProductos, totalSubtotalProductos, totalCantidadBase, (res, m) => res.CostoAduanaProrrateado = m);
+        ProrratearMontoEnLineas(lineas, resultado.Lineas, totalAduanasImpuestos, "VALOR", totalCBMProductos, totalSubtotalProductos, totalCantidadBase, (res, m) => res.CostoAduanaProrrateado = m);
 
         // 5. Prorratear operativos locales
         ProrratearMontoEnLineas(lineas, resultado.Lineas, totalGastosLocales, metodoPrincipal, totalCBMProductos, totalSubtotalProductos, totalCantidadBase, (res, m) => res.CostoLocalProrrateado = m);
