@@ -1688,8 +1688,8 @@ namespace ZenvaRa.Tesoreria.UI.Pages
                 // Rate and destination amount are sent only for transfers between different
                 // currencies. In a same-currency transfer both stay null, so the values left over
                 // from an earlier cross-currency selection are never submitted.
-                decimal? tasaEjecutar = TransfEsMultimoneda ? (decimal?)_transfTasaCambioManual : null;
-                decimal? montoDestEjecutar = TransfEsMultimoneda ? (decimal?)_transfMontoDestino : null;
+                decimal? tasaEjecutar = TransfEsMultimoneda ? _transfTasaCambioManual : null;
+                decimal? montoDestEjecutar = TransfEsMultimoneda ? _transfMontoDestino : null;
 
                 var dto = new TransferenciaFondosDto(
                     IdCuentaOrigen: _transfIdOrigen,

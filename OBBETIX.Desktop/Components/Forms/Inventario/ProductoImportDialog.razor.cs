@@ -277,7 +277,7 @@ public class ProductoImportDialog : ComponentBase
         if (resultado.Errores.Count > 0)
         {
             builder.OpenComponent<MudTable<OBBETIX.Desktop.Models.Inventario.ProductoImportError>>(82);
-            builder.AddComponentParameter(83, "Items", (IEnumerable<OBBETIX.Desktop.Models.Inventario.ProductoImportError>)resultado.Errores);
+            builder.AddComponentParameter(83, "Items", resultado.Errores);
             builder.AddComponentParameter(84, "Dense", true);
             builder.AddComponentParameter(85, "Hover", true);
             builder.AddComponentParameter(86, "Bordered", true);

@@ -303,7 +303,7 @@ public class VerVentasEnEsperaDialog : ComponentBase
                 // This null entry is the "all sellers" choice and matches the value sent when the
                 // select is cleared.
                 c.OpenComponent<MudSelectItem<int?>>(0);
-                c.AddComponentParameter(1, "Value", (int?)null);
+                c.AddComponentParameter(1, "Value", null);
                 c.AddAttribute(2, "ChildContent", (RenderFragment)(d => d.AddContent(0, "-- Todos los Vendedores --")));
                 c.CloseComponent();
                 // Every user reuses sequence numbers 3–5, which Blazor allows inside loops. With
