@@ -87,7 +87,7 @@ public class LandedCostCalculator : ILandedCostCalculator
                         ratio = det.Cbm / baseTotalAProrratear;
                         break;
                     case MetodoProrrateo.CANTIDAD:
-                        ratio = (decimal)det.Cantidad / baseTotalAProrratear;
+                        ratio = det.Cantidad / baseTotalAProrratear;
                         break;
                     default:
                         ratio = det.Subtotal / baseTotalAProrratear;

@@ -61,7 +61,7 @@ public class LandedCostCalculatorService : ILandedCostCalculatorService
         decimal totalSubtotalProductos = lineas.Sum(l => l.Subtotal);
         // CantidadBase is cast to decimal so the quantity shares can be divided with decimal
         // precision.
-        decimal totalCantidadBase = (decimal)lineas.Sum(l => l.CantidadBase);
+        decimal totalCantidadBase = lineas.Sum(l => l.CantidadBase);
         decimal totalCBMProductos = lineas.Sum(l => l.CBMTotal);
 
         // Totales por categoría de costos extranjeros/locales
@@ -95,7 +95,7 @@ public class LandedCostCalculatorService : ILandedCostCalculatorService
                 DescripcionPresentacion = l.DescripcionPresentacion,
                 CantidadPresentacion = l.CantidadPresentacion,
                 CantidadBase = l.CantidadBase,
-                PrecioFOBUnitario = (decimal)l.CantidadBase > 0 ? l.Subtotal / (decimal)l.CantidadBase : l.PrecioUnitarioFactura,
+                PrecioFOBUnitario = l.CantidadBase > 0 ? l.Subtotal / l.CantidadBase : l.PrecioUnitarioFactura,
                 CostoOrigenProrrateado = 0m,
                 CostoComisionProrrateado = 0m,
                 CostoFleteInternacionalProrrateado = 0m,
@@ -159,7 +159,7 @@ public class LandedCostCalculatorService : ILandedCostCalculatorService
             }
             else if (metodo == "CANTIDAD" && totalCantidadBase > 0)
             {
-                proporcion = (decimal)lineaIn.CantidadBase / totalCantidadBase;
+                proporcion = lineaIn.CantidadBase / totalCantidadBase;
             }
             else // Método valor por defecto o cuando no hay medidas
             {
