@@ -76,18 +76,10 @@ public class EnteroRetencionesService : IEnteroRetencionesService
             string codigoBase = "USD";
             if (_conversorMoneda != null)
             {
-                try
+                var monedaBase = await _conversorMoneda.ObtenerMonedaBaseAsync(CancellationToken.None);
+                if (monedaBase != null && !string.IsNullOrWhiteSpace(monedaBase.Codigo))
                 {
-                    var monedaBase = await _conversorMoneda.ObtenerMonedaBaseAsync(CancellationToken.None);
-                    if (monedaBase != null && !string.IsNullOrWhiteSpace(monedaBase.Codigo))
-                    {
-                        codigoBase = monedaBase.Codigo;
-                    }
-                }
-                catch
-                {
-                    // El error del conversor se propaga al llamador
-                    throw;
+                    codigoBase = monedaBase.Codigo;
                 }
             }
 

@@ -34,18 +34,10 @@ public class LiquidacionesService : ILiquidacionesService
     {
         if (_conversorMoneda != null)
         {
-            try
+            var monedaBase = await _conversorMoneda.ObtenerMonedaBaseAsync(CancellationToken.None);
+            if (monedaBase != null && !string.IsNullOrWhiteSpace(monedaBase.Codigo))
             {
-                var monedaBase = await _conversorMoneda.ObtenerMonedaBaseAsync(CancellationToken.None);
-                if (monedaBase != null && !string.IsNullOrWhiteSpace(monedaBase.Codigo))
-                {
-                    return monedaBase.Codigo;
-                }
-            }
-            catch
-            {
-                // El error del conversor se propaga al llamador
-                throw;
+                return monedaBase.Codigo;
             }
         }
         return "USD";

@@ -45,13 +45,9 @@ public class NominaService : INominaService
     {
         if (_conversorMoneda != null)
         {
-            try
-            {
-                var monedaBase = await _conversorMoneda.ObtenerMonedaBaseAsync(ct);
-                if (monedaBase != null && !string.IsNullOrWhiteSpace(monedaBase.Codigo))
-                    return monedaBase.Codigo;
-            }
-            catch { throw; }
+            var monedaBase = await _conversorMoneda.ObtenerMonedaBaseAsync(ct);
+            if (monedaBase != null && !string.IsNullOrWhiteSpace(monedaBase.Codigo))
+                return monedaBase.Codigo;
         }
         return "USD";
     }
