@@ -266,12 +266,8 @@ namespace ZenvaRa.ActivosFijos.Shared.Services
             // One debit/credit pair per distinct expense account, accumulated account and asset
             // currency, so assets that share accounts and currency are posted as a single summed
             // amount. Each pair is balanced on its own, so the whole entry balances.
-            var monedaPorActivo = new Dictionary<long, string>();
-            foreach (var linea in previsualizacion.Lineas)
-            {
-                var actMoneda = await _repository.ObtenerActivoPorIdAsync(linea.IdActivo, cancellationToken);
-                monedaPorActivo[linea.IdActivo] = actMoneda?.MonedaCodigo ?? "USD";
-            }
+            var monedaPorActivo = (await _repository.ObtenerActivosAsync(request.IdEmpresa, null, EstadoActivoFijo.Activo, cancellationToken))
+                .ToDictionary(a => a.IdActivo, a => a.MonedaCodigo);
             var lineasAgrupadas = previsualizacion.Lineas.GroupBy(l => new { l.IdCuentaGasto, l.IdCuentaDeprecAcum, Moneda = monedaPorActivo[l.IdActivo] });
 
             foreach (var grupo in lineasAgrupadas)
