@@ -127,7 +127,7 @@ public class RbacService : IRbacService
             Documento = documento,
             NombreCompleto = nombre,
             Correo = dto.Correo?.Trim() ?? string.Empty,
-            Contrasena = dto.Contrasena,   // sin hash
+            Contrasena = ContrasenaHasher.Hashear(dto.Contrasena),
             IdRol = dto.IdRol,
             EsSuperAdmin = dto.EsSuperAdmin,
             Estado = true

@@ -1,6 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using OBBETIX.StoreLogic.Data;
 using OBBETIX.StoreLogic.Entities.Seguridad;
+using ZenvaRa.Rbac.Shared.Services;
 
 namespace OBBETIX.Desktop.Services.Seguridad;
 
@@ -64,6 +65,7 @@ public class SeguridadCrudService(StoreDbContext dbContext) : ISeguridadCrudServ
         if (usuario.IdUsuario == 0)
         {
             usuario.FechaRegistro = DateTime.Now;
+            usuario.Contrasena = ContrasenaHasher.Hashear(usuario.Contrasena);
             dbContext.Usuarios.Add(usuario);
         }
         else
@@ -77,7 +79,8 @@ public class SeguridadCrudService(StoreDbContext dbContext) : ISeguridadCrudServ
             existing.Documento = usuario.Documento;
             existing.NombreCompleto = usuario.NombreCompleto;
             existing.Correo = usuario.Correo;
-            existing.Contrasena = usuario.Contrasena;
+            // The edit form holds the stored hash; only a changed password is hashed again.
+            if (usuario.Contrasena != existing.Contrasena) existing.Contrasena = ContrasenaHasher.Hashear(usuario.Contrasena);
             existing.IdRol = usuario.IdRol;
             existing.Estado = usuario.Estado;
             existing.EsSuperAdmin = usuario.EsSuperAdmin;

@@ -73,7 +73,7 @@ namespace OBBETIX.Desktop.Services.Seguridad
                 Documento = documento.Trim(),
                 NombreCompleto = nombreCompleto.Trim(),
                 Correo = correo.Trim(),
-                Contrasena = contrasena.Trim(),
+                Contrasena = ZenvaRa.Rbac.Shared.Services.ContrasenaHasher.Hashear(contrasena.Trim()),
                 IdRol = rol.IdRol,
                 Estado = true,
                 EsSuperAdmin = true,

@@ -18,6 +18,7 @@ using ZenvaRa.Auditoria.Shared.Ports;
 using ZenvaRa.Prestamos.Shared.DTOs;
 using ZenvaRa.Prestamos.Shared.Enums;
 using ZenvaRa.Prestamos.Shared.Ports;
+using ZenvaRa.Rbac.Shared.Services;
 using ZenvaRa.Socios.Data.Data;
 using ZenvaRa.Socios.Shared.Entities;
 using ZenvaRa.Socios.Shared.Enums;
@@ -59,10 +60,11 @@ public class ArranqueObbetixTests
             Assert.True(admin.EsSuperAdmin);
             Assert.True(admin.Rol.EsAdministrador);
             Assert.Same(admin, sesion.CurrentUser);
-            // El login compara documento o correo y la contraseña tal como quedo guardada (sin espacios).
-            var usuarios = await scope.ServiceProvider.GetRequiredService<ISeguridadCrudService>().GetUsuariosAsync();
-            Assert.Contains(usuarios, u => u.Documento == "20123456" && u.Contrasena == "clave123");
-            Assert.DoesNotContain(usuarios, u => u.Documento == "20123456" && u.Contrasena == "clave124");
+            // La contraseña queda con hash (sin espacios) y el login la verifica contra él.
+            var guardada = (await scope.ServiceProvider.GetRequiredService<ISeguridadCrudService>().GetUsuariosAsync()).Single(u => u.Documento == "20123456").Contrasena;
+            Assert.DoesNotContain("clave123", guardada);
+            Assert.True(ContrasenaHasher.Verificar("clave123", guardada));
+            Assert.False(ContrasenaHasher.Verificar("clave124", guardada));
         }
 
         // Segundo arranque sobre la misma carpeta: el usuario recordado entra sin login y tiene acceso de administrador.

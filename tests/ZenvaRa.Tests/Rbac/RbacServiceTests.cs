@@ -31,6 +31,8 @@ public class RbacServiceTests
 
         var ana = await rbac.CrearUsuarioAsync(new CrearUsuarioDto { Documento = "v1", NombreCompleto = "Ana", Contrasena = "x", IdRol = cajero.IdRol });
         var jefe = await rbac.CrearUsuarioAsync(new CrearUsuarioDto { Documento = "v2", NombreCompleto = "Jefe", Contrasena = "x", IdRol = admin.IdRol });
+        var guardada = (string)new Microsoft.Data.Sqlite.SqliteCommand("SELECT Contrasena FROM Usuarios WHERE Documento = 'V1'", store.Conexion).ExecuteScalar()!;
+        Assert.True(guardada != "x" && ContrasenaHasher.Verificar("x", guardada));
 
         Assert.Equal("Cajero", (await rbac.ObtenerUsuariosAsync()).Single(u => u.IdUsuario == ana.IdUsuario).NombreRol);
         Assert.True(await rbac.TienePermisoAsync(ana.IdUsuario, "VENTAS.CREAR"));
