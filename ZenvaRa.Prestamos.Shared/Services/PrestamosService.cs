@@ -582,10 +582,9 @@ public class PrestamosService : IPrestamosService
         {
             try
             {
-                // The disbursement entry is voided by origin and loan id. The second call targets
-                // origin reference 0 of the same module.
+                // The disbursement entry is voided by origin and loan id, then by its own stored id.
                 await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.PRESTAMO, (int)prestamo.IdPrestamo, cancellationToken);
-                await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.PRESTAMO, 0, cancellationToken);
+                await _finanzasService.AnularAsientoPorIdAsync(prestamo.IdMovimientoFinanzasDesembolso.Value, cancellationToken);
             }
             catch { }
         }
@@ -620,7 +619,7 @@ public class PrestamosService : IPrestamosService
             await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.PRESTAMO, (int)prestamo.IdPrestamo, cancellationToken);
             if (prestamo.IdMovimientoFinanzasDesembolso.HasValue)
             {
-                await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.PRESTAMO, 0, cancellationToken);
+                await _finanzasService.AnularAsientoPorIdAsync(prestamo.IdMovimientoFinanzasDesembolso.Value, cancellationToken);
             }
         }
         catch { }
@@ -647,10 +646,8 @@ public class PrestamosService : IPrestamosService
         {
             try
             {
-                // This voids by instalment id, which matches how payment entries are registered.
-                // It therefore reaches every entry of that instalment, not only this payment's
-                // entry.
-                await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.AMORTIZACION_PRESTAMO, (int)cuota.IdCuota, cancellationToken);
+                // Only this payment's own entry is voided; the instalment's other payments keep theirs.
+                await _finanzasService.AnularAsientoPorIdAsync(pago.IdMovimientoFinanzasRef.Value, cancellationToken);
             }
             catch { }
         }

@@ -65,6 +65,12 @@ public class PrestamosServiceTests : ModuloSobreFinanzas<PrestamosDbContext>
         Assert.Equal(20m, pago.MontoCapitalAplicado);
         var releido = await servicio.ObtenerPrestamoPorIdAsync(prestamo.IdPrestamo);
         Assert.False(releido!.Cuotas.Single(c => c.IdCuota == primera.IdCuota).EstaPagada);
+
+        // Anular el primer abono deja vigente el asiento del segundo abono a la misma cuota.
+        var segundo = await servicio.RegistrarPagoCuotaAsync(new RegistrarPagoCuotaRequest(primera.IdCuota, 30m, "USD", 2, "EF-2"));
+        await servicio.AnularPagoCuotaAsync(pago.IdPagoCuota);
+        var asientos = await scope.ServiceProvider.GetRequiredService<FinanzasDbContext>().MovimientosFinancieros.AsNoTracking().ToListAsync();
+        Assert.Equal((false, true), (asientos.Single(m => m.IdMovimiento == pago.IdMovimientoFinanzasRef).Estado, asientos.Single(m => m.IdMovimiento == segundo.IdMovimientoFinanzasRef).Estado));
     }
 
     [Fact]
