@@ -402,9 +402,12 @@ public class TesoreriaService : ITesoreriaService
         // Revertir también en el microservicio de Finanzas (si aplica)
         if (mov.IdMovimientoFinanzasRef.HasValue)
         {
-            // The reversal is keyed by module and account id, matching the ReferenciaId set on
-            // transfers, not by the movement's own Finanzas id.
-            await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.TRANSFERENCIA_INTERNA, (int)mov.IdCuenta, cancellationToken);
+            // The reversal is keyed by the movement's own Finanzas id. Both legs of a transfer share
+            // that entry, so the other leg is voided with it.
+            await _finanzasService.AnularAsientoPorIdAsync(mov.IdMovimientoFinanzasRef.Value, cancellationToken);
+            foreach (var otro in (await _repository.ObtenerMovimientosAsync(0, null, null, null, cancellationToken))
+                         .Where(m => m.IdMovimientoFinanzasRef == mov.IdMovimientoFinanzasRef && m.IdMovimientoTesoreria != idMovimiento))
+                await _repository.AnularMovimientoAsync(otro.IdMovimientoTesoreria, cancellationToken);
         }
 
         return await _repository.AnularMovimientoAsync(idMovimiento, cancellationToken);

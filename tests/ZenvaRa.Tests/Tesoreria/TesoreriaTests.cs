@@ -58,6 +58,11 @@ public class TesoreriaTests : ModuloSobreFinanzas<TesoreriaDbContext>
         Assert.Equal(205m, asiento.Detalles.Single(d => d.TipoLinea == TipoLineaContable.HABER && d.IdCuentaFinanciera == 1).Monto);
         Assert.Equal(200m, asiento.Detalles.Single(d => d.TipoLinea == TipoLineaContable.DEBE && d.IdCuentaFinanciera == 2).Monto);
         Assert.Equal(5m, asiento.Detalles.Single(d => d.TipoLinea == TipoLineaContable.DEBE && d.IdCuentaFinanciera == 9).Monto);
+
+        // Anular la pata de entrada anula el asiento y la pata de salida.
+        Assert.True(await servicio.AnularMovimientoAsync(destino.IdMovimientoTesoreria, "error"));
+        Assert.Equal((500m, 0m), (await servicio.ObtenerSaldoCalculadoAsync(caja), await servicio.ObtenerSaldoCalculadoAsync(banco)));
+        Assert.False((await sp.GetRequiredService<FinanzasDbContext>().MovimientosFinancieros.AsNoTracking().SingleAsync(m => m.IdMovimiento == asiento.IdMovimiento)).Estado);
     }
 
     [Fact]
