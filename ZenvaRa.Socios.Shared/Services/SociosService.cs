@@ -583,6 +583,24 @@ public class SociosService : ISociosService
         var aporteExistente = await _repository.ObtenerAportePorIdAsync(idAporte, cancellationToken);
         aporteExistente = aporteExistente ?? throw new KeyNotFoundException($"Aporte {idAporte} no encontrado.");
 
+        // The request is checked before the original records are annulled, so a refused edit
+        // leaves them as they were.
+        if (dto.Monto <= 0) throw new InvalidOperationException("El monto del aporte debe ser mayor a cero.");
+
+        var nroActa = string.IsNullOrWhiteSpace(dto.NumeroActaAsamblea) ? "S/R" : dto.NumeroActaAsamblea.Trim();
+
+        var socio = await _repository.ObtenerSocioPorIdAsync(dto.IdSocio, cancellationToken);
+        if (socio == null) throw new KeyNotFoundException($"Socio {dto.IdSocio} no encontrado.");
+
+        if (dto.TipoAporte == TipoAporteCapital.EspecieActivoFijo)
+        {
+            var valorBien = dto.ValorTasacionBien ?? dto.Monto;
+            if (string.IsNullOrWhiteSpace(dto.DescripcionBienEspecie) || valorBien <= 0)
+            {
+                throw new InvalidOperationException("Los aportes en especie exigen la descripción del bien aportado.");
+            }
+        }
+
         // Anular los registros asociados al aporte original
         if (aporteExistente.IdMovimientoFinanzasRef.HasValue)
         {
@@ -607,22 +625,6 @@ public class SociosService : ISociosService
         }
 
         // Aplicar edición y volver a registrar el aporte con los valores nuevos
-        if (dto.Monto <= 0) throw new InvalidOperationException("El monto del aporte debe ser mayor a cero.");
-
-        var nroActa = string.IsNullOrWhiteSpace(dto.NumeroActaAsamblea) ? "S/R" : dto.NumeroActaAsamblea.Trim();
-
-        var socio = await _repository.ObtenerSocioPorIdAsync(dto.IdSocio, cancellationToken);
-        if (socio == null) throw new KeyNotFoundException($"Socio {dto.IdSocio} no encontrado.");
-
-        if (dto.TipoAporte == TipoAporteCapital.EspecieActivoFijo)
-        {
-            var valorBien = dto.ValorTasacionBien ?? dto.Monto;
-            if (string.IsNullOrWhiteSpace(dto.DescripcionBienEspecie) || valorBien <= 0)
-            {
-                throw new InvalidOperationException("Los aportes en especie exigen la descripción del bien aportado.");
-            }
-        }
-
         var config = await ObtenerConfiguracionSincronizadaAsync(socio.IdEmpresa, cancellationToken);
         var fecha = dto.Fecha ?? DateTime.UtcNow;
 

@@ -46,6 +46,11 @@ public class SociosServiceTests : ModuloSobreFinanzas<SociosDbContext>
         Assert.Equal(ModuloOrigen.APORTE_CAPITAL, asiento.ModuloOrigen);
         Assert.Equal(10, asiento.Detalles.Single(d => d.TipoLinea == TipoLineaContable.HABER).IdCuentaFinanciera);
         Assert.Equal(5000m, asiento.MontoTotal);
+
+        // Una edición rechazada deja el asiento original vigente.
+        await Assert.ThrowsAsync<InvalidOperationException>(() => servicio.ActualizarAporteCapitalAsync(aporte.IdAporte,
+            new RegistrarAporteCapitalDto(socio.IdSocio, TipoAporteCapital.Banco, 0m, "USD", 2, "Acta 7")));
+        Assert.True((await db.MovimientosFinancieros.AsNoTracking().SingleAsync(m => m.IdMovimiento == aporte.IdMovimientoFinanzasRef)).Estado);
     }
 
     [Fact]
