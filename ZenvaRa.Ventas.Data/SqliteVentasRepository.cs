@@ -96,6 +96,7 @@ public class SqliteVentasRepository : IVentasRepository
         return await _context.Ventas
             .Include(v => v.Detalles)
             .Include(v => v.Pagos)
+            .Include(v => v.Devoluciones).ThenInclude(d => d.Detalles)
             .FirstOrDefaultAsync(v => v.IdVenta == idVenta, ct);
     }
 

@@ -72,6 +72,12 @@ namespace ZenvaRa.Finanzas.Shared.Services
                 case TipoOperacionContable.DEVOLUCION_VENTA:
                     await ConstruirDevolucionVentaAsync(mov, hecho, ct);
                     break;
+                // Returned goods reverse the cost entry: inventory is debited and cost credited.
+                case TipoOperacionContable.DEVOLUCION_COSTO_VENTA_KARDEX:
+                    await ConstruirCostoVentaKardexAsync(mov, hecho, ct);
+                    foreach (var linea in mov.Detalles)
+                        linea.TipoLinea = linea.TipoLinea == TipoLineaContable.DEBE ? TipoLineaContable.HABER : TipoLineaContable.DEBE;
+                    break;
                 // The four purchase kinds share one recipe, which picks the debit account from the
                 // operation itself.
                 case TipoOperacionContable.COMPRA_MERCANCIA:

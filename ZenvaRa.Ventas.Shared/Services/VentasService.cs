@@ -324,7 +324,9 @@ public class VentasService : IVentasService
                 throw new InvalidOperationException($"La cantidad a devolver ({item.CantidadADevolver}) no puede ser negativa.");
             }
 
-            if (item.CantidadADevolver > detalleOriginal.Cantidad)
+            // Units given back on this line by earlier returns count against what was sold.
+            int yaDevuelto = venta.Devoluciones.SelectMany(d => d.Detalles).Where(d => d.IdDetalleVentaOriginal == detalleOriginal.IdDetalleVenta).Sum(d => d.CantidadDevuelta);
+            if (item.CantidadADevolver + yaDevuelto > detalleOriginal.Cantidad)
             {
                 throw new InvalidOperationException($"No se puede devolver más cantidad ({item.CantidadADevolver}) que la vendida ({detalleOriginal.Cantidad}).");
             }
@@ -376,6 +378,25 @@ public class VentasService : IVentasService
             };
 
             devolucion.IdMovimientoFinanzas = await _finanzasService.RegistrarHechoAsync(hechoNota, ct);
+
+            // The goods' cost comes back from cost of sales, as the sale's cost entry posted it.
+            if (costoMercanciaReversado > 0)
+            {
+                await _finanzasService.RegistrarHechoAsync(new RegistrarHechoContableDTO
+                {
+                    ModuloOrigen = ModuloOrigen.VENTA,
+                    TipoOperacion = TipoOperacionContable.DEVOLUCION_COSTO_VENTA_KARDEX,
+                    ReferenciaId = venta.IdVenta.ToString(),
+                    NumeroDocumento = devolucion.NumeroNotaCredito,
+                    IdUsuario = (int)venta.IdUsuario,
+                    IdSesionCaja = venta.IdSesionCaja,
+                    Fecha = devolucion.FechaDevolucion,
+                    Moneda = "USD",
+                    TasaCambio = 1.0m,
+                    MontoTotal = costoMercanciaReversado,
+                    Descripcion = $"Reverso Costo de Venta Kardex - {devolucion.NumeroNotaCredito}"
+                }, ct);
+            }
         }
 
         await _repository.CrearDevolucionAsync(devolucion, ct);

@@ -2,6 +2,7 @@ using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using ZenvaRa.Finanzas.Data;
 using ZenvaRa.Finanzas.Shared.Entities;
+using ZenvaRa.Finanzas.Shared.Enums;
 using Microsoft.Extensions.DependencyInjection;
 using ZenvaRa.Tests.Finanzas;
 using ZenvaRa.Ventas.Data;
@@ -72,6 +73,11 @@ public class VentasServiceTests : IAsyncLifetime
             IdVenta = id, Motivo = "Dañada", ItemsADevolver = new() { new() { IdDetalleVentaOriginal = caja.IdDetalleVenta, CantidadADevolver = 12 } }
         });
         Assert.Equal(45m, Assert.Single(await repo.ObtenerDevolucionesVentaAsync(id)).MontoTotalReversado);
+        // Of the 48 units, 12 are back; a second return of all 48 is refused.
+        await Assert.ThrowsAsync<InvalidOperationException>(() => ventas.RegistrarDevolucionAsync(new RegistrarDevolucionVentaDTO
+        {
+            IdVenta = id, ItemsADevolver = new() { new() { IdDetalleVentaOriginal = caja.IdDetalleVenta, CantidadADevolver = 48 } }
+        }));
     }
 
     [Fact]
@@ -146,5 +152,28 @@ public class VentasFinanzasTests : ModuloSobreFinanzas<VentasDbContext>
         var movimientos = await scope.ServiceProvider.GetRequiredService<FinanzasDbContext>().Set<MovimientoFinanciero>().AsNoTracking().ToListAsync();
         Assert.Equal(2, movimientos.Count);
         Assert.All(movimientos, m => Assert.False(m.Estado));
+    }
+
+    [Fact]
+    public async Task Devolucion_de_mercancia_reversa_su_costo_de_venta()
+    {
+        using var scope = _proveedor.CreateScope();
+        var ventas = scope.ServiceProvider.GetRequiredService<IVentasService>();
+        var id = await ventas.EmitirVentaAsync(new EmitirVentaDTO
+        {
+            Lineas = new() { new() { Descripcion = "A", CantidadPresentacion = 2, PrecioUnitario = 10m, CostoUnitarioEstimado = 4m } }
+        });
+        var venta = (await scope.ServiceProvider.GetRequiredService<IVentasRepository>().ObtenerVentaPorIdAsync(id))!;
+
+        await ventas.RegistrarDevolucionAsync(new RegistrarDevolucionVentaDTO
+        {
+            IdVenta = id, ItemsADevolver = new() { new() { IdDetalleVentaOriginal = venta.Detalles.Single().IdDetalleVenta, CantidadADevolver = 1 } }
+        });
+
+        var finanzas = scope.ServiceProvider.GetRequiredService<FinanzasDbContext>();
+        var costo = await finanzas.Set<MovimientoFinanciero>().Include(m => m.Detalles).AsNoTracking().SingleAsync(m => m.IdMovimiento == venta.IdMovimientoCostoVentas);
+        var cuentaCosto = costo.Detalles.Single(d => d.TipoLinea == TipoLineaContable.DEBE).IdCuentaFinanciera;
+        var lineas = await finanzas.Set<DetalleMovimiento>().AsNoTracking().Where(d => d.IdCuentaFinanciera == cuentaCosto).ToListAsync();
+        Assert.Equal((8m, 4m), (lineas.Where(d => d.TipoLinea == TipoLineaContable.DEBE).Sum(d => d.Monto), lineas.Where(d => d.TipoLinea == TipoLineaContable.HABER).Sum(d => d.Monto)));
     }
 }
