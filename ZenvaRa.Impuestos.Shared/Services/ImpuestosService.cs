@@ -74,11 +74,10 @@ public class ImpuestosService : IImpuestosService
 
     public async Task<Dtos.TasaImpositivaDto> CrearTasaAsync(Dtos.CrearTasaImpositivaRequest request)
     {
-        var existing = await _repository.GetTasaByCodigoAsync(request.IdEmpresa, request.Codigo);
+        // The duplicate check uses the code trimmed and upper-cased, as it is stored below.
+        var existing = await _repository.GetTasaByCodigoAsync(request.IdEmpresa, request.Codigo.Trim().ToUpperInvariant());
         if (existing != null)
         {
-            // The duplicate check uses the code as received, while the stored code below is
-            // trimmed and upper-cased.
             throw new InvalidOperationException($"Ya existe una tasa con el código '{request.Codigo}'.");
         }
 
@@ -491,7 +490,7 @@ public class ImpuestosService : IImpuestosService
             {
                 Fecha = DateTime.UtcNow,
                 Descripcion = $"Entero {request.TipoRetencion} al Fisco Período {request.PeriodoFecha:yyyy-MM} (Ref: {request.ReferenciaBancaria})",
-                TipoMovimiento = TipoMovimientoFinanciero.INGRESO,
+                TipoMovimiento = TipoMovimientoFinanciero.EGRESO,
                 ModuloOrigen = ModuloOrigen.IMPUESTO,
                 ReferenciaId = (request.PeriodoFecha.Year * 100) + request.PeriodoFecha.Month,
                 IdUsuario = (int)request.IdUsuario,

@@ -40,6 +40,7 @@ public class ImpuestosTests : IDisposable
     public async Task Calcula_el_desglose_con_la_tasa_del_catalogo_y_la_retencion_configurada()
     {
         await _servicio.CrearTasaAsync(new CrearTasaImpositivaRequest(Empresa, "iva_gen_16", "IVA General", 16m, TipoTasaImpositiva.IVA, false, 201, 105, 1));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => _servicio.CrearTasaAsync(new CrearTasaImpositivaRequest(Empresa, " IVA_GEN_16 ", "Otra", 8m, TipoTasaImpositiva.IVA, false, 201, 105, 1)));
         await _servicio.GuardarConfiguracionFiscalAsync(new GuardarConfiguracionFiscalRequest(Empresa, TipoContribuyente.Especial, true, 75m, CalendarioRetenciones.Quincenal, "J-1", "Empresa", "Dir", 1));
 
         var resultado = await _servicio.CalcularImpuestosDocumentoAsync(new CalculoImpuestoRequest(Empresa,
