@@ -268,9 +268,10 @@ namespace OBBETIX.StoreLogic.Services.Reportes
                 .Where(g => g.FechaRegistro >= inicioNorm && g.FechaRegistro <= finNorm && g.Estado)
                 .ToListAsync();
 
+            // A cost linked to an expense is already counted through that expense's movement.
             var costosLogistica = await _db.CostosAdicionales
                 .AsNoTracking()
-                .Where(c => c.FechaRegistro >= inicioNorm && c.FechaRegistro <= finNorm)
+                .Where(c => c.FechaRegistro >= inicioNorm && c.FechaRegistro <= finNorm && c.IdGasto == null)
                 .ToListAsync();
 
             // 1. Ingresos por forma de pago
@@ -681,7 +682,7 @@ namespace OBBETIX.StoreLogic.Services.Reportes
             // Grouping by Movimiento gives one entry per movement, so its MontoTotal counts once
             // even with several money lines.
             var movsGastos = lineasRango
-                .Where(d => d.Movimiento.ModuloOrigen == ModuloOrigen.GASTO)
+                .Where(d => d.Movimiento.TipoMovimiento == TipoMovimientoFinanciero.EGRESO && d.Movimiento.ModuloOrigen == ModuloOrigen.GASTO)
                 .GroupBy(d => d.Movimiento)
                 .Select(g => new
                 {
@@ -690,7 +691,7 @@ namespace OBBETIX.StoreLogic.Services.Reportes
                 })
                 .ToList();
 
-            // The share uses every Finanzas movement as the base, including ones not tied to an
+            // The share uses every expense movement as the base, including ones not tied to an
             // active expense in range, so the shares may add up to less than 100.
             decimal totalGastoMonto = movsGastos.Sum(m => m.MontoTotal);
 

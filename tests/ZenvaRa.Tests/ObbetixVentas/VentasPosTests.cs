@@ -196,8 +196,13 @@ public class VentasPosTests
         var efectivo = (await sp.GetRequiredService<IFinanzasCrudService>().GetFormasPagoAsync()).First(f => f.Estado);
         await VenderAsync(sp, 1, 60m, null, (efectivo.IdFormaPago, 60m, "USD", 1m));
         var categoria = await sp.GetRequiredService<ICategoriaGastoService>().CrearCategoriaAsync("Servicios básicos", true);
+        var idGasto = 0;
         foreach (var monto in new[] { 18.5m, 12m })
-            await TrabajosObbetixTests.RegistrarGastoAdminAsync(sp, categoria.IdCategoria, "Luz", monto, efectivo);
+            idGasto = await TrabajosObbetixTests.RegistrarGastoAdminAsync(sp, categoria.IdCategoria, "Luz", monto, efectivo);
+        // Un flete ligado a un gasto ya cuenta por el movimiento de ese gasto.
+        var db = sp.GetRequiredService<StoreDbContext>();
+        db.CostosAdicionales.Add(new OBBETIX.StoreLogic.Entities.Abastecimiento.CostoAdicional { ModuloOrigen = "COMPRA", Concepto = "Flete", CategoriaCosto = "Fletes", Monto = 12m, IdGasto = idGasto });
+        await db.SaveChangesAsync();
 
         // Lo que carga /inicio para el día de hoy.
         var flujo = await sp.GetRequiredService<IDashboardService>().ObtenerFlujoCajaAsync(DateTime.Today, DateTime.Today);
