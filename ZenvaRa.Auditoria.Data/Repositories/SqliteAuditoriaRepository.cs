@@ -9,6 +9,7 @@ namespace ZenvaRa.Auditoria.Data.Repositories;
 
 public class SqliteAuditoriaRepository : IAuditoriaRepository
 {
+    private static readonly SemaphoreSlim Candado = new(1, 1);
     private readonly AuditoriaDbContext _context;
 
     public SqliteAuditoriaRepository(AuditoriaDbContext context)
@@ -18,27 +19,37 @@ public class SqliteAuditoriaRepository : IAuditoriaRepository
 
     public async Task<BitacoraAuditoria> InsertarLogAsync(BitacoraAuditoria log, CancellationToken cancellationToken = default)
     {
-        // The next IdLog is one above the highest across all companies, not per company, so ids
-        // stay unique table-wide. An empty table gives 0, so the first entry gets 1.
-        var maxId = await _context.Bitacora.MaxAsync(x => (long?)x.IdLog, cancellationToken) ?? 0L;
-        log.IdLog = maxId + 1;
+        // Reading the last id and hash and inserting run as one step per process, so two entries
+        // saved at once neither share an id nor fork the chain.
+        await Candado.WaitAsync(cancellationToken);
+        try
+        {
+            // The next IdLog is one above the highest across all companies, not per company, so ids
+            // stay unique table-wide. An empty table gives 0, so the first entry gets 1.
+            var maxId = await _context.Bitacora.MaxAsync(x => (long?)x.IdLog, cancellationToken) ?? 0L;
+            log.IdLog = maxId + 1;
 
-        // The chain is per company when IdEmpresa is set: the previous hash comes from that
-        // company's newest entry. With a null company, the newest entry overall is used.
-        var ultimoHash = await ObtenerUltimoHashAsync(log.IdEmpresa, cancellationToken);
-        // The first entry of a chain links to this fixed genesis marker instead of an empty
-        // string, so every entry has a non-empty HashPrevio.
-        log.HashPrevio = string.IsNullOrEmpty(ultimoHash) ? "GENESIS_ZENVARA_000000000000000000000000000000000000000000000000000000" : ultimoHash;
+            // The chain is per company when IdEmpresa is set: the previous hash comes from that
+            // company's newest entry. With a null company, the newest entry overall is used.
+            var ultimoHash = await ObtenerUltimoHashAsync(log.IdEmpresa, cancellationToken);
+            // The first entry of a chain links to this fixed genesis marker instead of an empty
+            // string, so every entry has a non-empty HashPrevio.
+            log.HashPrevio = string.IsNullOrEmpty(ultimoHash) ? "GENESIS_ZENVARA_000000000000000000000000000000000000000000000000000000" : ultimoHash;
 
-        // HashPrevio must be assigned before the payload is built, because the payload takes it as
-        // input. The HMAC is computed last because it signs HashActual with the machine id.
-        var payload = HashChainHelper.CalcularPayload(log, log.HashPrevio);
-        log.HashActual = HashChainHelper.CalcularHashSha256(payload);
+            // HashPrevio must be assigned before the payload is built, because the payload takes it as
+            // input. The HMAC is computed last because it signs HashActual with the machine id.
+            var payload = HashChainHelper.CalcularPayload(log, log.HashPrevio);
+            log.HashActual = HashChainHelper.CalcularHashSha256(payload);
 
-        log.FirmaHwid = HashChainHelper.CalcularFirmaHmac(log.HashActual, log.MachineHwid);
+            log.FirmaHwid = HashChainHelper.CalcularFirmaHmac(log.HashActual, log.MachineHwid);
 
-        _context.Bitacora.Add(log);
-        await _context.SaveChangesAsync(cancellationToken);
+            _context.Bitacora.Add(log);
+            await _context.SaveChangesAsync(cancellationToken);
+        }
+        finally
+        {
+            Candado.Release();
+        }
 
         return log;
     }
