@@ -56,11 +56,18 @@ public partial class OrdenesCompraPage : ComponentBase
 
     private async Task AprobarOrdenAsync(OrdenCompra orden)
     {
-        // The row object is changed before saving; the reload that follows replaces the whole list
-        // with what the repository returns.
+        // The row object is changed before saving; the reload that follows, also after a failed
+        // save, replaces the whole list with what the repository returns.
         orden.Estado = EstadoOrdenCompra.APROBADA;
-        await ComprasRepository.ActualizarOrdenAsync(orden);
-        Snackbar.Add($"Orden {orden.NumeroOrden} aprobada.", Severity.Success);
+        try
+        {
+            await ComprasRepository.ActualizarOrdenAsync(orden);
+            Snackbar.Add($"Orden {orden.NumeroOrden} aprobada.", Severity.Success);
+        }
+        catch (Exception ex)
+        {
+            Snackbar.Add($"Error al aprobar la orden: {ex.Message}", Severity.Error);
+        }
         await CargarOrdenesAsync();
     }
 

@@ -482,7 +482,7 @@ public class CategoriasPage : ComponentBase
 
         try
         {
-            _categorias = await CatalogoService.ObtenerCategoriasAsync(soloActivas: true);
+            _categorias = await CatalogoService.ObtenerCategoriasAsync(soloActivas: false);
             // Re-applying the current filter and search after every load keeps the table
             // consistent with the new data. If the load throws, both lists keep their previous
             // contents.

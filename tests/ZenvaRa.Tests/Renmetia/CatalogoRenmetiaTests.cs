@@ -1,12 +1,14 @@
 using ClosedXML.Excel;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using RENMETIA.Logic.Data;
 using RENMETIA.Logic.DTOs;
 using RENMETIA.Logic.Entities.Catalogo;
 using RENMETIA.Logic.Enums;
 using RENMETIA.Logic.Services.Catalogo;
 using RENMETIA.Logic.Services.Precios;
+using ZenvaRa.Tests.Caja;
 
 namespace ZenvaRa.Tests.Renmetia;
 
@@ -91,5 +93,20 @@ public class CatalogoRenmetiaTests : IDisposable
         Assert.Throws<ArgumentException>(() => calculadora.CalcularPrecioVenta(80m, 1m, FormulaPrecioEnum.Contabilidad));
         Assert.Equal(0m, calculadora.CalcularPrecioVenta(0m, 0.5m, FormulaPrecioEnum.Normal));
         Assert.Equal(20m, calculadora.SimularCalculo(80m, 0.20m, FormulaPrecioEnum.Contabilidad).Beneficio);
+    }
+
+    [Fact]
+    public async Task Pagina_de_categorias_lista_tambien_las_inactivas()
+    {
+        var servicio = new CatalogoCrudService(_db);
+        await servicio.GuardarCategoriaAsync(new Categoria { Nombre = "Ferreteria" });
+        await servicio.GuardarCategoriaAsync(new Categoria { Nombre = "Descontinuada", Estado = false });
+        var services = new ServiceCollection();
+        services.AddSingleton<ICatalogoCrudService>(servicio);
+
+        var html = await RenderPagina.RenderAsync<RENMETIA.Desktop.Components.Pages.CategoriasPage>(services);
+
+        Assert.Contains("Ferreteria", html);
+        Assert.Contains("Descontinuada", html);
     }
 }

@@ -25,6 +25,7 @@ public class BuscarProductoDialog : ComponentBase
     /// rather than an empty table.
     /// </summary>
     private bool _loading = true;
+    private int _busqueda;
 
     protected override async Task OnInitializedAsync()
     {
@@ -42,9 +43,13 @@ public class BuscarProductoDialog : ComponentBase
         // This is set before the await so the table shows its loading indicator while the query
         // runs. The first render also happens at that await.
         _loading = true;
+        var busqueda = ++_busqueda;
         // Only current products are searched, but out-of-stock ones stay in the list so they can
         // still be picked. Their stock chip shows red.
-        Resultados = await ProductoSearchService.BuscarPorTextoAsync(Filtro, soloActivos: true, soloConStock: false);
+        var resultados = await ProductoSearchService.BuscarPorTextoAsync(Filtro, soloActivos: true, soloConStock: false);
+        // A search that a newer keystroke has overtaken leaves the results and the flag to it.
+        if (busqueda != _busqueda) return;
+        Resultados = resultados;
         _loading = false;
         // This forces a render with the new results and the loading flag cleared, whether the
         // search came from initialization or from typing.
