@@ -63,6 +63,10 @@ public class CompraService : ICompraService
         {
             throw new InvalidOperationException("El monto total de la factura debe ser mayor a cero.");
         }
+        if (dto.PagoInicial != null && dto.PagoInicial.MontoTotal > 0 && (dto.PagoInicial.Detalles == null || dto.PagoInicial.Detalles.Count == 0))
+        {
+            throw new InvalidOperationException("El pago inicial requiere al menos un detalle de forma de pago.");
+        }
 
         using var transaction = await _context.Database.BeginTransactionAsync(cancellationToken);
         Compra compra;
@@ -151,7 +155,8 @@ public class CompraService : ICompraService
             decimal montoPagadoInicial = 0m;
             // When payment lines are present, the initial paid amount is the sum of each line
             // converted at its own rate, with a non-positive rate treated as 1. Otherwise it falls
-            // back to the payment's total, then to dto.MontoPagado.
+            // back to the payment's total (a positive one without lines was refused above), then to
+            // dto.MontoPagado.
             if (dto.PagoInicial?.Detalles != null && dto.PagoInicial.Detalles.Count > 0)
             {
                 montoPagadoInicial = dto.PagoInicial.Detalles.Sum(d => _conversor.ConvertirConTasa(d.Monto, d.TasaCambio > 0 ? d.TasaCambio : 1.0m));

@@ -155,6 +155,16 @@ public class TrabajosObbetixTests
         Assert.Equal("Parcial 100 80", await PagarAsync(100m));
         Assert.Equal("Pagado 180 0", await PagarAsync(80m));
         Assert.Equal(2, (await compras.ObtenerPagosCompraAsync(idCompra)).Count);
+
+        // Un pago inicial sin formas de pago se rechaza sin guardar una orden marcada como pagada.
+        var ordenes = await db.Compras.CountAsync();
+        await Assert.ThrowsAsync<InvalidOperationException>(() => compras.RegistrarCompraAsync(new RegistrarCompraDTO
+        {
+            Proveedor_Id = proveedor.IdProveedor, Usuario_Id = 1, NumeroFactura = "F001-102", MontoTotalFactura = 80m,
+            Detalles = { new() { Producto_Id = productos[0].IdProducto, Presentacion_Id = productos[0].Presentaciones.Single().IdPresentacion, CantidadPresentacion = 10, Cantidad = 10, CostoUnitario = 8m } },
+            PagoInicial = new RegistrarPagoCompraDTO { Usuario_Id = 1, MontoTotal = 80m }
+        }));
+        Assert.Equal(ordenes, await db.Compras.CountAsync());
     }
 
     private async Task<int> RegistrarCompraAsync(IServiceProvider sp, string estadoOrden)
