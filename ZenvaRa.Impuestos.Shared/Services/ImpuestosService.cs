@@ -294,6 +294,14 @@ public class ImpuestosService : IImpuestosService
         // Registro contable en el ERP de Finanzas
         if (_finanzasService != null)
         {
+            // A return liquidated again voids the entry of its earlier liquidation, so the period
+            // is booked once.
+            if (declaracion.IdMovimientoFinanzasRef > 0)
+            {
+                await _finanzasService.AnularAsientoPorIdAsync(declaracion.IdMovimientoFinanzasRef.Value);
+                declaracion.IdMovimientoFinanzasRef = null;
+            }
+
             var detallesFinanzas = new List<DetalleMovimiento>();
 
             // Each branch must leave the entry balanced. Here the single Debe is the full debit,

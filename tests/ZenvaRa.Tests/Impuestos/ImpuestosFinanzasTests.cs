@@ -38,6 +38,13 @@ public class ImpuestosFinanzasTests : ModuloSobreFinanzas<ImpuestosDbContext>
             .Include(m => m.Detalles).SingleAsync(m => m.ModuloOrigen == ModuloOrigen.IMPUESTO);
         Assert.Equal(1500m, asiento.Detalles.Single(d => d.TipoLinea == TipoLineaContable.DEBE).Monto);
         Assert.Equal(550m, asiento.Detalles.Single(d => d.TipoLinea == TipoLineaContable.HABER && d.IdCuentaFinanciera == 2).Monto);
+
+        // Liquidar otra vez el período anula el asiento anterior: queda uno vigente, por las cifras nuevas.
+        await servicio.LiquidarPeriodoFiscalAsync(new LiquidarPeriodoFiscalRequest(
+            Empresa, new DateTime(2026, 12, 5), TipoImpuestoDeclaracion.IVA, null, 1600m, 800m, 100m, 50m, null, 7, 5, 5, 5, 2, 5, 1));
+        var vigente = await scope.ServiceProvider.GetRequiredService<FinanzasDbContext>().MovimientosFinancieros
+            .AsNoTracking().SingleAsync(m => m.ModuloOrigen == ModuloOrigen.IMPUESTO && m.Estado);
+        Assert.Equal(1600m, vigente.MontoTotal);
     }
 
     [Fact]
