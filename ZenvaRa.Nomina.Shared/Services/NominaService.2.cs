@@ -614,9 +614,9 @@ public class NominaService : INominaService
         // Reversar asiento de devengo en Finanzas
         if (_finanzasService != null && periodo.IdMovimientoFinanzasDevengo.HasValue)
         {
-            // The reversal is looked up by module and period id, which is the reference the
-            // accrual was posted with.
-            await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.Nomina, (int)periodo.IdPeriodo);
+            // The accrual is voided by its own id: slip payments share the module and use the slip
+            // id as their reference.
+            await _finanzasService.AnularAsientoPorIdAsync(periodo.IdMovimientoFinanzasDevengo.Value);
             periodo.IdMovimientoFinanzasDevengo = null;
         }
 

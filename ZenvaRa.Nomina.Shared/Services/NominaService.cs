@@ -652,9 +652,9 @@ public class NominaService : INominaService
         // Anular el asiento contable en Finanzas si ya se había causado el gasto
         if (_finanzasService != null && periodo.IdMovimientoFinanzasDevengo != null)
         {
-            // Accrual entries are found by module and the (int) period id used as ReferenciaId
-            // when they were posted.
-            await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.NOMINA, (int)periodo.IdPeriodo);
+            // The accrual is voided by its own id: receipt payments share the module and use the
+            // receipt id as their reference.
+            await _finanzasService.AnularAsientoPorIdAsync(periodo.IdMovimientoFinanzasDevengo.Value);
             periodo.IdMovimientoFinanzasDevengo = null;
         }
 

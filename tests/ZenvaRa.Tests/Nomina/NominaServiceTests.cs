@@ -86,6 +86,15 @@ public class NominaServiceTests : ModuloSobreFinanzas<NominaDbContext>
 
         Assert.Equal(EstadoPeriodoNomina.Cerrado, cerrado.Estado);
         await Assert.ThrowsAsync<InvalidOperationException>(() => servicio.RecalcularPeriodoAsync(periodo.IdPeriodo));
+
+        // Anular el período anula su devengo, no el abono del recibo que lleva el mismo número como referencia.
+        var recibo = Assert.Single(await servicio.ObtenerRecibosPorPeriodoAsync(periodo.IdPeriodo));
+        Assert.Equal(periodo.IdPeriodo, recibo.IdRecibo);
+        await servicio.PagarReciboEmpleadoAsync(new PagarReciboEmpleadoRequest(recibo.IdRecibo, 100m, 0));
+        await servicio.AnularPeriodoAsync(periodo.IdPeriodo);
+        var asientos = await scope.ServiceProvider.GetRequiredService<FinanzasDbContext>().MovimientosFinancieros.AsNoTracking().ToListAsync();
+        Assert.Equal((false, true), (asientos.Single(m => m.IdMovimiento == periodo.IdMovimientoFinanzasDevengo).Estado,
+            asientos.Single(m => m.IdMovimiento != periodo.IdMovimientoFinanzasDevengo).Estado));
     }
 
     [Fact]
