@@ -568,6 +568,14 @@ public class PrestamosService : IPrestamosService
         if (prestamo.Estado == EstadoPrestamo.Cancelado)
             return true;
 
+        // Anular asiento financiero del desembolso si lo tiene; si falla, el préstamo no cambia
+        if (prestamo.IdMovimientoFinanzasDesembolso.HasValue)
+        {
+            // The disbursement entry is voided by origin and loan id, then by its own stored id.
+            await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.PRESTAMO, (int)prestamo.IdPrestamo, cancellationToken);
+            await _finanzasService.AnularAsientoPorIdAsync(prestamo.IdMovimientoFinanzasDesembolso.Value, cancellationToken);
+        }
+
         prestamo.Estado = EstadoPrestamo.Cancelado;
         // The void reason is appended to any existing notes with a " | " separator, so earlier
         // notes are kept.
@@ -576,18 +584,6 @@ public class PrestamosService : IPrestamosService
             : prestamo.Observaciones + " | Anulado: " + (motivo ?? "Por usuario");
 
         await _repository.ActualizarPrestamoAsync(prestamo, cancellationToken);
-
-        // Anular asiento financiero del desembolso si lo tiene
-        if (prestamo.IdMovimientoFinanzasDesembolso.HasValue)
-        {
-            try
-            {
-                // The disbursement entry is voided by origin and loan id, then by its own stored id.
-                await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.PRESTAMO, (int)prestamo.IdPrestamo, cancellationToken);
-                await _finanzasService.AnularAsientoPorIdAsync(prestamo.IdMovimientoFinanzasDesembolso.Value, cancellationToken);
-            }
-            catch { }
-        }
 
         return true;
     }
@@ -605,27 +601,18 @@ public class PrestamosService : IPrestamosService
             // the same void request more than once.
             foreach (var pago in prestamo.Pagos)
             {
-                try
-                {
-                    await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.AMORTIZACION_PRESTAMO, (int)pago.IdCuota, cancellationToken);
-                }
-                catch { }
+                await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.AMORTIZACION_PRESTAMO, (int)pago.IdCuota, cancellationToken);
             }
         }
 
         // Anular asiento de desembolso
-        try
+        await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.PRESTAMO, (int)prestamo.IdPrestamo, cancellationToken);
+        if (prestamo.IdMovimientoFinanzasDesembolso.HasValue)
         {
-            await _finanzasService.AnularPorOrigenAsync(ModuloOrigen.PRESTAMO, (int)prestamo.IdPrestamo, cancellationToken);
-            if (prestamo.IdMovimientoFinanzasDesembolso.HasValue)
-            {
-                await _finanzasService.AnularAsientoPorIdAsync(prestamo.IdMovimientoFinanzasDesembolso.Value, cancellationToken);
-            }
+            await _finanzasService.AnularAsientoPorIdAsync(prestamo.IdMovimientoFinanzasDesembolso.Value, cancellationToken);
         }
-        catch { }
 
-        // The loan is deleted after attempting the voids. Void failures are ignored and do not
-        // stop the deletion.
+        // The loan is deleted after the voids. A void that fails stops the deletion.
         return await _repository.EliminarPrestamoAsync(idPrestamo, cancellationToken);
     }
 
@@ -644,23 +631,20 @@ public class PrestamosService : IPrestamosService
         // Anular asiento financiero del pago buscando por Origen y Referencia
         if (pago.IdMovimientoFinanzasRef.HasValue)
         {
-            try
-            {
-                // Only this payment's own entry is voided; the instalment's other payments keep theirs.
-                await _finanzasService.AnularAsientoPorIdAsync(pago.IdMovimientoFinanzasRef.Value, cancellationToken);
-            }
-            catch { }
+            // Only this payment's own entry is voided; the instalment's other payments keep theirs.
+            await _finanzasService.AnularAsientoPorIdAsync(pago.IdMovimientoFinanzasRef.Value, cancellationToken);
         }
+
+        // Only a loan that was paid off is reactivated below; a loan voided by the user stays
+        // cancelled.
+        bool prestamoLiquidado = prestamo.Cuotas.All(c => c.EstaPagada);
 
         // Revertir control de liquidación de la cuota
         cuota.TotalPagadoAcumulado = Math.Max(0, cuota.TotalPagadoAcumulado - pago.MontoTotalPagado);
-        // Reversal mirrors the payment: the paid amount, principal and fees are given back. The
-        // paid total and fees are floored at zero, but outstanding principal is not capped.
+        // Reversal mirrors the payment: the paid amount and principal are given back. The paid
+        // total is floored at zero, but outstanding principal is not capped. Accrued fees stay
+        // owed: the fees a payment covered are read from the payments, and this one is deleted.
         cuota.SaldoInsolutoRestante += pago.MontoCapitalAplicado;
-        if (pago.MontoMoraAplicado > 0)
-        {
-            cuota.MontoMoraAcumulado = Math.Max(0, cuota.MontoMoraAcumulado - pago.MontoMoraAplicado);
-        }
 
         decimal valorTotalCuota = cuota.CuotaTotalProgramada + cuota.MontoMoraAcumulado;
         // The settled flag is recomputed from the restored totals, and the settlement date is
@@ -674,7 +658,7 @@ public class PrestamosService : IPrestamosService
         await _repository.ActualizarCuotaAsync(cuota, cancellationToken);
 
         // Reactivar préstamo si estaba cancelado
-        if (prestamo.Estado == EstadoPrestamo.Cancelado)
+        if (prestamo.Estado == EstadoPrestamo.Cancelado && prestamoLiquidado)
         {
             prestamo.Estado = EstadoPrestamo.Activo;
             await _repository.ActualizarPrestamoAsync(prestamo, cancellationToken);

@@ -71,6 +71,8 @@ public class PrestamosServiceTests : ModuloSobreFinanzas<PrestamosDbContext>
         await servicio.AnularPagoCuotaAsync(pago.IdPagoCuota);
         var asientos = await scope.ServiceProvider.GetRequiredService<FinanzasDbContext>().MovimientosFinancieros.AsNoTracking().ToListAsync();
         Assert.Equal((false, true), (asientos.Single(m => m.IdMovimiento == pago.IdMovimientoFinanzasRef).Estado, asientos.Single(m => m.IdMovimiento == segundo.IdMovimientoFinanzasRef).Estado));
+        // La mora cargada sigue debiéndose: el abono anulado ya no la cubre.
+        Assert.Equal(20m, (await servicio.ObtenerPrestamoPorIdAsync(prestamo.IdPrestamo))!.Cuotas.Single(c => c.IdCuota == primera.IdCuota).MontoMoraAcumulado);
     }
 
     [Fact]
@@ -84,5 +86,15 @@ public class PrestamosServiceTests : ModuloSobreFinanzas<PrestamosDbContext>
             await servicio.RegistrarPagoCuotaAsync(new RegistrarPagoCuotaRequest(cuota.IdCuota, cuota.CuotaTotalProgramada, "USD", 2, $"TRF-{cuota.NumeroCuota}"));
 
         Assert.Equal(EstadoPrestamo.Cancelado, (await servicio.ObtenerPrestamoPorIdAsync(prestamo.IdPrestamo))!.Estado);
+
+        // Anular un pago reabre el préstamo liquidado, pero no uno que el usuario anuló.
+        var ultimo = (await servicio.ObtenerPrestamoPorIdAsync(prestamo.IdPrestamo))!.Pagos!.First();
+        await servicio.AnularPagoCuotaAsync(ultimo.IdPagoCuota);
+        Assert.Equal(EstadoPrestamo.Activo, (await servicio.ObtenerPrestamoPorIdAsync(prestamo.IdPrestamo))!.Estado);
+        var anulado = await Prestamo(servicio);
+        var abono = await servicio.RegistrarPagoCuotaAsync(new RegistrarPagoCuotaRequest(anulado.Cuotas.OrderBy(c => c.NumeroCuota).First().IdCuota, 50m, "USD", 2, "EF-9"));
+        await servicio.AnularPrestamoAsync(anulado.IdPrestamo);
+        await servicio.AnularPagoCuotaAsync(abono.IdPagoCuota);
+        Assert.Equal(EstadoPrestamo.Cancelado, (await servicio.ObtenerPrestamoPorIdAsync(anulado.IdPrestamo))!.Estado);
     }
 }
